@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Data.Localization
+{
+    /// <summary>
+    /// Asset with no members.
+    /// </summary>
+    public class UniqueCharacterExtractor : ScriptableObject
+    {
+    }
+}

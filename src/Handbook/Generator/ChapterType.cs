@@ -1,0 +1,13 @@
+namespace Handbook.Generator
+{
+    /// <summary>
+    /// The chapters the handbook generator builds.
+    /// </summary>
+    public enum ChapterType
+    {
+        Buildings,
+        Regions,
+        Animals,
+        Photos,
+    };
+}

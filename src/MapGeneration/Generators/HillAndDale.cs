@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using Global;
+using MapGeneration;
+using Model;
+using Model.State;
+using UnityEngine;
+using Utils;
+
+namespace MapGeneration.Generators;
+
+public class HillAndDale : IGenerator
+{
+	/// <summary>
+	/// Cliffs, then lakes, then rivers, rocks and trees, then a final random rotation of the whole
+	/// grid.
+	/// </summary>
+	public MapState GenerateMap(GameState gameState)
+	{
+		MapGenData mapGenData = new MapGenData(global::Config.GameConstants.MapSize);
+		ObstacleCreator.SetUpMapAndCreateObstacles(mapGenData, autoConnect: false, gameState, noObstacles: false);
+		// Random.Next upper bounds are exclusive, so the first point has x 12 to 15 and z 47 to
+		// 50; the last three are fixed near corners.
+		List<Tile> list = new List<Tile>
+		{
+			mapGenData.GetTile(mapGenData.random.Next(12, 16), mapGenData.random.Next(47, 51)),
+			mapGenData.GetTile(mapGenData.random.Next(11, 15), mapGenData.random.Next(25, 29)),
+			mapGenData.GetTile(mapGenData.random.Next(32, 36), mapGenData.random.Next(7, 10)),
+			mapGenData.GetTile(mapGenData.random.Next(33, 37), mapGenData.random.Next(33, 37)),
+			mapGenData.GetTile(mapGenData.random.Next(45, 49), mapGenData.random.Next(48, 52)),
+			mapGenData.GetTile(mapGenData.random.Next(51, 54), mapGenData.random.Next(21, 25)),
+			mapGenData.GetTile(1, 62),
+			mapGenData.GetTile(62, 62),
+			mapGenData.GetTile(62, 1)
+		};
+		foreach (Tile item in list)
+		{
+			int num = mapGenData.random.Next(8, 18);
+			CliffCreator.CreateCliffAt(mapGenData, item, num, 1, false, false);
+			if (mapGenData.random.Value() > 0.5f)
+			{
+				// Optional second tier at height 2 sized up to 30% of the first; for num = 10 that
+				// gives 0 to 3.
+				CliffCreator.CreateCliffAt(mapGenData, item, Mathf.RoundToInt((float)num * 0.3f * mapGenData.random.Value()), 2, false, false);
+			}
+		}
+		CliffCreator.SmoothCliffs(mapGenData, 1, Model.Type.None);
+		List<Tile> list2 = new List<Tile>
+		{
+			mapGenData.GetTile(mapGenData.random.Next(22, 26), mapGenData.random.Next(21, 25)),
+			mapGenData.GetTile(mapGenData.random.Next(28, 32), mapGenData.random.Next(48, 52)),
+			mapGenData.GetTile(mapGenData.random.Next(3, 7), mapGenData.random.Next(39, 43)),
+			mapGenData.GetTile(mapGenData.random.Next(52, 56), mapGenData.random.Next(37, 41)),
+			mapGenData.GetTile(mapGenData.random.Next(47, 51), mapGenData.random.Next(8, 12)),
+			mapGenData.GetTile(mapGenData.random.Next(7, 11), mapGenData.random.Next(6, 10))
+		};
+		foreach (Tile item2 in list2)
+		{
+			LakeCreator.CreateLakeAt(mapGenData, item2, mapGenData.random.Next(5, 10));
+		}
+		// Copy so each river picks a lake as its source without changing the lake list itself.
+		List<Tile> list3 = new List<Tile>(list2);
+		Tile nonObstacleNear;
+		// Shuffle reorders list in place; with 9 cliff points and 6 lakes every cliff gets a
+		// river, as list3 is never emptied.
+		foreach (Tile item3 in Shuffle(list, mapGenData.random))
+		{
+			if (list3.Count == 0)
+			{
+				break;
+			}
+			Tile source = list3[mapGenData.random.Next(0, list3.Count)];
+			RiverCreator.CreateRiver(mapGenData, source, item3, 1, allowIllegal: false);
+			nonObstacleNear = mapGenData.GetNonObstacleNear(item3, null, 1, 100);
+			if (nonObstacleNear != null)
+			{
+				RockCreator.CreateRockCluster(mapGenData, nonObstacleNear, 3, 1);
+			}
+			// Tree count scales with map size, from Size/10 up to just under Size/6.
+			TreeCreator.CreateTreeNear(mapGenData, new Vector2Int(item3.x, item3.z), mapGenData.random.Next(mapGenData.Size / 10, mapGenData.Size / 6));
+		}
+		UnityEngine.Vector2Int[] array;
+		foreach (Tile item4 in list2)
+		{
+			if (!(mapGenData.random.Value() <= 0.5f))
+			{
+				array = CartesianUtils.GetClusterAt(new Vector2Int(item4.x, item4.z), 2f, 1, 3, mapGenData.random);
+				for (int j = 0; j < array.Length; j++)
+				{
+					Vector2Int v = array[j];
+					if (mapGenData.IsWithinBounds(v.x, v.y))
+					{
+						mapGenData.tiles[v.x, v.y].type = Model.Type.Wasteland;
+					}
+				}
+			}
+		}
+		mapGenData.tiles = RiverCreator.CleanRivers(mapGenData.tiles);
+		// Any land next to ground above height 1 is raised to at least 1, so a height-2 tier never
+		// sits directly beside ground below 1.
+		foreach (Tile tile in mapGenData.tiles)
+		{
+			if (tile != null && tile.height > 1)
+			{
+				foreach (Tile tile2 in tile.Get4Neighbours(mapGenData.tiles))
+				{
+					if (tile2 != null && tile2.height < 1)
+					{
+						tile2.height = 1;
+					}
+				}
+			}
+		}
+		// Four equal chances: one vertical rotation, one horizontal, two vertical rotations, or no
+		// change.
+		float num2 = mapGenData.random.Value();
+		if (num2 < 0.25f)
+		{
+			mapGenData.tiles = MapRotator.RotateMatrix(mapGenData, mapGenData.tiles, verticalNotHorizontal: true);
+		}
+		else if (num2 < 0.5f)
+		{
+			mapGenData.tiles = MapRotator.RotateMatrix(mapGenData, mapGenData.tiles, verticalNotHorizontal: false);
+		}
+		else if (num2 < 0.75f)
+		{
+			mapGenData.tiles = MapRotator.RotateMatrix(mapGenData, mapGenData.tiles, verticalNotHorizontal: true);
+			mapGenData.tiles = MapRotator.RotateMatrix(mapGenData, mapGenData.tiles, verticalNotHorizontal: true);
+		}
+		return new MapState(mapGenData.tiles, mapGenData.seed);
+	}
+
+	private Tile GetRandomTileOnTopEdge(ref MapGenData mapGenData)
+	{
+		if (!MonoSingleton<CampaignStateManager>.Instance.PlayerProfileState.hasPlayedTutorial)
+		{
+			return mapGenData.tiles[mapGenData.random.Next(mapGenData.Size / 6, mapGenData.Size / 2), mapGenData.Size - 1];
+		}
+		return mapGenData.tiles[mapGenData.random.Next(mapGenData.Size / 3, mapGenData.Size * 2 / 3), mapGenData.Size - 1];
+	}
+
+	private Tile GetRandomTileOnBotEdge(ref MapGenData mapGenData)
+	{
+		if (!MonoSingleton<CampaignStateManager>.Instance.PlayerProfileState.hasPlayedTutorial)
+		{
+			return mapGenData.tiles[mapGenData.random.Next(mapGenData.Size / 2, mapGenData.Size * 2 / 3), 0];
+		}
+		return mapGenData.tiles[mapGenData.random.Next(mapGenData.Size / 3, mapGenData.Size * 2 / 3), 0];
+	}
+
+	/// <summary>
+	/// Fisher-Yates shuffle; Range(0, num + 1) lets an element stay where it is, and the list is
+	/// changed in place.
+	/// </summary>
+	private static IList<T> Shuffle<T>(IList<T> list, System.Random random)
+	{
+		int num = list.Count;
+		while (num > 1)
+		{
+			num--;
+			int index = random.Range(0, num + 1);
+			T value = list[index];
+			list[index] = list[num];
+			list[num] = value;
+		}
+		return list;
+	}
+}

@@ -1,0 +1,45 @@
+using JetBrains.Annotations;
+using UnityEngine;
+using Utils;
+
+namespace MapGeneration
+{
+    /// <summary>
+    /// Marks a clustered area as DryRiverbed and records its centre in lakeCentres. Heights are
+    /// left as they are.
+    /// </summary>
+    public static class LakeCreator
+    {
+        [MustUseReturnValue]
+        public static Vector2Int[] CreateLakeAt(this MapGenData mapGenData, Model.Tile tile, int radius)
+        {
+            var pointsFromOrigin = new Vector2Int(tile.x, tile.z);
+            var points = CartesianUtils.GetClusterAt(pointsFromOrigin, 1.05f, 1, radius, mapGenData.random);
+
+            var avgPoint = Vector2.zero;
+
+            foreach (var point in points)
+            {
+                if (!mapGenData.IsWithinBounds(point.x, point.y))
+                {
+                    continue;
+                }
+
+                mapGenData.tiles[point.x, point.y].type = Model.Type.DryRiverbed;
+                avgPoint += point;
+            }
+
+            // Points that were clipped still count in the divisor, as in CliffCreator.
+            var avgPointInt =
+                new Vector2Int(Mathf.RoundToInt(avgPoint.x / points.Length),
+                    Mathf.RoundToInt(avgPoint.y / points.Length));
+
+            if (mapGenData.IsWithinBounds(avgPointInt.x, avgPointInt.y))
+            {
+                mapGenData.lakeCentres.Add(mapGenData.tiles[avgPointInt.x, avgPointInt.y]);
+            }
+
+            return points;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Model.Buildings.Interfaces
+{
+    public interface IHasCantPlaceReason
+    {
+        CantPlaceReason GetCantPlaceReason();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Model.Buildings.Interfaces
+{
+    /// <summary>
+    /// Implemented by buildings worth a recycling amount.
+    /// </summary>
+    public interface IHasRecyclingValue
+    {
+        int GetRecyclingValue();
+    }
+}

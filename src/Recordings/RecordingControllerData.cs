@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Recordings
+{
+    [Serializable]
+    [CreateAssetMenu(fileName = "New Recording Controller Data", menuName = "Terra Nil/New Recording Controller Data")]
+    public class RecordingControllerData : ScriptableObject
+    {
+        /// <summary>
+        /// Size of the output clip in pixels.
+        /// </summary>
+        [SerializeField] public Vector2Int outputSize = new Vector2Int(680, 384);
+
+        public List<RecorderRegion> recorderRegions;
+        public List<RecorderBuildingPlacement> buildingPlacements;
+
+        /// <summary>
+        /// Clears the record flag on every region and building entry.
+        /// </summary>
+        void UncheckAll()
+        {
+            foreach (var region in recorderRegions)
+            {
+                region.record = false;
+            }
+            foreach (var building in buildingPlacements)
+            {
+                building.record = false;
+            }
+        }
+        /// <summary>
+        /// Sets the record flag on every region and building entry.
+        /// </summary>
+        void CheckAll()
+        {
+            foreach (var region in recorderRegions)
+            {
+                region.record = true;
+            }
+            foreach (var building in buildingPlacements)
+            {
+                building.record = true;
+            }
+        }
+    }
+}

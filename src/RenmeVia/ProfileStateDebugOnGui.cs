@@ -1,0 +1,8 @@
+namespace RenmeVia;
+
+/// <summary>
+/// Adds nothing to the base debug display.
+/// </summary>
+public class ProfileStateDebugOnGui : DebugOnGui
+{
+}

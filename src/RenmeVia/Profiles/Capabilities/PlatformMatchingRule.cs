@@ -1,0 +1,11 @@
+using BitCode.Profiles.Rules;
+
+namespace RenmeVia.Profiles.Capabilities
+{
+    /// <summary>
+    /// Rule that passes when the selected platform matches the given PlatformSelected value.
+    /// </summary>
+    public class PlatformMatchingRule : HasCapabilityRule<PlatformSelected>
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace View.Animals
+{
+    /// <summary>
+    /// Same idle behaviour under another step name, so a different animation can be picked.
+    /// </summary>
+    public class IdleStep10 : IdleStep
+    {
+        public override string GetNameForStep()
+        {
+            return "Idle10";
+        }
+    }
+}

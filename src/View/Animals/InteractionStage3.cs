@@ -1,0 +1,13 @@
+namespace View.Animals
+{
+    /// <summary>
+    /// Same interaction behaviour under another step name, so a different animation can be picked.
+    /// </summary>
+    public class InteractionStage3 : InteractionStage1
+    {
+        public override string GetNameForStep()
+        {
+            return "InteractionStage3";
+        }
+    }
+}

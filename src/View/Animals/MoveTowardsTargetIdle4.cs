@@ -1,0 +1,13 @@
+namespace View.Animals
+{
+    /// <summary>
+    /// Special move under another step name, so a different animation can be picked.
+    /// </summary>
+    public class MoveTowardsTargetIdle4 : MoveTowardsTargetIdle1
+    {
+        public override string GetNameForStep()
+        {
+            return "MoveTowardsTargetIdle4";
+        }
+    }
+}

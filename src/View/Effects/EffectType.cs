@@ -1,0 +1,8 @@
+namespace View.Effects
+{
+	public enum EffectType
+	{
+		Leaf,
+		Dirt
+	}
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+using View.Buildings.Tier2_5;
+
+namespace View.Effects
+{
+    /// <summary>
+    /// Forwards animation events on this object to the excavator view.
+    /// </summary>
+    public class ExcavatorEffectTrigger : MonoBehaviour
+    {
+        public ViewExcavator Excavator;
+        
+        public void FireProjectile()
+        {
+            Excavator.FireProjectile();
+        }
+        
+        public void ChargeLaser()
+        {
+            Excavator.ChargeLaser();
+        }
+    }
+}

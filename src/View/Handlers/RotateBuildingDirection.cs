@@ -1,0 +1,8 @@
+namespace View.Handlers
+{
+    public enum RotateBuildingDirection
+    {
+        Forward,
+        Backward
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace View.Tiles
+{
+    public class MeshDeformer : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace View.UiHelpers
+{
+	/// <summary>
+	/// The font families used in the interface.
+	/// </summary>
+	public enum FontTypes
+	{
+		Bold,
+		Medium,
+		Light,
+		Handbook
+	}
+}
