@@ -250,7 +250,7 @@ namespace Controller
             }
         }
 
-        public bool ManuallySyncTile(Vector2Int point, bool isUndo)
+        public bool ManuallySyncTile(Vector2Int point, bool isUndo = false)
         {
             return SyncTile(point, isUndo);
         }

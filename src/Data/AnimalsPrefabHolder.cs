@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using BitCode;
 using Framework;
-using Model.State.AnimalSerializationState;
+using static Model.State.AnimalSerializationState;
 using Sirenix.Serialization;
 using UnityEngine;
 using Utils;

@@ -180,7 +180,7 @@ namespace Model
         public static void ChangeTileToFire(GameplayTile vT, bool playerInitialized = false, int currencyDelta = 0)
         {
             var modelTile = MonoSingleton<MapController>.Instance.MapState.GetTile(vT.X, vT.Z);
-            var fireDelta = new Delta(modelTile, modelTile.type, burnableType: 1, updateMineralLayers: false, populatesAdjBurning: false);
+            var fireDelta = new Delta(modelTile, modelTile.type, fireDelta: 1);
             
             // Burning starts at once on the gameplay tile; the delta only syncs the burnable state
             // into the map.
@@ -202,7 +202,7 @@ namespace Model
             // Ocean beneath is kept below sea level: a tile at height 0 comes back at -1, one at
             // -3 stays at -3.
             var delta = typeBeneath.IsOcean()
-                ? new Delta(t, typeBeneath, height: Mathf.Min(t.height, -1))
+                ? new Delta(t, typeBeneath, newHeight: Mathf.Min(t.height, -1))
                 : new Delta(t, typeBeneath);
 
             MonoSingleton<MapSyncController>.Instance.AddToTileDeltas(delta, 0);
@@ -235,7 +235,7 @@ namespace Model
         private static void ChangeTileToType(GameplayTile gT, Type type, int height = -99)
         {
             var modelTile = MonoSingleton<MapController>.Instance.MapState.GetTile(gT.X, gT.Z);
-            var delta = new Delta(modelTile, type, height: height);
+            var delta = new Delta(modelTile, type, newHeight: height);
             // The second argument is 1 only when the new type generates currency, otherwise 0.
             MonoSingleton<MapSyncController>.Instance.AddToTileDeltas(delta, type.WillGenerateCurrency() ? 1 : 0);
         }
@@ -244,7 +244,7 @@ namespace Model
         {
             var modelTile = MonoSingleton<MapController>.Instance.MapState.GetTile(gT.X, gT.Z);
             // The type is kept; only the radioactivity level changes.
-            var delta = new Delta(modelTile, modelTile.type, radioactivity: radLevel);
+            var delta = new Delta(modelTile, modelTile.type, radioactivityDelta: radLevel);
             MonoSingleton<MapSyncController>.Instance.AddToTileDeltas(delta, 0);
             // Only gaining radiation degrades the tile; clearing it back to 0 leaves the type as
             // it is.

@@ -241,7 +241,7 @@ namespace WorldMap
             }
         }
         
-        public void SetGreenery(float greenery, bool immediate)
+        public void SetGreenery(float greenery, bool immediate = true)
         {
             Utils.MonoSingleton<PlanetController>.Instance.SetMapGreenery(mission, greenery, immediate);
         }

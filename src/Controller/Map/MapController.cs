@@ -171,7 +171,7 @@ namespace Controller.Map
         }
         
         public HashSet<ViewSkyscraper> Skyscrapers => GetSkyscrapers();
-        public ViewBuilding InstantiateBuilding(Building building, bool isLoadingFromSave, bool playPlacementEffects, bool isUndo)
+        public ViewBuilding InstantiateBuilding(Building building, bool isLoadingFromSave, bool playPlacementEffects, bool isUndo = false)
         {
             var tile = MapState.GetTile(building.x, building.z);
             var gameplayTile = GetGameplayTile(tile.x, tile.z);

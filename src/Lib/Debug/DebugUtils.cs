@@ -423,7 +423,7 @@ namespace Lib.Debug
                 // Only tiles with positive radioactivity get a delta that sets it to 0, keeping
                 // their type. With no radioactive tiles, an empty command is still executed.
                 if (tile.radioactivity > 0)
-                    deltaList.Add(new Delta(tile, tile.type, radioactivity: 0));
+                    deltaList.Add(new Delta(tile, tile.type, radioactivityDelta: 0));
             }
 
             var command = new Command(deltaList);
@@ -962,7 +962,7 @@ namespace Lib.Debug
                                 // The height delta goes through the command system, but
                                 // concreteHeight is decremented directly afterwards. That is why
                                 // the tile is then synced by hand at its X/Z position.
-                                var delta = new Delta(tile.UnderlyingTile, Model.Type.Concrete, height: tile.height - 1);
+                                var delta = new Delta(tile.UnderlyingTile, Model.Type.Concrete, newHeight: tile.height - 1);
                                 var command = new Command(new List<Delta>() { delta });
                                 MonoSingleton<GameController>.Instance.ExecuteCommand(command);
                                 tile.UnderlyingTile.concreteHeight--;

@@ -371,7 +371,7 @@ public class Dredge : Power, IHasAffectedHighlight, IHasNegativeHighlight
 			if (flag && flag2 && !flag3 && flag4 && !flag5)
 			{
 				int num3 = 0 - tile.height;
-				list.Add(new Delta(tile, Type.Wasteland, null, null, 0, null, null, updatePower: true, -98));
+				list.Add(new Delta(tile, Type.Wasteland, null, null, 0, null, null, shouldUpdateTile: true, -98));
 				hashSet2.Add(tile);
 				// num3 is the tile's depth, so deeper tiles use more of the budget. With
 				// _targetFill 145, filling 70 tiles of height -2 leaves 5.
@@ -400,7 +400,7 @@ public class Dredge : Power, IHasAffectedHighlight, IHasNegativeHighlight
 		{
 			Tile underlyingTile = item2.UnderlyingTile;
 			// Circle tiles keep their type and drop by one height step.
-			list.Add(new Delta(underlyingTile, underlyingTile.type, null, null, underlyingTile.height - 1, null, null, updatePower: true, -98));
+			list.Add(new Delta(underlyingTile, underlyingTile.type, null, null, underlyingTile.height - 1, null, null, shouldUpdateTile: true, -98));
 		}
 		return list;
 	}

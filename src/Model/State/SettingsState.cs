@@ -91,7 +91,7 @@ namespace Model.State
         /// <summary>
         /// Returns defaultValue when the name was never set, so the caller's default is not stored.
         /// </summary>
-        public bool GetBoolSetting(string name, bool defaultValue)
+        public bool GetBoolSetting(string name, bool defaultValue = false)
         {
             foreach (var boolSetting in boolSettings)
             {

@@ -92,7 +92,7 @@ namespace Model.TimedEvents
 
                     if (tile == null) continue;
                     
-                    command.deltas.Add(new Delta(tile, Type.Fissure, height: fissure.Height));
+                    command.deltas.Add(new Delta(tile, Type.Fissure, newHeight: fissure.Height));
                 }
             }
             // The command is applied before the building is placed, so the terrain under the

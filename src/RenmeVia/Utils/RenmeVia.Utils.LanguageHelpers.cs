@@ -25,7 +25,7 @@ namespace RenmeVia.Utils
 			AvailableLanguages.Thai
 		};
 		
-		public static bool IsAlternativeNounAdjectiveOrder(AvailableLanguages language)
+		public static bool IsAlternativeNounAdjectiveOrder(this AvailableLanguages language)
 		{
 			return Array.Exists(alternativeNounAdjectiveOrder, element => element == language);
 		}
@@ -226,7 +226,7 @@ namespace RenmeVia.Utils
 		/// Returns localisation keys, not display text, and these can differ from
 		/// GetLanguageNameFromLanguage, for example "SpanishLatAm" against "Spanish (MX)".
 		/// </summary>
-		public static string GetLanguageNameKeyFromLanguage(AvailableLanguages language)
+		public static string GetLanguageNameKeyFromLanguage(this AvailableLanguages language)
 		{
 			switch (language)
 			{
@@ -277,7 +277,7 @@ namespace RenmeVia.Utils
 		/// numeric "419", and for Chinese it is a script tag ("Hans" or "Hant") rather than a
 		/// country.
 		/// </summary>
-		public static (string, string) GetLocaleFromLanguage(AvailableLanguages language)
+		public static (string, string) GetLocaleFromLanguage(this AvailableLanguages language)
 		{
 			switch (language)
 			{

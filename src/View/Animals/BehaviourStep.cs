@@ -41,7 +41,7 @@ namespace View.Animals
             return false;
         }
 
-        public virtual void EvaluateAnimationEndOffset( BehaviourController bc, bool includeBehaviourModeChange = false, BehaviourMode bmToChangeTo = BehaviourMode.land )
+        public virtual void EvaluateAnimationEndOffset( BehaviourController bc, bool includeBehaviourModeChange = false, BehaviourMode bmToChangeTo = BehaviourMode.Land )
         {
             // Fires at most once per step because HasStartedNextAnim guards it. An offset of 0
             // turns it off. Example: duration 3 and offset 0.5 start the next animation at 2.5.

@@ -5,7 +5,7 @@ using BitCode.Profiles;
 using Controller;
 using Controller.Map;
 using Data;
-using Data.ClimateImpact;
+using static Data.ClimateImpact;
 using DG.Tweening;
 using Framework;
 using Global;

@@ -66,17 +66,13 @@ namespace Model.Buildings.Climate {
                         // Watery concrete counts as wet only when its height is -1 or lower.
                         // Higher concrete is kept but not counted.
                         if (affectedTile.type.IsConcrete()) {
-                            newDelta = new Delta(tile:                    affectedTile, 
-                                                 type:                    affectedTile.type, 
-                                                 climateImpactDeltaValue: -99,
-                                                 lockCoords:              true);
+                            newDelta = new Delta(t:                    affectedTile, 
+                                                 newType:                    affectedTile.type);
                             if (affectedTile.height <= -1)
                                 _wetTiles++;
                         } else {
-                            newDelta = new Delta(tile:                    affectedTile, 
-                                                 type:                    affectedTile.type, 
-                                                 climateImpactDeltaValue: -99,
-                                                 lockCoords:              true);
+                            newDelta = new Delta(t:                    affectedTile, 
+                                                 newType:                    affectedTile.type);
                             _wetTiles++;
                         }
                     }
@@ -84,10 +80,8 @@ namespace Model.Buildings.Climate {
                     // Rock keeps its type and is only locked, so a rock tile never adds to the wet
                     // count.
                     if (affectedTile.type == Type.Rock || affectedTile.type == Type.OceanRock) {
-                        newDelta = new Delta(tile:                    affectedTile, 
-                                             type:                    affectedTile.type,
-                                             climateImpactDeltaValue: -99,
-                                             lockCoords:              true);
+                        newDelta = new Delta(t:                    affectedTile, 
+                                             newType:                    affectedTile.type);
                     }
 
                     if (newDelta != null) {

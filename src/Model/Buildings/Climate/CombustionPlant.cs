@@ -58,10 +58,8 @@ namespace Model.Buildings.Climate {
                     // Sunflowers are spared. Dry brush burns as well, and it counts as low carbon.
                     if ((affectedTile.type.IsLandVegetation() && affectedTile.type != Type.Sunflower) 
                             || affectedTile.type == Type.DryBrush) {
-                        newDelta = new Delta(tile:                    affectedTile, 
-                                             type:                    Type.Ash,
-                                             climateImpactDeltaValue: -99,
-                                             lockCoords:              true);
+                        newDelta = new Delta(t:                    affectedTile, 
+                                             newType:                    Type.Ash);
                         // Dense forest grounds count as high carbon, and any other burnt
                         // vegetation counts as low carbon.
                         if (affectedTile.type == Type.TropicalForest 
@@ -71,16 +69,12 @@ namespace Model.Buildings.Climate {
                         else
                             _lowCarbon++;
                     } else if (affectedTile.type == Type.Forest) {
-                        newDelta = new Delta(tile:                    affectedTile, 
-                                             type:                    Type.DeadForest,
-                                             climateImpactDeltaValue: -99,
-                                             lockCoords:              true);
+                        newDelta = new Delta(t:                    affectedTile, 
+                                             newType:                    Type.DeadForest);
                         _highCarbon++;
                     } else if (affectedTile.type == Type.Rock || affectedTile.type == Type.OceanRock || affectedTile.type.IsConcrete()) {
-                        newDelta = new Delta(tile:                    affectedTile, 
-                                             type:                    affectedTile.type,
-                                             climateImpactDeltaValue: -99,
-                                             lockCoords:              true);
+                        newDelta = new Delta(t:                    affectedTile, 
+                                             newType:                    affectedTile.type);
                     }
 
                     if (newDelta != null) {

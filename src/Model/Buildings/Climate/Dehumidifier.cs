@@ -58,22 +58,16 @@ namespace Model.Buildings.Climate {
                     // Water inside a building tile is left alone. Wet tiles are checked before
                     // vegetation, so a tile is counted at most once.
                     if (affectedTile.type.ContainsRiverOrWetlands() && !affectedTile.type.IsBuilding()) {
-                        newDelta = new Delta(tile:                    affectedTile, 
-                                             type:                    Type.DryRiverbed,
-                                             climateImpactDeltaValue: -99,
-                                             lockCoords:              true);
+                        newDelta = new Delta(t:                    affectedTile, 
+                                             newType:                    Type.DryRiverbed);
                         _wetTiles++;
                     } else if (affectedTile.type.IsLandVegetation() && affectedTile.type != Type.Sunflower) {
-                        newDelta = new Delta(tile:                    affectedTile,
-                                             type:                    Type.DryBrush,
-                                             climateImpactDeltaValue: -99,
-                                             lockCoords:              true);
+                        newDelta = new Delta(t:                    affectedTile,
+                                             newType:                    Type.DryBrush);
                         _greenTiles++;
                     } else if (affectedTile.type == Type.Rock || affectedTile.type == Type.OceanRock || affectedTile.type.IsConcrete()) {
-                        newDelta = new Delta(tile:                    affectedTile, 
-                                             type:                    affectedTile.type,
-                                             climateImpactDeltaValue: -99,
-                                             lockCoords:              true);
+                        newDelta = new Delta(t:                    affectedTile, 
+                                             newType:                    affectedTile.type);
                     }
 
                     if (newDelta != null) {

@@ -55,32 +55,24 @@ namespace Model.Buildings.Climate {
                 
                     // Unlike the other machines, the freezer does not spare sunflowers.
                     if (affectedTile.type.IsLandVegetation()) {
-                        newDelta = new Delta(tile:                    affectedTile, 
-                                             type:                    Type.Snow,
-                                             climateImpactDeltaValue: -99,
-                                             lockCoords:              true);
+                        newDelta = new Delta(t:                    affectedTile, 
+                                             newType:                    Type.Snow);
                         _coldTiles++;
                     } else if (affectedTile.type == Type.Wasteland || affectedTile.type == Type.Ash) {
-                        newDelta = new Delta(tile:                    affectedTile,
-                                             type:                    Type.DirtySnow,
-                                             climateImpactDeltaValue: -99,
-                                             lockCoords:              true);
+                        newDelta = new Delta(t:                    affectedTile,
+                                             newType:                    Type.DirtySnow);
                         _coldTiles++;
                     } else if (affectedTile.type == Type.Ocean || affectedTile.type == Type.DirtyOcean
                             || affectedTile.type == Type.River || affectedTile.type == Type.Kelp) {
                         // The height delta is the tile's height clamped at zero, so tiles below
                         // sea level add nothing.
-                        newDelta = new Delta(tile:                    affectedTile, 
-                                             type:                    Type.Ice,
-                                             heightDelta:             Mathf.Max(0, affectedTile.height),
-                                             climateImpactDeltaValue: -99,
-                                             lockCoords:              true);
+                        newDelta = new Delta(t:                    affectedTile, 
+                                             newType:                    Type.Ice,
+                                             newHeight:             Mathf.Max(0, affectedTile.height));
                         _coldTiles++;
                     } else if (affectedTile.type == Type.Rock || affectedTile.type == Type.OceanRock || affectedTile.type.IsConcrete()) {
-                        newDelta = new Delta(tile:                    affectedTile, 
-                                             type:                    affectedTile.type,
-                                             climateImpactDeltaValue: -99,
-                                             lockCoords:              true);
+                        newDelta = new Delta(t:                    affectedTile, 
+                                             newType:                    affectedTile.type);
                     }
 
                     if (newDelta != null) {

@@ -41,11 +41,9 @@ namespace Model.Buildings.Climate {
                 // AffectsType always returns true, so every existing tile in range gets the
                 // resource.
                 if (affectedTile != null && AffectsType(affectedTile.type)) {
-                    deltas.Add(new Delta(tile:                    affectedTile, 
-                                         type:                    affectedTile.type,
-                                         addedResources:          new List<Resource> {Resource.Humidity},
-                                         climateImpactDeltaValue: -99,
-                                         lockCoords:              true));
+                    deltas.Add(new Delta(t:                    affectedTile, 
+                                         newType:                    affectedTile.type,
+                                         resourcesToAdd:          new List<Resource> {Resource.Humidity}));
                 }
             }
             

@@ -39,11 +39,9 @@ namespace Model.Buildings.Climate {
                 var affectedTile = MonoSingleton<Controller.Map.MapController>.Instance.MapState.GetTile(coord.x, coord.y);
                 // AffectsType always returns true, so every existing tile in range is tagged.
                 if (affectedTile != null && AffectsType(affectedTile.type)) {
-                    deltas.Add(new Delta(tile:                    affectedTile, 
-                                         type:                    affectedTile.type,
-                                         addedResources:          new List<Resource> {Resource.Temperature},
-                                         climateImpactDeltaValue: -99,
-                                         lockCoords:              true));
+                    deltas.Add(new Delta(t:                    affectedTile, 
+                                         newType:                    affectedTile.type,
+                                         resourcesToAdd:          new List<Resource> {Resource.Temperature}));
                 }
             }
 

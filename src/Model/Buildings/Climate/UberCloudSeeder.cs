@@ -80,10 +80,8 @@ namespace Model.Buildings.Climate {
                         // Only vegetation is affected, and it becomes dry riverbed rather than dry
                         // brush.
                         if (affectedTile != null && affectedTile.type.IsLandVegetation() && !affectedTile.type.IsBuilding()) {
-                            deltas.Add(new Delta(tile:                    affectedTile, 
-                                                 type:                    Type.DryRiverbed,
-                                                 climateImpactDeltaValue: -99,
-                                                 lockCoords:              true));
+                            deltas.Add(new Delta(t:                    affectedTile, 
+                                                 newType:                    Type.DryRiverbed));
                         }
                     }
                 }

@@ -63,15 +63,15 @@ namespace Model.Buildings.Tier1
                 // resources.
                 if (t.type.IsSnowy())
                 {
-                    deltas.Add(new Delta(tile: t,
+                    deltas.Add(new Delta(t: t,
                         newType: TileRules.GetTypeBeneathAtTile(t),
-                        newResources: new List<Resource> {Resource.Power, Resource.Heat}));
+                        resourcesToAdd: new List<Resource> {Resource.Power, Resource.Heat}));
                 }
                 else
                 {
-                    deltas.Add(new Delta(tile:t, 
+                    deltas.Add(new Delta(t:t, 
                         newType:t.type, 
-                        newResources:new List<Resource> {Resource.Power, Resource.Heat}));
+                        resourcesToAdd:new List<Resource> {Resource.Power, Resource.Heat}));
                 }
             }
 

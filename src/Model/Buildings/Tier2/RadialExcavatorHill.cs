@@ -56,14 +56,14 @@ namespace Model.Buildings.Tier2
 					}
 					else
 					{
-						deltas.Add(new Delta(t, t.type, height: 1));
+						deltas.Add(new Delta(t, t.type, newHeight: 1));
 					}
 				}
 				else if (t.height < 0 && t.type.IsOcean())
 				{
 					// Ocean tiles take their raised land type and sit at sea level. They are not
 					// lifted to 1.
-					deltas.Add(new Delta(t, TileRules.GetLandRaiseType(t.type), height: 0));
+					deltas.Add(new Delta(t, TileRules.GetLandRaiseType(t.type), newHeight: 0));
 				}
 			}
 
@@ -81,7 +81,7 @@ namespace Model.Buildings.Tier2
 				{
 					Tile b = MonoSingleton<MapController>.Instance.MapState.GetTile(building.x + i, building.z + j);
 				
-					deltas.Add(new Delta(b, b.type, height: newHeight));
+					deltas.Add(new Delta(b, b.type, newHeight: newHeight));
 				}
 			}
 

@@ -216,7 +216,7 @@ namespace View.Tiles.Gameplay
         /// Order matters: type is stored before visuals, sound and the morph check read it, and
         /// listeners are told last, after every view change is done.
         /// </summary>
-        public void ChangeType(Model.Type newType, bool isUndo, Vector3 origin = default, bool playBounce = false,
+        public void ChangeType(Model.Type newType, bool isUndo = false, Vector3 origin = default, bool playBounce = false,
             bool minorEvent = false)
         {
             var oldType = type;

@@ -11,7 +11,7 @@ using Lib.InteractionModes;
 using Model;
 using Model.Buildings.Tier3;
 using Model.Commands;
-using Model.State.SeedbankState;
+using static Model.State.SeedbankState;
 using Newtonsoft.Json;
 using SoundManager;
 using TMPro;

@@ -13,7 +13,7 @@ namespace View.Tiles.New.Landscape
 		/// Buildings take the landscape of the ground they replaced, except rocket silos, which
 		/// always go through the position check in ConvertType.
 		/// </summary>
-		public static LandscapeType Convert(Tile tile)
+		public static LandscapeType Convert(this Tile tile)
 		{
 			var checkResult = PrevTypeChecks(tile);
 			if (checkResult != LandscapeType.Empty && !tile.type.IsRocketSilo())
@@ -22,7 +22,7 @@ namespace View.Tiles.New.Landscape
 			return ConvertType(tile.type, tile, null);
 		}
 
-		public static LandscapeType Convert(GameplayTile gameplayTile)
+		public static LandscapeType Convert(this GameplayTile gameplayTile)
 		{
 			var checkResult = PrevTypeChecks(gameplayTile.UnderlyingTile);
 			if (checkResult != LandscapeType.Empty && !gameplayTile.type.IsRocketSilo())
