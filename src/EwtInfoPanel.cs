@@ -14,7 +14,7 @@ public class EwtInfoPanel : MonoBehaviour, IOnShow
     [SerializeField]
     private GameObject descriptionObject;
     [SerializeField] 
-    private List<FontSettings.TextLocaleOverride> overrideTextLocale = new List<FontSettings.TextLocaleOverride>();
+    private List<Settings.FontSettings.TextLocaleOverride> overrideTextLocale = new List<Settings.FontSettings.TextLocaleOverride>();
     
     private float _defaultTitleSize;
     private float _defaultDescriptionSize;

@@ -1,4 +1,3 @@
-using Data.Backend;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;

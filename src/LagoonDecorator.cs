@@ -1,6 +1,5 @@
 using Controller.Map;
 using Framework;
-using Interfaces.Instancing;
 using Model;
 using UnityEngine;
 using Utils;

@@ -1,4 +1,3 @@
-using PNGDataStorage;
 using System.Collections.Generic;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using BitCode;
 using Config;
-using DevionGames.UIWidgets;
 using Febucci.UI.Core;
 using Global;
 using Lib.InteractionModes;
@@ -26,7 +25,6 @@ using RenmeVia;
 using RenmeVia.Utils;
 using UnityEngine.Serialization;
 using View.UiHelpers;
-using Lib.QuestMarkers;
 using Menus;
 using System.Linq;
 
@@ -69,7 +67,7 @@ public class SettingsHandler : Singleton<SettingsHandler>
     [SerializeField] private Button cancelButton;
     [SerializeField] private Button resetToDefaultsButton;
     [SerializeField] private AudioMixer mixer;
-    [SerializeField] private UiAnimation.UiTweener uiTweener;
+    [SerializeField] private Utils.UiAnimation.UiTweener uiTweener;
     [SerializeField] private DifficultyDropdown difficultyDropdown;
     [SerializeField] private LanguageSelectionDropdown languageDropdown;
     [SerializeField] private ScreenConfigurationSettings screenConfigurationSettings;

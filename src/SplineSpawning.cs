@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 using Framework;
 using UnityEngine;
+using View.Buildings;
 using UnityEngine.InputSystem;
 using Utils;
 

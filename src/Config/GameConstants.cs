@@ -78,6 +78,12 @@ namespace Config
         public const string StartOfTierFilename = "start_of_{0}.save";
         public const string AutosaveFilename = "autosave.save";
         public const string ProfileFilename = "profile.settings";
+
+        /// <summary>
+        /// Height step of generated polluted ocean: shallow water sits at this height, deeper water at
+        /// two or three times it.
+        /// </summary>
+        public const int DIRTY_OCEAN_HEIGHT_OFFSET = -1;
     }
 
     public static class SettingsKeys

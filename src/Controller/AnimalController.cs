@@ -21,9 +21,9 @@ using View.Handlers;
 using View.Handlers.Selection;
 using View.Tiles.Gameplay;
 using View.UiHelpers.AnimalInterface;
-using View.UiHelpers.AnimalInterface.Ability;
 using View.UiHelpers.Panels;
 using Random = UnityEngine.Random;
+using Debug = UnityEngine.Debug;
 
 namespace Controller
 {

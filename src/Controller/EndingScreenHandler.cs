@@ -1,4 +1,5 @@
 using Lib.Debug;
+using DebugUtils = Lib.Debug.DebugUtils;
 using Model;
 using System.Collections;
 using TMPro;
@@ -12,7 +13,6 @@ using WorldMap;
 using SoundManager;
 using Global;
 using Controller.Map;
-using static UnityEngine.Rendering.VirtualTexturing.Debugging;
 using UnityEngine.Video;
 using Config;
 using BitCode;

@@ -1,4 +1,3 @@
-using Framework.Attributes;
 using Global;
 using Model.Buildings;
 using Model.Commands;

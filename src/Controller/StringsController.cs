@@ -19,7 +19,6 @@ using UnityEngine.SceneManagement;
 using Utils;
 using View.Handlers;
 using View.Tiles.Gameplay;
-using View.Tiles.Start;
 using View.UiHelpers;
 
 namespace Controller

@@ -2,7 +2,6 @@ using UnityEngine;
 using Utils;
 using View;
 using View.Handlers;
-using View.Handlers.Core;
 using View.UiHelpers;
 using View.UiHelpers.AnimalInterface;
 using View.UiHelpers.Panels;

@@ -5,13 +5,12 @@ using Model;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;
+using Utils.UiAnimation;
 using View.Handlers;
-using View.Handlers.Core;
 using View.UiHelpers;
 using View.UiHelpers.Climate;
 using View.UiHelpers.Panels;
 using Framework;
-using View.UiHelpers.Guide;
 
 namespace Controller
 {

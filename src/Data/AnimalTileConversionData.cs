@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using Model;
+using Type = Model.Type;
 
 namespace Data
 {

@@ -5,7 +5,6 @@ using Model;
 using Model.State;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
-using Unity.Mathematics;
 using UnityEngine;
 
 namespace Data

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using View.Buildings;
 using View.Handlers;
-using View.UI;
 using Type = Model.Type;
 
 namespace Data {

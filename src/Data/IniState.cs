@@ -1,7 +1,4 @@
 using System;
-using Bitcode;
-using Bitcode.Builtin.Primitive.Collection;
-using BitCode.Builtin.Pack;
 using UnityEngine;
 
 namespace Data

@@ -18,11 +18,11 @@ namespace Data
         /// A static override that applies to every mission. Wasteland counts as "no override", so
         /// the override can never force Wasteland over a mission set to another region.
         /// </summary>
-        public static Region RegionOverride = Region.Wasteland;
+        public static Region RegionOverride = Region.None;
         
         public Mission mission;
-        [SerializeField] Region region = Region.Wasteland;
-        public Region Region => RegionOverride != Region.Wasteland ? RegionOverride : region;
+        [SerializeField] Region region = Region.None;
+        public Region Region => RegionOverride != Region.None ? RegionOverride : region;
         public Sprite missionIcon;
         public int mapSize = 64;
 

@@ -7,7 +7,6 @@ using Model.State;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Utils;
-using View.Game;
 using View.Handlers;
 using WorldMap;
 

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using Controller;
 using Framework;
+using Model;
 using RenmeVia.PlatformHandlers;
 using UnityEngine;
 

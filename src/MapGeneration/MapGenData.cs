@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using JetBrains.Annotations;
 using Lib;
+using Utils;
 using Model;
 using UnityEngine;
 using Random = System.Random;

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
 using UnityEngine.Serialization;
-using UnityEngine.SocialPlatforms;
 using Utils;
 using TMPro;
 using Utils.UiAnimation;

@@ -42,5 +42,10 @@ namespace Model
 
 
         //always has the highest value in order (create new ones above this), OLD - Only for PhotoTool use
+
+        /// <summary>
+        /// Not set to a real animal, e.g. an animation sheet whose animal was never chosen.
+        /// </summary>
+        Unknown = 100,
     }
 }

@@ -14,6 +14,10 @@ namespace Model
         TooDeep,
         TooRadioactive,
         NoTarget,
-        NeedsLowGround
+        NeedsLowGround,
+        AlreadyUsedNearby,
+        BadConnectivity,
+        BuildingInTheWay,
+        LimitReached
     }
 }

@@ -10,6 +10,7 @@ namespace Model
         Tropical,
         Polar,
         Arid, 
-        City
+        City,
+        Test
     }
 }

@@ -58,6 +58,11 @@ namespace Model
         RockyScrubland = 42,
         LakeFloor = 43,
         LakeFloorVegetation = 44,
+        Fireweed = 45,
+        FirePit = 46,
+        GraniteConcrete = 47,
+        Stone = 48,
+        ResourceWaterWell = 49,
 
         /// <summary>
         /// Buildings start at 100 and take implicit values from here, up to 123 for

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Data.Territory;
 using Framework;
 using Model.Buildings.Nature;
 using Utils;

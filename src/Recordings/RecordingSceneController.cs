@@ -1,9 +1,6 @@
-using Controller.Camera.Game;
-using Controller.UI;
 using DG.Tweening;
 using Framework;
 using Model;
-using RenmeVia.UI.StandardHelpers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

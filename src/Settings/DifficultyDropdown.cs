@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Controller;
 using Settings.Difficulty;
-using RenmeVia.Types;
 using TMPro;
 using UnityEngine;
 using Utils;

@@ -12,10 +12,8 @@ using View.Animals;
 using View.Handlers;
 using View.Handlers.Selection;
 using View.Tiles.Gameplay;
-using View.UI.AnimalInterface;
 using View.UiHelpers;
 using View.UiHelpers.AnimalInterface;
-using View.UiHelpers.Controls;
 
 namespace View
 {

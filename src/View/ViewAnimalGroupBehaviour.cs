@@ -6,7 +6,6 @@ using Framework;
 using UnityEngine;
 using Utils;
 using View.Tiles.Gameplay;
-using View.Tiles.World;
 
 namespace View
 {

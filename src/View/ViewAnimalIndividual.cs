@@ -682,7 +682,7 @@ namespace View
         {
             Debug.Log($"Validating ViewAnimalIndividual {gameObject.name}...", this);
             
-            if (gameObject.layer != (int) ApplicationConstants.Layer.Animal)
+            if (gameObject.layer != (int) LayerName.Animal)
                 Debug.LogError("ViewAnimalIndividual should be on Animal layer", this);
             
             if (moveMode != MovementMode.InteractionSlot)
@@ -706,7 +706,7 @@ namespace View
             bool hasCollider = false;
             foreach (var col in GetComponentsInChildren<Collider>())
             {
-                if (col.gameObject.layer == (int) ApplicationConstants.Layer.Animal)
+                if (col.gameObject.layer == (int) LayerName.Animal)
                 {
                     hasCollider = true;
                     break;

@@ -5,7 +5,6 @@ using View.Handlers;
 using Controller;
 using Controller.Map;
 using Model;
-using Model.Buildings.BaseTypes;
 using Model.Buildings.Tier1;
 using UnityEngine;
 using Utils;

@@ -2,7 +2,6 @@ using Controller.Map;
 using Controller;
 using UnityEngine;
 using View.Buildings;
-using View.Systems;
 using View.Tiles;
 using Utils;
 using Model;

@@ -12,7 +12,6 @@ using Global;
 using Menus;
 using Model;
 using Model.State;
-using Model.Wallet;
 using SoundManager;
 using TMPro;
 using UnityEngine;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BitCode;
 using Config;
-using Controller.MouseInput;
 using Data;
 using Framework;
 using Global;
@@ -14,7 +13,6 @@ using Model;
 using Model.Buildings;
 using Model.Buildings.Interfaces;
 using Model.State;
-using UI.FTUE;
 using UnityEngine;
 using Utils;
 using View;
@@ -22,11 +20,8 @@ using View.Buildings;
 using View.Buildings.Tier1;
 using View.Buildings.Tier2;
 using View.Buildings.Tier3;
-using View.Buildings.Tier4;
-using View.Buildings.Tier5;
 using View.Tiles.Gameplay;
 using View.Tiles.New.Landscape;
-using View.Tiles.New.Water;
 using Random = System.Random;
 
 namespace Controller.Map

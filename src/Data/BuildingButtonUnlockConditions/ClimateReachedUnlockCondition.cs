@@ -1,9 +1,7 @@
 using System;
 using Controller;
-using Controller.Climate;
 using Cysharp.Text;
 using Framework;
-using Model.State.Climate;
 using UnityEngine;
 using Utils;
 

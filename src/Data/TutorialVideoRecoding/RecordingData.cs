@@ -111,7 +111,7 @@ namespace Data.TutorialVideoRecoding
                     Region fromRegion = (Region)regionObj;
                     // Skipped because GetRegionRecordings throws for Unspecified and the asked
                     // region was already searched.
-                    if (fromRegion != region && fromRegion != Region.Unspecified)
+                    if (fromRegion != region && fromRegion != Region.None)
                     {
                         List<VideoClip> otherClips = GetVideosForTypeAndRegionInternal(buildingType, fromRegion);
                         if (otherClips != null)

@@ -17,6 +17,6 @@ namespace Handbook.Content
         public Image SidebarImage;
         public Image AnimalIcon;
         public Image AnimalImage;
-        public AnimalData AnimalData;
+        public Generator.AnimalData AnimalData;
     }
 }

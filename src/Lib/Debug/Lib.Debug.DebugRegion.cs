@@ -5,7 +5,6 @@ using UnityEngine;
 using Utils;
 using View;
 using View.Tiles.New.Landscape;
-using View.Utils;
 
 namespace Lib.Debug
 {

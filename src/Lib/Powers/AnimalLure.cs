@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Controller;
-using Controller.Log;
 using Data;
 using Framework;
 using Global;
@@ -18,7 +17,7 @@ using View.Tiles.Gameplay;
 using View.UiHelpers;
 using View.UiHelpers.AnimalInterface;
 using Object = UnityEngine.Object;
-using Utils = Framework.Utils;
+using Utils;
  
 namespace Lib.Powers
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Controller.Map;
 using DG.Tweening;
 using Framework;
-using Model.Audio;
 using Model.Buildings.Tier2;
 using SoundManager;
 using UnityEngine;

@@ -14,16 +14,11 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Utils;
 using Utils.MonoBehaviourMethodExtensions;
-using Utils.ScriptableObjects;
 using Utils.UiAnimation;
 using View.Animals;
 using View.Handlers;
 using View.Handlers.Selection;
-using View.Sounds;
-using View.Terrain;
 using View.Tiles.Gameplay;
-using View.Tiles.Gameplay.Landscape;
-using View.Tiles.Gameplay.Options;
 using View.UiHelpers;
 using Object = UnityEngine.Object;
 

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using Controller.Map.Interfaces;
 using Framework;
 using Utils;
 using View.Handlers.Selection;
-using View.ScriptableObjects;
 using View.Tiles.Gameplay;
 using UnityEngine;
 using View.UiHelpers;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Controller.Map;
-using Controller.Map.Interfaces;
 using Framework;
 using Utils;
 using Model;

@@ -1,5 +1,4 @@
 using Controller.Map;
-using Controller.Map.Interfaces;
 using Utils;
 using Framework;
 using Model;
@@ -10,7 +9,6 @@ using UnityEngine;
 using View.Audio;
 using View.Handlers;
 using View.Handlers.Selection;
-using View.ScriptableObjects;
 using View.UiHelpers;
 using View.UiHelpers.Powers;
 

@@ -14,7 +14,7 @@ using UnityEngine;
 using View.Buildings.Tier3;
 using View.UiHelpers;
 using View.Tiles.Gameplay;
-using Utils = Framework.Utils;
+using Utils;
 using View.Animals;
 using View;
 using View.Handlers;

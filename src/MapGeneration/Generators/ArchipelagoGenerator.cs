@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Config;
-using MapGeneration.Utils;
+using Utils;
 using Model;
 using Model.State;
 using UnityEngine;

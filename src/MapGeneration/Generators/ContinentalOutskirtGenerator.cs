@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using MapPathfinder;
+using static MapGeneration.MapPathfinder;
 using Global;
 using Utils;
 using Config;

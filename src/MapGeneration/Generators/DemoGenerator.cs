@@ -1,5 +1,4 @@
 using System.Linq;
-using MapPathfinder;
 using Global;
 using Utils;
 using Config;

@@ -1,14 +1,14 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using Framework;
-using MapGeneration.Utils;
+using Utils;
 using Model;
 using Model.State;
 using UnityEngine;
 using Random = System.Random;
 using static Config.GameConstants;
 using static MapGeneration.ObstacleCreator;
-using static MapGeneration.Utils.CartesianUtils;
+using static Utils.CartesianUtils;
 
 namespace MapGeneration.Generators
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Framework;
-using MapGeneration.Utils;
+using Utils;
 using Model;
 using Model.State;
 using UnityEngine;
@@ -8,7 +8,7 @@ using static MapGeneration.ObstacleCreator;
 using Random = System.Random;
 using static Config.GameConstants;
 using static MapGeneration.RockCreator;
-using static MapGeneration.Utils.CartesianUtils;
+using static Utils.CartesianUtils;
 
 namespace MapGeneration.Generators
 {

@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 using Framework;
-using MapGeneration.Utils;
+using Utils;
 using Model;
 using Model.State;
 using UnityEngine;
 using static Config.GameConstants;
 using static MapGeneration.ObstacleCreator;
-using static MapGeneration.Utils.CartesianUtils;
+using static Utils.CartesianUtils;
 using Random = System.Random;
 
 namespace MapGeneration.Generators

@@ -99,8 +99,8 @@ namespace Model.Abilities
             var tilesInCircle = GetTilesInCircle(dredger.GetRemainingDredgeCount(), centerTile);
             foreach (var tile in tilesInCircle)
             {
-                if (tile.type == Tile.Type.DirtyOcean || tile.type == Tile.Type.Ocean 
-                                                      || tile.type == Tile.Type.UnderseaDredger)
+                if (tile.type == Type.DirtyOcean || tile.type == Type.Ocean 
+                                                      || tile.type == Type.UnderseaDredger)
                 {
                     result.Add(tile);
                 }
@@ -165,7 +165,7 @@ namespace Model.Abilities
                 if (isInRightTile && isInRightHeightKindaPlace && wasHandled == false && isInCircleRange && isNotInDredgeCircle)
                 {
                     var offset = 0 - currTile.height;
-                    toReturn.Add(new Delta(currTile, Tile.Type.Wasteland, null, null, 0, null, null, true, -98));
+                    toReturn.Add(new Delta(currTile, Type.Wasteland, null, null, 0, null, null, true, -98));
                     handledTiles.Add(currTile);
                     targetFill -= offset;
                     foreach (var neighbour in currTile.Get4Neighbours())
@@ -215,9 +215,9 @@ namespace Model.Abilities
         }
         private bool TileTypeCheck(Tile tile)
         {
-            return tile.type == Tile.Type.DirtyOcean || tile.type == Tile.Type.Concrete || tile.type == Tile.Type.Ocean
-                   || tile.type == Tile.Type.ConcreteCleanWater || tile.type == Tile.Type.Rubble 
-                   || tile.type == Tile.Type.RubbleCleanWater || tile.type == Tile.Type.RubbleLagoon;
+            return tile.type == Type.DirtyOcean || tile.type == Type.Concrete || tile.type == Type.Ocean
+                   || tile.type == Type.ConcreteCleanWater || tile.type == Type.Rubble 
+                   || tile.type == Type.RubbleCleanWater || tile.type == Type.RubbleLagoon;
         }
 
         private bool TileHeightCheck(Tile tile)

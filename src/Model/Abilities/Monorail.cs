@@ -11,7 +11,6 @@ using Model.Buildings.Interfaces;
 using Model.Buildings.Tier2;
 using Model.Commands;
 using Model.Helpers;
-using Model.State.Components;
 using SoundManager;
 using UnityEngine;
 using Utils;
@@ -19,7 +18,6 @@ using View;
 using View.Buildings;
 using View.Handlers;
 using View.Handlers.Selection;
-using View.Tiles.Components;
 using View.Tiles.Gameplay;
 using View.Tiles.New.Landscape;
 

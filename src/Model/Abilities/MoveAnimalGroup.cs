@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using Controller;
+using Data;
 using Controller.Map;
-using Definitions;
 using Framework;
 using Model.Buildings;
 using Model.Buildings.Interfaces;
@@ -13,7 +13,6 @@ using View;
 using View.Buildings;
 using View.Handlers;
 using View.Handlers.Selection;
-using View.Managers;
 using View.Tiles.Gameplay;
 
 namespace Model.Abilities

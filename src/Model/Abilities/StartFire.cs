@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Controller;
+using Data;
 using Controller.Map;
 using Framework;
 using Model.Buildings;

@@ -11,7 +11,6 @@ using Model.Buildings.Interfaces;
 using Model.Commands;
 using Model.Helpers;
 using Model.State;
-using UI.Console;
 using UnityEngine;
 using Utils;
 using Action = System.Action;

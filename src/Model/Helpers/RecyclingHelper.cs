@@ -189,7 +189,7 @@ namespace Model.Helpers
             if (building.BuildingData.usePrevTypeWhenRecycled)
             {
                 // An Empty previous type falls through to the remaining rules.
-                if (tile.oldType != Type.Empty)
+                if (tile.oldType != Type.None)
                 {
                     return tile.oldType;
                 }

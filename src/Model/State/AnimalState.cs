@@ -1,16 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Controller.Managers;
 using Data;
-using Data.Interactables;
 using Framework;
 using Model.Commands;
 using Sirenix.Serialization;
-using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Serialization;
-using View.Meshes;
-using View.Pandas;
 
 // ReSharper disable once CheckNamespace
 

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Model.AnimalNeeds;
-using Model.Buildings.Abstract;
 using Model.Buildings.Tier1;
 using Controller.Map;
-using Controller.Managers;
 using Framework;
 using Model.Buildings;
 using Model.Commands;

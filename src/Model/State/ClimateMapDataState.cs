@@ -6,7 +6,6 @@ using Framework;
 using UnityEngine;
 using Utils;
 using View.Handlers;
-using View.Meshes;
 
 namespace Model.State {
     

@@ -3,14 +3,9 @@ using UnityEngine;
 using System; 
 using Controller;
 using Data;
-using Managers;
 using Model.Buildings.Tier3;
 using Model.Commands;
-using Model.DebugNew;
-using Model.SavedGames;
 using QFSW.QC;
-using QFSW.QC.Actions;
-using UI.Complications;
 
 namespace Model.State {
     [Serializable]

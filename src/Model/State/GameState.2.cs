@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Data;
-using Data.Analytics;
-using Data.RoundTracking;
 using Model.Buildings;
-using Model.GameLevels;
-using Model.State.EventCards;
 using UnityEngine;
 
 namespace Model.State

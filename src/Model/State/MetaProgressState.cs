@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Controller;
 using Data;
-using Data.Animals;
 using External;
 using Framework;
 using Global;

@@ -1,5 +1,4 @@
 using Controller;
-using Definitions;
 using Model.Commands;
 using UnityEngine;
 

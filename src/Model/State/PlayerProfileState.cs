@@ -1,7 +1,5 @@
 using System;
 using BitCode.Profiles;
-using BitCode.Profiles.Attributes;
-using BitCode.Profiles.Constraints;
 using Data;
 using Framework;
 using RenmeVia;

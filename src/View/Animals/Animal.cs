@@ -1,5 +1,4 @@
 using Controller.Map;
-using Controller.SFX.Particles;
 using Data;
 using Framework;
 using Model;

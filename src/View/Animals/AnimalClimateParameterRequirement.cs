@@ -1,7 +1,6 @@
 using System.Text.RegularExpressions;
 using Controller;
 using Data;
-using Device;
 using Framework;
 using UnityEngine;
 using Utils;

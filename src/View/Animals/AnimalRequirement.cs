@@ -1,4 +1,5 @@
 using Data;
+using Framework;
 using Model;
 using UnityEngine;
 using UnityEngine.Serialization;

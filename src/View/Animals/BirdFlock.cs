@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using AnimationsScripting;
 using DG.Tweening;
 using Framework;
 using UnityEngine;

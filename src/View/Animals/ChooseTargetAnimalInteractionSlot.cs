@@ -1,5 +1,4 @@
 using Controller.Map;
-using Model.Animals.Objects;
 using System.Collections.Generic;
 using UnityEngine;
 using Utils;

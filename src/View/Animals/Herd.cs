@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Controller.Map;
-using Controller.Player;
 using Data;
 using Framework;
 using UnityEngine;

@@ -1,7 +1,4 @@
-using Attributes;
-using Constants;
 using Framework;
-using MyBox;
 using UnityEngine;
 using Utils;
 using View.Animals;

@@ -1,5 +1,4 @@
 using Framework;
-using Lib.Audio.Buses;
 using SoundManager;
 using UnityEngine;
 using Utils;

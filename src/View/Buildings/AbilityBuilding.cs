@@ -10,7 +10,6 @@ using Utils;
 using View.Audio;
 using View.Buildings.Interfaces;
 using View.Handlers;
-using View.Panel;
 using View.UiHelpers.Abilities;
 
 namespace View.Buildings

@@ -1,21 +1,14 @@
 using System;
 using System.Collections.Generic;
-using BitCoal;
-using Buildings;
 using Controller;
 using Controller.Map;
 using DG.Tweening;
 using Framework;
-using Gameplay.Handlers;
 using Model;
 using Model.Buildings;
 using Model.Buildings.Nature;
 using Model.Buildings.Tier1;
 using Model.Buildings.Tier2;
-using Model.Buildings.Tier2.Logistics;
-using Model.Buildings.Tier3.ResearchInstitute;
-using Model.Buildings.Tier4;
-using Model.TileDecorations;
 using UnityEngine;
 using Utils;
 using View.Audio;
@@ -265,7 +258,7 @@ namespace View.Buildings {
                     new Vector2Int(UnderlyingBuilding.x, UnderlyingBuilding.z),
                     source.TileIntervals(), 
                     (UnderlyingBuilding is LavaSource) ? 2 : 0,
-                    source, (UnderlyingBuilding is LavaSource) ? Type.AshPile : Type.Soil
+                    source, (UnderlyingBuilding is LavaSource) ? Type.Ash : Type.Soil
                 );
             }
             else if (type == Type.ShadePillar && ((ShadePillar)UnderlyingBuilding).shadeTriangles.Count > 0)

@@ -6,7 +6,6 @@ using UnityEngine;
 using View.Tiles.Gameplay;
 using Utils;
 using Model.Buildings.Nature;
-using Model.TileDecorations;
 using View.Effects.TileAnims;
 
 namespace View.Buildings

@@ -7,7 +7,6 @@ using Lib;
 using Lib.Powers;
 using Model.Buildings.Tier2;
 using Model.Buildings.Tier3;
-using Model.Climate;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,8 +2,6 @@ using Utils;
  using System.Collections.Generic;
  using Model;
  using Model.Commands;
- using Model.Extensions;
- using Model.Serialization;
  using Model.Buildings;
  using Model.Buildings.Interfaces;
  using Model.Buildings.Tier1;

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using Utils;
 using View.Handlers;
-using View.Handlers.Gameplay;
 
 namespace View.Decor {
     /// <summary>

@@ -1,19 +1,15 @@
 using BitCode;
 using Data;
 using Framework;
-using Framework.Events;
 using Model;
 using System.Collections.Generic;
 using System.Linq;
-using Unity.Collections;
-using Unity.Jobs;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Utils;
 using View.Animals;
 using View.Effects.TileAnims;
 using View.Handlers;
-using View.Handlers.Gameplay;
 using View.Tiles.Gameplay;
 using Random = UnityEngine.Random;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using View.Animals;
 using View.Handlers;
-using View.Handlers.Gameplay;
 
 namespace View.Decor {
     /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using View.Buildings.Tier2_5;
 
 namespace View.Effects
 {

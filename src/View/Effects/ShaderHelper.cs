@@ -4,7 +4,6 @@ using Config;
 using Controller;
 using DG.Tweening;
 using Framework;
-using UI.HUDs;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Serialization;

@@ -1,6 +1,5 @@
 using Config;
 using Controller;
-using Controller.Audio;
 using Controller.Map;
 using DG.Tweening;
 using Framework;

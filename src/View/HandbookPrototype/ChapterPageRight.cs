@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using TMPro;
 using static Utils.TransformExtensions.TransformDeepChildExtension;
 using Utils;
-using Global.DebugOverlay;
 
 
 namespace View.HandbookPrototype

@@ -8,14 +8,9 @@ using UnityEngine.UI;
 using View;
 using View.Handlers;
 using View.UiHelpers.SeedbankSatellitePanel;
-using View.UiHelpers.WorldSwitcherPanel;
-using View.Utils;
-using View.Utils.ToolTips;
 using Framework;
 using Data;
-using View.Utils.Effects;
 using Lib.InteractionModes;
-using Model.Utils;
 using Utils;
 
 namespace View.HandbookPrototype

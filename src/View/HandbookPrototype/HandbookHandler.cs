@@ -9,7 +9,6 @@ using View.UiHelpers.SeedbankSatellitePanel;
 using Data;
 using Framework;
 using Global;
-using Model.Utils;
 using Utils;
 using View.Handlers;
 using Controller;

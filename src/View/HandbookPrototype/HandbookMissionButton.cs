@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using Framework;
 using Global;
 using Model;
-using View.Utils;
 using Utils;
 using Controller;
 

@@ -7,7 +7,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;
-using View.UI.Localisation;
 
 namespace View.HandbookPrototype
 {

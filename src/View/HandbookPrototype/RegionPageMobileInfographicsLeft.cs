@@ -7,7 +7,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;
-using View.UI.Localisation;
+using Utils.TransformExtensions;
 
 namespace View.HandbookPrototype
 {

@@ -8,7 +8,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;
-using Application = UnityEngine.Device.Application;
 
 namespace View.HandbookPrototype {
 	public class SummaryPageSingle : HandbookPage {

@@ -11,7 +11,6 @@ using Model;
 using Model.Buildings;
 using Model.Commands;
 using Model.State;
-using QFSW.QC.Actions;
 using SoundManager;
 using RenmeVia.PlatformHandlers;
 using TMPro;

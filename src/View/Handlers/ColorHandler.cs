@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Climates;
 using Controller;
 using Data;
 using Data.Climate;
@@ -9,15 +8,10 @@ using Model;
 using Model.Buildings;
 using Model.Buildings.Tier2;
 using Model.Buildings.Tier3;
-using Model.Buildings.Tier3.Enclosure;
-using Model.Buildings.Tier4;
-using Model.Climate;
 using Model.State;
-using Model.Tiles;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Utils;
-using Terrain = Model.Buildings.Terrain;
 
 namespace View.Handlers
 {

@@ -5,7 +5,6 @@ using Framework;
 using Global;
 using Model;
 using Model.Buildings;
-using Model.State.Player;
 using UnityEngine;
 using Utils;
 using View.UiHelpers.Panels;
@@ -98,7 +97,7 @@ namespace View.Handlers
                 || (data.forceShowHintOnNormalDifficulty && CampaignStateManager.Instance.PlayerProfileState.difficultyState.presetIndex == 1);
             
             // Type.Any means no other building is needed.
-            if (show && data.showHintRequiresOtherBuilding != global::Model.Type.Any)
+            if (show && data.showHintRequiresOtherBuilding != global::Model.Type.None)
             {
                 if (!CampaignStateManager.Instance.GameState.MissionData.HasBuilding(data.showHintRequiresOtherBuilding))
                 {

@@ -1,7 +1,6 @@
 using System;
 using Controller;
 using Global;
-using Global.SO_Channels.API;
 using Lib.InteractionModes;
 using Menus;
 using Menus.MenuElements;

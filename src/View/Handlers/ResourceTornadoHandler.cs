@@ -4,6 +4,7 @@ using Data;
 using DG.Tweening;
 using Lib;
 using Lib.Debug;
+using DebugUtils = Lib.Debug.DebugUtils;
 using Framework;
 using System;
 using System.Collections;

@@ -13,10 +13,7 @@ using Model.Commands;
 using Model.Abilities;
 using View.Audio;
 using View.Buildings.Nature;
-using View.Editor.Buildings;
-using View.Sound;
 using View.Tiles.Gameplay;
-using XNode;
 
 namespace View.Handlers
 {

@@ -9,7 +9,6 @@ using UnityEngine.InputSystem.Utilities;
 using UnityEngine.UI;
 using View.Buildings;
 using View.Handlers.Selection;
-using View.Info;
 using View.Tiles;
 using View.Tiles.Gameplay;
 using Utils;
@@ -211,7 +210,7 @@ namespace View.Handlers
             if(GameController.Instance.CurrentInteractionMode is TouchPlaceBuildingInteractionMode)
             {
                 Monorail monorail = SelectionHandler.Instance.CurrentlySelectedAbility as Monorail;
-                if(monorail != null && monorail.InteractionMode == InteractionType.ReleaseOnTarget)
+                if(monorail != null && monorail.InteractionMode == Monorail.Mode.SelectingBuilding)
                 {
                     GameplayTile targetTile = SelectionHandler.Instance.GetGameplayTile(screenPosition);
                     if(targetTile && targetTile.Building)

@@ -1,7 +1,6 @@
 using Devolver.ExtensionsAPI;
 using Devolver.ExtensionsAuth;
 using UnityEngine;
-using UnityEngine.TextCore;
 using Utils;
 
 namespace View.Handlers

@@ -9,9 +9,9 @@ using static Data.ClimateImpact;
 using DG.Tweening;
 using Framework;
 using Global;
-using Global.Audio_Scripts;
 using Lib;
 using Lib.Debug;
+using DebugUtils = Lib.Debug.DebugUtils;
 using Lib.Powers;
 using Model;
 using Model.Buildings;
@@ -20,11 +20,9 @@ using Model.Buildings.Tier1;
 using Model.Buildings.Tier3;
 using Model.Commands;
 using Model.State;
-using Model.Utils;
 using Menus;
 using QFSW.QC;
 using TMPro;
-using TNRD.Utilities;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
@@ -478,7 +476,7 @@ namespace View.Handlers {
 				// Buildings that report their own reason come first.
 				if (viewBuilding.UnderlyingBuilding is IHasCantPlaceReason iHasResult) {
 					CantPlaceReason iHasReasonResult = iHasResult.GetCantPlaceReason();
-					if (iHasReasonResult != CantPlaceReason.OK) {
+					if (iHasReasonResult != CantPlaceReason.None) {
 						PopulateCantPlaceText(iHasReasonResult, viewBuilding);
 						return;
 					}

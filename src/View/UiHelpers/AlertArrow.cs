@@ -4,11 +4,9 @@ namespace View.UiHelpers
     using Handlers;
     using Handlers.Selection;
     using Model;
-    using Structs;
     using UnityEngine;
     using UnityEngine.UI;
     using UnityEngine.EventSystems;
-    using Gameplay;
     using Utils;
 
     /// <summary>

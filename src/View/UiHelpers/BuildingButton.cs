@@ -2,23 +2,20 @@ using System.Collections.Generic;
 using Controller;
 using DG.Tweening;
 using Framework;
+using Lib;
 using Global;
 using Menus;
 using Model;
 using Model.Buildings;
 using Settings;
-using Settings.PlanetMission;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using View.Lib.InteractionModes;
 using View.UiHelpers.Panels;
 using View.Handlers;
 using View.Handlers.Selection;
-using View.Lib;
 using static AudioManager;
-using Lib = View.Lib;
 using Utils;
 
 

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Utils;
 using View.UiHelpers.Panels;
 using static AudioManager;
-using static SoundManager;
+using SoundManager;
 
 namespace View.UiHelpers
 {

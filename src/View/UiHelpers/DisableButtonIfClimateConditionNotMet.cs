@@ -5,7 +5,6 @@ using Model.Helpers;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils.UiAnimation;
-using View.Lib;
 
 namespace View.UiHelpers
 {
@@ -41,7 +40,7 @@ namespace View.UiHelpers
             if (_button.enabled)
             {
                 var output = ClimateEffectivenessHelper.EvaluateCurrentClimate(data);
-                if (output == ClimateEffectivenessOutcome.OutOfRange)
+                if (output == Model.ClimateEffectivenessRange.CantBuild)
                 {
                     _button.enabled = false;
                     border.color = new Color(0.1f, 0.1f, 0.15f);
@@ -51,7 +50,7 @@ namespace View.UiHelpers
             }
             else
             {
-                if (ClimateEffectivenessHelper.EvaluateCurrentClimate(data) != ClimateEffectivenessOutcome.OutOfRange)
+                if (ClimateEffectivenessHelper.EvaluateCurrentClimate(data) != Model.ClimateEffectivenessRange.CantBuild)
                 {
                     _button.enabled = true;
                     border.color = Color.white;

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Utils;
 using Utils.UiAnimation;
-using View.Lib;
 
 namespace View.UiHelpers
 {

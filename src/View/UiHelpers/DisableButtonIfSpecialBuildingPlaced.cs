@@ -3,7 +3,6 @@ using Model;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils.UiAnimation;
-using View.Lib;
 
 namespace View.UiHelpers
 {

@@ -56,7 +56,7 @@ namespace View.UiHelpers
         [SerializeField] private RectTransform descriptionTextRectTransform;
         [SerializeField] private VerticalLayoutGroup videoPanelLayoutGroup;
 
-        [SerializeField] private TutorialVideoRecoding.RecordingData recordingData;
+        [SerializeField] private Data.TutorialVideoRecoding.RecordingData recordingData;
 
         private const float touchPopUpExpandedWith = 600;
         private const float touchPopUpExpandedWithTextRatio = 0.95f;

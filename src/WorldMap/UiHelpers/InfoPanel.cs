@@ -28,7 +28,7 @@ namespace WorldMap.UiHelpers
         [SerializeField] protected Transform providesParent;
         [SerializeField] protected VideoPlayer buildingVideoPlayer;
         [SerializeField] protected TextMeshProUGUI buildingDescription;
-        [SerializeField] protected TutorialVideoRecoding.RecordingData recordingData;
+        [SerializeField] protected Data.TutorialVideoRecoding.RecordingData recordingData;
 
         private BuildingPoolItem _targetItem;
         private List<VideoClip> _videos;

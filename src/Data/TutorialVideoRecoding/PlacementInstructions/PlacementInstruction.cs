@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Controller;
 using Controller.Map;
 using Framework;
-using View.Handlers.Buildings;
 using Global;
 using Model;
 using Model.State;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Controller;
 using Data;
-using Lib.Helpers;
 using Model.Buildings.Interfaces;
 using Model.Buildings.Tier2;
 using Model.Commands;

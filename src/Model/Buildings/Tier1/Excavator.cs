@@ -4,7 +4,6 @@ using System.Linq;
 using Controller;
 using Controller.Map;
 using Framework;
-using Global.RegionStates;
 using Model.Buildings.Interfaces;
 using UnityEngine;
 using Utils;

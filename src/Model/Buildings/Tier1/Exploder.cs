@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Controller;
 using Controller.Map;
 using Framework;
-using Global.RegionStates;
 using UnityEngine;
 using Utils;
 

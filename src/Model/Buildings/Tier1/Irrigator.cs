@@ -180,6 +180,11 @@ namespace Model.Buildings.Tier1
             return rotation;
         }
 
+        /// <summary>
+        /// The climate doesn't change this building's reach, so every range gives its own deltas.
+        /// </summary>
+        public List<Delta> CalcDeltasForClimateRange(ClimateEffectivenessRange climateRange) => GenerateDeltasForBuilding();
+
         public List<Vector2Int> IdealCoords
         {
             get => _idealCoords;

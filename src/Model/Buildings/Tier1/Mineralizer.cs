@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Controller;
 using Controller.Map;
-using Global.RegionStates;
 using Model.Buildings.Interfaces;
 using Model.Commands;
 using UnityEngine;

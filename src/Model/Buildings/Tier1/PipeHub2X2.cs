@@ -358,6 +358,11 @@ namespace Model.Buildings.Tier1
 				mapState.GetTile(coord).isPipe = 0;
 		}
 
+		/// <summary>
+		/// The climate doesn't change this building's reach, so every range gives its own deltas.
+		/// </summary>
+		public List<Delta> CalcDeltasForClimateRange(ClimateEffectivenessRange climateRange) => GenerateDeltasForBuilding();
+
 		public List<Vector2Int> IdealCoords => _idealCoords;
 		public ClimateEffectivenessRange ClimateRange => _climateRange;
 	}

@@ -4,7 +4,6 @@ using Model.Buildings.Interfaces;
 using Controller.Map;
 using Model.Commands;
 using Model.Helpers;
-using Model.UI.SpecializedObjects;
 using UnityEngine;
 using Utils;
 

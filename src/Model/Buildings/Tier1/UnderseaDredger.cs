@@ -4,7 +4,6 @@ using Model.Buildings.Interfaces;
 using Controller.Map;
 using Model.Buildings.Tier2;
 using Model.Commands;
-using Model.UI.SpecializedObjects;
 using UnityEngine;
 using System;
 using Utils;

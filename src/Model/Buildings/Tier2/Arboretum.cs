@@ -79,7 +79,7 @@ namespace Model.Buildings.Tier2
                 {
                     type = GameController.Instance.GameState.climateState.MapData.CanBeTree(tile)
                         ? Type.TropicalForest
-                        : Type.Grassland;
+                        : Type.Greenery;
                 }
 
                 deltas.Add(new Delta(tile, type));

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using Type = Model.Type;
 using Controller.Map;
 using Utils;
-using Model.Tile3D;
 using System.Linq;
 using UnityEngine;
 

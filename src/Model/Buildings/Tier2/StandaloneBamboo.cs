@@ -9,7 +9,6 @@ using Controller.Map;
 using Model.Helpers;
 using UnityEngine;
 using Model.State;
-using Model.Tile3D;
 
 namespace Model.Buildings.Tier2
 {

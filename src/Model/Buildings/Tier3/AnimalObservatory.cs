@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Controller.Map;
 using Lib;
-using Map.Biome;
 using Model.Commands;
 
 namespace Model.Buildings.Tier3

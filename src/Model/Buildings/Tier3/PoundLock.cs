@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Controller.Map;
 using Data;
-using Lib.Helpers;
 using Model.Buildings.Interfaces;
 using Model.Commands;
 using Type = Model.Type;

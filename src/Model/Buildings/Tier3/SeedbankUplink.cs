@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Controller;
 using Data;
-using Lib.Helpers;
 using Lib.Recyclers;
 using Model.Commands;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Config;
 using Controller.Map;
 using Data;
-using Lib.Helpers;
 using Model.Buildings.Interfaces;
 using Model.Commands;
 using Model.Helpers;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Controller;
 using Data;
-using Global.Flow;
-using Lib.Helpers;
 using Lib.Recyclers;
 using Model.Buildings.Tier1;
 using Model.Commands;

@@ -11,7 +11,6 @@ using SoundManager;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Utils;
-using View.Animals.Environment;
 using View.Handlers;
 using View.Tiles;
 using View.Tiles.Gameplay;

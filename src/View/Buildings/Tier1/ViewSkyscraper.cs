@@ -8,7 +8,6 @@ using Model.Buildings.City;
 using UnityEngine;
 using Utils;
 using View.Animals;
-using View.Animals.Environment;
 using View.Handlers;
 
 namespace View.Buildings.Tier1

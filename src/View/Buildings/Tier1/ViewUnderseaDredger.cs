@@ -11,8 +11,6 @@ using Utils;
 using Controller;
 using Controller.Map;
 using Framework;
-using Lib.Audio.Buses;
-using Model.ResearchProgress;
 using UnityEngine;
 using View.Buildings.Interfaces;
 using View.Effects;

@@ -3,7 +3,7 @@ using Utils;
 using Model;
 using UnityEngine;
 using ViewBuilding = View.Buildings.ViewBuilding;
-using ViewMonorailPylon = View.Buildings.Tier3.ViewMonorailPylon;
+using ViewMonorailPylon = View.Buildings.ViewMonorailPylon;
 
 namespace View.Buildings.Tier3
 {

@@ -6,6 +6,7 @@ using Controller.Map;
 using Data;
 using Framework;
 using Lib.Debug;
+using DebugUtils = Lib.Debug.DebugUtils;
 using Lib.Powers;
 using Menus;
 using Model;

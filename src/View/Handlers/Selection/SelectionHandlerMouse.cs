@@ -13,7 +13,6 @@ using UnityEngine.UI;
 using Utils;
 using View.Buildings;
 using View.Tiles.Gameplay;
-using View.UI.Popups;
 using Random = UnityEngine.Random;
 
 namespace View.Handlers.Selection

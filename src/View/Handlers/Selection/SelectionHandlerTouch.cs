@@ -1,15 +1,12 @@
-using BitCode.Commands;
 using Controller;
 using Controller.Map;
 using Lib.InteractionModes;
-using Lib.ObjectPlacementStrategy;
 using Model;
 using Model.Buildings;
 using UnityEngine;
 using Utils;
 using View.Handlers;
 using View.Tiles.Gameplay;
-using View.UI.Popups;
 
 namespace View.Handlers.Selection
 {

@@ -2,7 +2,6 @@ namespace View.Tiles.Landscape
 {
     using Framework;
     using UnityEngine;
-    using TileExtensions = Extensions.TileExtensions;
 
     /// <summary>
     /// Holds the shared ocean quad reference; CollapseMeshesIntoOneGO currently does nothing.

@@ -1,4 +1,3 @@
-using Enums;
 using Global;
 using TMPro;
 using UnityEngine;

@@ -19,7 +19,6 @@ using View.Animals;
 using View.Handlers;
 using View.Handlers.Selection;
 using View.HandbookPrototype;
-using View.UiHelpers.Generic;
 using View.UiHelpers.Panels;
 using Object = UnityEngine.Object;
 

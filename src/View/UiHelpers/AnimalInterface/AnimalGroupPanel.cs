@@ -13,7 +13,6 @@ using Utils.UiAnimation;
 using View.Handlers;
 using View.Handlers.Selection;
 using View.HandbookPrototype;
-using View.UiHelpers.Generic;
 using View.UiHelpers.Panels;
 using Framework;
 using SystemMath = System.Math;

@@ -14,7 +14,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Utils;
 using Utils.UiAnimation;
-using View.Background;
 using View.Tiles.New.Landscape;
 
 namespace View.UiHelpers.AnimalInterface

@@ -3,7 +3,6 @@ using Controller;
 using DG.Tweening;
 using Framework;
 using Global;
-using Lib.Structs;
 using Model;
 using Sirenix.Serialization;
 using TMPro;

@@ -47,7 +47,7 @@ namespace View.UiHelpers.AnimalInterface
             _reqState = reqState;
 
             // Set graphics
-            if (_reqState == AnimalRequirement.RequirementsEvalResult.None)
+            if (_reqState == AnimalRequirement.RequirementsEvalResult.Wrong)
             {
                 icon.sprite = questionMark;
                 pip.sprite = cross;
@@ -75,7 +75,7 @@ namespace View.UiHelpers.AnimalInterface
         private string GetHoverString()
         {
 
-            if (_reqState == AnimalRequirement.RequirementsEvalResult.None)
+            if (_reqState == AnimalRequirement.RequirementsEvalResult.Wrong)
             {
                 return MonoSingleton<Controller.StringsController>.Instance.GetStringOrDefault("Ui.Animals.RequirementsNone");
             }

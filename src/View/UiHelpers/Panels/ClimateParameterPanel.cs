@@ -4,7 +4,6 @@ using System.Text;
 using Controller;
 using Data;
 using Data.Climate;
-using Extensions.Serialization;
 using Framework;
 using Model.Commands;
 using Model.State;

@@ -5,7 +5,6 @@ using Lib.InteractionModes;
 using Model;
 using Model.Buildings;
 using Model.Commands;
-using Total.ViewBuilder;
 using TMPro;
 using UnityEngine;
 using Utils;

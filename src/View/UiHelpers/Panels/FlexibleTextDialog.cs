@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Controller;
-using DisplayLayoutGroup;
 using Framework;
 using Global;
 using TMPro;

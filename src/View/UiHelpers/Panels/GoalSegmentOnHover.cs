@@ -67,23 +67,18 @@ namespace View.UiHelpers.Panels
                 if (progressionType == ProgressionState.Tier3ProgressionType.Animals)
                 {
                     // Animal goals show a count such as "3/5" and not a percentage.
-                    finalString = string.Format(toFormat, $"{MonoSingleton<GameController>.Instance.GameState.progressionState
-                                                              .Tier3HappyAnimalGroupsCurrent}/" +
+                    finalString = string.Format(toFormat, $"{MonoSingleton<GameController>.Instance.GameState.progressionState.Tier3HappyAnimalGroupsCurrent}/" +
                                                           $"{MonoSingleton<GameController>.Instance.GameState.progressionState.Tier3HappyAnimalGroupsTarget}");
                 }
                 else if (MonoSingleton<GameController>.Instance && MonoSingleton<GameController>.Instance.Mission == Mission.CoastalCity)
                 {
                     // Progress is a fraction; for example 0.456 shows as 45, because FloorToInt
                     // rounds down.
-                    finalString = string.Format(toFormat, $"{formatStringStart}{
-                        Mathf.FloorToInt(MonoSingleton<GameController>.Instance.GameState.progressionState
-                            .GetProgressForTier3City(progressionType) * 100)}{formatStringEnd}");
+                    finalString = string.Format(toFormat, $"{formatStringStart}{Mathf.FloorToInt(MonoSingleton<GameController>.Instance.GameState.progressionState.GetProgressForTier3City(progressionType) * 100)}{formatStringEnd}");
                 }
                 else
                 {
-                    finalString = string.Format(toFormat, $"{formatStringStart}{
-                        Mathf.FloorToInt(MonoSingleton<GameController>.Instance.GameState.progressionState
-                            .Tier3RecyclingProgress * 100)}{formatStringEnd}");
+                    finalString = string.Format(toFormat, $"{formatStringStart}{Mathf.FloorToInt(MonoSingleton<GameController>.Instance.GameState.progressionState.Tier3RecyclingProgress * 100)}{formatStringEnd}");
                 }
             }
             else

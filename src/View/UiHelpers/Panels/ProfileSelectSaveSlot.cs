@@ -106,7 +106,7 @@ namespace View.UiHelpers.Panels
 
             // With no mission played the level line is cleared, and the icon keeps whatever sprite
             // it already had.
-            if (playerProfileState.metaProgressState.lastPlayedMission == Mission.NoLevel)
+            if (playerProfileState.metaProgressState.lastPlayedMission == Mission.None)
             {
                 existingSlotLevlStringLookup.UpdateKeyAndRefresh(string.Empty);
             }

@@ -10,7 +10,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Utils;
 using View.Handlers;
-using View.Visual;
 using Type = Model.Type;
 
 namespace View.UiHelpers.ProgressUIs

@@ -13,7 +13,6 @@ using UnityEngine.Serialization;
 using Utils;
 using View.Handlers;
 using View.UiHelpers.Panels;
-using View.Visual;
 using Type = Model.Type;
 
 namespace View.UiHelpers.ProgressUIs

@@ -9,14 +9,11 @@ using Framework;
 using Lib.Recyclers;
 using Model;
 using Model.State;
-using UI;
-using UI.GoalPanel;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;
 using View.Handlers;
 using View.Handlers.Selection;
-using View.Handlers.Tutorial;
 using View.UiHelpers.AnimalInterface;
 using View.UiHelpers.Panels;
 

@@ -5,7 +5,6 @@ using UnityEngine;
 using Utils;
 using View.Tiles.Gameplay;
 using View.Tiles.Landscape;
-using View.Tiles.View;
 using Random = System.Random;
 
 namespace View.Tiles.New.Landscape

@@ -1,0 +1,9 @@
+namespace Model.Buildings.Interfaces
+{
+    /// <summary>
+    /// Marks buildings that work with the trees around them (the beehive).
+    /// </summary>
+    public interface IHighlightTrees
+    {
+    }
+}

@@ -1,0 +1,7 @@
+// Replacement for the BitCode platform library: IPool, the pool that owns a pooled object.
+namespace BitCode.Pooling
+{
+    public interface IPool
+    {
+    }
+}

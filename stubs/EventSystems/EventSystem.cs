@@ -1,0 +1,64 @@
+// Stand-in for UnityEngine.EventSystems.EventSystem: the current event system, the selected object (with OnSelect/OnDeselect), and UI raycasts through every active raycaster.
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+    public class EventSystem : UIBehaviour
+    {
+        static readonly List<EventSystem> s_Systems = new List<EventSystem>();
+
+        /// <summary>The event system enabled last.</summary>
+        public static EventSystem current => s_Systems.Count > 0 ? s_Systems[s_Systems.Count - 1] : null;
+
+        GameObject m_Selected;
+        bool m_SelectionGuard;
+
+        public GameObject currentSelectedGameObject => m_Selected;
+
+        protected virtual void OnEnable() { s_Systems.Remove(this); s_Systems.Add(this); }
+        protected virtual void OnDisable() { s_Systems.Remove(this); }
+
+        public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
+
+        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        {
+            if (m_SelectionGuard) return;
+            if (selected == m_Selected) return;
+            m_SelectionGuard = true;
+            try
+            {
+                if (m_Selected != null)
+                    foreach (var h in m_Selected.GetComponents<IDeselectHandler>()) h.OnDeselect(pointer);
+                m_Selected = selected;
+                if (m_Selected != null)
+                    foreach (var h in m_Selected.GetComponents<ISelectHandler>()) h.OnSelect(pointer);
+            }
+            finally { m_SelectionGuard = false; }
+        }
+
+        /// <summary>Asks every active raycaster for hits at the event's position; the frontmost hit comes first.</summary>
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            var raycasters = new List<BaseRaycaster>(BaseRaycaster.s_Active);
+            raycasters.Sort((a, b) => b.sortOrderPriority.CompareTo(a.sortOrderPriority));
+            foreach (var r in raycasters)
+            {
+                if (r == null || !r.IsActive()) continue;
+                r.Raycast(eventData, raycastResults);
+            }
+        }
+    }
+
+    public abstract class BaseRaycaster : UIBehaviour
+    {
+        internal static readonly List<BaseRaycaster> s_Active = new List<BaseRaycaster>();
+
+        public virtual int sortOrderPriority => 0;
+
+        public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
+
+        protected virtual void OnEnable() { if (!s_Active.Contains(this)) s_Active.Add(this); }
+        protected virtual void OnDisable() { s_Active.Remove(this); }
+    }
+}

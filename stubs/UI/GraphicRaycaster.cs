@@ -1,0 +1,61 @@
+// Stand-in for UnityEngine.UI.GraphicRaycaster: finds the raycast-target graphics of its canvas whose screen rectangle holds the pointer, frontmost first.
+using System.Collections.Generic;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class GraphicRaycaster : BaseRaycaster
+    {
+        Canvas canvas => GetComponent<Canvas>();
+
+        public override int sortOrderPriority => canvas != null ? canvas.sortingOrder : 0;
+
+        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+        {
+            var c = canvas;
+            if (c == null) return;
+            Camera cam = c.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.worldCamera;
+            var graphics = GetComponentsInChildren<Graphic>();
+            var corners = new Vector3[4];
+            var hits = new List<RaycastResult>();
+            for (int i = 0; i < graphics.Length; i++)
+            {
+                var g = graphics[i];
+                if (!g.raycastTarget || !g.isActiveAndEnabled || g.rectTransform == null) continue;
+                if (g.GetComponentInParent<Canvas>() != c) continue; // a nested canvas answers for its own graphics
+                if (!RaycastsAllowed(g.transform)) continue;
+                g.rectTransform.GetWorldCorners(corners);
+                Vector2 min = new Vector2(float.MaxValue, float.MaxValue), max = new Vector2(float.MinValue, float.MinValue);
+                for (int k = 0; k < 4; k++)
+                {
+                    Vector2 p = cam != null ? (Vector2)cam.WorldToScreenPoint(corners[k]) : (Vector2)corners[k];
+                    min = Vector2.Min(min, p);
+                    max = Vector2.Max(max, p);
+                }
+                var pad = g.raycastPadding;
+                min += new Vector2(pad.x, pad.y);
+                max -= new Vector2(pad.z, pad.w);
+                var pos = eventData.position;
+                if (pos.x < min.x || pos.x > max.x || pos.y < min.y || pos.y > max.y) continue;
+                hits.Add(new RaycastResult { gameObject = g.gameObject, module = this, depth = i, screenPosition = pos });
+            }
+            // Later graphics in the hierarchy are drawn over earlier ones.
+            hits.Reverse();
+            resultAppendList.AddRange(hits);
+        }
+
+        static bool RaycastsAllowed(Transform t)
+        {
+            for (; t != null; t = t.parent)
+            {
+                var group = t.GetComponent<CanvasGroup>();
+                if (group != null && group.enabled)
+                {
+                    if (!group.blocksRaycasts) return false;
+                    if (group.ignoreParentGroups) return true;
+                }
+            }
+            return true;
+        }
+    }
+}

@@ -1,0 +1,169 @@
+// Stand-in for the engine's JsonUtility, handed on to Newtonsoft.Json with the engine's rules: public and [SerializeField]
+// fields (not [NonSerialized], static or readonly), no properties, no dictionaries, enums as numbers, [FormerlySerializedAs]
+// names accepted on reading. A field holding an engine object is written as {"instanceID": n}; on reading, a string is taken
+// as a Resources path (so JSON assets under Resources can point at one another) and an instanceID as a live object.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
+using UnityEngine.Serialization;
+
+namespace UnityEngine
+{
+    /// <summary>Called by JsonUtility, Resources and Instantiate around (de)serializing an object's fields.</summary>
+    public interface ISerializationCallbackReceiver
+    {
+        void OnBeforeSerialize();
+        void OnAfterDeserialize();
+    }
+
+    public static class JsonUtility
+    {
+        static readonly JsonSerializerSettings s_Settings = new JsonSerializerSettings
+        {
+            ContractResolver = new EngineContractResolver(),
+            ObjectCreationHandling = ObjectCreationHandling.Replace,
+            ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+            MissingMemberHandling = MissingMemberHandling.Ignore,
+            FloatParseHandling = FloatParseHandling.Double,
+        };
+
+        public static string ToJson(object obj) => ToJson(obj, false);
+
+        public static string ToJson(object obj, bool prettyPrint)
+        {
+            if (obj == null) return "";
+            return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, s_Settings);
+        }
+
+        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
+
+        public static object FromJson(string json, Type type)
+        {
+            if (string.IsNullOrEmpty(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
+            if (type.IsValueType) return JsonConvert.DeserializeObject(json, type, s_Settings);
+            var obj = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true)
+                : System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
+            JsonConvert.PopulateObject(json, obj, s_Settings);
+            return obj;
+        }
+
+        public static void FromJsonOverwrite(string json, object objectToOverwrite)
+        {
+            if (string.IsNullOrEmpty(json) || objectToOverwrite == null) return;
+            JsonConvert.PopulateObject(json, objectToOverwrite, s_Settings);
+        }
+
+        // ---- rules ----
+        internal static bool IsSerializedField(FieldInfo f)
+        {
+            if (f.IsStatic || f.IsNotSerialized || f.IsInitOnly || f.IsLiteral) return false;
+            if (typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
+            if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true) && !f.IsDefined(typeof(SerializeReference), true)) return false;
+            var t = f.FieldType;
+            if (t.IsGenericType)
+            {
+                var def = t.GetGenericTypeDefinition();
+                if (def == typeof(Dictionary<,>) || def == typeof(HashSet<>) || def == typeof(Queue<>) || def == typeof(Stack<>)) return false;
+            }
+            if (t.IsArray && t.GetArrayRank() > 1) return false;
+            return true;
+        }
+
+        static bool IsEngineBase(Type t) =>
+            t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(ScriptableObject);
+
+        sealed class EngineContractResolver : DefaultContractResolver
+        {
+            protected override List<MemberInfo> GetSerializableMembers(Type objectType)
+            {
+                var chain = new List<Type>();
+                for (var t = objectType; t != null && t != typeof(object) && !IsEngineBase(t); t = t.BaseType)
+                    if (t.Namespace == null || !t.Namespace.StartsWith("System")) chain.Insert(0, t);
+                return chain.SelectMany(t => t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    .Where(IsSerializedField).Cast<MemberInfo>().ToList();
+            }
+
+            protected override IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
+            {
+                var props = new List<JsonProperty>();
+                foreach (var m in GetSerializableMembers(type))
+                {
+                    var p = CreateProperty(m, memberSerialization);
+                    props.Add(p);
+                    foreach (FormerlySerializedAsAttribute old in m.GetCustomAttributes(typeof(FormerlySerializedAsAttribute), true))
+                    {
+                        if (props.Any(x => x.PropertyName == old.oldName)) continue;
+                        var alias = CreateProperty(m, memberSerialization);
+                        alias.PropertyName = old.oldName;
+                        alias.Readable = false;
+                        props.Add(alias);
+                    }
+                }
+                return props;
+            }
+
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+            {
+                var p = base.CreateProperty(member, memberSerialization);
+                p.Readable = true;
+                p.Writable = true;
+                p.Ignored = false;
+                var t = ((FieldInfo)member).FieldType;
+                if (typeof(Object).IsAssignableFrom(t)) p.Converter = ObjectReferenceConverter.Instance;
+                else if (t.IsArray && typeof(Object).IsAssignableFrom(t.GetElementType())) p.ItemConverter = ObjectReferenceConverter.Instance;
+                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && typeof(Object).IsAssignableFrom(t.GetGenericArguments()[0]))
+                    p.ItemConverter = ObjectReferenceConverter.Instance;
+                return p;
+            }
+
+            protected override JsonContract CreateContract(Type objectType)
+            {
+                // Engine objects and the game's serializable classes are plain field bags, whatever interfaces they implement.
+                JsonContract contract;
+                if (!objectType.IsPrimitive && !objectType.IsArray && !objectType.IsEnum && objectType != typeof(string)
+                    && (typeof(Object).IsAssignableFrom(objectType) || (objectType.IsSerializable && (objectType.Namespace == null || !objectType.Namespace.StartsWith("System")))))
+                    contract = CreateObjectContract(objectType);
+                else
+                    contract = base.CreateContract(objectType);
+                if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
+                {
+                    contract.OnSerializingCallbacks.Add((o, c) => ((ISerializationCallbackReceiver)o).OnBeforeSerialize());
+                    contract.OnDeserializedCallbacks.Add((o, c) => ((ISerializationCallbackReceiver)o).OnAfterDeserialize());
+                }
+                return contract;
+            }
+        }
+
+        sealed class ObjectReferenceConverter : JsonConverter
+        {
+            public static readonly ObjectReferenceConverter Instance = new ObjectReferenceConverter();
+
+            public override bool CanConvert(Type objectType) => typeof(Object).IsAssignableFrom(objectType);
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            {
+                writer.WriteStartObject();
+                writer.WritePropertyName("instanceID");
+                writer.WriteValue(value is Object o && o ? o.GetInstanceID() : 0);
+                writer.WriteEndObject();
+            }
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                var token = JToken.Load(reader);
+                if (token.Type == JTokenType.String) return Resources.Load((string)token, objectType);
+                if (token.Type == JTokenType.Object && token["instanceID"] != null)
+                {
+                    int id = (int)token["instanceID"];
+                    return id == 0 ? null : World.FindByInstanceID(id, objectType) ?? Resources.FindLoaded(id);
+                }
+                return null;
+            }
+        }
+    }
+}

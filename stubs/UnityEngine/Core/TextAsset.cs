@@ -1,0 +1,25 @@
+// Stand-in for the engine's TextAsset: the text (and bytes) of a file under Resources.
+using System.Text;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        readonly byte[] m_Bytes;
+
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
+        internal TextAsset(byte[] bytes, string name) { m_Bytes = bytes; this.name = name; }
+
+        public string text
+        {
+            get
+            {
+                int skip = m_Bytes.Length >= 3 && m_Bytes[0] == 0xEF && m_Bytes[1] == 0xBB && m_Bytes[2] == 0xBF ? 3 : 0;
+                return Encoding.UTF8.GetString(m_Bytes, skip, m_Bytes.Length - skip);
+            }
+        }
+        public byte[] bytes => m_Bytes;
+        public override string ToString() => text;
+    }
+}

@@ -1,0 +1,154 @@
+// Stand-in for the engine's animation: Animator keeps parameters and the state played, Animation keeps clips and play state; nothing moves.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class AnimationClip : Object
+    {
+        public float length { get; set; }
+        public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+    }
+
+    public sealed class AnimationEvent
+    {
+        public string functionName { get; set; } = "";
+        public string stringParameter { get; set; } = "";
+        public float time { get; set; }
+    }
+
+    public class RuntimeAnimatorController : Object
+    {
+        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+    }
+
+    public class Animator : Behaviour
+    {
+        readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
+        readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
+        readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
+        readonly Dictionary<int, bool> m_Triggers = new Dictionary<int, bool>();
+        readonly Dictionary<int, int> m_States = new Dictionary<int, int>();
+
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public float speed { get; set; } = 1f;
+
+        // CRC-32 of the name, so a name always gives the same hash.
+        public static int StringToHash(string name)
+        {
+            uint crc = 0xFFFFFFFFu;
+            foreach (char ch in name ?? "")
+            {
+                crc ^= (byte)ch;
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320u ^ (crc >> 1) : crc >> 1;
+            }
+            return (int)(crc ^ 0xFFFFFFFFu);
+        }
+
+        public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
+        public void SetFloat(int id, float value) => m_Floats[id] = value;
+        public float GetFloat(string name) => GetFloat(StringToHash(name));
+        public float GetFloat(int id) => m_Floats.TryGetValue(id, out float v) ? v : 0f;
+
+        public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
+        public void SetInteger(int id, int value) => m_Ints[id] = value;
+
+        public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
+        public void SetBool(int id, bool value) => m_Bools[id] = value;
+        public bool GetBool(string name) => GetBool(StringToHash(name));
+        public bool GetBool(int id) => m_Bools.TryGetValue(id, out bool v) && v;
+
+        public void SetTrigger(string name) => SetTrigger(StringToHash(name));
+        public void SetTrigger(int id) => m_Triggers[id] = true;
+
+        // The state last played on each layer.
+        public void Play(string stateName) => Play(StringToHash(stateName), -1, float.NegativeInfinity);
+        public void Play(string stateName, int layer) => Play(StringToHash(stateName), layer, float.NegativeInfinity);
+        public void Play(string stateName, int layer, float normalizedTime) => Play(StringToHash(stateName), layer, normalizedTime);
+        public void Play(int stateNameHash) => Play(stateNameHash, -1, float.NegativeInfinity);
+        public void Play(int stateNameHash, int layer) => Play(stateNameHash, layer, float.NegativeInfinity);
+        public void Play(int stateNameHash, int layer, float normalizedTime) => m_States[layer < 0 ? 0 : layer] = stateNameHash;
+    }
+
+
+    [System.Serializable]
+    public sealed class AnimationState
+    {
+        internal float m_StartClock;
+        internal bool m_Playing;
+
+        public AnimationClip clip { get; internal set; }
+        public string name { get; internal set; }
+        public float speed { get; set; } = 1f;
+        public float length => clip != null ? clip.length : 0f;
+
+        public float time
+        {
+            get => m_Playing ? Mathf.Clamp((Time.time - m_StartClock) * speed, 0f, length) : 0f;
+            set => m_StartClock = Time.time - (speed != 0f ? value / speed : 0f);
+        }
+
+        // A state plays until its clip's length has run at its speed on the scaled clock.
+        internal bool Running => m_Playing && (Time.time - m_StartClock) * speed < length;
+        internal float EndClock => speed > 0f ? m_StartClock + length / speed : float.PositiveInfinity;
+    }
+
+    public sealed class Animation : Behaviour
+    {
+        readonly Dictionary<string, AnimationState> m_States = new Dictionary<string, AnimationState>();
+        AnimationClip m_Clip;
+
+        // The default clip, also playable by its name.
+        public AnimationClip clip
+        {
+            get => m_Clip;
+            set
+            {
+                m_Clip = value;
+                if (value != null && !m_States.ContainsKey(value.name))
+                    m_States[value.name] = new AnimationState { clip = value, name = value.name };
+            }
+        }
+
+        public AnimationState this[string name] => m_States.TryGetValue(name, out AnimationState s) ? s : null;
+
+        public bool isPlaying
+        {
+            get
+            {
+                foreach (AnimationState s in m_States.Values) if (s.Running) return true;
+                return false;
+            }
+        }
+
+        public AnimationClip GetClip(string name) => this[name]?.clip;
+
+        public bool Play() => m_Clip != null && Play(m_Clip.name);
+        public bool Play(string animation)
+        {
+            AnimationState state = this[animation];
+            if (state == null) return false;
+            foreach (AnimationState s in m_States.Values) s.m_Playing = false;
+            state.m_Playing = true;
+            state.m_StartClock = Time.time;
+            return true;
+        }
+
+        // Starts when everything playing now has finished.
+        public AnimationState PlayQueued(string animation)
+        {
+            AnimationState state = this[animation];
+            if (state == null) return null;
+            float start = Time.time;
+            foreach (AnimationState s in m_States.Values)
+                if (s != state && s.Running) start = Mathf.Max(start, s.EndClock);
+            state.m_Playing = true;
+            state.m_StartClock = start;
+            return state;
+        }
+
+        public void Stop()
+        {
+            foreach (AnimationState s in m_States.Values) s.m_Playing = false;
+        }
+    }
+}

@@ -1,0 +1,84 @@
+// Stand-in for UnityEngine.Vector2Int: an integer grid vector with exact equality.
+using System;
+using System.Globalization;
+using Newtonsoft.Json;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Vector2Int : IEquatable<Vector2Int>, IFormattable
+    {
+        public int x;
+        public int y;
+
+        public Vector2Int(int x, int y) { this.x = x; this.y = y; }
+
+        public int this[int index]
+        {
+            get
+            {
+                switch (index)
+                {
+                    case 0: return x;
+                    case 1: return y;
+                    default: throw new IndexOutOfRangeException("Invalid Vector2Int index addressed: " + index + "!");
+                }
+            }
+            set
+            {
+                switch (index)
+                {
+                    case 0: x = value; break;
+                    case 1: y = value; break;
+                    default: throw new IndexOutOfRangeException("Invalid Vector2Int index addressed: " + index + "!");
+                }
+            }
+        }
+
+        public static Vector2Int zero => new Vector2Int(0, 0);
+        public static Vector2Int one => new Vector2Int(1, 1);
+        public static Vector2Int up => new Vector2Int(0, 1);
+        public static Vector2Int down => new Vector2Int(0, -1);
+        public static Vector2Int left => new Vector2Int(-1, 0);
+        public static Vector2Int right => new Vector2Int(1, 0);
+
+        [JsonIgnore] public int sqrMagnitude => x * x + y * y;
+        [JsonIgnore] public float magnitude => (float)Math.Sqrt(x * x + y * y);
+
+        public static float Distance(Vector2Int a, Vector2Int b)
+        {
+            float dx = a.x - b.x, dy = a.y - b.y;
+            return (float)Math.Sqrt(dx * dx + dy * dy);
+        }
+
+        public static Vector2Int Min(Vector2Int a, Vector2Int b) => new Vector2Int(Math.Min(a.x, b.x), Math.Min(a.y, b.y));
+        public static Vector2Int Max(Vector2Int a, Vector2Int b) => new Vector2Int(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
+        public static Vector2Int Scale(Vector2Int a, Vector2Int b) => new Vector2Int(a.x * b.x, a.y * b.y);
+
+        public static Vector2Int RoundToInt(Vector2 v) => new Vector2Int(Mathf.RoundToInt(v.x), Mathf.RoundToInt(v.y));
+
+        public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);
+
+        public static Vector2Int operator -(Vector2Int v) => new Vector2Int(-v.x, -v.y);
+        public static Vector2Int operator +(Vector2Int a, Vector2Int b) => new Vector2Int(a.x + b.x, a.y + b.y);
+        public static Vector2Int operator -(Vector2Int a, Vector2Int b) => new Vector2Int(a.x - b.x, a.y - b.y);
+        public static Vector2Int operator *(Vector2Int a, Vector2Int b) => new Vector2Int(a.x * b.x, a.y * b.y);
+        public static Vector2Int operator *(int a, Vector2Int b) => new Vector2Int(a * b.x, a * b.y);
+        public static Vector2Int operator *(Vector2Int a, int b) => new Vector2Int(a.x * b, a.y * b);
+        public static Vector2Int operator /(Vector2Int a, int b) => new Vector2Int(a.x / b, a.y / b);
+        public static bool operator ==(Vector2Int a, Vector2Int b) => a.x == b.x && a.y == b.y;
+        public static bool operator !=(Vector2Int a, Vector2Int b) => !(a == b);
+
+        public bool Equals(Vector2Int other) => x == other.x && y == other.y;
+        public override bool Equals(object obj) => obj is Vector2Int v && Equals(v);
+        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
+
+        public override string ToString() => ToString(null, null);
+        public string ToString(string format) => ToString(format, null);
+        public string ToString(string format, IFormatProvider formatProvider)
+        {
+            if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
+            return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ")";
+        }
+    }
+}
