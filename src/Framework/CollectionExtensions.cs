@@ -22,6 +22,21 @@ namespace Framework
             return result;
         }
 
+        /// <summary>
+        /// The elements without the first one equal to item; the array itself is not changed.
+        /// </summary>
+        public static IEnumerable<T> Remove<T>(this T[] array, T item)
+        {
+            int index = Array.IndexOf(array, item);
+            for (int i = 0; i < array.Length; i++)
+            {
+                if (i != index)
+                {
+                    yield return array[i];
+                }
+            }
+        }
+
         public static int IndexOf<T>(this T[] array, T item)
         {
             return Array.IndexOf(array, item);

@@ -16,7 +16,7 @@ namespace Framework
 
         public static Vector3 PlusX(this Vector3 v, float x) => new Vector3(v.x + x, v.y, v.z);
 
-        public static Vector3 PlusY(this Vector3 v, float y) => new Vector3(v.x, v.y + y, v.z);
+        public static Vector3 PlusY(this Vector3 v, float y = 1f) => new Vector3(v.x, v.y + y, v.z);
 
         /// <summary>
         /// The same direction with the given length.

@@ -36,7 +36,7 @@ namespace Photography
             }
         }
 
-        public void DoFlash(bool doFlash) {
+        public void DoFlash(bool doFlash = true) {
             ticker = 0;
             flash.enabled = doFlash;
             isFlashed = doFlash;

@@ -398,7 +398,7 @@ namespace View
         {
             InitializeBuffers();
 
-            GameplayTile[,] gameplayTiles = MapController.Instance.GetAllGameplayTiles();
+            GameplayTile[] gameplayTiles = MapController.Instance.GetAllGameplayTiles();
             foreach (var tile in gameplayTiles)
             {
                 UpdateTile(tile.X, tile.Z, tile.type);

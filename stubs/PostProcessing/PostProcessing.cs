@@ -83,6 +83,8 @@ namespace UnityEngine.Rendering.PostProcessing
         }
     }
 
+    // command/source/destination and RuntimeUtilities.BlitFullscreenTriangle (called by src/HeightFogRenderer.cs) wait for the
+    // engine stand-in's UnityEngine.Rendering.CommandBuffer (BeginSample/EndSample) and RenderTargetIdentifier.
     public sealed class PostProcessRenderContext
     {
         public Camera camera { get; set; }

@@ -735,7 +735,7 @@ namespace Handbook.Content
 
         private void ExitHandbookFocus()
         {
-            cameraController.ControlCameraDepth(previousCameraDepth);
+            cameraController.ControlCameraDepth(previousCameraDepth, false);
             selectionHandler.TryEnableTileHighlight();
         }
 

@@ -50,7 +50,7 @@ namespace View.Animals
             double p = ((double) bc.CurrentBehaviourStepTimer / bc.executionQueue.GetCurrentBehaviourStepDuration());
             p += Utils.MonoSingleton<AnimalsHandler>.Instance.behaviourOffset;
             Vector3 pos = bc.GetNextTargetPosition(p);
-            bc.MoveAndRotTowardsPosAir(pos);
+            bc.MoveAndRotTowardsPosAir(pos, 90);
         }
 
          public override string GetNameForStep()

@@ -711,7 +711,7 @@ namespace View.Animals
             _animalTransform.rotation = Quaternion.RotateTowards(_animalTransform.rotation, newTargetRot, angularSpeed);
         }
 
-        public void MoveAndRotTowardsPosAir(Vector3 pos, float maxAnglePerSecond, float cross)
+        public void MoveAndRotTowardsPosAir(Vector3 pos, float maxAnglePerSecond, float cross = 0)
         {
             MoveTowardPos(pos);
             if (pos - _animalTransform.position == Vector3.zero)
@@ -742,7 +742,7 @@ namespace View.Animals
             _animalTransform.rotation = Quaternion.RotateTowards(_animalTransform.rotation, newTargetRot, angularSpeed);
         }
 
-        public void MoveAndRotTowardsPosAirStrictHeight(Vector3 pos, float maxAnglePerSecond, float cross)
+        public void MoveAndRotTowardsPosAirStrictHeight(Vector3 pos, float maxAnglePerSecond, float cross = 0)
         {
             Vector3 currentpos = _animalTransform.position;
 

@@ -3,6 +3,7 @@ using Controller.Map;
 using Framework;
 using System.Collections.Generic;
 using UnityEngine;
+using View.Tiles;
 using View.Tiles.Gameplay;
 using View.Tiles.New.Landscape;
 

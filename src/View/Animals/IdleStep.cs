@@ -80,7 +80,7 @@ namespace View.Animals
                 return bc.CurrentBehaviourStepTimer >= bc.GetMinIdleTime();
             }
 
-            EvaluateAnimationEndOffset(bc, playSettleAnim: false);
+            EvaluateAnimationEndOffset(bc, includeBehaviourModeChange: false);
 
             return bc.CurrentBehaviourStepTimer >= duration;
         }

@@ -44,7 +44,7 @@ namespace View.Animals
                 // ReserveCurrentSpot at start covers the spot when the step is first in the queue.
                 if (bc.executionQueue.PlanningTimer == 0)
                 {
-                    bc.executionQueue.Add(new BehaviourExecution(this, bc, turnDuration, turningLeft: turningLeft));
+                    bc.executionQueue.Add(new BehaviourExecution(this, bc, turnDuration, null, turningLeft));
                     return true;
                 }
 
@@ -52,7 +52,7 @@ namespace View.Animals
                 // added to the queue.
                 if (AnimalsHandler.Instance.ReservePosition(bc.Animal, lastPosition, turnDuration, bc.executionQueue.PlanningTimer))
                 {
-                    bc.executionQueue.Add(new BehaviourExecution(this, bc, turnDuration, turningLeft: turningLeft));
+                    bc.executionQueue.Add(new BehaviourExecution(this, bc, turnDuration, null, turningLeft));
                 }
                 else
                 {
@@ -63,7 +63,7 @@ namespace View.Animals
             {
                 // An animal holding an interaction slot queues the turn without reserving any
                 // position.
-                bc.executionQueue.Add(new BehaviourExecution(this, bc, turnDuration, turningLeft: turningLeft));
+                bc.executionQueue.Add(new BehaviourExecution(this, bc, turnDuration, null, turningLeft));
             }
 
             return true;

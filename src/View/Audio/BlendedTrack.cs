@@ -1,3 +1,4 @@
+using Controller;
 using SoundManager;
 using UnityEngine;
 using Utils;

@@ -277,20 +277,20 @@ namespace View.Buildings {
             {
                 PlayCircleTweenAnim(new Vector2Int(UnderlyingBuilding.x, UnderlyingBuilding.z), 
                     this.circleTweenAnimDelay);
-                if (UnderlyingBuilding is Model.Buildings.Interfaces.IHasClimateEffectivenessRange) MonoSingleton<ClimateEffectsAndThresholdsHandler>.Instance.PlayClimateAnimForBuilding(this);
+                if (UnderlyingBuilding is Model.Buildings.Interfaces.IHasClimateEffectivenessRange) MonoSingleton<ClimateEffectsAndThresholdsHandler>.Instance.PlayClimateAnimForBuilding(this, this.circleTweenAnimDelay);
             }
         }
 
         private void PlayCircleTweenAnim(Vector2Int origin, float delay = 1, int maxSize = 0)
         {
             TileAnimCircleTween.CreateTileWaveOutwards(origin, new HashSet<Vector2Int>(UnderlyingBuilding.CoordsToAnimateAndUnlock), 
-                    delay, maxSize, bounceTileDuringAnim:this.bounceTileDuringAnim);
+                    delay, maxSize, bounceTile:this.bounceTileDuringAnim);
         }
 
         private void PlayReverseCircleTweenAnim(Vector2Int origin, float delay = 1, int maxSize = 0)
         {
             TileAnimCircleTween.CreateTileWaveInwards(origin, new HashSet<Vector2Int>(UnderlyingBuilding.CoordsToAnimateAndUnlock), 
-                delay, maxSize, bounceTileDuringAnim:this.bounceTileDuringAnim);
+                delay, maxSize, bounceTile:this.bounceTileDuringAnim);
         }
 
         private void PlayPlacementEffects()

@@ -14,7 +14,6 @@ using View.Buildings.Tier3;
 using Data;
 using Framework;
 using Utils.UiAnimation;
-using Utils.UiAnimation.Animations.Hide;
 using Utils.UiAnimation.Animations.OnShow;
 using System.Linq;
 using View.Buildings.Tier2;

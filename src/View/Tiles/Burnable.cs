@@ -209,7 +209,7 @@ namespace View.Tiles
             else
             {
                 Building burntBuilding = BuildingFactory.CreateBuilding(Type.BurntBuilding, _tile.Building.UnderlyingBuilding.x, _tile.Building.UnderlyingBuilding.z, size);
-                GameController.Instance.PlaceBuilding(burntBuilding, false);
+                GameController.Instance.PlaceBuilding(burntBuilding, false, true, false);
 
                 BurnCount++;
             }

@@ -94,7 +94,7 @@ namespace View.UiHelpers
                 // The pan lasts into most of the next fade, so the camera is still moving while
                 // the screen goes black.
                 _panRoutine = StartCoroutine(MonoSingleton<CameraController>.Instance.MoveCameraToPoint(holdTime + fadeDuration * 0.9f, 
-                    RandomUtils.OnCircle(poi, Random.Range(1f, 3f), Vector3.up), dontLockCursor: true)); // make sure the cursor visibility will stay as it is
+                    RandomUtils.OnCircle(poi, Random.Range(1f, 3f), Vector3.up), 0f, lockCursor: false)); // make sure the cursor visibility will stay as it is
                 MonoSingleton<Global.GlobalCanvas>.Instance.FadeFromColor(Color.black, fadeDuration);
                 yield return new WaitForSeconds(holdTime);
             }

@@ -38,7 +38,7 @@ namespace View.UiHelpers
         /// The pivot decides which side of position the popup grows from; a pivotX of 1 or more
         /// also right-aligns the content.
         /// </summary>
-        public void ShowAtPosition(Vector3 position, string s, Sprite sprite, float pivotX = 0f, float pivotY = 0.5f)
+        public void ShowAtPosition(Vector3 position, string s, Sprite sprite = null, float pivotX = 0f, float pivotY = 0.5f)
         {
             _rectTransform.position = position;
 

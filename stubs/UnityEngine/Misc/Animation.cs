@@ -61,12 +61,8 @@ namespace UnityEngine
         public void SetTrigger(int id) => m_Triggers[id] = true;
 
         // The state last played on each layer.
-        public void Play(string stateName) => Play(StringToHash(stateName), -1, float.NegativeInfinity);
-        public void Play(string stateName, int layer) => Play(StringToHash(stateName), layer, float.NegativeInfinity);
-        public void Play(string stateName, int layer, float normalizedTime) => Play(StringToHash(stateName), layer, normalizedTime);
-        public void Play(int stateNameHash) => Play(stateNameHash, -1, float.NegativeInfinity);
-        public void Play(int stateNameHash, int layer) => Play(stateNameHash, layer, float.NegativeInfinity);
-        public void Play(int stateNameHash, int layer, float normalizedTime) => m_States[layer < 0 ? 0 : layer] = stateNameHash;
+        public void Play(string stateName) => Play(stateName, -1, float.NegativeInfinity);
+        public void Play(string stateName, int layer, float normalizedTime) => m_States[layer < 0 ? 0 : layer] = StringToHash(stateName);
     }
 
 

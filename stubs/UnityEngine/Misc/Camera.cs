@@ -12,7 +12,6 @@ namespace UnityEngine
     public sealed class Camera : Behaviour
     {
         public delegate void CameraCallback(Camera cam);
-        public static CameraCallback onPreCull;
         public static CameraCallback onPreRender;
         public static CameraCallback onPostRender;
 
@@ -28,8 +27,6 @@ namespace UnityEngine
         public int cullingMask { get; set; } = -1;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public float depth { get; set; }
-        public DepthTextureMode depthTextureMode { get; set; }
 
         // First enabled camera on an active object tagged "MainCamera".
         public static Camera main => allCameras.FirstOrDefault(c => c.CompareTag("MainCamera"));
@@ -41,8 +38,6 @@ namespace UnityEngine
             get => m_Aspect ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f);
             set => m_Aspect = value;
         }
-
-        public void ResetAspect() => m_Aspect = null;
 
         // The viewport rect in pixels of the target (render texture or screen).
         public Rect pixelRect
@@ -127,8 +122,6 @@ namespace UnityEngine
             cullingMask = other.cullingMask;
             clearFlags = other.clearFlags;
             backgroundColor = other.backgroundColor;
-            depth = other.depth;
-            depthTextureMode = other.depthTextureMode;
             m_Aspect = other.m_Aspect;
             transform.position = other.transform.position;
             transform.rotation = other.transform.rotation;

@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public int Count => m_Values.Count;
         public void Set(int id, object value) => m_Values[id] = value;
-        public bool Has(int id) => m_Values.ContainsKey(id);
         public void Clear() => m_Values.Clear();
         public void CopyFrom(PropertyStore other)
         {
@@ -28,22 +27,10 @@ namespace UnityEngine
             return v is int i ? i : v is float f ? f : 0f;
         }
 
-        public int GetInt(int id)
-        {
-            if (!m_Values.TryGetValue(id, out object v)) return 0;
-            return v is float f ? (int)f : v is int i ? i : 0;
-        }
-
         public Color GetColor(int id)
         {
             if (!m_Values.TryGetValue(id, out object v)) return default;
             return v is Color c ? c : v is Vector4 w ? (Color)w : default;
-        }
-
-        public Vector4 GetVector(int id)
-        {
-            if (!m_Values.TryGetValue(id, out object v)) return default;
-            return v is Vector4 w ? w : v is Color c ? (Vector4)c : default;
         }
     }
 
@@ -97,7 +84,6 @@ namespace UnityEngine
         readonly List<string> m_Keywords = new List<string>();
 
         public Shader shader { get; set; }
-        public int renderQueue { get; set; } = 2000;
         public bool enableInstancing { get; set; }
 
         public Material(Shader shader)
@@ -121,7 +107,6 @@ namespace UnityEngine
             foreach (var kv in source.m_Scales) m_Scales[kv.Key] = kv.Value;
             m_Keywords.Clear();
             m_Keywords.AddRange(source.m_Keywords);
-            renderQueue = source.renderQueue;
             enableInstancing = source.enableInstancing;
         }
 
@@ -135,10 +120,6 @@ namespace UnityEngine
 
         public void SetInt(string name, int value) => SetInt(Shader.PropertyToID(name), value);
         public void SetInt(int nameID, int value) => m_Props.Set(nameID, value);
-        public int GetInt(string name) => GetInt(Shader.PropertyToID(name));
-        public int GetInt(int nameID) => m_Props.GetInt(nameID);
-        public void SetInteger(string name, int value) => SetInt(name, value);
-        public void SetInteger(int nameID, int value) => SetInt(nameID, value);
 
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => m_Props.Set(nameID, value);
@@ -147,24 +128,15 @@ namespace UnityEngine
 
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) => m_Props.Set(nameID, value);
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => m_Props.GetVector(nameID);
-
-        public void SetMatrix(string name, Matrix4x4 value) => SetMatrix(Shader.PropertyToID(name), value);
-        public void SetMatrix(int nameID, Matrix4x4 value) => m_Props.Set(nameID, value);
 
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => m_Props.Set(nameID, value);
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
-        public Texture GetTexture(int nameID) => m_Props.Get<Texture>(nameID);
+        Texture GetTexture(int nameID) => m_Props.Get<Texture>(nameID);
 
         public void SetTextureOffset(string name, Vector2 value) => SetTextureOffset(Shader.PropertyToID(name), value);
         public void SetTextureOffset(int nameID, Vector2 value) => m_Offsets[nameID] = value;
         public void SetTextureScale(string name, Vector2 value) => SetTextureScale(Shader.PropertyToID(name), value);
         public void SetTextureScale(int nameID, Vector2 value) => m_Scales[nameID] = value;
-
-        public void SetBuffer(string name, ComputeBuffer value) => SetBuffer(Shader.PropertyToID(name), value);
-        public void SetBuffer(int nameID, ComputeBuffer value) => m_Props.Set(nameID, value);
 
         public void EnableKeyword(string keyword) { if (!m_Keywords.Contains(keyword)) m_Keywords.Add(keyword); }
         public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
@@ -174,18 +146,8 @@ namespace UnityEngine
     {
         internal readonly PropertyStore m_Props = new PropertyStore();
 
-        public bool isEmpty => m_Props.Count == 0;
-        public void Clear() => m_Props.Clear();
-
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => m_Props.Set(nameID, value);
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => m_Props.GetFloat(nameID);
-
-        public void SetInt(string name, int value) => SetInt(Shader.PropertyToID(name), value);
-        public void SetInt(int nameID, int value) => m_Props.Set(nameID, value);
-        public int GetInt(string name) => GetInt(Shader.PropertyToID(name));
-        public int GetInt(int nameID) => m_Props.GetInt(nameID);
 
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => m_Props.Set(nameID, value);
@@ -194,15 +156,11 @@ namespace UnityEngine
 
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) => m_Props.Set(nameID, value);
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => m_Props.GetVector(nameID);
-
-        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
-        public void SetTexture(int nameID, Texture value) => m_Props.Set(nameID, value);
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
-        public Texture GetTexture(int nameID) => m_Props.Get<Texture>(nameID);
 
         public void SetMatrix(string name, Matrix4x4 value) => SetMatrix(Shader.PropertyToID(name), value);
         public void SetMatrix(int nameID, Matrix4x4 value) => m_Props.Set(nameID, value);
+
+        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
+        public void SetTexture(int nameID, Texture value) => m_Props.Set(nameID, value);
     }
 }

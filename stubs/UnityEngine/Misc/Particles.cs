@@ -71,14 +71,14 @@ namespace UnityEngine
         }
 
         public void Stop() => Stop(true);
-        public void Stop(bool withChildren)
+        void Stop(bool withChildren)
         {
             m_Playing = false;
             if (withChildren) ForChildren(p => p.Stop(false));
         }
 
         public void Clear() => Clear(true);
-        public void Clear(bool withChildren)
+        void Clear(bool withChildren)
         {
             if (withChildren) ForChildren(p => p.Clear(false));
         }

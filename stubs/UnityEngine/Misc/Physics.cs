@@ -1,4 +1,4 @@
-// Stand-in for the engine's physics: colliders and rigidbodies keep their values; every query hits nothing.
+// Stand-in for the engine's physics: colliders keep their values; every query hits nothing.
 namespace UnityEngine
 {
     public struct RaycastHit

@@ -1,4 +1,4 @@
-// Stand-in for the engine's meshes, renderers, lights and drawing calls: values kept, nothing drawn; bounds computed from the mesh.
+// Stand-in for the engine's meshes, renderers, LOD groups, compute shaders and drawing calls: values kept, nothing drawn; bounds computed from the mesh.
 using System.Collections.Generic;
 using UnityEngine.Rendering;
 
@@ -12,7 +12,6 @@ namespace UnityEngine
         public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
         public Vector3[] normals { get; set; } = new Vector3[0];
         public Vector4[] tangents { get; set; } = new Vector4[0];
-        public Vector2[] uv { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
         public Color32[] colors32 { get; set; } = new Color32[0];
         public Bounds bounds { get; set; }
@@ -33,11 +32,15 @@ namespace UnityEngine
         public int vertexCount => m_Vertices.Length;
 
         public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-        public void SetVertices(Vector3[] inVertices) => vertices = inVertices;
-        public void SetTriangles(int[] inTriangles, int submesh) => triangles = inTriangles;
         public void SetTriangles(List<int> inTriangles, int submesh) => triangles = inTriangles.ToArray();
-        public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); }
-        public void SetUVs(int channel, Vector2[] uvs) { if (channel == 0) uv = (Vector2[])uvs.Clone(); }
+        // UV channels as set, by channel index.
+        internal readonly Dictionary<int, System.Array> m_Uvs = new Dictionary<int, System.Array>();
+        public void SetUVs(int channel, List<Vector3> uvs) => m_Uvs[channel] = uvs.ToArray();
+        public Vector2[] uv
+        {
+            get => m_Uvs.TryGetValue(0, out System.Array a) && a is Vector2[] v ? (Vector2[])v.Clone() : new Vector2[0];
+            set => m_Uvs[0] = value != null ? (Vector2[])value.Clone() : new Vector2[0];
+        }
 
         public void Clear()
         {
@@ -45,7 +48,7 @@ namespace UnityEngine
             m_Triangles = new int[0];
             normals = new Vector3[0];
             tangents = new Vector4[0];
-            uv = new Vector2[0];
+            m_Uvs.Clear();
             colors = new Color[0];
             colors32 = new Color32[0];
             bounds = default;
@@ -106,7 +109,7 @@ namespace UnityEngine
                     copy.triangles = sharedMesh.triangles;
                     copy.normals = sharedMesh.normals;
                     copy.tangents = sharedMesh.tangents;
-                    copy.uv = sharedMesh.uv;
+                    foreach (var kv in sharedMesh.m_Uvs) copy.m_Uvs[kv.Key] = (System.Array)kv.Value.Clone();
                     copy.colors = sharedMesh.colors;
                     copy.colors32 = sharedMesh.colors32;
                     sharedMesh = copy;
@@ -148,17 +151,11 @@ namespace UnityEngine
             set => m_Shared = value != null ? (Material[])value.Clone() : new Material[0];
         }
 
-        // Reading material(s) gives this renderer its own copies of the shared materials.
+        // Reading material gives this renderer its own copies of the shared materials.
         public Material material
         {
             get { Instance(); return sharedMaterial; }
             set { sharedMaterial = value; m_Instanced = true; }
-        }
-
-        public Material[] materials
-        {
-            get { Instance(); return sharedMaterials; }
-            set { sharedMaterials = value; m_Instanced = true; }
         }
 
         void Instance()
@@ -170,12 +167,7 @@ namespace UnityEngine
                     m_Shared[i] = new Material(m_Shared[i]) { name = m_Shared[i].name + " (Instance)" };
         }
 
-        public bool HasPropertyBlock() => m_Block != null && !m_Block.isEmpty;
-        public void GetPropertyBlock(MaterialPropertyBlock properties)
-        {
-            if (m_Block == null) properties.Clear();
-            else properties.m_Props.CopyFrom(m_Block.m_Props);
-        }
+        public bool HasPropertyBlock() => m_Block != null && m_Block.m_Props.Count > 0;
         public void SetPropertyBlock(MaterialPropertyBlock properties)
         {
             if (properties == null) { m_Block = null; return; }

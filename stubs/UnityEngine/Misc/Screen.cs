@@ -33,7 +33,6 @@ namespace UnityEngine
         // The host sets these to its window size.
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static float dpi { get; set; } = 96f;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;

@@ -90,46 +90,17 @@ namespace UnityEngine
         }
 
         public Color GetPixel(int x, int y) => m_Pixels[Index(x, y)];
-        public Color GetPixel(int x, int y, int mipLevel) => GetPixel(x, y);
+
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= width || y >= height) return;
             m_Pixels[y * width + x] = Conform(color);
         }
-        public void SetPixel(int x, int y, Color color, int mipLevel) => SetPixel(x, y, color);
-
-        public Color GetPixelBilinear(float u, float v)
-        {
-            float fx = u * width - 0.5f, fy = v * height - 0.5f;
-            int x0 = (int)Math.Floor(fx), y0 = (int)Math.Floor(fy);
-            float tx = fx - x0, ty = fy - y0;
-            Color bottom = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), tx);
-            Color top = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), tx);
-            return Color.Lerp(bottom, top, ty);
-        }
 
         public Color[] GetPixels() => (Color[])m_Pixels.Clone();
-        public Color[] GetPixels(int miplevel) => GetPixels();
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            var result = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    result[j * blockWidth + i] = m_Pixels[(y + j) * width + x + i];
-            return result;
-        }
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight, int miplevel) => GetPixels(x, y, blockWidth, blockHeight);
-
-        public Color32[] GetPixels32()
-        {
-            var result = new Color32[m_Pixels.Length];
-            for (int i = 0; i < result.Length; i++) result[i] = m_Pixels[i];
-            return result;
-        }
-        public Color32[] GetPixels32(int miplevel) => GetPixels32();
 
         public void SetPixels(Color[] colors) => SetPixels(0, 0, width, height, colors);
-        public void SetPixels(Color[] colors, int miplevel) => SetPixels(colors);
+
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
             if (colors == null || colors.Length < blockWidth * blockHeight)
@@ -138,29 +109,12 @@ namespace UnityEngine
                 for (int i = 0; i < blockWidth; i++)
                     m_Pixels[(y + j) * width + x + i] = Conform(colors[j * blockWidth + i]);
         }
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors, int miplevel) => SetPixels(x, y, blockWidth, blockHeight, colors);
-
-        public void SetPixels32(Color32[] colors)
-        {
-            if (colors == null || colors.Length < m_Pixels.Length)
-                throw new ArgumentException("Array size must be at least width*height");
-            for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = Conform(colors[i]);
-        }
-        public void SetPixels32(Color32[] colors, int miplevel) => SetPixels32(colors);
 
         // Pixels live in memory already; there is no GPU copy to update.
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-
-        public bool Reinitialize(int width, int height) { Allocate(width, height); return true; }
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; Allocate(width, height); return true; }
-        public bool Resize(int width, int height) => Reinitialize(width, height);
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) => Reinitialize(width, height, format, hasMipMap);
 
         // Render textures hold nothing, so there is nothing to copy.
         public void ReadPixels(Rect source, int destX, int destY) { }
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
 
         // ---- raw data, as laid out by the format (first mip level) ----
         int BytesPerPixel
@@ -228,12 +182,13 @@ namespace UnityEngine
         public byte[] EncodeToPNG()
         {
             bool alpha = format != TextureFormat.RGB24 && format != TextureFormat.R8 && format != TextureFormat.RGB565;
-            return PngCodec.Encode(GetPixels32(), width, height, alpha);
+            var pixels = new Color32[m_Pixels.Length];
+            for (int i = 0; i < pixels.Length; i++) pixels[i] = m_Pixels[i];
+            return PngCodec.Encode(pixels, width, height, alpha);
         }
 
         // Replaces size, format and pixels with those of the PNG; false (texture unchanged) for data it can't read.
-        public bool LoadImage(byte[] data) => LoadImage(data, false);
-        public bool LoadImage(byte[] data, bool markNonReadable)
+        public bool LoadImage(byte[] data)
         {
             if (!PngCodec.TryDecode(data, out Color32[] pixels, out int w, out int h, out bool hasAlpha)) return false;
             format = hasAlpha ? TextureFormat.ARGB32 : TextureFormat.RGB24;
@@ -255,11 +210,8 @@ namespace UnityEngine
     {
         public static RenderTexture active { get; set; }
 
-        bool m_Created;
-
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public GraphicsFormat graphicsFormat { get; set; }
         public bool enableRandomWrite { get; set; }
         public RenderBuffer colorBuffer => new RenderBuffer();
         public RenderBuffer depthBuffer => new RenderBuffer();
@@ -274,14 +226,10 @@ namespace UnityEngine
             this.depth = depth;
             this.format = format;
         }
-        public RenderTexture(int width, int height, int depth, GraphicsFormat format) : this(width, height, depth, RenderTextureFormat.Default)
-        {
-            graphicsFormat = format;
-        }
+        public RenderTexture(int width, int height, int depth, GraphicsFormat format) : this(width, height, depth, RenderTextureFormat.Default) { }
 
-        public bool Create() { m_Created = true; return true; }
-        public void Release() => m_Created = false;
-        public bool IsCreated() => m_Created;
+        public bool Create() => true;
+        public void Release() { }
 
         public static RenderTexture GetTemporary(int width, int height) => new RenderTexture(width, height, 0);
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => new RenderTexture(width, height, depthBuffer, format);

@@ -55,6 +55,12 @@ namespace UnityEngine
         public static Vector2Int Max(Vector2Int a, Vector2Int b) => new Vector2Int(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
         public static Vector2Int Scale(Vector2Int a, Vector2Int b) => new Vector2Int(a.x * b.x, a.y * b.y);
 
+        public void Clamp(Vector2Int min, Vector2Int max)
+        {
+            x = Math.Max(min.x, Math.Min(max.x, x));
+            y = Math.Max(min.y, Math.Min(max.y, y));
+        }
+
         public static Vector2Int RoundToInt(Vector2 v) => new Vector2Int(Mathf.RoundToInt(v.x), Mathf.RoundToInt(v.y));
 
         public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);

@@ -36,7 +36,7 @@ namespace Data.TutorialVideoRecoding.PlacementInstructions
                 return;
             }
 
-            MonoSingleton<GameController>.Instance.PlaceBuilding(BuildingFactory.CreateBuilding(buildingType, coords.x, coords.y));
+            MonoSingleton<GameController>.Instance.PlaceBuilding(BuildingFactory.CreateBuilding(buildingType, coords.x, coords.y), false, true, false);
         }
     }
 }

@@ -24,7 +24,7 @@ namespace View.Buildings.Tier1
         
         public void PlaceBuilding(bool isLoadingFromSave)
         {
-            // Used both as the wave duration and as the delay before the camera shake.
+            // Used both as the delay before the wave and as the delay before the camera shake.
             float hangTime = 2.65f;
 
             if(explosionEffect)
@@ -34,19 +34,19 @@ namespace View.Buildings.Tier1
                 // The shake only happens when an explosion effect is assigned.
                 this.InvokeDelayed(hangTime, () =>
                 {
-                    MonoSingleton<CameraShake>.Instance.PlayOneShot(shakeForce: 0.75f, shakeDuration: 15f, rampDownPower: 0.97f);
+                    MonoSingleton<CameraShake>.Instance.PlayOneShot(shakeDuration: 15f, shakeAmount: 0.75f, decreaseFactor: 0.97f);
                 });
             }
 
             var coordsToLock = _viewBuilding.UnderlyingBuilding.CoordsToAnimateAndUnlock;
             TileAnimCircleTween.CreateTileWaveOutwards(new Vector2Int(_viewBuilding.X, _viewBuilding.Z),
                 new HashSet<Vector2Int>(coordsToLock),
-                duration: hangTime,
-                range: _viewBuilding.UnderlyingBuilding.Range + 1,
-                onComplete: EruptFissure,
-                timeBetweenWaves: 0.15f);
+                delay: hangTime,
+                maxSize: _viewBuilding.UnderlyingBuilding.Range + 1,
+                tileChangedCallback: EruptFissure,
+                ringWaitTime: 0.15f);
             
-            // Unlocks 3 s after placement, about when the 2.65 s wave ends.
+            // Unlocks 3 s after placement, shortly after the wave starts at 2.65 s.
             Invoke(nameof(UnlockTiles), 3);
         }
         

@@ -49,7 +49,7 @@ namespace View.Buildings.Tier2
             {
                 var skyscraper = (Skyscraper)BuildingFactory.CreateBuilding(Model.Type.SkyscraperBamboo,
                     t.x, t.z);
-                MonoSingleton<GameController>.Instance.PlaceBuilding(skyscraper);
+                MonoSingleton<GameController>.Instance.PlaceBuilding(skyscraper, false, true, false);
             }
         }
         

@@ -78,7 +78,7 @@ namespace View.Buildings.Tier2
 
             TileAnimCircleTween.CreateTileWaveOutwards(new Vector2Int(_viewBuilding.X, _viewBuilding.Z),
                                 tilesToLock.ToHashSet(),
-                             duration: 1.0f, timeBetweenWaves: 0.15f);
+                             delay: 1.0f, ringWaitTime: 0.15f);
             
             PlayEffect();
         }

@@ -140,7 +140,7 @@ namespace View.UiHelpers.AnimalInterface
             
             // Move camera
             CoroutineUtils.StartCoroutine(MonoSingleton<CameraController>.Instance.MoveCameraToPoint(
-                0.5f, tile.GetSurfacePosition()));
+                0.5f, tile.GetSurfacePosition(), 0f));
 
             // Pop up info
             AnimalRequirement.RequirementsEvalResult[] result =

@@ -316,7 +316,7 @@ namespace View.UiHelpers.AnimalInterface
             LayoutRebuilder.ForceRebuildLayoutImmediate((RectTransform)transform);
             CoroutineUtils.StartCoroutine(CameraController.Instance.MoveCameraToPoint(
                 0.5f, 
-                animalGroup.Animals.ChooseOne().transform.position));
+                animalGroup.Animals.ChooseOne().transform.position, 0f));
         }
         
         /// <summary>

@@ -219,7 +219,7 @@ namespace View.UiHelpers.AnimalInterface
                     // group only closes the panel.
                     if (viewGroup.Animals != null && viewGroup.Animals.Count > 0)
                         CoroutineUtils.StartCoroutine(MonoSingleton<CameraController>.Instance.MoveCameraToPoint(.5f,
-                            viewGroup.Animals.ChooseOne().transform.position));
+                            viewGroup.Animals.ChooseOne().transform.position, 0f));
                 }
 
                 uiTweener.Hide(false, false);

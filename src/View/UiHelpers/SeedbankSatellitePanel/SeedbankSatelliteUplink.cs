@@ -418,10 +418,10 @@ namespace View.UiHelpers.SeedbankSatellitePanel
             {
                 var satellite = (FallenSatellite) Model.Buildings.BuildingFactory.CreateBuilding(Type.FallenSatellite);
                 GameController.Instance.PlaceBuilding(satellite, 
-                    runPlacementEventScripts:false, 
-                    fromStorage:true, 
-                    interactive:true,
-                    free:-1);
+                    isLoadingFromSave:false, 
+                    playPlacementEffects:true, 
+                    isPlayerCommand:true,
+                    currencyDeltaModifier:-1);
                 // The power button is removed only if the player currently holds it, so recall can
                 // run when it is absent.
                 if (UIHandler.Instance.GetPower(Power.SeedbankUplink))
