@@ -280,7 +280,7 @@ namespace Controller {
             AchievementsHandler.Instance.EvaluatePlaceBuildingCondition(viewBuilding);
         }
 
-        public void PlaceBuilding(Building building, bool isLoadingFromSave, bool playPlacementEffects, bool isPlayerCommand, int currencyDeltaModifier = -1) {
+        public void PlaceBuilding(Building building, bool isLoadingFromSave = false, bool playPlacementEffects = true, bool isPlayerCommand = false, int currencyDeltaModifier = -1) {
             Command command = new Command(building, isPlayerCommand);
             // -1 means no modifier, so a real adjustment of exactly -1 cannot be passed. For
             // example, a delta of -50 with a modifier of 20 becomes -30.

@@ -20,17 +20,17 @@ namespace Controller {
                 if (command.currencyDelta > 0) {
                     int buildingCost = command.building?.Type.CreateBuilding().Cost ?? 0;
                     int maxTweenTime = 2;
-                    // Water pumps use more tween passes, 5 instead of 2.
+                    // Water pumps count up for longer, 5 seconds instead of 2.
                     if (command.building is {Type: Type.WaterPump}) maxTweenTime = 5;
 
                     UIHandler.Instance.CountDownUpBy(previousCurrencyValue,
                         buildingCost,
-                        command.currencyDelta + buildingCost, duration: 1, passes: maxTweenTime);
+                        command.currencyDelta + buildingCost, timeDown: 1, timeUp: maxTweenTime, delay: 0);
                 }
                 else if (command.currencyDelta < 0) {
                     UIHandler.Instance.CountDownUpBy(previousCurrencyValue,
                         -command.currencyDelta,
-                        0, duration: 1);
+                        0, timeDown: 1, timeUp: 0, delay: 0);
                 }
             }
         }

@@ -1,5 +1,6 @@
 using Controller.Map;
 using Model;
+using Model.State;
 using Utils;
 using UnityEngine;
 using System.Collections.Generic;

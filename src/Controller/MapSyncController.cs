@@ -259,7 +259,7 @@ namespace Controller
         /// Syncs every tile under the building's footprint. All tiles are attempted even after one
         /// fails, and the result is true only if every sync succeeded.
         /// </summary>
-        public bool ManuallySyncBuildingTiles(Building building, bool isUndo)
+        public bool ManuallySyncBuildingTiles(Building building, bool isUndo = false)
         {
             var success = true;
             for (var x = 0; x < building.Footprint.x; x++)

@@ -295,12 +295,12 @@ namespace Controller
             return stringTable.ContainsId(id);
         }
         [NotNull]
-        public string GetStringOrDefault(string id, bool fixArabic = false)
+        public string GetStringOrDefault(string id, bool fixArabic = false, bool returnKeyIfNotFound = true)
         {
-            // A missing id returns the id itself, so the result is never null.
+            // A missing id returns the id itself, or an empty string, so the result is never null.
             if (!stringTable.TryGetTranslation(id, out var value))
             {
-                return id;
+                return returnKeyIfNotFound ? id : "";
             }
 
             // Turns the two-character sequence \n from the TSV into a real line break.

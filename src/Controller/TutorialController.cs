@@ -434,7 +434,7 @@ namespace Controller
             if (!(bool)TutorialPanel.Instance)
                 return;
 
-            TutorialPanel.Instance.ShowWithKey("Panning1");
+            TutorialPanel.Instance.ShowWithKey("Panning1", false, true);
             CameraController.Instance.ONEdgePan += DecreaseEdgePanTime;
         }
 
@@ -453,7 +453,7 @@ namespace Controller
             if (!(bool)TutorialPanel.Instance)
                 return;
             
-            TutorialPanel.Instance.ShowWithKey("Panning2");
+            TutorialPanel.Instance.ShowWithKey("Panning2", false, true);
             CameraController.Instance.ONMousePan += DecreaseMmbPanTime;
         }
 
@@ -473,12 +473,12 @@ namespace Controller
             
             if (SelectionHandler.Instance.IsInTouchMode)
             {
-                TutorialPanel.Instance.ShowWithKey("PanningMobile");
+                TutorialPanel.Instance.ShowWithKey("PanningMobile", false, true);
                 CameraController.Instance.ONMousePan += DecreaseKeyboardPanTime;
             }
             else
             {
-                TutorialPanel.Instance.ShowWithKey("Panning3");
+                TutorialPanel.Instance.ShowWithKey("Panning3", false, true);
                 CameraController.Instance.ONKeyboardPan += DecreaseKeyboardPanTime;
             }
         }
@@ -499,11 +499,11 @@ namespace Controller
             
             if (SelectionHandler.Instance.IsInTouchMode)
             {
-                TutorialPanel.Instance.ShowWithKey("ZoomMobile");
+                TutorialPanel.Instance.ShowWithKey("ZoomMobile", false, true);
             }
             else
             {
-                TutorialPanel.Instance.ShowWithKey("Zoom");
+                TutorialPanel.Instance.ShowWithKey("Zoom", false, true);
             }
             CameraController.Instance.ONZoom += DecreaseZoomTime;
         }
@@ -524,11 +524,11 @@ namespace Controller
             
             if (SelectionHandler.Instance.IsInTouchMode)
             {
-                TutorialPanel.Instance.ShowWithKey("PlaceTurbineMobile", false);
+                TutorialPanel.Instance.ShowWithKey("PlaceTurbineMobile", false, false);
             }
             else
             {
-                TutorialPanel.Instance.ShowWithKey("PlaceTurbine", false);
+                TutorialPanel.Instance.ShowWithKey("PlaceTurbine", false, false);
             }
             counterPopup.GetComponent<UiTweener>().Show();
             currentCounterpopUpKey = "Ui.TutorialMessages.PlaceTurbinesCount";
@@ -583,7 +583,7 @@ namespace Controller
                 return;
             
             GameController.Instance.CurrentInteractionMode.restrictPlacementToCenter = false;
-            TutorialPanel.Instance.ShowWithKey("PlaceToxinScrubbers", false);
+            TutorialPanel.Instance.ShowWithKey("PlaceToxinScrubbers", false, false);
             Invoke("ShowToxinScrubber", 1f);
         }
 
@@ -606,11 +606,11 @@ namespace Controller
             
             if (SelectionHandler.Instance.IsInTouchMode)
             {
-                TutorialPanel.Instance.ShowWithKey("BuildingsCanBeRotatedMobile", false);
+                TutorialPanel.Instance.ShowWithKey("BuildingsCanBeRotatedMobile", false, false);
             }
             else
             {
-                TutorialPanel.Instance.ShowWithKey("BuildingsCanBeRotated", false);
+                TutorialPanel.Instance.ShowWithKey("BuildingsCanBeRotated", false, false);
             }
             Invoke("ShowIrrigator", 1f);
             // Placement is turned off so the step can only finish on a rotate press; Step8 turns
@@ -639,7 +639,7 @@ namespace Controller
                 return;
             
             GameController.Instance.CurrentInteractionMode.SetBuildingPlacementState(true);
-            TutorialPanel.Instance.ShowWithKey("PlaceGreenhouses", false);
+            TutorialPanel.Instance.ShowWithKey("PlaceGreenhouses", false, false);
             UIHandler.Instance.goalPanel.Show();
             CreateIrrigatorHighlights();
 
@@ -670,7 +670,7 @@ namespace Controller
             if (!(bool)TutorialPanel.Instance)
                 return;
             
-            TutorialPanel.Instance.ShowWithKey("AchieveGreenery");
+            TutorialPanel.Instance.ShowWithKey("AchieveGreenery", false, true);
             PointAt(UIHandler.Instance.goalPanel.transform, new Vector2(80, -120));
         }
 

@@ -117,12 +117,12 @@ namespace Controller
 
         public void IntroStep1()
         {
-            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("AnimalTutorialWelcome");
+            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("AnimalTutorialWelcome", false, true);
         }
 
         public void IntroStep2()
         {
-            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("AnimalTutorialNeeds");
+            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("AnimalTutorialNeeds", false, true);
 
             // Stays null when no animal group has a view, and ShowInfo then gets null.
             ViewAnimalGroup viewAnimalGroup = null;
@@ -145,12 +145,12 @@ namespace Controller
 
         public void IntroStep3()
         {
-            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("AnimalTutorialLeaving");
+            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("AnimalTutorialLeaving", false, true);
         }
 
         public void GoalStep1()
         {
-            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("AnimalTutorialCustodians");
+            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("AnimalTutorialCustodians", false, true);
             // Offset in reference pixels; PointAt scales it to the canvas.
             PointAt(MonoSingleton<UIHandler>.Instance.goalPanel.transform, new Vector2(140, -60));
         }

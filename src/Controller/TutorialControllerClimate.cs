@@ -91,27 +91,27 @@ namespace Controller
 
         public void Step1()
         {
-            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("ClimateTutorialWelcome");
+            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("ClimateTutorialWelcome", false, true);
 
         }
 
         public void Step2()
         {
-            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("ClimateTutorialParameters");
+            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("ClimateTutorialParameters", false, true);
             MonoSingleton<UIHandler>.Instance.climatePanel.Show();
             PointAt(MonoSingleton<ClimateInterfaceHandler>.Instance.climatePanelParent, new Vector2(60, -120));
         }
 
         public void Step3()
         {
-            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("ClimateTutorialThresholds");
+            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("ClimateTutorialThresholds", false, true);
             MonoSingleton<ClimateAccordion>.Instance.Show();
             PointAt(MonoSingleton<ClimateAccordion>.Instance.arrowImage, new Vector2(10, 60));
         }
 
         public void Step4()
         {
-            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("ClimateTutorialAffectingBuildings");
+            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("ClimateTutorialAffectingBuildings", false, true);
             // Stop any building placement so the player cannot place while the tutorial explains.
             MonoSingleton<GameController>.Instance.CurrentInteractionMode.SetBuildingPlacementState(false);
             MonoSingleton<UIHandler>.Instance.buildingPanel.Show();
@@ -165,13 +165,13 @@ namespace Controller
                 }
             }
 
-            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("ClimateTutorialClimateManipulation");
+            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("ClimateTutorialClimateManipulation", false, true);
             PointAt(MonoSingleton<UIHandler>.Instance.buildingPanelButtonHolder.transform, new Vector2(-30, 80));
         }
 
         public void Step6()
         {
-            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("ClimateTutorialEnd");
+            MonoSingleton<TutorialPanel>.Instance.ShowWithKey("ClimateTutorialEnd", false, true);
 
 
         }

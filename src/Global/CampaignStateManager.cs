@@ -178,13 +178,13 @@ namespace Global
             // current mission as met explicitly.
             _playerProfileState.metaProgressState.OnCompleteMission(GameState.missionKey);
             
-            Mission[] missionsWithRequirement = _playerProfileState.CampaignData.GetMissionsWithRequirement(GameState.missionKey);
+            Mission[] missionsWithRequirement = _playerProfileState.CampaignData.GetMissionsWithRequirement(GameState.missionKey).ToArray();
 
             foreach (Mission missionWithRequirement in missionsWithRequirement)
             {
                 bool shouldUnlock = true;
                 
-                Mission[] missionRequirements = _playerProfileState.CampaignData.GetMissionRequirements(missionWithRequirement);
+                Mission[] missionRequirements = _playerProfileState.CampaignData.GetMissionRequirements(missionWithRequirement).ToArray();
 
                 foreach (Mission requirement in missionRequirements)
                 {

@@ -22,15 +22,15 @@ namespace Lib
       {
         LavaSource replacement = (LavaSource)BuildingFactory.CreateBuilding(
           Type.LavaSource, t.x, t.z, 0);
-        // Placed with free: false, so placement goes through the normal cost path.
-        Controller.GameController.Instance.PlaceBuilding(replacement, free: false, playPlacementEffects: playPlacementEffects);
+        // Placement goes through the normal cost path.
+        Controller.GameController.Instance.PlaceBuilding(replacement, playPlacementEffects: playPlacementEffects);
       }
 
       if (buildingType == Type.RadioactiveDepotBroken)
       {
         RadioactiveDepotBroken replacement = (RadioactiveDepotBroken)BuildingFactory.CreateBuilding(
           Type.RadioactiveDepotBroken, t.x, t.z, 0);
-        Controller.GameController.Instance.PlaceBuilding(replacement, free: false, playPlacementEffects: playPlacementEffects);
+        Controller.GameController.Instance.PlaceBuilding(replacement, playPlacementEffects: playPlacementEffects);
       }
 
       // The undo button is hidden after every call, even when nothing was placed.

@@ -57,7 +57,7 @@ namespace Lib
         TileAnimFloodFill.FillOutwards(
           new Vector2Int(sourceBuilding.x, sourceBuilding.z), 
           fluidSourceFromSet.TileIntervals(), 
-          tileAnimSpeed: 2f, 
+          delay: 2f, 
           fluidSourceFromSet,
           fluidSourceFromSet is LavaSource ? Type.Lava : Type.River);
       }

@@ -202,7 +202,7 @@ namespace Lib
           break;
         // A language not listed here logs an error and falls through to empty letters.
         default:
-          Debug.LogError("No valid language");
+          UnityEngine.Debug.LogError("No valid language");
           break;
       }
 

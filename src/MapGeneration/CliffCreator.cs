@@ -16,10 +16,13 @@ namespace MapGeneration
         /// Creates a cluster of cliffs at the given position.
         /// </summary>
         /// <param name="turnCliffIntoObstacle"> Shouldn't be used in combination with shouldRespectObstacles</param>
+        /// <param name="leaveRubbleTile"> Rubble tiles keep their type and height</param>
+        /// <param name="resetRiver"> Water tiles keep their height, so the river keeps its course through the cliff</param>
         /// <returns> The points of the cluster </returns>
         [MustUseReturnValue]
         public static Vector2Int[] CreateCliffAt(this MapGenData mapGenData, Tile tile, int radius, int height = 1,
-            bool shouldRespectObstacles = false, bool turnCliffIntoObstacle = false)
+            bool shouldRespectObstacles = false, bool turnCliffIntoObstacle = false, bool leaveRubbleTile = false,
+            bool resetRiver = false)
         {
             var pointsFromOrigin = new Vector2Int(tile.x, tile.z);
             // The cluster can reach past the map, so each point is bounds-checked below before it
@@ -42,7 +45,13 @@ namespace MapGeneration
                     continue;
                 }
 
-                mapGenData.tiles[point.x, point.y].height = height;
+                var cliffTile = mapGenData.tiles[point.x, point.y];
+                if ((leaveRubbleTile && cliffTile.type.IsRubble()) || (resetRiver && cliffTile.type.IsOcean()))
+                {
+                    continue;
+                }
+
+                cliffTile.height = height;
                 if (turnCliffIntoObstacle)
                 {
                     mapGenData.obstacles[point.x, point.y].isObstacle = true;

@@ -86,7 +86,7 @@ namespace MapGeneration
             tiles[x, y].height = height;
         }
 
-        public void SetTile(int x, int y, Type type, int height)
+        public void SetTile(int x, int y, Type type, int height = 0)
         {
             if (!IsWithinBounds(x, y))
             {

@@ -10,7 +10,7 @@ namespace MapGeneration
         /// <summary>
         /// Creates a river along side the given points
         /// </summary>
-        public static List<MapPathfinder.AStarVector2Int> CreateRiver(this MapGenData mapGenData, Model.Tile start, Model.Tile end, int brushSize = 1, bool flatten = false)
+        public static List<MapPathfinder.AStarVector2Int> CreateRiver(this MapGenData mapGenData, Model.Tile start, Model.Tile end, int brushSize = 1, bool flatten = false, bool frozen = false)
         {
             if (start == null || end == null)
             {
@@ -24,7 +24,7 @@ namespace MapGeneration
             {
                 if (brushSize == 1)
                 {
-                    CreateRiverTile(mapGenData, point.vector2Int, flatten, ref minHeightSoFar);
+                    CreateRiverTile(mapGenData, point.vector2Int, flatten, frozen, ref minHeightSoFar);
                 }
                 else
                 {
@@ -33,7 +33,7 @@ namespace MapGeneration
                     var filledCircle = CartesianUtils.GetFilledCircle(brushSize / 2, point.vector2Int);
                     foreach (var c in filledCircle)
                     {
-                        CreateRiverTile(mapGenData, c, flatten, ref minHeightSoFar);
+                        CreateRiverTile(mapGenData, c, flatten, frozen, ref minHeightSoFar);
                     }
                 }
             }
@@ -41,7 +41,7 @@ namespace MapGeneration
             return points;
         }
 
-        private static void CreateRiverTile(MapGenData mapGenData, Vector2Int p, bool flatten, ref int minHeightSoFar)
+        private static void CreateRiverTile(MapGenData mapGenData, Vector2Int p, bool flatten, bool frozen, ref int minHeightSoFar)
         {
             if (!mapGenData.IsWithinBounds(p.x, p.y))
             {
@@ -49,7 +49,7 @@ namespace MapGeneration
             }
 
             var tile = mapGenData.tiles[p.x, p.y];
-            tile.type = Type.DryRiverbed;
+            tile.type = frozen ? Type.Ice : Type.DryRiverbed;
 
             if (flatten)
             {

@@ -8,7 +8,7 @@ namespace MapGeneration
     /// </summary>
     public static class RockCreator
     {
-        public static void CreateRockCluster(this MapGenData mapGenData, Vector2Int p, int radius, int minRadius = 0)
+        public static void CreateRockCluster(this MapGenData mapGenData, Vector2Int p, int radius = 1, int minRadius = 0)
         {
             var rockTiles = CartesianUtils.GetClusterAt(p, 2, minRadius, radius, mapGenData.random);
             foreach (var pos in rockTiles)
@@ -25,7 +25,7 @@ namespace MapGeneration
             }
         }
 
-        public static void CreateRockCluster(this MapGenData mapGenData, Model.Tile tile, int radius, int minRadius = 0)
+        public static void CreateRockCluster(this MapGenData mapGenData, Model.Tile tile, int radius = 1, int minRadius = 0)
         {
             if (tile == null || !mapGenData.IsWithinBounds(tile.x, tile.z))
             {

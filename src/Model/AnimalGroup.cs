@@ -1013,7 +1013,7 @@ namespace Model
 				int occAnimals = 0;
 				foreach (Tile neighbour in candidate.Get4Neighbours())
 				{
-					List<AnimalGroup> animalGroups = neighbour.GetAnimalGroupsInRange();
+					IEnumerable<AnimalGroup> animalGroups = neighbour.GetAnimalGroupsInRange();
 					foreach (AnimalGroup animalGroup in animalGroups)
 					{
 						if (animalGroup == this)

@@ -37,7 +37,7 @@ namespace Model
 
         public static AnimalGroup CreateAnimalGroup(this AnimalType type, Tile startTile)
         {
-            return new AnimalGroup(type, startTile, 1);
+            return new AnimalGroup(type, new HashSet<Tile> { startTile }, 1);
         }
 
         public static AnimalGroup CreateAnimalGroup(this AnimalType type, HashSet<Tile> territory, int individuals = 1)

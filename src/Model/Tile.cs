@@ -5,6 +5,7 @@ using System.Collections;
 using System.Linq;
 using Controller;
 using Controller.Map;
+using Data;
 using Model.State;
 using UnityEngine.Serialization;
 
@@ -88,7 +89,7 @@ namespace Model
         /// Radioactivity starts at -1, so a new tile is not radioactive, and concrete defaults to
         /// absent.
         /// </summary>
-        public Tile(Type type, int x, int z, int height, int concreteHeight = EmptyConcreteHeight)
+        public Tile(Type type, int x, int z, int height = 0, int concreteHeight = EmptyConcreteHeight)
         {
             this.type = type;
             oldType = Type.None;

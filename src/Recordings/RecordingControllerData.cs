@@ -21,9 +21,9 @@ namespace Recordings
         /// </summary>
         void UncheckAll()
         {
-            foreach (var region in recorderRegions)
+            for (var i = 0; i < recorderRegions.Count; i++)
             {
-                region.record = false;
+                recorderRegions[i] = new RecorderRegion { record = false, type = recorderRegions[i].type };
             }
             foreach (var building in buildingPlacements)
             {
@@ -35,9 +35,9 @@ namespace Recordings
         /// </summary>
         void CheckAll()
         {
-            foreach (var region in recorderRegions)
+            for (var i = 0; i < recorderRegions.Count; i++)
             {
-                region.record = true;
+                recorderRegions[i] = new RecorderRegion { record = true, type = recorderRegions[i].type };
             }
             foreach (var building in buildingPlacements)
             {

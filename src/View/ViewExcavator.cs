@@ -258,7 +258,7 @@ namespace View
         private static IEnumerator EruptFissure(GameplayTile gT, float delay)
         {
             yield return new WaitForSeconds(delay);
-            new BuildingAutomaticReplacer().ReplaceBuilding(gT.UnderlyingTile, placeNewBuilding:true);
+            new BuildingAutomaticReplacer().ReplaceBuilding(gT.UnderlyingTile);
         }
     }
 }

@@ -83,11 +83,12 @@ namespace UnityEngine.Rendering.PostProcessing
         }
     }
 
-    // command/source/destination and RuntimeUtilities.BlitFullscreenTriangle (called by src/HeightFogRenderer.cs) wait for the
-    // engine stand-in's UnityEngine.Rendering.CommandBuffer (BeginSample/EndSample) and RenderTargetIdentifier.
     public sealed class PostProcessRenderContext
     {
         public Camera camera { get; set; }
+        public UnityEngine.Rendering.CommandBuffer command { get; set; } = new UnityEngine.Rendering.CommandBuffer();
+        public UnityEngine.Rendering.RenderTargetIdentifier source { get; set; }
+        public UnityEngine.Rendering.RenderTargetIdentifier destination { get; set; }
         public PropertySheetFactory propertySheets { get; } = new PropertySheetFactory();
     }
 
@@ -98,5 +99,12 @@ namespace UnityEngine.Rendering.PostProcessing
         public virtual DepthTextureMode GetCameraFlags() => DepthTextureMode.None;
 
         public abstract void Render(PostProcessRenderContext context);
+    }
+
+    /// <summary>Post-processing draw helpers; nothing is drawn.</summary>
+    public static class RuntimeUtilities
+    {
+        public static void BlitFullscreenTriangle(UnityEngine.Rendering.CommandBuffer cmd, UnityEngine.Rendering.RenderTargetIdentifier source,
+            UnityEngine.Rendering.RenderTargetIdentifier destination, PropertySheet propertySheet, int pass) { }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Steamworks.NET's SteamManager component: starts the Steam API when there is a client; here there is none, so it never initializes.
+// Stand-in for Steamworks.NET's SteamManager component: tells whether the Steam API is up; Steam is not running here, so it never is.
 using UnityEngine;
 
 public class SteamManager : MonoBehaviour

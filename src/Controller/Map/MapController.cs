@@ -20,6 +20,7 @@ using View.Buildings;
 using View.Buildings.Tier1;
 using View.Buildings.Tier2;
 using View.Buildings.Tier3;
+using View.Buildings.Interfaces;
 using View.Tiles.Gameplay;
 using View.Tiles.New.Landscape;
 using Random = System.Random;

@@ -109,7 +109,7 @@ namespace Lib.InteractionModes {
 		/// <summary>
 		/// The arguments state what is enabled, and they are stored inverted as disable flags.
 		/// </summary>
-		public void SetBuildingPlacementState(bool placementEnabled, bool selectionEnabled)
+		public void SetBuildingPlacementState(bool placementEnabled, bool selectionEnabled = true)
 		{
 			_disableBuildingPlacement = !placementEnabled;
 			_disableBuildingSelection = !selectionEnabled;

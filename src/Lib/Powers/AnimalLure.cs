@@ -152,7 +152,7 @@ namespace Lib.Powers
             
             if(results.Count > 0)
             {
-                Debug.Log(results[0]);
+                UnityEngine.Debug.Log(results[0]);
             }
         }
 

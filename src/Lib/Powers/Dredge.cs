@@ -231,7 +231,7 @@ public class Dredge : Power, IHasAffectedHighlight, IHasNegativeHighlight
 		GameplayTile gameplayTile = MonoSingleton<MapController>.Instance.GetGameplayTile(dredgeCommand.TargetPosition.x, dredgeCommand.TargetPosition.y);
 		MonoSingleton<ResourceTornadoHandler>.Instance.SendResourcesFromAtoB(position, gameplayTile.GetSurfacePosition());
 		TileAnimCircleTween.CreateTileWaveOutwards(dredgeCommand.TargetPosition, dredgeCommand.LockCoords);
-		MonoSingleton<MapSyncController>.Instance.ManuallySyncBuildingTiles(dredgeCommand.SourceDredger, visual: false);
+		MonoSingleton<MapSyncController>.Instance.ManuallySyncBuildingTiles(dredgeCommand.SourceDredger, isUndo: false);
 		// The cost is paid only on arrival, not when the target is clicked.
 		PayCost();
 		vehicle.RemoveVehicle();
@@ -318,7 +318,7 @@ public class Dredge : Power, IHasAffectedHighlight, IHasNegativeHighlight
 		HashSet<GameplayTile> hashSet = new HashSet<GameplayTile>();
 		// The circle radius is the dredger's remaining dredge count, centred one tile diagonally
 		// from the dredger's x and z.
-		HashSet<GameplayTile> tilesInCircle = GetTilesInCircle(_selectedDredger.GetRemainingDredgeCount(), MonoSingleton<MapController>.Instance.GetGameplayTile(_selectedDredger.x + 1, _selectedDredger.z + 1));
+		List<GameplayTile> tilesInCircle = GetTilesInCircle(_selectedDredger.GetRemainingDredgeCount(), MonoSingleton<MapController>.Instance.GetGameplayTile(_selectedDredger.x + 1, _selectedDredger.z + 1));
 		foreach (GameplayTile item in tilesInCircle)
 		{
 			if (item.type == Type.DirtyOcean || item.type == Type.Ocean || item.type == Type.UnderseaDredger)
@@ -389,7 +389,7 @@ public class Dredge : Power, IHasAffectedHighlight, IHasNegativeHighlight
 			num--;
 			if (num < 0)
 			{
-				Debug.LogError("Infinite loop in dredge logic");
+				UnityEngine.Debug.LogError("Infinite loop in dredge logic");
 				break;
 			}
 		}

@@ -337,7 +337,7 @@ namespace Lib.Powers
             }
             catch (System.Exception e)
             {
-                Debug.LogException(e);
+                UnityEngine.Debug.LogException(e);
             }
         }
 
@@ -374,7 +374,7 @@ namespace Lib.Powers
 
             if (nodeA == null || nodeB == null)
             {
-                Debug.LogError("Pathing error " + nodeA + " " + nodeB);
+                UnityEngine.Debug.LogError("Pathing error " + nodeA + " " + nodeB);
                 return null;
             }
             

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Controller;
+using Controller.Map;
 using DG.Tweening;
 using Framework;
 using Menus;

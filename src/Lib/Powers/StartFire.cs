@@ -107,7 +107,7 @@ namespace Lib.Powers
                 MonoSingleton<SelectionHandler>.Instance.DeselectCurrentPower();
                 PayCost();
                 // The burn counter is reset only on the click path, not in TriggerPowerFunction.
-                View.Tiles.Burnable.BurnCount = 0;
+                global::View.Tiles.Burnable.BurnCount = 0;
                 
                 MonoSingleton<MusicController>.Instance.PlayFireTrack();
             }

@@ -174,7 +174,7 @@ namespace Lib.Recyclers
         Quaternion.Slerp(transform.rotation, targetRotation,
           Time.deltaTime * rotateSpeed * TimeControl.RecyclingSpeedMultiplier);
 
-      Debug.DrawLine(transform.position, transform.position + transform.forward,
+      UnityEngine.Debug.DrawLine(transform.position, transform.position + transform.forward,
         Color.magenta);
 
       var distanceLeft = Vector3.Distance(targetPos, myPos);
@@ -341,19 +341,12 @@ namespace Lib.Recyclers
 
     void RecycleAtTargetPoint(ViewBuilding endingPylon)
     {
-      // Uses the standalone beacon's range and spares the listed infrastructure types.
+      // Uses the standalone beacon's range; infrastructure types are not recyclable, so they stay.
       var t = MapController.Instance.MapState.GetTile(endingPylon.X, endingPylon.Z);
 
       var deltas = RecyclingHelper
         .GetRecyclingDeltasInCircle(
-          range: BuildingFactory.CreateBuilding(Model.Type.StandaloneRecyclingBeacon).Range, t, out var _,
-          dontRecycleTypes: new[]
-          {
-            Model.Type.Heliocage,
-            Model.Type.RadiationCleanser,
-            Model.Type.MonorailPylon,
-            Model.Type.RecyclingBeacon,
-          });
+          radius: BuildingFactory.CreateBuilding(Model.Type.StandaloneRecyclingBeacon).Range, t, out var _);
 
       var command = new Command(deltas);
 
@@ -371,7 +364,7 @@ namespace Lib.Recyclers
         MapSyncController.Instance.ManuallySyncBuildingTiles(recycledBuilding, false);
         var maxRecycledFootprint = Mathf.Max(recycledBuilding.Footprint.x, recycledBuilding.Footprint.y);
         ParticleEffectsHandler.Instance.PlayBuildingRecyclePoof(sourceTile.transform.position,
-          dirtAmount: maxRecycledFootprint);
+          size: maxRecycledFootprint);
         ScriptableObjectSingleton<AudioHolder>.Instance.generalRecycle.Play();
       }
 
@@ -389,7 +382,7 @@ namespace Lib.Recyclers
 
       var deltas = RecyclingHelper
         .GetRecyclingDeltasInCircle(
-          range: 1, t, out var _, dontRecycleTypes: new[]{Model.Type.MonorailPylon, Model.Type.RecyclingBeacon, Model.Type.StandaloneRecyclingBeacon});
+          radius: 1, t, out var _);
 
       var command = new Command(deltas)
       {
@@ -399,7 +392,7 @@ namespace Lib.Recyclers
       GameController.Instance.ExecuteCommand(command);
       InterfaceController.Instance.UpdateInterfaceWithCommand(command, forceUpdate: true);
 
-      ParticleEffectsHandler.Instance.PlayBuildingRecyclePoof(position, dirtAmount: 1);
+      ParticleEffectsHandler.Instance.PlayBuildingRecyclePoof(position, size: 1);
       
       MapSyncController.Instance.ManuallySyncTile(new Vector2Int(t.x, t.z), false);
 

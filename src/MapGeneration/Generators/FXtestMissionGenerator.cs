@@ -16,13 +16,13 @@ public class FXtestMissionGenerator : IGenerator
 	{
 		MapGenData mapData = new MapGenData(global::Config.GameConstants.MapSize);
 		List<MapState.BuildingInstantiationData> buildingsToInstantiateOnLoad = new List<MapState.BuildingInstantiationData>();
-		ObstacleCreator.SetUpMapAndCreateObstacles(mapData, autoConnect: true, gameState, noObstacles: false);
+		ObstacleCreator.SetUpMapAndCreateObstacles(mapData, clearEdges: true, gameState);
 		RockCreator.CreateRockCluster(mapData, new UnityEngine.Vector2Int(6, 12), 2, 0);
 		// The fissure adds buildings to the list, which the map state carries so they are created
 		// when the map loads.
 		FissureCreator.CreateFissureAt(mapData, ref buildingsToInstantiateOnLoad, 12, 6, true);
 		// Generating this map also turns edge panning off in the player's saved settings.
-		MonoSingleton<CampaignStateManager>.Instance.PlayerProfileState.settingsState.SetBoolSetting("EdgePanningEnabled", value: false);
+		MonoSingleton<CampaignStateManager>.Instance.PlayerProfileState.settingsState.SetBoolSetting("EdgePanningEnabled", val: false);
 		return new MapState(mapData.tiles, mapData.seed)
 		{
 			buildingsToInstantiateOnLoad = buildingsToInstantiateOnLoad

@@ -38,7 +38,7 @@ public class FjordGenerator : IGenerator
 			}
 		}
 		// Runs first because later steps read and overwrite the obstacle grid it sets up.
-		ObstacleCreator.SetUpMapAndCreateObstacles(mapData, autoConnect: true, gameState, noObstacles: false);
+		ObstacleCreator.SetUpMapAndCreateObstacles(mapData, clearEdges: true, gameState);
 		foreach (Vector2Int item in CartesianUtils.GetFilledImperfectCircle(22, new Vector2Int(32, 20), 1.5f, 2, mapData.random))
 		{
 			mapData.SetTile(item.x, item.y, Model.Type.DirtyOcean, -2);
@@ -170,27 +170,27 @@ public class FjordGenerator : IGenerator
 		CreateDeepArea(mapData.GetTile(27, 8));
 		Tile nonObstacleNear2 = mapData.GetNonObstacleNear(new Vector2Int(32, 64), 1);
 		Tile nonObstacleNear3 = mapData.GetNonObstacleNear(new Vector2Int(32, 38), 1);
-		RiverCreator.CreateRiver(mapData, nonObstacleNear3, nonObstacleNear2, 3, allowIllegal: false);
+		RiverCreator.CreateRiver(mapData, nonObstacleNear3, nonObstacleNear2, 3);
 		int num3;
 		// Rivers start at x = 32 and end at x = 64 or 0, on rows 4, 16, 28, 40, 52.
 		for (num3 = 4; num3 < 64; num3 += 12)
 		{
 			Tile nonObstacleNear4 = mapData.GetNonObstacleNear(new Vector2Int(64, num3), 1);
 			Tile nonObstacleNear5 = mapData.GetNonObstacleNear(new Vector2Int(32, num3), 1);
-			RiverCreator.CreateRiver(mapData, nonObstacleNear5, nonObstacleNear4, 1, allowIllegal: false);
+			RiverCreator.CreateRiver(mapData, nonObstacleNear5, nonObstacleNear4, 1);
 		}
 		for (int l = 4; l < 64; l += 12)
 		{
 			Tile nonObstacleNear6 = mapData.GetNonObstacleNear(new Vector2Int(0, l), 1);
 			Tile nonObstacleNear7 = mapData.GetNonObstacleNear(new Vector2Int(32, l), 1);
-			RiverCreator.CreateRiver(mapData, nonObstacleNear7, nonObstacleNear6, 1, allowIllegal: false);
+			RiverCreator.CreateRiver(mapData, nonObstacleNear7, nonObstacleNear6, 1);
 		}
 		Tile nonObstacleNear8 = mapData.GetNonObstacleNear(new Vector2Int(48, 0), 1);
 		Tile nonObstacleNear9 = mapData.GetNonObstacleNear(new Vector2Int(48, 64), 1);
-		RiverCreator.CreateRiver(mapData, nonObstacleNear8, nonObstacleNear9, 1, allowIllegal: false);
+		RiverCreator.CreateRiver(mapData, nonObstacleNear8, nonObstacleNear9, 1);
 		Tile nonObstacleNear10 = mapData.GetNonObstacleNear(new Vector2Int(16, 0), 1);
 		Tile nonObstacleNear11 = mapData.GetNonObstacleNear(new Vector2Int(16, 64), 1);
-		RiverCreator.CreateRiver(mapData, nonObstacleNear10, nonObstacleNear11, 1, allowIllegal: false);
+		RiverCreator.CreateRiver(mapData, nonObstacleNear10, nonObstacleNear11, 1);
 		// num3 is reused as a random Perlin offset so each seed samples a different patch of
 		// noise.
 		num3 = mapData.random.Next(1000, 10000);

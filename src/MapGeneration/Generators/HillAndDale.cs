@@ -18,7 +18,7 @@ public class HillAndDale : IGenerator
 	public MapState GenerateMap(GameState gameState)
 	{
 		MapGenData mapGenData = new MapGenData(global::Config.GameConstants.MapSize);
-		ObstacleCreator.SetUpMapAndCreateObstacles(mapGenData, autoConnect: false, gameState, noObstacles: false);
+		ObstacleCreator.SetUpMapAndCreateObstacles(mapGenData, clearEdges: false, gameState);
 		// Random.Next upper bounds are exclusive, so the first point has x 12 to 15 and z 47 to
 		// 50; the last three are fixed near corners.
 		List<Tile> list = new List<Tile>
@@ -70,7 +70,7 @@ public class HillAndDale : IGenerator
 				break;
 			}
 			Tile source = list3[mapGenData.random.Next(0, list3.Count)];
-			RiverCreator.CreateRiver(mapGenData, source, item3, 1, allowIllegal: false);
+			RiverCreator.CreateRiver(mapGenData, source, item3, 1);
 			nonObstacleNear = mapGenData.GetNonObstacleNear(item3, null, 1, 100);
 			if (nonObstacleNear != null)
 			{
@@ -111,21 +111,21 @@ public class HillAndDale : IGenerator
 				}
 			}
 		}
-		// Four equal chances: one vertical rotation, one horizontal, two vertical rotations, or no
+		// Four equal chances: one clockwise turn, one anticlockwise, two clockwise turns, or no
 		// change.
 		float num2 = mapGenData.random.Value();
 		if (num2 < 0.25f)
 		{
-			mapGenData.tiles = MapRotator.RotateMatrix(mapGenData, mapGenData.tiles, verticalNotHorizontal: true);
+			mapGenData.tiles = MapRotator.RotateMatrix(mapGenData, mapGenData.tiles, clockwise: true);
 		}
 		else if (num2 < 0.5f)
 		{
-			mapGenData.tiles = MapRotator.RotateMatrix(mapGenData, mapGenData.tiles, verticalNotHorizontal: false);
+			mapGenData.tiles = MapRotator.RotateMatrix(mapGenData, mapGenData.tiles, clockwise: false);
 		}
 		else if (num2 < 0.75f)
 		{
-			mapGenData.tiles = MapRotator.RotateMatrix(mapGenData, mapGenData.tiles, verticalNotHorizontal: true);
-			mapGenData.tiles = MapRotator.RotateMatrix(mapGenData, mapGenData.tiles, verticalNotHorizontal: true);
+			mapGenData.tiles = MapRotator.RotateMatrix(mapGenData, mapGenData.tiles, clockwise: true);
+			mapGenData.tiles = MapRotator.RotateMatrix(mapGenData, mapGenData.tiles, clockwise: true);
 		}
 		return new MapState(mapGenData.tiles, mapGenData.seed);
 	}

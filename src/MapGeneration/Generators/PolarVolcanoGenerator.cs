@@ -28,7 +28,7 @@ namespace MapGeneration.Generators
 
             // The first and last arguments are passed false here, unlike the other generators,
             // which pass true or leave the last one at its default.
-            SetUpMapAndCreateObstacles(mapGenData, false, gameState, false);
+            ObstacleCreator.SetUpMapAndCreateObstacles(mapGenData, false, gameState, false);
             var buildings = new List<MapState.BuildingInstantiationData>();
 
             // Create edge obstacles

@@ -21,7 +21,7 @@ namespace MapGeneration.Generators
         public MapState GenerateMap(GameState gameState)
         {
             var mapGenData = new MapGenData(MapSize);
-            SetUpMapAndCreateObstacles(mapGenData, true, gameState);
+            ObstacleCreator.SetUpMapAndCreateObstacles(mapGenData, true, gameState);
             var buildings = new List<MapState.BuildingInstantiationData>();
 
             // Set up big plateau at correct height
@@ -77,27 +77,27 @@ namespace MapGeneration.Generators
             }
 
             // Limestone rocks at each plateau edge
-            CreateRockCluster(mapGenData, GetPointAsFunctionOfMapSize(mapGenData, .15f, .85f), amountToCreate: 1);
-            CreateRockCluster(mapGenData, GetPointAsFunctionOfMapSize(mapGenData, .15f, .15f), amountToCreate: 1);
-            CreateRockCluster(mapGenData, GetPointAsFunctionOfMapSize(mapGenData, .85f, .15f), amountToCreate: 1);
-            CreateRockCluster(mapGenData, GetPointAsFunctionOfMapSize(mapGenData, .85f, .85f), amountToCreate: 1);
+            RockCreator.CreateRockCluster(mapGenData, RockCreator.GetPointAsFunctionOfMapSize(mapGenData, .15f, .85f));
+            RockCreator.CreateRockCluster(mapGenData, RockCreator.GetPointAsFunctionOfMapSize(mapGenData, .15f, .15f));
+            RockCreator.CreateRockCluster(mapGenData, RockCreator.GetPointAsFunctionOfMapSize(mapGenData, .85f, .15f));
+            RockCreator.CreateRockCluster(mapGenData, RockCreator.GetPointAsFunctionOfMapSize(mapGenData, .85f, .85f));
 
             // Add some more fissures on teh map
-            CreateFissure(ref mapGenData, ref buildings, GetRandomPointWithin(mapGenData, GetPointAsFunctionOfMapSize(mapGenData, 0.666f, 0.666f), range: 7));
-            CreateFissure(ref mapGenData, ref buildings, GetRandomPointWithin(mapGenData, GetPointAsFunctionOfMapSize(mapGenData, 0.333f, 0.333f), range: 7));
-            CreateFissure(ref mapGenData, ref buildings, GetRandomPointWithin(mapGenData, GetPointAsFunctionOfMapSize(mapGenData, 0.333f, 0.666f), range: 7));
-            CreateFissure(ref mapGenData, ref buildings, GetRandomPointWithin(mapGenData, GetPointAsFunctionOfMapSize(mapGenData, 0.666f, 0.333f), range: 7));
-            CreateFissure(ref mapGenData, ref buildings, GetRandomPointWithin(mapGenData, GetPointAsFunctionOfMapSize(mapGenData, 0.1f, 0.9f), range: 5));
-            CreateFissure(ref mapGenData, ref buildings, GetRandomPointWithin(mapGenData, GetPointAsFunctionOfMapSize(mapGenData, 0.1f, 0.1f), range: 5));
-            CreateFissure(ref mapGenData, ref buildings, GetRandomPointWithin(mapGenData, GetPointAsFunctionOfMapSize(mapGenData, 0.9f, 0.1f), range: 5));
-            CreateFissure(ref mapGenData, ref buildings, GetRandomPointWithin(mapGenData, GetPointAsFunctionOfMapSize(mapGenData, 0.9f, 0.9f), range: 5));
+            CreateFissure(ref mapGenData, ref buildings, RockCreator.GetRandomPointWithin(mapGenData, RockCreator.GetPointAsFunctionOfMapSize(mapGenData, 0.666f, 0.666f), r: 7));
+            CreateFissure(ref mapGenData, ref buildings, RockCreator.GetRandomPointWithin(mapGenData, RockCreator.GetPointAsFunctionOfMapSize(mapGenData, 0.333f, 0.333f), r: 7));
+            CreateFissure(ref mapGenData, ref buildings, RockCreator.GetRandomPointWithin(mapGenData, RockCreator.GetPointAsFunctionOfMapSize(mapGenData, 0.333f, 0.666f), r: 7));
+            CreateFissure(ref mapGenData, ref buildings, RockCreator.GetRandomPointWithin(mapGenData, RockCreator.GetPointAsFunctionOfMapSize(mapGenData, 0.666f, 0.333f), r: 7));
+            CreateFissure(ref mapGenData, ref buildings, RockCreator.GetRandomPointWithin(mapGenData, RockCreator.GetPointAsFunctionOfMapSize(mapGenData, 0.1f, 0.9f), r: 5));
+            CreateFissure(ref mapGenData, ref buildings, RockCreator.GetRandomPointWithin(mapGenData, RockCreator.GetPointAsFunctionOfMapSize(mapGenData, 0.1f, 0.1f), r: 5));
+            CreateFissure(ref mapGenData, ref buildings, RockCreator.GetRandomPointWithin(mapGenData, RockCreator.GetPointAsFunctionOfMapSize(mapGenData, 0.9f, 0.1f), r: 5));
+            CreateFissure(ref mapGenData, ref buildings, RockCreator.GetRandomPointWithin(mapGenData, RockCreator.GetPointAsFunctionOfMapSize(mapGenData, 0.9f, 0.9f), r: 5));
 
             // The loop runs once, making a single wasteland patch near the center with a fissure
             // in it.
             for (int i = 0; i < 1; i++)
             {
                 // Dry ground
-                var midPoint = GetRandomPointWithin(mapGenData, GetPointAsFunctionOfMapSize(mapGenData, 0.5f, 0.5f), 9);
+                var midPoint = RockCreator.GetRandomPointWithin(mapGenData, RockCreator.GetPointAsFunctionOfMapSize(mapGenData, 0.5f, 0.5f), 9);
                 var cluster = GetClusterAt(midPoint, 1.4f, 1, 3, mapGenData.random);
                 foreach (var clusterVec in cluster)
                 {
@@ -158,7 +158,7 @@ namespace MapGeneration.Generators
             if (idx % 2 == 0)
             {
                 var cluster = GetRandomPointOnCircle(mapGenData.random.Range(4, 7), rockCenter, random: mapGenData.random);
-                CreateRockCluster(mapGenData, cluster);
+                RockCreator.CreateRockCluster(mapGenData, cluster);
             }
         }
 

@@ -20,7 +20,7 @@ namespace MapGeneration.Generators
         public MapState GenerateMap(GameState gameState)
         {
             var mapGenData = new MapGenData(MapSize);
-            SetUpMapAndCreateObstacles(mapGenData, false, gameState);
+            ObstacleCreator.SetUpMapAndCreateObstacles(mapGenData, false, gameState);
             int size = mapGenData.Size;
 
             var whiteCenter = new Vector2Int(size / 2 + mapGenData.random.Range(-2, 2), size / 2 + mapGenData.random.Range(-2, 2));

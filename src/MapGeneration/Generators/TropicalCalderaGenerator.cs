@@ -109,7 +109,7 @@ namespace MapGeneration.Generators
                     rand.y = Mathf.Clamp(rand.y, 0, 63);
                     Tile riverTarget = mapGenData.GetNonObstacleNear(mapGenData.GetTile(rand.x, rand.y), riverSource);
 
-                    var aStar = RiverCreator.CreateRiver(mapGenData, riverTarget, riverSource, riverWidth: 1, renderWater: false);
+                    var aStar = RiverCreator.CreateRiver(mapGenData, riverTarget, riverSource, brushSize: 1);
 
                     foreach (var tile in aStar)
                     {
@@ -165,7 +165,7 @@ namespace MapGeneration.Generators
                     Tile riverTarget = mapGenData.GetNonObstacleNear(mapGenData.GetTile(rand.x, rand.y), riverSource);
 
                     //River to render
-                    var aStar = RiverCreator.CreateRiver(mapGenData, riverTarget, riverSource, riverWidth: 1, renderWater: false);
+                    var aStar = RiverCreator.CreateRiver(mapGenData, riverTarget, riverSource, brushSize: 1);
 
                     //Render river as lava
                     foreach (var tile in aStar)

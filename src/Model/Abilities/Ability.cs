@@ -162,7 +162,7 @@ namespace Model.Abilities
         public virtual void ActivateAbility()
         {
             CoroutineUtils.AfterSecondsRoutine(.01f,
-                () => { MonoSingleton<SelectionHandler>.Instance.DeselectCurrentAbility(clearBuildingSelection:false); });
+                () => { MonoSingleton<SelectionHandler>.Instance.DeselectCurrentAbility(false); });
 
             MonoSingleton<GameController>.Instance.ExecuteCommand(this.GetCostCommand());
 

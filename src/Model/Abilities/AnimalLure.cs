@@ -130,7 +130,7 @@ namespace Model.Abilities
             base.Deselect();
             if (!OverrideClosingPanel)
             {
-                MonoSingleton<AnimalGoalPopup>.Instance.Hide();
+                MonoSingleton<AnimalGoalPopup>.Instance.Hide(false);
             }
             OverrideClosingPanel = false;
         }

@@ -82,7 +82,7 @@ namespace Model.Abilities
         /// </summary>
         public override void ActivateAbility()
         {
-            MonoSingleton<SelectionHandler>.Instance.DeselectCurrentAbility(clearBuildingSelection: false);
+            MonoSingleton<SelectionHandler>.Instance.DeselectCurrentAbility(false);
             CreateLeafTornado();
             MonoSingleton<GameController>.Instance.GameState.buildingUnlocksAuxState.UseAbility(Data.abilityType);
 

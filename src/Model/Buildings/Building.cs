@@ -474,8 +474,9 @@ namespace Model.Buildings
         /// <param name="resourcesToAdd">the final resources that the tiles will have after deltas are applied, i.e. what resources the deltas will add</param>
         /// <param name="resourcesToRemove">the final resources that the tiles will have after deltas, applied i.e. what resources the deltas will remove</param>
         /// <param name="negativeEffect">determines whether the tile will be marked with a negative tint in the command panel</param>
+        /// <param name="overridesRadioactivity">sets the radioactivity of the tiles to 0</param>
         /// Returns a list of deltas to apply to a given set of tiles from that call
-        protected List<Delta> CalcCircleTileDeltas(int radius, Type resultType, List<Resource> resourcesToAdd = null, List<Resource> resourcesToRemove = null, bool negativeEffect = false)
+        protected List<Delta> CalcCircleTileDeltas(int radius, Type resultType, List<Resource> resourcesToAdd = null, List<Resource> resourcesToRemove = null, bool negativeEffect = false, bool overridesRadioactivity = false)
         {
             List<Delta> deltas = new List<Delta>();
             
@@ -485,7 +486,8 @@ namespace Model.Buildings
             {
                 if (tile != null && AffectsType(tile.type))
                 {
-                    deltas.Add(new Delta(tile, resultType, resourcesToAdd, resourcesToRemove, negativeEffect:negativeEffect));
+                    deltas.Add(new Delta(tile, resultType, resourcesToAdd, resourcesToRemove, negativeEffect:negativeEffect,
+                        radioactivityDelta: overridesRadioactivity ? 0 : -1));
                 }
             }
             

@@ -29,7 +29,7 @@ namespace Model.Commands
 
         private List<Vector2Int> _tilesToLock = new List<Vector2Int>();
 
-        public Command(Building building, bool isPlayerCommand)
+        public Command(Building building, bool isPlayerCommand = false)
         {
             this.building = building;
             deltas = this.building.GenerateDeltasForBuilding();

@@ -214,7 +214,7 @@ namespace Model.State
         }
 
 
-        public void ChangeTileTo(int x, int z, Type from, Type to, Command c)
+        public void ChangeTileTo(int x, int z, Type from, Type to, Command c = null)
         {
             int index = x * size + z;
 

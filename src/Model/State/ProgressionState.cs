@@ -334,7 +334,7 @@ namespace Model.State
         /// Tier is advanced before progress, so the new tier's progress is computed in the same
         /// call.
         /// </summary>
-        public void UpdateCurrentProgress(GameState gameState, bool isProjection)
+        public void UpdateCurrentProgress(GameState gameState, bool isProjection = false)
         {
             UpdateTier();
 

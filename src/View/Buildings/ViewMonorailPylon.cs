@@ -7,6 +7,7 @@ using Lib;
 using Lib.Powers;
 using Model.Buildings.Tier2;
 using Model.Buildings.Tier3;
+using Model.State;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -111,7 +111,7 @@ namespace View.Buildings
             // longer tracked, so HideExtraHighlights must run before the next show.
             _lineRenderers = new List<LineRenderer>();
 
-            var pillars = underlyingShadePillar.GetShadePillarsCanConnectTo();
+            var pillars = underlyingShadePillar.GetShadePillarsCanConnectTo(false);
             foreach (var shadePillar in pillars)
             {
                 var otherView = MonoSingleton<MapController>.Instance.GetViewBuildingAt(MonoSingleton<MapController>.Instance.GetGameplayTile(shadePillar.x, shadePillar.z));
@@ -172,7 +172,7 @@ namespace View.Buildings
                     
                     // The first corner is raised to a fixed 4.7 above that pillar's base, while
                     // the other two use their cable points as they are.
-                    sc.BuildShadeMesh(v2.powerCablePoint.position.WithY(4.7f + v2.transform.position.y), v3.powerCablePoint.position, v4.powerCablePoint.position);
+                    sc.BuildShadeMesh(v2.powerCablePoint.position.WithY(4.7f + v2.transform.position.y), v3.powerCablePoint.position, v4.powerCablePoint.position, sc.Segments);
                     sc.AnimateShadeMeshConstruction();
                     
                     // Each cloth is registered with all three pillars so that destroying any one
@@ -199,7 +199,7 @@ namespace View.Buildings
                     shadeCord.useWorldSpace = true;
                     // The catenary is computed through the prefab, so it must not rely on instance
                     // state.
-                    var positions = shadeClothPrefab.CalcCaternary(v2.powerCablePoint.position.WithY(4.7f + v2.transform.position.y), v3.powerCablePoint.position);
+                    var positions = shadeClothPrefab.CalcCaternary(v2.powerCablePoint.position.WithY(4.7f + v2.transform.position.y), v3.powerCablePoint.position, shadeClothPrefab.Segments);
                     shadeCord.positionCount = positions.Length;
                     shadeCord.SetPositions(positions);
                 }

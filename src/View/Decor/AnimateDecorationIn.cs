@@ -83,7 +83,7 @@ namespace View.Decor {
         }
 
         void EnableFinalForm() {
-            MonoSingleton<ParticleEffectsHandler>.Instance.PlayParticleEffectTypePoof(particleEffectType, transform.position);
+            MonoSingleton<ParticleEffectsHandler>.Instance.PlayParticleEffectTypePoof(particleEffectType, transform.position, 1);
             foreach (Transform t in _toDisable) {
                 t.gameObject.SetActive(false);
             }

@@ -3,6 +3,7 @@ using Controller;
 using Model;
 using UnityEngine;
 using Utils;
+using View.Buildings;
 using Random = UnityEngine.Random;
 
 namespace View.Decor

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Config;
 using Controller;
+using Controller.Map;
 using Data;
 using Data.Climate;
 using DG.Tweening;
@@ -109,7 +110,7 @@ namespace View.Handlers
                     };
               
                     GameController.Instance.ExecuteCommand(command);
-                    UIHandler.Instance.CountDownUpBy(oldCurrencyAmount, 0, condition.resourceRewardWhenCompleted, delay: 0f, duration: 1f, tweenDuration: 1f);
+                    UIHandler.Instance.CountDownUpBy(oldCurrencyAmount, 0, condition.resourceRewardWhenCompleted, timeDown: 1f, timeUp: 1f, delay: 0f);
                     ClimateInterfaceHandler.Instance.SendResourceTornadoFromBottomRight();
                     break;
                 }

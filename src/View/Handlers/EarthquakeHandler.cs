@@ -156,7 +156,7 @@ namespace View.Handlers
             
             MonoSingleton<UIHandler>.Instance.undoButton.Hide();
             
-            MonoSingleton<GameController>.Instance.CurrentInteractionMode.SetBuildingPlacementState(false);
+            MonoSingleton<GameController>.Instance.CurrentInteractionMode.SetBuildingPlacementState(false, false);
 
             var geoParam =
                 MonoSingleton<ClimateInterfaceHandler>.Instance.GetClimateParameterPanel(ClimateParameter

@@ -107,7 +107,7 @@ namespace View.Handlers
         /// Plays a puff of smoke!
         /// </summary>
         /// <param name="location">Where the smoke of smokeness occurs</param>
-        public void PlayDustPoof(Vector3 location, int size)
+        public void PlayDustPoof(Vector3 location, int size = 1)
         {
             ParticleSystem particle;
             // Sizes above 3 and below 0 fall back to the tiny poof, the same as size 0.

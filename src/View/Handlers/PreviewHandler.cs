@@ -163,7 +163,7 @@ namespace View.Handlers
 
                 var mapController = MapController.Instance;
 
-                var territory = viewAnimalGroup.AnimalGroup.GetTerritory();
+                var territory = viewAnimalGroup.AnimalGroup.GetTerritory().ToList();
 
                 for (var i = 0; i < territory.Count; i++)
                     _animalTiles.Add(mapController.GetGameplayTile(territory[i]

@@ -133,7 +133,7 @@ namespace View.Handlers
             if(_isSequencePlaying) return;
 
             UIHandler.Instance.undoButton.Hide(false, false);
-            GameController.Instance.CurrentInteractionMode.SetBuildingPlacementState(false);
+            GameController.Instance.CurrentInteractionMode.SetBuildingPlacementState(false, false);
             
             // Set before any tile changes, so a save made mid-sequence reloads through
             // FinishInterruptedRisingLake instead of replaying the rise.
@@ -220,7 +220,7 @@ namespace View.Handlers
         {
             if (_isSequencePlaying) return;
             
-            GameController.Instance.CurrentInteractionMode.SetBuildingPlacementState(false);
+            GameController.Instance.CurrentInteractionMode.SetBuildingPlacementState(false, false);
             _isSequencePlaying = true;
             _s = DOTween.Sequence();
             

@@ -977,7 +977,7 @@ namespace View.Handlers {
 			}
 			if (GameController.Instance.CurrentInteractionMode.TouchInfoPanelEnabled() && infoPopup != null)
 			{
-				infoPopup.Show();
+				infoPopup.Show(infoPopup.transform.position.x);
 			} else if (infoPopup != null) {
                 infoPopup.gameObject.GetComponent<UiTweener>().Hide(false);
 			}

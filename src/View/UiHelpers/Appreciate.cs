@@ -6,6 +6,7 @@ namespace View.UiHelpers
     using Framework;
     using UnityEngine;
     using Controller;
+    using Controller.Map;
     using Handlers.Selection;
     using Model;
     using Utils;

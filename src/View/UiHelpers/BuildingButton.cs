@@ -3,6 +3,7 @@ using Controller;
 using DG.Tweening;
 using Framework;
 using Lib;
+using Lib.InteractionModes;
 using Global;
 using Menus;
 using Model;

@@ -1,5 +1,6 @@
 using Controller;
 using Data;
+using Lib;
 using Model.Buildings;
 using Model.Helpers;
 using UnityEngine;

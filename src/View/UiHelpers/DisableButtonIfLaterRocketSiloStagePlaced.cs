@@ -1,5 +1,6 @@
 using Controller;
 using Framework;
+using Lib;
 using UnityEngine;
 using UnityEngine.UI;
 using Utils;

@@ -1,4 +1,5 @@
 using Controller;
+using Lib;
 using Model;
 using UnityEngine;
 using UnityEngine.UI;

@@ -31,6 +31,28 @@ namespace UnityEngine
             FloatParseHandling = FloatParseHandling.Double,
         };
 
+        // Resources assets are read with the asset serializer's wider rules: also the fields that the Odin plug-in stores
+        // ([OdinSerialize] ones of any type, dictionaries included), and "$type" names (full name, no assembly) on nested objects.
+        static readonly JsonSerializerSettings s_AssetSettings = new JsonSerializerSettings
+        {
+            ContractResolver = new EngineContractResolver(true),
+            ObjectCreationHandling = ObjectCreationHandling.Replace,
+            MissingMemberHandling = MissingMemberHandling.Ignore,
+            FloatParseHandling = FloatParseHandling.Double,
+            TypeNameHandling = TypeNameHandling.Auto,
+            SerializationBinder = new TypeNameBinder(),
+        };
+
+        internal static void OverwriteAsset(string json, object target) => JsonConvert.PopulateObject(json, target, s_AssetSettings);
+
+        sealed class TypeNameBinder : ISerializationBinder
+        {
+            public Type BindToType(string assemblyName, string typeName) =>
+                (assemblyName == null ? null : Type.GetType(typeName + ", " + assemblyName)) ?? Resources.FindType(typeName)
+                ?? throw new JsonSerializationException($"Type '{typeName}' not found.");
+            public void BindToName(Type serializedType, out string assemblyName, out string typeName) { assemblyName = null; typeName = serializedType.FullName; }
+        }
+
         public static string ToJson(object obj) => ToJson(obj, false);
 
         public static string ToJson(object obj, bool prettyPrint)
@@ -59,10 +81,12 @@ namespace UnityEngine
         }
 
         // ---- rules ----
-        internal static bool IsSerializedField(FieldInfo f)
+        internal static bool IsSerializedField(FieldInfo f, bool asset)
         {
-            if (f.IsStatic || f.IsNotSerialized || f.IsInitOnly || f.IsLiteral) return false;
+            if (f.IsStatic || f.IsLiteral) return false;
             if (typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
+            if (asset && f.GetCustomAttributes(true).Any(a => a.GetType().Name == "OdinSerializeAttribute")) return true;
+            if (f.IsNotSerialized || f.IsInitOnly) return false;
             if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true) && !f.IsDefined(typeof(SerializeReference), true)) return false;
             var t = f.FieldType;
             if (t.IsGenericType)
@@ -79,13 +103,16 @@ namespace UnityEngine
 
         sealed class EngineContractResolver : DefaultContractResolver
         {
+            readonly bool m_Asset;
+            public EngineContractResolver(bool asset = false) { m_Asset = asset; }
+
             protected override List<MemberInfo> GetSerializableMembers(Type objectType)
             {
                 var chain = new List<Type>();
                 for (var t = objectType; t != null && t != typeof(object) && !IsEngineBase(t); t = t.BaseType)
                     if (t.Namespace == null || !t.Namespace.StartsWith("System")) chain.Insert(0, t);
                 return chain.SelectMany(t => t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    .Where(IsSerializedField).Cast<MemberInfo>().ToList();
+                    .Where(f => IsSerializedField(f, m_Asset)).Cast<MemberInfo>().ToList();
             }
 
             protected override IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
@@ -116,7 +143,8 @@ namespace UnityEngine
                 var t = ((FieldInfo)member).FieldType;
                 if (typeof(Object).IsAssignableFrom(t)) p.Converter = ObjectReferenceConverter.Instance;
                 else if (t.IsArray && typeof(Object).IsAssignableFrom(t.GetElementType())) p.ItemConverter = ObjectReferenceConverter.Instance;
-                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) && typeof(Object).IsAssignableFrom(t.GetGenericArguments()[0]))
+                else if (t.IsGenericType && (t.GetGenericTypeDefinition() == typeof(List<>) || t.GetGenericTypeDefinition() == typeof(Dictionary<,>))
+                         && typeof(Object).IsAssignableFrom(t.GetGenericArguments().Last()))
                     p.ItemConverter = ObjectReferenceConverter.Instance;
                 return p;
             }

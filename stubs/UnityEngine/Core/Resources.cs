@@ -102,15 +102,17 @@ namespace UnityEngine
             if (s_Loaded.TryGetValue(cacheKey, out var cached)) return Object.IsAlive(cached) && wanted.IsInstanceOfType(cached) ? cached : null;
 
             Object result = null;
-            if (ext == ".json" && wanted != typeof(TextAsset)) result = LoadJsonAsset(file, wanted);
-            if (result == null && s_TextExtensions.Contains(ext) && wanted.IsAssignableFrom(typeof(TextAsset)))
+            bool typed = false;
+            if (ext == ".json" && wanted != typeof(TextAsset)) result = LoadJsonAsset(file, wanted, out typed);
+            if (result == null && !typed && s_TextExtensions.Contains(ext) && wanted.IsAssignableFrom(typeof(TextAsset)))
                 result = new TextAsset(File.ReadAllBytes(file), Path.GetFileNameWithoutExtension(file));
             if (result != null) s_Loaded[cacheKey] = result;
             return result;
         }
 
-        static Object LoadJsonAsset(string file, Type wanted)
+        static Object LoadJsonAsset(string file, Type wanted, out bool typed)
         {
+            typed = false;
             JObject json;
             try { json = JObject.Parse(File.ReadAllText(file)); }
             catch (Exception) { return null; }
@@ -118,7 +120,8 @@ namespace UnityEngine
             var typeName = (string)json["$type"];
             if (typeName != null)
             {
-                type = FindType(typeName);
+                typed = true;
+                type = wanted.FullName == typeName ? wanted : FindType(typeName);
                 if (type == null) { Debug.LogError($"Resources: type '{typeName}' of {file} not found."); return null; }
                 json.Remove("$type");
             }
@@ -128,17 +131,32 @@ namespace UnityEngine
             var asset = (Object)Activator.CreateInstance(type, true);
             asset.name = Path.GetFileNameWithoutExtension(file);
             s_Loaded[file + "|asset"] = asset;   // lets assets that point at each other resolve
-            JsonUtility.FromJsonOverwrite(json.ToString(), asset);
+            JsonUtility.OverwriteAsset(json.ToString(), asset);
             if (asset is ScriptableObject so) so.Wake();
             return asset;
         }
 
-        static Type FindType(string fullName)
+        // Looks in the loaded assemblies, then in the ones they reference, then in the program's folder (the game's assembly may not be loaded yet).
+        internal static Type FindType(string fullName)
         {
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            var seen = new HashSet<string>();
+            var queue = new Queue<System.Reflection.Assembly>(AppDomain.CurrentDomain.GetAssemblies());
+            for (int pass = 0; pass < 2; pass++)
             {
-                var t = asm.GetType(fullName, false);
-                if (t != null) return t;
+                while (queue.Count > 0)
+                {
+                    var asm = queue.Dequeue();
+                    if (!seen.Add(asm.FullName)) continue;
+                    var t = asm.GetType(fullName, false);
+                    if (t != null) return t;
+                    foreach (var r in asm.GetReferencedAssemblies())
+                    {
+                        if (seen.Contains(r.FullName)) continue;
+                        try { queue.Enqueue(System.Reflection.Assembly.Load(r)); } catch (Exception) { seen.Add(r.FullName); }
+                    }
+                }
+                foreach (var dll in Directory.EnumerateFiles(AppContext.BaseDirectory, "*.dll"))
+                    try { queue.Enqueue(System.Reflection.Assembly.LoadFrom(dll)); } catch (Exception) { }
             }
             return null;
         }

@@ -1,10 +1,9 @@
 // Stand-in for the engine's Camera: keeps its settings and does the real projection math (screen, viewport, world, rays); renders nothing.
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     [System.Flags]
     public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }

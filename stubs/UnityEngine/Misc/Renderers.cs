@@ -341,4 +341,20 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode { Off = 0, On = 1 }
     public enum IndexFormat { UInt16 = 0, UInt32 = 1 }
     public enum GraphicsTier { Tier1 = 0, Tier2 = 1, Tier3 = 2 }
+
+    /// <summary>A list of rendering commands; nothing is drawn, so it only keeps its name.</summary>
+    public class CommandBuffer
+    {
+        public string name { get; set; }
+        public void BeginSample(string name) { }
+        public void EndSample(string name) { }
+    }
+
+    /// <summary>Names a render target (a texture); plain.</summary>
+    public struct RenderTargetIdentifier
+    {
+        readonly Texture m_Texture;
+        public RenderTargetIdentifier(Texture texture) { m_Texture = texture; }
+        public static implicit operator RenderTargetIdentifier(Texture texture) => new RenderTargetIdentifier(texture);
+    }
 }

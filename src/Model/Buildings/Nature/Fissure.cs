@@ -17,8 +17,8 @@ namespace Model.Buildings.Nature
             var tilesInRadius = GetTilesInCircle(Range);
             foreach (var tile in tilesInRadius)
             {
-                // This uses the Unity-style truth test on the tile, so missing tiles are skipped.
-                if (!tile)
+                // Missing tiles are skipped.
+                if (tile == null)
                 {
                     continue;
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Controller;
 using Controller.Map;
 using Model.Buildings.Interfaces;
@@ -90,15 +91,15 @@ namespace Model.Buildings.Tier1
             foreach (var bottomLeft in _squareBottomLefts)
             {
                 // Each square spans offsets 0 to 9 from its bottom-left. The outer squares start 8
-                // away from the middle square's corner, so neighbouring squares can produce the
-                // same coordinates twice.
+                // away from the middle square's corner, so neighbouring squares overlap; the
+                // shared coordinates are kept once below.
                 foreach (var coord in CartesianUtils.GetRect(bottomLeft, bottomLeft + new Vector2Int(9, 9)))
                 {
                     localCoords.Add(coord);
                 }
             }
 
-            return localCoords.ToArray();
+            return localCoords.Distinct().ToArray();
         }
 
         /// <summary>

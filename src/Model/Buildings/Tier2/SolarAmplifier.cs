@@ -85,9 +85,9 @@ namespace Model.Buildings.Tier2
             base.RunPostCommandPlacementLogic(c);
 
             // Neighbouring fluid sources are refreshed after the terrain under them may have
-            // changed; the returned list is not used.
+            // changed.
             FluidSourceRefresher fluidSourceRefresher = new FluidSourceRefresher();
-            List<Delta> toBeRefreshed = fluidSourceRefresher.RefreshAnyAdjacentFluidSources(c.deltas);
+            fluidSourceRefresher.RefreshAnyAdjacentFluidSources(c.deltas);
         }
     }
 }

@@ -116,7 +116,7 @@ namespace View.Buildings.Tier1
             var command = new Command(_dredgeDeltas)
             {
                 isPlayerCommand = true,
-                currencyDelta = -AbilityFactory.CreateAbility(Power.Dredge, _viewBuilding).Data.Cost,
+                currencyDelta = -AbilityFactory.CreateAbility(Model.Power.Dredge, _viewBuilding).Data.Cost,
                 ClimateImpact = new ClimateImpact
                 {
                     climateImpacts = new List<ClimateImpact.ClimatePair>()
@@ -173,8 +173,7 @@ namespace View.Buildings.Tier1
             var fromPosition = vehicle.transform.position;
             var goTile = MapController.Instance.GetGameplayTile(dredgeCommand.TargetPosition.x, dredgeCommand.TargetPosition.y);
 
-            // Duration 0 makes the resource transfer instant.
-            ResourceTornadoHandler.Instance.SendResourcesFromAtoB(fromPosition, goTile.GetSurfacePosition(), duration: 0);
+            ResourceTornadoHandler.Instance.SendResourcesFromAtoB(fromPosition, goTile.GetSurfacePosition());
             
             TileAnimCircleTween.CreateTileWaveOutwards(dredgeCommand.TargetPosition, dredgeCommand.LockCoords);
             

@@ -159,7 +159,7 @@ namespace View.Buildings.Tier3
                 var newCommand = new Command(RecyclingHelper.RecycleBuildingAtTile(tile));
                 MonoSingleton<GameController>.Instance.ExecuteCommand(newCommand);
                 // Syncs the view tiles right after the model change.
-                MonoSingleton<MapSyncController>.Instance.ManuallySyncBuildingTiles(building);
+                MonoSingleton<MapSyncController>.Instance.ManuallySyncBuildingTiles(building, false);
                 var sizeOfBuilding = Mathf.Max(building.Footprint.x, building.Footprint.y);
                 MonoSingleton<ParticleEffectsHandler>.Instance.PlayBuildingRecyclePoof(viewBuilding.transform.position, sizeOfBuilding);
                 AudioHolder.Instance.generalRecycle.Play();

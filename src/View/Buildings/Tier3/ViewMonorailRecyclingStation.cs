@@ -252,7 +252,7 @@ namespace View.Buildings.Tier3
                 var tile = MonoSingleton<MapController>.Instance.GetGameplayTile(building.x, building.z);
                 MonoSingleton<ResourceTornadoHandler>.Instance.SendResourcesFromAtoB(tile.transform.position, vehicle.transform.position.PlusY(1));
                 
-                MonoSingleton<MapSyncController>.Instance.ManuallySyncBuildingTiles(building);
+                MonoSingleton<MapSyncController>.Instance.ManuallySyncBuildingTiles(building, false);
 
                 var size = Mathf.Max(building.Footprint.x, building.Footprint.y);
                 

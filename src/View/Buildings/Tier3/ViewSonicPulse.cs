@@ -51,7 +51,7 @@ namespace View.Buildings.Tier3
             {
                 MapSyncController.Instance.UnlockTile(coordToUnlock);
                 var viewTile = MapController.Instance.GetGameplayTile(coordToUnlock.x, coordToUnlock.y);
-                MapController.Instance.SyncBuildings(_viewBuilding.UnderlyingBuilding.RootTile, viewTile);
+                MapController.Instance.SyncBuildings(_viewBuilding.UnderlyingBuilding.RootTile, viewTile, false);
             }
 
             foreach (var coordToUnlock2 in _viewBuilding.UnderlyingBuilding.CoordsToLock)

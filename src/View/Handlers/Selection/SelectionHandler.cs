@@ -853,7 +853,7 @@ namespace View.Handlers.Selection
                 UIHandler.Instance.HideCurrentAbilityHover();
             }
 
-            if (showPanelOnDeselect && _currentlySelectedAbility != null && _currentlySelectedAbility is AnimalLure
+            if (showPanelOnDeselect && _currentlySelectedAbility != null && _currentlySelectedAbility is Model.Abilities.AnimalLure
                 && AnimalGoalPopup.Instance.Hidden())
             {
                 AnimalGoalPopup.Instance.Show();
@@ -950,7 +950,7 @@ namespace View.Handlers.Selection
             }
             else
             {
-                GameController.Instance.PlaceSelectedBuilding(_currentlySelectedBuilding, placeImmediately: false, sendResources: true);
+                GameController.Instance.PlaceSelectedBuilding(_currentlySelectedBuilding, isLoadingFromSave: false, playPlacementEffects: true);
                 ResourceTornadoHandler.Instance.SendConstructionResourcesToPoint(_currentlySelectedBuilding.GetCentre());
                 PreviewHandler.Instance.HideEffectPreviews(_currentlySelectedBuilding, true);
                 PreviewHandler.Instance.ClearAllowedTiles();

@@ -122,7 +122,7 @@ namespace View.Handlers.Selection
 
         public void CancelAbility()
         {
-            _selectionHandler.DeselectCurrentAbility();
+            _selectionHandler.DeselectCurrentAbility(true);
         }
 
         public void PressRotateForwardButton()

@@ -174,7 +174,7 @@ namespace View.UiHelpers.AnimalInterface
             {
                 // to stop scan panel from closing
                 AnimalLure.OverrideClosingPanel = true;
-                SelectionHandler.Instance.SelectAbility(AbilityFactory.CreateAbility(Power.AnimalLure));
+                SelectionHandler.Instance.SelectAbility(AbilityFactory.CreateAbility(Power.AnimalLure, null));
             }
         }
 
@@ -249,7 +249,7 @@ namespace View.UiHelpers.AnimalInterface
             UIHandler.Instance.HideCurrentAbilityHover();
             UIHandler.Instance.HideCurrentAnimalGroupHover();
             AnimalLure.OverrideClosingPanel = true;
-            SelectionHandler.Instance.SelectAbility(AbilityFactory.CreateAbility(Power.AnimalLure));
+            SelectionHandler.Instance.SelectAbility(AbilityFactory.CreateAbility(Power.AnimalLure, null));
             // Once the scan has been pressed, the shout highlight stays off for the rest of this
             // popup's life.
             _scanPressedOnce = true;

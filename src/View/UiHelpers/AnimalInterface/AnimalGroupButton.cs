@@ -44,7 +44,7 @@ namespace View.UiHelpers.AnimalInterface
             _dock = dock;
             UpdateString();
             happiness.sprite = dock.GetSprite(_targetAnimalGroup.AnimalGroup.Data.happiness, _targetAnimalGroup.AnimalGroup.GetCurrentHappiness());
-            icon.sprite = ScriptableObjectSingleton<AnimalsPrefabHolder>.Instance.GetAnimalIcon(group.Type);
+            icon.sprite = ScriptableObjectSingleton<AnimalsPrefabHolder>.Instance.GetAnimalIcon(group.Type, true);
             icon.GetComponent<IconHover>().nameKey = StringsController.Instance.GetStringOrDefault("Animal." + _targetAnimalGroup.Type + ".Name");
             // Existing listeners are removed first so that reusing the button for another herd
             // does not fire the old herd's click handler as well.

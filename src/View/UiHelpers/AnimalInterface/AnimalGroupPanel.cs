@@ -119,7 +119,7 @@ namespace View.UiHelpers.AnimalInterface
         public void Populate(AnimalGroup animalGroup)
         {
             var animalData = animalGroup.Data;
-            portrait.sprite = ScriptableObjectSingleton<AnimalsPrefabHolder>.Instance.GetAnimalIcon(animalData.type);
+            portrait.sprite = ScriptableObjectSingleton<AnimalsPrefabHolder>.Instance.GetAnimalIcon(animalData.type, true);
             // On the first Populate call from Show, _targetGroup is still null, so the title is
             // only filled in on later calls.
             if (_targetGroup)
@@ -324,7 +324,7 @@ namespace View.UiHelpers.AnimalInterface
         {
             // The "as" cast leaves power null if the factory returns another type, and in that
             // case nothing is selected.
-            MoveAnimalGroup power = AbilityFactory.CreateAbility(Power.MoveAnimalGroup) as MoveAnimalGroup;
+            MoveAnimalGroup power = AbilityFactory.CreateAbility(Power.MoveAnimalGroup, null) as MoveAnimalGroup;
             if (power != null)
             {
                 power.SelectedGroup = _targetGroup;
@@ -392,8 +392,8 @@ namespace View.UiHelpers.AnimalInterface
                 previousState = state;
             }
 
-            deltaEdge.GetComponent<RectTransform>().NormalizedPosition(target);
-            indicator.NormalizedPosition(current);
+            deltaEdge.GetComponent<RectTransform>().NormalizedPosition(target, 0f);
+            indicator.NormalizedPosition(current, 0f);
             adequatePip.NormalizedPosition(data.adequate, 0f);
             idealPip.NormalizedPosition(data.ideal, 0f);
 
@@ -409,7 +409,7 @@ namespace View.UiHelpers.AnimalInterface
             // otherwise, so the strip reaches back toward current.
             deltaRect.pivot = new Vector2(target < current ? 0 : 1f, 0.5f);
             deltaRect.sizeDelta = deltaSize;
-            deltaRect.NormalizedPosition(target);
+            deltaRect.NormalizedPosition(target, 0f);
 
             // The scroll direction follows the sign of the change, so the pattern moves toward
             // target.

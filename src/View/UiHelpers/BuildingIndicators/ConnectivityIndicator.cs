@@ -1,3 +1,4 @@
+using Data;
 using Framework;
 using Model;
 using Model.Buildings;

@@ -27,7 +27,7 @@ namespace View.UiHelpers.BuildingIndicators
 
         protected override void SetText()
         {
-            var dredgePower = (Dredge)MonoSingleton<UIHandler>.Instance.GetPower(Power.Dredge);
+            var dredgePower = (Dredge)MonoSingleton<UIHandler>.Instance.GetPower(Model.Power.Dredge);
             // Throws if the building is not an UnderseaDredger.
             UnderseaDredger underseaDredger = (UnderseaDredger)viewBuilding.UnderlyingBuilding;
 

@@ -117,7 +117,7 @@ namespace View.UiHelpers.Panels
         /// </summary>
         void CheckThresholds()
         {
-            ClimateParameter[] parameters = GameController.Instance.GameState.climateState.ClimateParameters;
+            var parameters = GameController.Instance.GameState.climateState.ClimateParameters;
             
             foreach (KeyValuePair<ClimateCondition, ClimateThresholdLine> pair in _lines)
             {

@@ -110,7 +110,7 @@ namespace View.UiHelpers.Panels
 
             GameController.Instance.ExecuteCommand(command);
             InterfaceController.Instance.UpdateInterfaceWithCommand(command, true);
-            ParticleEffectsHandler.Instance.PlayBuildingRecyclePoof(pos);
+            ParticleEffectsHandler.Instance.PlayBuildingRecyclePoof(pos, viewBuilding.UnderlyingBuilding.Footprint.x);
             
             // The tile is synced by hand so the map shows the removed building at once.
             MapSyncController.Instance.ManuallySyncTile(new Vector2Int(startTile.x, startTile.z),

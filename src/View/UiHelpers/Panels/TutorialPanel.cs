@@ -131,7 +131,7 @@ namespace View.UiHelpers.Panels
         {
             if (TutorialController.Instance.TutorialInProgress)
             {
-                TutorialController.Instance.TriggerEndOfTutorial();
+                TutorialController.Instance.TriggerEndOfTutorial(true);
             }
             
             if (TutorialControllerClimate.ClimateTutorialInProgress)

@@ -133,7 +133,7 @@ namespace View.UiHelpers.ProgressUIs
                 launchButton.gameObject.SetActive(true);
                 // Building placement, undo and selection are turned off once launch is offered so
                 // the final state can no longer change.
-                GameController.Instance.CurrentInteractionMode.SetBuildingPlacementState(false);
+                GameController.Instance.CurrentInteractionMode.SetBuildingPlacementState(false, false);
                 UIHandler.Instance.undoButton.Hide(false);
                 SelectionHandler.Instance.DeselectAll();
                 GameController.Instance.viewAirshipBuilding.RecycleAdjacentRecyclingStations();

@@ -358,7 +358,7 @@ namespace View.UiHelpers.SeedbankSatellitePanel
                     CampaignStateManager.Instance.PlayerProfileState.seedbankState.AddSeedsForBiome(type, amount);
                     totalSeedsAdded += amount;
                     ResourceTornadoHandler.Instance.SendResourcesFromAtoB(ConvertCameraCoords(mainBody.transform.position),
-                        ConvertCameraCoords(_biomeGoalIcons[currentMission].IconForType(type).transform.position), log: false);
+                        ConvertCameraCoords(_biomeGoalIcons[currentMission].IconForType(type).transform.position));
                     
                     var uiPos = ResourceTornadoHandler.Instance.resourceOriginOnUi.GetComponent<RectTransform>().position;
                     // Fixed depth in front of the perspective camera so the screen-space currency
@@ -571,22 +571,22 @@ namespace View.UiHelpers.SeedbankSatellitePanel
             switch (mission)
             {
                 case Mission.TemperateRiver:
-                    _biomeGoalIcons[Mission.TemperateRiver].GetComponent<PhysicalScreen>().TurnOn(on: false, 3f);
+                    _biomeGoalIcons[Mission.TemperateRiver].GetComponent<PhysicalScreen>().TurnOn(big: false, 3f);
                     break;
                 case Mission.TropicalIsland:
-                    _biomeGoalIcons[Mission.TemperateRiver].GetComponent<PhysicalScreen>().TurnOn(on: false, 3f);
-                    _biomeGoalIcons[Mission.TropicalIsland].GetComponent<PhysicalScreen>().TurnOn(on: false, 3f);
+                    _biomeGoalIcons[Mission.TemperateRiver].GetComponent<PhysicalScreen>().TurnOn(big: false, 3f);
+                    _biomeGoalIcons[Mission.TropicalIsland].GetComponent<PhysicalScreen>().TurnOn(big: false, 3f);
                     break;
                 case Mission.PolarVolcano:
-                    _biomeGoalIcons[Mission.TemperateRiver].GetComponent<PhysicalScreen>().TurnOn(on: false, 3f);
-                    _biomeGoalIcons[Mission.TropicalIsland].GetComponent<PhysicalScreen>().TurnOn(on: false, 3f);
-                    _biomeGoalIcons[Mission.PolarVolcano].GetComponent<PhysicalScreen>().TurnOn(on: false, 3f);
+                    _biomeGoalIcons[Mission.TemperateRiver].GetComponent<PhysicalScreen>().TurnOn(big: false, 3f);
+                    _biomeGoalIcons[Mission.TropicalIsland].GetComponent<PhysicalScreen>().TurnOn(big: false, 3f);
+                    _biomeGoalIcons[Mission.PolarVolcano].GetComponent<PhysicalScreen>().TurnOn(big: false, 3f);
                     break;
                 case Mission.CoastalCity:
-                    _biomeGoalIcons[Mission.TemperateRiver].GetComponent<PhysicalScreen>().TurnOn(on: false, 3f);
-                    _biomeGoalIcons[Mission.TropicalIsland].GetComponent<PhysicalScreen>().TurnOn(on: false, 3f);
-                    _biomeGoalIcons[Mission.PolarVolcano].GetComponent<PhysicalScreen>().TurnOn(on: false, 3f);
-                    _biomeGoalIcons[Mission.CoastalCity].GetComponent<PhysicalScreen>().TurnOn(on: false, 3f);
+                    _biomeGoalIcons[Mission.TemperateRiver].GetComponent<PhysicalScreen>().TurnOn(big: false, 3f);
+                    _biomeGoalIcons[Mission.TropicalIsland].GetComponent<PhysicalScreen>().TurnOn(big: false, 3f);
+                    _biomeGoalIcons[Mission.PolarVolcano].GetComponent<PhysicalScreen>().TurnOn(big: false, 3f);
+                    _biomeGoalIcons[Mission.CoastalCity].GetComponent<PhysicalScreen>().TurnOn(big: false, 3f);
                     break;
             }
         }
