@@ -127,13 +127,17 @@ namespace Model.State {
         }
         
         /// <summary>
-        /// Only the money tracking is copied. Recycling tracking, the dredger flag and ability
+        /// The saved fields (money and recycling tracking, the dredger flag) are copied. Ability
         /// counts start fresh.
         /// </summary>
         public BuildingUnlocksAuxState GetCopyOfState() {
             return new BuildingUnlocksAuxState() {
                 isTrackingMoney = this.isTrackingMoney,
-                moneyCountLeft = this.moneyCountLeft
+                moneyCountLeft = this.moneyCountLeft,
+                isTrackingRecycling = this.isTrackingRecycling,
+                recyclingCountLeft = this.recyclingCountLeft,
+                recycledTypeToTrack = this.recycledTypeToTrack,
+                hasRemovedOneFullyEmptyDredger = this.hasRemovedOneFullyEmptyDredger
             };
         }
         #endregion

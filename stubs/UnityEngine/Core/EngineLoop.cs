@@ -16,12 +16,13 @@ namespace UnityEngine
 
         /// <summary>
         /// Runs one frame of <paramref name="deltaSeconds"/> real seconds, in the engine's order: pending scene loads,
-        /// Start, FixedUpdate (as many fixed steps as the scaled time allows), Update, OnUpdate hooks, Invoke timers,
+        /// Start, FixedUpdate (as many fixed steps as the scaled time allows), Update, queued async continuations, OnUpdate hooks, Invoke timers,
         /// coroutines, LateUpdate, OnLateUpdate hooks, end-of-frame coroutines, then the objects destroyed this frame.
         /// </summary>
         public static void Step(float deltaSeconds)
         {
             if (deltaSeconds < 0f) deltaSeconds = 0f;
+            MainThreadContext.Install();
             Time.s_FrameCount++;
             Time.s_UnscaledDeltaTime = deltaSeconds;
             Time.s_UnscaledTime += deltaSeconds;
@@ -46,6 +47,7 @@ namespace UnityEngine
 
             World.RunStarts();
             World.RunMessage(m => m.Update);
+            MainThreadContext.Pump();
             Invoke(OnUpdate);
             Scheduler.RunInvokes();
             Scheduler.ResumeUpdate();

@@ -77,7 +77,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => Live(type).FirstOrDefault();
-        public Component GetComponent(string type) => m_Components.FirstOrDefault(c => !c.m_Destroyed && c.GetType().Name == type);
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public bool TryGetComponent(Type type, out Component component) { component = GetComponent(type); return component != null; }
         public T[] GetComponents<T>() => Live(typeof(T)).Cast<T>().ToArray();

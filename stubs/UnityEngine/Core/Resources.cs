@@ -4,7 +4,7 @@
 //    type, filled with JsonUtility's rules; without "$type" the asked-for type is used. A field that holds an engine object
 //    may name another asset by its Resources path as a JSON string.
 //  - .txt .tsv .csv .bytes .json .xml .html .yaml files load as TextAsset (a .json only when a TextAsset is asked for, or it has no "$type").
-// An asset is loaded once; later loads return the same object until UnloadUnusedAssets forgets it.
+// An asset is loaded once; later loads return the same object (UnloadUnusedAssets keeps them: the game may still hold them).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -85,7 +85,6 @@ namespace UnityEngine
 
         public static AsyncOperation UnloadUnusedAssets()
         {
-            s_Loaded.Clear();
             var op = new AsyncOperation();
             op.Complete();
             return op;

@@ -71,6 +71,7 @@ namespace UnityEngine
         // ---- registration ----
         internal static void Register(GameObject go)
         {
+            MainThreadContext.Install();
             go.m_Scene = SceneManager.TargetScene;
             Objects.Add(go);
         }
