@@ -109,9 +109,9 @@ namespace Data.TutorialVideoRecoding
                 foreach (object regionObj in Enum.GetValues(typeof(Region)))
                 {
                     Region fromRegion = (Region)regionObj;
-                    // Skipped because GetRegionRecordings throws for Unspecified and the asked
+                    // Skipped because GetRegionRecordings throws for None and Test and the asked
                     // region was already searched.
-                    if (fromRegion != region && fromRegion != Region.None)
+                    if (fromRegion != region && fromRegion != Region.None && fromRegion != Region.Test)
                     {
                         List<VideoClip> otherClips = GetVideosForTypeAndRegionInternal(buildingType, fromRegion);
                         if (otherClips != null)

@@ -48,8 +48,7 @@ namespace RenmeVia.Utils
 
 			if (currentPoint > ngpStart && currentPoint < ngpEnd)
 			{
-				// Jumps to _flEnd, which this class never sets in its own Start.
-				_s.Goto(_flEnd, true);
+				_s.Goto(ngpEnd, true);
 			}
 		}
 	}

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
@@ -155,7 +156,17 @@ namespace UnityEngine
                 JsonContract contract;
                 if (!objectType.IsPrimitive && !objectType.IsArray && !objectType.IsEnum && objectType != typeof(string)
                     && (typeof(Object).IsAssignableFrom(objectType) || (objectType.IsSerializable && (objectType.Namespace == null || !objectType.Namespace.StartsWith("System")))))
-                    contract = CreateObjectContract(objectType);
+                {
+                    var oc = CreateObjectContract(objectType);
+                    // Like the engine, an object whose class has no parameterless constructor is made without one.
+                    if (!objectType.IsValueType && !objectType.IsAbstract && objectType.GetConstructor(Type.EmptyTypes) == null)
+                    {
+                        var hidden = objectType.GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+                        oc.DefaultCreator = hidden != null ? () => hidden.Invoke(null) : () => FormatterServices.GetUninitializedObject(objectType);
+                        oc.DefaultCreatorNonPublic = false;
+                    }
+                    contract = oc;
+                }
                 else
                     contract = base.CreateContract(objectType);
                 if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
