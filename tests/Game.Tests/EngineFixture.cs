@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Tests that touch the engine's static world (objects, frame loop, Resources, persistentDataPath) share this
+    /// collection, which runs its tests one at a time.</summary>
+    [CollectionDefinition("Engine", DisableParallelization = true)]
+    public class EngineCollection { }
+
+    /// <summary>Base of every test class in the "Engine" collection: each test starts from an empty world with its own
+    /// fresh persistentDataPath, and the world is emptied and the folder deleted afterwards.</summary>
+    [Collection("Engine")]
+    public abstract class EngineTest : IDisposable
+    {
+        protected readonly string DataPath;
+
+        protected EngineTest()
+        {
+            EngineLoop.Reset();
+            LoadSharedAssetsOnce();
+            DataPath = Path.Combine(Path.GetTempPath(), "GameTests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(DataPath);
+            Application.persistentDataPath = DataPath;
+        }
+
+        static bool s_SharedAssetsLoaded;
+
+        /// <summary>
+        /// The engine loads an asset once per run, and the game keeps some in statics (asset singletons, scriptable
+        /// enums, the building factory) that outlive EngineLoop.Reset, while Resources forgets its cache there. Loading
+        /// them all right after the first reset keeps one instance of each shared asset (e.g. a ClimateParameter used
+        /// both by the mission data and by the per-tile climate impacts) whichever test runs first.
+        /// </summary>
+        static void LoadSharedAssetsOnce()
+        {
+            if (s_SharedAssetsLoaded) return;
+            s_SharedAssetsLoaded = true;
+            _ = Data.MissionConfig.Instance;
+            _ = Framework.ScriptableObjectSingleton<Data.ClimateTypeImpactConfig>.Instance;
+            _ = ClimateParameter.AllClimateParameters;
+            _ = Model.Buildings.BuildingFactory.GetBuildingDataForType(Model.Type.Turbine);
+        }
+
+        /// <summary>Runs <paramref name="frames"/> frames of <paramref name="dt"/> seconds each.</summary>
+        protected static void Frames(int frames, float dt = 1f / 60f)
+        {
+            for (int i = 0; i < frames; i++) EngineLoop.Step(dt);
+        }
+
+        public virtual void Dispose()
+        {
+            EngineLoop.Reset();
+            try { Directory.Delete(DataPath, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        }
+    }
+}

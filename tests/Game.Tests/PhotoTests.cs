@@ -1,0 +1,152 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Model;
+using Photography;
+using Photography.FileIO;
+using Photography.Stamps;
+using UnityEngine;
+using View.Animals;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The photo album on disk (PhotoContentSaver) and stamp matching (StampConditionChecker).</summary>
+    public class PhotoTests : EngineTest
+    {
+        string Images => Path.Combine(DataPath, "Photos", "Images");
+
+        static PhotoItem Photo(string uid)
+        {
+            var texture = new RenderTexture(8, 8, 24);
+            return new PhotoItem(texture, "2026-12-14 07:00", "Photo " + uid,
+                new List<StampMetaData> { new StampMetaData { StampID = "TurbineStamp", StampPosition = new Vector3(1, 2, 0) } }, uid)
+            {
+                Data = new CapturedImageData { RenderTex = texture }
+            };
+        }
+
+        [Fact]
+        public void APhotoIsSavedReadBackByANewAlbumAndDeleted()
+        {
+            new PhotoContentSaver().SavePhotoItem(Photo("a"));
+
+            var album = new PhotoContentSaver();
+            var photos = album.RebuildPhotoItems();
+
+            var photo = Assert.Single(photos);
+            Assert.Equal("a", photo.UID);
+            Assert.Equal("Photo a", photo.Description);
+            Assert.Equal("2026-12-14 07:00", photo.DateAndTime);
+            Assert.Equal("TurbineStamp", photo.StampMetaDatas.Single().StampID);
+            Assert.Equal(new Vector3(1, 2, 0), photo.StampMetaDatas.Single().StampPosition);
+            Assert.NotNull(photo.RawTexture);
+            Assert.Single(Directory.GetFiles(Images));
+
+            bool? deleted = null;
+            album.DeletePhotoItem(photo, ok => deleted = ok);
+
+            Assert.True(deleted);
+            Assert.Empty(Directory.GetFiles(Images));
+            Assert.Empty(new PhotoContentSaver().RebuildPhotoItems());
+        }
+
+        [Fact]
+        public void SavingTheSamePhotoTwiceKeepsOneCopy()
+        {
+            var album = new PhotoContentSaver();
+            var photo = Photo("a");
+            album.SavePhotoItem(photo);
+            album.SavePhotoItem(photo);
+
+            Assert.Single(Directory.GetFiles(Images));
+            Assert.Single(new PhotoContentSaver().RebuildPhotoItems());
+        }
+
+        [Fact]
+        public void ANewPhotoAfterADeletionDoesNotOverwriteAnImage()
+        {
+            var album = new PhotoContentSaver();
+            album.SavePhotoItem(Photo("a"));
+            album.SavePhotoItem(Photo("b"));
+            album.DeletePhotoItem(album.RebuildPhotoItems().First(p => p.UID == "a"), null);
+
+            album.SavePhotoItem(Photo("c"));
+
+            Assert.Equal(2, Directory.GetFiles(Images).Length);
+            var photos = new PhotoContentSaver().RebuildPhotoItems();
+            Assert.Equal(new[] { "b", "c" }, photos.Select(p => p.UID));
+        }
+
+        [Fact]
+        public void DeletingAPhotoThatIsNotInTheAlbumChangesNothing()
+        {
+            var album = new PhotoContentSaver();
+            album.SavePhotoItem(Photo("a"));
+            bool called = false;
+
+            album.DeletePhotoItem(Photo("unknown"), _ => called = true);
+
+            Assert.False(called);
+            Assert.Single(Directory.GetFiles(Images));
+            Assert.Single(new PhotoContentSaver().RebuildPhotoItems());
+        }
+
+        [Fact]
+        public void DeletingEverythingEmptiesTheAlbum()
+        {
+            var album = new PhotoContentSaver();
+            album.SavePhotoItem(Photo("a"));
+            album.SavePhotoItem(Photo("b"));
+
+            album.DeleteAllPhotosAndData();
+
+            Assert.Empty(Directory.GetFiles(Images));
+            Assert.Empty(new PhotoContentSaver().RebuildPhotoItems());
+        }
+
+        static StampCondition Stamp(string uid, AnimalType[] animals, Type[] buildings)
+        {
+            var s = ScriptableObject.CreateInstance<StampCondition>();
+            s.UID = uid;
+            s.AnimalType = animals.ToList();
+            s.Buildingtype = buildings.ToList();
+            return s;
+        }
+
+        static Herd Herd(AnimalType type)
+        {
+            var herd = new GameObject("Herd").AddComponent<Herd>();
+            BootWiring.Set(herd, "_animalTypeType", type);
+            return herd;
+        }
+
+        /// <summary>The checker with the game's stamp asset plus an animal stamp and an animal-and-building stamp.</summary>
+        static StampConditionChecker Checker()
+        {
+            var checker = new GameObject("Stamps").AddComponent<StampConditionChecker>();
+            var stamps = Resources.Load<StampParams>("Stamps/Stamps");
+            stamps.StampConditions.Add(Stamp("Deer", new[] { AnimalType.Deer }, new Type[0]));
+            stamps.StampConditions.Add(Stamp("DeerAndTurbine", new[] { AnimalType.Deer }, new[] { Type.Turbine }));
+            return checker;
+        }
+
+        static string[] Stamps(StampConditionChecker checker, Type[] buildings, params AnimalType[] animals) =>
+            checker.FindNewStamps(new CapturedImageData
+            {
+                Buildings = buildings.ToList(),
+                Herds = animals.Select(Herd).ToList()
+            }).Select(s => s.UID).ToArray();
+
+        [Fact]
+        public void AStampIsAwardedWhenEveryTypeItAsksForIsInThePhoto()
+        {
+            var checker = Checker();
+
+            Assert.Equal(new[] { "TurbineStamp" }, Stamps(checker, new[] { Type.Turbine, Type.Irrigator }));
+            Assert.Equal(new[] { "Deer" }, Stamps(checker, new Type[0], AnimalType.Deer, AnimalType.Frog));
+            Assert.Equal(new[] { "TurbineStamp", "Deer", "DeerAndTurbine" }, Stamps(checker, new[] { Type.Turbine }, AnimalType.Deer));
+            Assert.Empty(Stamps(checker, new[] { Type.Irrigator }, AnimalType.Frog));
+        }
+    }
+}
