@@ -26,7 +26,7 @@ public class DroneInterestPoints : MonoBehaviour, ICallOnPlace
 
     public Transform ReserveInterestPoint()
     {
-        if(_interestPoints == null)
+        if(_availableInterestPoints.Count == 0)
         {
             Debug.LogError("No interest points for drone laser sparking on " + name + ".");
             return null;

@@ -37,7 +37,10 @@ namespace Utils.AStar
             var cameFrom = new Dictionary<Vector2Int, Vector2Int>();
             var cost = new Dictionary<Vector2Int, float> { [start] = 0f };
             var closed = new HashSet<Vector2Int>();
-            var open = new SortedSet<(float priority, int order, Vector2Int cell)>();
+            // Ordered by priority, then by insertion order (unique), so the cell never needs comparing.
+            var open = new SortedSet<(float priority, int order, Vector2Int cell)>(
+                Comparer<(float priority, int order, Vector2Int cell)>.Create((a, b) =>
+                    a.priority != b.priority ? a.priority.CompareTo(b.priority) : a.order.CompareTo(b.order)));
             int order = 0;
             open.Add((Heuristic(start, end), order++, start));
 

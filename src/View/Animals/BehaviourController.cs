@@ -104,7 +104,7 @@ namespace View.Animals
             // Speed is scaled by size. For example, with scale 1.2, an average of 1 and a factor
             // of 1, the adjustment is 1 + (1.2 - 1) = 1.2, so the animal moves 20% faster.
             float sizeSpeedAdjust = 1 + (_animalTransform.localScale.x -
-                                         (_animalConfig.scale.AverageValue * _animalConfig.behaviourSettings.sizeSpeedFactor));
+                                         _animalConfig.scale.AverageValue) * _animalConfig.behaviourSettings.sizeSpeedFactor;
             animalSettings = new BehaviourControllerAnimalSettings(_animalConfig.behaviourSettings.moveSpeed * sizeSpeedAdjust,
                 _animalConfig.behaviourSettings.turnLength, _animalConfig.behaviourSettings.airTurnLength,
                 _animalConfig.behaviourSettings.ninetyDegreeTurnDuration,

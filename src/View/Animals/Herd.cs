@@ -244,10 +244,7 @@ namespace View.Animals
                     {
                         if (!restrictHeight || heightTarget.InRange(newTile.height))
                         {
-                            // This assignment takes Z from activatedTile, not from the tile that
-                            // was just checked, so the result can be on a different row from the
-                            // tile that passed.
-                            tile = MapController.Instance.GetGameplayTile(xPos - i, activatedTile.Z);
+                            tile = MapController.Instance.GetGameplayTile(xPos - i, zPos);
                             continue;
                         }
                     }
@@ -761,7 +758,7 @@ namespace View.Animals
 
         /// <summary>
         /// Territory is every tile in range that is walkable or spawnable, plus altmode-walkable
-        /// tiles when the config has an altmode. A tile that is in both groups is added twice.
+        /// tiles when the config has an altmode. A tile that is in both groups is added once.
         /// </summary>
         public void UpdateTerritory(List<GameplayTile> possibleTiles)
         {
@@ -769,14 +766,12 @@ namespace View.Animals
 
             if (animalConfig.hasAltmode)
             {
-                _territory.AddRange(possibleTiles.Where(x => Framework.CollectionExtensions.Contains(animalConfig.altmodeWalkableTypes, x.type)).ToList());
+                _territory.AddRange(possibleTiles.Where(x => Framework.CollectionExtensions.Contains(animalConfig.altmodeWalkableTypes, x.type)).Except(_territory).ToList());
             }
 
             _tileChangeDetector = new Dictionary<Vector2Int, Type>();
             foreach (var tile in _territory)
             {
-                // Add throws on a duplicate key, so a tile that appears twice in _territory, for
-                // example through the altmode append, makes this fail.
                 _tileChangeDetector.Add(new Vector2Int(tile.X, tile.Z), tile.type);
             }
         }
@@ -1014,9 +1009,7 @@ namespace View.Animals
             var heightDif = endHeight - startHeight;
             for (int i = 0; i < original.points.Length; i++)
             {
-                // Evaluate(i) receives the point index as the argument, so the percent used here
-                // depends on how the spline library reads that argument.
-                float p = (float)original.Evaluate(i).percent;
+                float p = (float)original.Evaluate((double)i / (original.points.Length - 1)).percent;
                 original.points[i].position = new Vector3(original.points[i].position.x, startHeight + (heightDif * p), original.points[i].position.z);
             }
 
@@ -1273,10 +1266,7 @@ namespace View.Animals
                 pathXOffset = (homeTile.X - distance) * nodesPerTile;
             else
             {
-                // When the window would pass the low map edge, the offset becomes one tile's worth
-                // of nodes, not zero, so node columns below nodesPerTile are never part of the
-                // window.
-                pathXOffset = nodesPerTile;
+                pathXOffset = 0;
             }
 
             endIndexX = (homeTile.X + distance) * nodesPerTile;
@@ -1288,7 +1278,7 @@ namespace View.Animals
                 pathYOffset = (homeTile.Z - distance) * nodesPerTile;
             else
             {
-                pathYOffset = nodesPerTile;
+                pathYOffset = 0;
             }
 
             endIndexY = (homeTile.Z + distance) * nodesPerTile;

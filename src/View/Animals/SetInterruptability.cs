@@ -9,7 +9,7 @@ namespace View.Animals
 
         public override bool PlanningStep(BehaviourController bc)
         {
-            return true;
+            return base.PlanningStep(bc);
         }
 
         public override void StartBehaviourStep(BehaviourController bc)

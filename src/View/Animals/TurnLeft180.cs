@@ -10,7 +10,7 @@ namespace View.Animals {
 		/// <summary>
 		/// Without an interaction slot the spot must be booked for the turn time, otherwise it
 		/// fails. With a slot, the slot's existing booking is relied on. The time used is
-		/// NinetyTurnTime.
+		/// OneEightyTurnTime.
 		/// </summary>
 		public override bool PlanningStep(BehaviourController bc) {
 			AnimalBehaviourDebug.StartNewBehaviourPlanningStepMessage(bc, this);
@@ -23,7 +23,7 @@ namespace View.Animals {
 			bc.angleToTurn = 180;
             
 			//Set how long it should take to turn
-			float time = bc.NinetyTurnTime;
+			float time = bc.OneEightyTurnTime;
 			
 			if (bc.currentInteractionSlot == null) {
 				if (AnimalsHandler.Instance.ReservePosition(bc.Animal, startPos, time, bc.executionQueue.PlanningTimer)) {

@@ -93,7 +93,7 @@ namespace View.Handlers
         {
             if (!_inputAllowed) return;
             // Hold time keeps counting even while remapping or before a profile exists, so it
-            // stays consistent with the reset in LeftButtonUp.
+            // stays consistent with the reset in LeftButtonThisFrame.
             if (inputActions.UI.LeftButton.IsPressed())
             {
                 _leftClickTime += Time.deltaTime;
@@ -165,11 +165,11 @@ namespace View.Handlers
             if (!_inputAllowed) return;
             _audioHolder.mouseDownSound.Play();
             _leftClickDownPosition = GetMousePosition();
+            _leftClickTime = 0;
         }
         private void LeftButtonUp(InputAction.CallbackContext context)
         {
             if (!_inputAllowed) return;
-            _leftClickTime = 0;
         }
         /// <summary>
         /// Back first closes the handbook or seedbank, or skips the intro cutscene. Otherwise it

@@ -44,7 +44,7 @@ namespace View.Tiles
         {
             // Tiles not already on fire at start keep Update disabled until StartBurning enables
             // it.
-            enabled = !_tile.isOnFire;
+            enabled = _tile.isOnFire;
 
             if (_tile.isOnFire)
             {
@@ -55,15 +55,15 @@ namespace View.Tiles
         // Attempts to burn
         private void Update()
         {
-            // Zero means idle, positive means burning; a negative value only exists within the
-            // frame it expires.
+            // Zero means idle, positive means burning; a timer that runs out (reaching zero or
+            // below) expires in that frame.
             if (_burnTimer < 0)
                 return;
 
             if (_burnTimer > 0)
                 _burnTimer -= Time.deltaTime;
 
-            if (_burnTimer < 0)
+            if (_burnTimer <= 0)
             {
                 if (_burnDelayed < 10 && HasNeighourThatShouldBurn())
                 {

@@ -44,7 +44,60 @@ namespace UnityEngine
             SerializationBinder = new TypeNameBinder(),
         };
 
-        internal static void OverwriteAsset(string json, object target) => JsonConvert.PopulateObject(json, target, s_AssetSettings);
+        internal static void OverwriteAsset(string json, object target)
+        {
+            JsonConvert.PopulateObject(json, target, s_AssetSettings);
+            FillAssetDefaults(target, 0);
+        }
+
+        // Like the engine's asset loading: a serialized string, array, list or serializable class that the data leaves out
+        // is never null (strings empty, collections empty, classes made), to the engine's nesting depth.
+        static void FillAssetDefaults(object target, int depth)
+        {
+            if (target == null || depth > 7) return;
+            for (var t = target.GetType(); t != null && t != typeof(object) && !IsEngineBase(t); t = t.BaseType)
+            {
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!IsSerializedField(f, false)) continue;
+                    var ft = f.FieldType;
+                    var value = f.GetValue(target);
+                    if (value == null)
+                    {
+                        if (ft == typeof(string)) value = "";
+                        else if (ft.IsArray) value = Array.CreateInstance(ft.GetElementType(), 0);
+                        else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(ft);
+                        else if (IsPlainSerializable(ft) && !ft.IsValueType)
+                            value = ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                                ? Activator.CreateInstance(ft, true) : FormatterServices.GetUninitializedObject(ft);
+                        else continue;
+                        f.SetValue(target, value);
+                    }
+                    if (IsPlainSerializable(ft))
+                    {
+                        FillAssetDefaults(value, depth + 1);
+                        if (ft.IsValueType) f.SetValue(target, value);
+                    }
+                    else if (value is System.Collections.IList list && ft != typeof(string))
+                    {
+                        var et = ft.IsArray ? ft.GetElementType() : ft.IsGenericType ? ft.GetGenericArguments()[0] : null;
+                        if (et == null || !IsPlainSerializable(et)) continue;
+                        for (int i = 0; i < list.Count; i++)
+                        {
+                            var item = list[i];
+                            if (item == null) continue;
+                            FillAssetDefaults(item, depth + 1);
+                            if (et.IsValueType) list[i] = item;
+                        }
+                    }
+                }
+            }
+        }
+
+        static bool IsPlainSerializable(Type t) =>
+            t.IsSerializable && !t.IsPrimitive && !t.IsEnum && !t.IsArray && !t.IsAbstract && !t.IsInterface && t != typeof(string)
+            && !typeof(Object).IsAssignableFrom(t) && (t.Namespace == null || !t.Namespace.StartsWith("System"))
+            && !(t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>));
 
         sealed class TypeNameBinder : ISerializationBinder
         {

@@ -92,6 +92,7 @@ namespace Model.Buildings.Climate {
             
             List<Delta> deltaList = deltas.ToList();
             deltaList.AddRange(ChangeToBuildingType());
+            LockCoords(deltaList);
             // The building's own footprint deltas are appended after the area deltas, and then
             // everything is ordered by distance from the building.
             return SortDeltasByDistanceToBuilding(deltaList);

@@ -47,6 +47,7 @@ namespace Model.Buildings.Climate {
 
             List<Delta> deltaList = deltas.ToList();
             deltaList.AddRange(ChangeToBuildingType());
+            LockCoords(deltaList);
             return SortDeltasByDistanceToBuilding(deltaList);
         }
     }

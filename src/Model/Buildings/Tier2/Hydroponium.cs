@@ -144,30 +144,32 @@ namespace Model.Buildings.Tier2
 
 			List<Commands.Delta> scrubberDeltas = new List<Commands.Delta>();
 
-			// Each wetland tile cleanses its four direct neighbours into greenery. A neighbour
-			// shared by two wetland tiles gets two deltas, and its coordinate is locked twice.
+			// Each wetland tile cleanses its four direct neighbours into greenery, once per tile and
+			// never a tile that already has a delta.
+			var touched = new HashSet<Vector2Int>();
+			foreach (var delta in deltas) touched.Add(new Vector2Int(delta.x, delta.z));
 			foreach (var delta in deltas) {
 				var neighbor = Utils.MonoSingleton<Controller.Map.MapController>.Instance.MapState.GetTile(
 					delta.x, delta.z+1);
-				if (neighbor != null && neighbor.type.WillWaterCleanse()) {
+				if (neighbor != null && neighbor.type.WillWaterCleanse() && touched.Add(new Vector2Int(neighbor.x, neighbor.z))) {
 					scrubberDeltas.Add(new Commands.Delta(neighbor, Type.Greenery));
 				}
 				
 				neighbor = Utils.MonoSingleton<Controller.Map.MapController>.Instance.MapState.GetTile(
 					delta.x, delta.z-1);
-				if (neighbor != null && neighbor.type.WillWaterCleanse()) {
+				if (neighbor != null && neighbor.type.WillWaterCleanse() && touched.Add(new Vector2Int(neighbor.x, neighbor.z))) {
 					scrubberDeltas.Add(new Commands.Delta(neighbor, Type.Greenery));
 				}
 				
 				neighbor = Utils.MonoSingleton<Controller.Map.MapController>.Instance.MapState.GetTile(
 					delta.x+1, delta.z);
-				if (neighbor != null && neighbor.type.WillWaterCleanse()) {
+				if (neighbor != null && neighbor.type.WillWaterCleanse() && touched.Add(new Vector2Int(neighbor.x, neighbor.z))) {
 					scrubberDeltas.Add(new Commands.Delta(neighbor, Type.Greenery));
 				}
 				
 				neighbor = Utils.MonoSingleton<Controller.Map.MapController>.Instance.MapState.GetTile(
 					delta.x-1, delta.z);
-				if (neighbor != null && neighbor.type.WillWaterCleanse()) {
+				if (neighbor != null && neighbor.type.WillWaterCleanse() && touched.Add(new Vector2Int(neighbor.x, neighbor.z))) {
 					scrubberDeltas.Add(new Commands.Delta(neighbor, Type.Greenery));
 				}
 			}

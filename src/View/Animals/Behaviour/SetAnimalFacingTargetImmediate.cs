@@ -5,7 +5,7 @@ namespace View.Animals.Behaviour {
 
         Vector3 _targetPosition;
         public override bool PlanningStep(BehaviourController bc) {
-            return true;
+            return base.PlanningStep(bc);
         }
 
         public override void StartBehaviourStep(BehaviourController bc) {
