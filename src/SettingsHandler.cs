@@ -17,7 +17,6 @@ using Utils;
 using Utils.MonoBehaviourMethodExtensions;
 using View;
 using View.Handlers;
-using View.UiElements;
 using Controller;
 using Settings;
 using Settings.Difficulty;

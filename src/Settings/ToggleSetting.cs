@@ -3,7 +3,6 @@ using UnityEngine.EventSystems;
 using UnityEngine;
 using UnityEngine.UI;
 using View.UiHelpers;
-using Button = View.UiElements.Button;
 
 namespace Settings
 {
