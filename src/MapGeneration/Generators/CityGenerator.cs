@@ -5,7 +5,6 @@ using Framework;
 using Model;
 using Model.State;
 using UnityEngine;
-using UnityEngine.Assertions;
 using Utils;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;

@@ -89,20 +89,10 @@ namespace UnityEngine
             return index;
         }
 
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            float slope = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
-        }
-
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) =>
-            Linear(timeStart, value, timeEnd, value);
     }
 }

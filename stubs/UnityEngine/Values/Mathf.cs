@@ -72,13 +72,6 @@ namespace UnityEngine
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
 
-        public static float LerpAngle(float a, float b, float t)
-        {
-            float delta = Repeat(b - a, 360f);
-            if (delta > 180f) delta -= 360f;
-            return a + delta * Clamp01(t);
-        }
-
         public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
 
         public static float MoveTowards(float current, float target, float maxDelta)
@@ -132,12 +125,6 @@ namespace UnityEngine
         }
 
         public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
-
-        public static float PingPong(float t, float length)
-        {
-            t = Repeat(t, length * 2f);
-            return length - Math.Abs(t - length);
-        }
 
         public static float DeltaAngle(float current, float target)
         {

@@ -105,17 +105,6 @@ namespace UnityEngine
             }
         }
 
-        public static Quaternion rotation
-        {
-            get
-            {
-                // Uniform random unit quaternion from three uniform numbers.
-                float u1 = NextFloat01(), u2 = NextFloat01() * Mathf.PI * 2f, u3 = NextFloat01() * Mathf.PI * 2f;
-                float a = Mathf.Sqrt(1f - u1), b = Mathf.Sqrt(u1);
-                return Quaternion.Normalize(new Quaternion(a * Mathf.Sin(u2), a * Mathf.Cos(u2), b * Mathf.Sin(u3), b * Mathf.Cos(u3)));
-            }
-        }
-
         public static Color ColorHSV() => ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f);
 
         private static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin, float alphaMax)

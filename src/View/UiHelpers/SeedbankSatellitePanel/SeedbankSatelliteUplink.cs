@@ -16,7 +16,6 @@ using Newtonsoft.Json;
 using SoundManager;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Utils;
