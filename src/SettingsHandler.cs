@@ -467,7 +467,7 @@ public class SettingsHandler : Singleton<SettingsHandler>
             {
                 if (settingsInstance.Key.Equals("StartingCurrency"))
                 {
-                    settingsUIWidget.SetValue(CampaignStateManager.Instance.PlayerProfileState.difficultyState.startingCurrency);
+                    settingsUIWidget.SetValue((float)CampaignStateManager.Instance.PlayerProfileState.difficultyState.startingCurrency);
                     break;
                 }
 

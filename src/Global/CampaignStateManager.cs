@@ -467,10 +467,13 @@ namespace Global
         public bool DeletePlayerProfileFiles(string profileName)
         {
             _platform.DeleteDirectory<PlayerProfileState>(_platform.ProfileDirectoryPath(profileName));
-            // The in-memory profile and game state are dropped as well, whichever profile was
-            // deleted.
-            _playerProfileState = null;
-            GameState = null;
+            // The in-memory profile and game state are dropped as well when they are the deleted
+            // profile's.
+            if (_playerProfileState != null && _playerProfileState.profileName == profileName)
+            {
+                _playerProfileState = null;
+                GameState = null;
+            }
             return true;
         }
 

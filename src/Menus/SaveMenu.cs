@@ -32,6 +32,20 @@ namespace Menus
 
 		private void RefreshListOfSaves()
 		{
+			foreach (var saveButton in _saves)
+			{
+				if (saveButton)
+					Destroy(saveButton.gameObject);
+			}
+			_saves.Clear();
+
+			var platform = BitCode.Singleton<GameManager>.Instance.Platform;
+			foreach (var fileInfo in platform.GetFileList<Model.State.GameState>(platform.SavesDirectory))
+			{
+				var saveButton = Instantiate(saveButtonPrefab, listParent);
+				saveButton.Init(fileInfo);
+				_saves.Add(saveButton);
+			}
 		}
 
 		public void ChooseFile(FileInfo fileInfo)
@@ -46,7 +60,7 @@ namespace Menus
 
 			// A file picked from the list takes priority. Otherwise the name falls back to the
 			// current mission's localized name, or to empty when no string is found.
-			if (savePath.FileName != null)
+			if (!string.IsNullOrEmpty(savePath.FileName))
 			{
 				fileName = savePath.FileName;
 			}

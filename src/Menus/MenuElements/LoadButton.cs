@@ -19,9 +19,9 @@ namespace Menus.MenuElements
 		
 		public void Init(FileInfo fileInfo)
 		{
-			// The full name with extension is kept for loading. The label shows it without the
+			// The full path is kept for loading. The label shows the name without the
 			// extension, in title case.
-			fileName = fileInfo.Name;
+			fileName = fileInfo.FullName;
 			text.text = Path.GetFileNameWithoutExtension(fileInfo.Name).ToTitleCase();
 			timestamp.text = fileInfo.LastWriteTime.ToString();
 		}

@@ -1,6 +1,8 @@
-// Stand-in for the engine's UnityEvent and UnityAction: listener lists that Invoke really calls, in the order they were added.
+// Stand-in for the engine's UnityEvent and UnityAction: listener lists that Invoke really calls, in the order they were added
+// (the editor's persistent calls first); and the editor's UnityEventTools, which adds a persistent call.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Events
 {
@@ -14,9 +16,11 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> m_Listeners = new List<Delegate>();
+        /// <summary>Calls set in the editor (UnityEventTools): called before the others, kept by Instantiate.</summary>
+        internal readonly List<Delegate> m_PersistentCalls = new List<Delegate>();
 
         public void RemoveAllListeners() => m_Listeners.Clear();
-        public int GetPersistentEventCount() => 0;
+        public int GetPersistentEventCount() => m_PersistentCalls.Count;
 
         protected void Add(Delegate d) { if (d != null) m_Listeners.Add(d); }
         protected void Remove(Delegate d)
@@ -24,7 +28,7 @@ namespace UnityEngine.Events
             int i = m_Listeners.FindLastIndex(x => Equals(x, d));
             if (i >= 0) m_Listeners.RemoveAt(i);
         }
-        protected Delegate[] Snapshot() => m_Listeners.ToArray();
+        protected Delegate[] Snapshot() => m_PersistentCalls.Concat(m_Listeners).ToArray();
     }
 
     [Serializable]
@@ -57,5 +61,15 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0, T1, T2> call) => Add(call);
         public void RemoveListener(UnityAction<T0, T1, T2> call) => Remove(call);
         public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (UnityAction<T0, T1, T2> a in Snapshot()) a(arg0, arg1, arg2); }
+    }
+}
+
+namespace UnityEditor.Events
+{
+    public static class UnityEventTools
+    {
+        /// <summary>A call as a scene or prefab file holds it: an Instantiate copy calls it on the copy of its target.</summary>
+        public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call) =>
+            unityEvent.m_PersistentCalls.Add(call);
     }
 }
