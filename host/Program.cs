@@ -1,23 +1,32 @@
 // The engine's part of the game: builds each scene's root objects with the game's own components (the way the engine
-// would deserialize the scene), registers a loader per scene name and runs the frame loop.
-// Usage: Host [--frames N] [--dt SECONDS] [--data DIR] [--new-game]
+// would deserialize the scene), registers a loader per scene name, runs the frame loop and applies a player's input.
+// Usage: Host [--frames N] [--dt SECONDS] [--data DIR] [--new-game] [--input FILE]
 using System;
 using System.Globalization;
+using System.Linq;
 using Global;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using View.Handlers;
 
 namespace Host
 {
     public static class Program
     {
+        const string Usage = "Usage: Host [--frames N] [--dt SECONDS] [--data DIR] [--new-game] [--input FILE]";
+
         public static int Main(string[] args)
+        {
+            try { Console.WriteLine(Run(args)); }
+            catch (ArgumentException e) { Console.Error.WriteLine(e.Message + "\n" + Usage); return 2; }
+            return 0;
+        }
+
+        /// <summary>Runs the host as Main does and returns the summary; the world stays as the run left it.</summary>
+        public static string Run(params string[] args)
         {
             int frames = 1200;
             float dt = 1f / 60f;
-            bool newGame = false;
+            InputScript input = null;
             for (int i = 0; i < args.Length; i++)
             {
                 switch (args[i])
@@ -25,37 +34,43 @@ namespace Host
                     case "--frames": frames = int.Parse(args[++i], CultureInfo.InvariantCulture); break;
                     case "--dt": dt = float.Parse(args[++i], CultureInfo.InvariantCulture); break;
                     case "--data": Application.persistentDataPath = System.IO.Path.GetFullPath(args[++i]); break;
-                    case "--new-game": newGame = true; break;
-                    default:
-                        Console.Error.WriteLine("Usage: Host [--frames N] [--dt SECONDS] [--data DIR] [--new-game]");
-                        return 2;
+                    case "--new-game": input = InputScript.Parse(InputScript.NewGame); break;
+                    case "--input": input = InputScript.FromFile(args[++i]); break;
+                    default: throw new ArgumentException("unknown argument " + args[i]);
                 }
             }
 
             int errors = 0, exceptions = 0;
-            Application.logMessageReceived += (text, stack, type) =>
+            Application.LogCallback count = (text, stack, type) =>
             {
                 if (type == LogType.Exception) exceptions++;
                 else if (type == LogType.Error) errors++;
             };
-
-            SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine($"[host] frame {Time.frameCount}: scene {scene.name} loaded ({mode})");
-            Scenes.Register();
-            SceneManager.LoadScene(Scenes.Boot);
-
-            // Presses happen inside the frame, as the event system's would (an exception is logged, not thrown).
-            if (newGame) EngineLoop.OnUpdate += new MenuPlayer().Step;
-            int frame = 0;
-            while (frame < frames && !EngineLoop.QuitRequested)
+            UnityEngine.Events.UnityAction<Scene, LoadSceneMode> loaded = (scene, mode) => Console.WriteLine($"[host] frame {Time.frameCount}: scene {scene.name} loaded ({mode})");
+            Application.logMessageReceived += count;
+            SceneManager.sceneLoaded += loaded;
+            try
             {
-                EngineLoop.Step(dt);
-                frame++;
+                Scenes.Register();
+                SceneManager.LoadScene(Scenes.Boot);
+                int frame = 0;
+                while (frame < frames && !EngineLoop.QuitRequested)
+                {
+                    input?.Apply(frame);
+                    EngineLoop.Step(dt);
+                    frame++;
+                }
+                return Summary(frame, errors, exceptions);
             }
-
-            Console.WriteLine(Summary(frame, errors, exceptions));
-            return 0;
+            finally
+            {
+                Application.logMessageReceived -= count;
+                SceneManager.sceneLoaded -= loaded;
+            }
         }
 
+        /// <summary>What a player could see: scene, mission, tier and progress, currency, buildings by type, climate,
+        /// the profile's unlocked and completed missions, animals by type and state, errors and exceptions.</summary>
         static string Summary(int frames, int errors, int exceptions)
         {
             var line = $"scene={SceneManager.GetActiveScene().name} frames={frames} time={Time.time:0.00}s";
@@ -63,47 +78,31 @@ namespace Host
             if (campaign && campaign.HasGameState)
             {
                 var state = campaign.GameState;
-                line += $" mission={state.missionKey} currency={state.currency}";
-                if (state.mapState != null) line += $" map={state.mapState.size}x{state.mapState.size}";
+                line += $" mission={state.missionKey}";
+                var progression = state.progressionState;
+                if (progression != null)
+                {
+                    line += $" tier={progression.ProgressionTier} progress=" + (progression.ProgressionTier == 1 ? F(progression.Tier1Progress)
+                        : progression.ProgressionTier == 2 ? F(progression.GetTotalTier2Progress())
+                        : $"recycling:{F(progression.Tier3RecyclingProgress)},animals:{F(progression.Tier3AnimalHappinessProgress)}");
+                }
+                line += $" currency={state.currency}";
+                if (state.mapState != null)
+                    line += " buildings=" + string.Join(",", state.mapState.Buildings.GroupBy(b => b.Type).OrderBy(g => g.Key.ToString()).Select(g => $"{g.Key}:{g.Count()}"));
+                if (state.climateState?.ClimateParameters != null)
+                    line += " climate=" + string.Join(",", state.climateState.ClimateParameters.Select(p => $"{p.Key.name}:{F(p.Value)}"));
+                if (state.animalState != null)
+                    line += " animals=" + string.Join(",", state.animalState.GetGroups().GroupBy(g => $"{g.type}/{g.GetCurrentHappinessState()}").OrderBy(g => g.Key).Select(g => $"{g.Key}:{g.Count()}"));
             }
-            var sync = Controller.MapSyncController.Instance;
-            if (sync) line += $" stable={sync.IsStable}";
+            if (campaign && campaign.HasPlayerProfileState() && campaign.PlayerProfileState.metaProgressState != null)
+            {
+                var meta = campaign.PlayerProfileState.metaProgressState;
+                line += " unlocked=" + string.Join(",", meta.unlockedMissions ?? new System.Collections.Generic.List<Model.Mission>());
+                line += " completed=" + string.Join(",", meta.completedMissions ?? new System.Collections.Generic.List<Model.Mission>());
+            }
             return line + $" errors={errors} exceptions={exceptions}" + (EngineLoop.QuitRequested ? " quit" : "");
         }
 
-        /// <summary>Presses the main menu's buttons as a player would, one press a frame: the first profile slot twice
-        /// (a new slot creates the profile, the filled slot chooses it and closes the panel), then New Game.</summary>
-        sealed class MenuPlayer
-        {
-            int _step;
-
-            public void Step()
-            {
-                if (_step > 2 || SceneManager.GetActiveScene().name != Scenes.MainMenu || LoadingScreenManager.IsLoading) return;
-                var profiles = ProfileSelectionHandler.Instance;
-                switch (_step++)
-                {
-                    case 0:
-                    case 1:
-                        if (profiles && profiles.gameObject.activeSelf) Click(Scenes.FirstSlotButton);
-                        break;
-                    default:
-                        if (profiles && profiles.gameObject.activeSelf)
-                        {
-                            // Choosing the profile failed (see the log): close the panel as choosing would have.
-                            Console.WriteLine("[host] the profile panel is still open; closing it");
-                            profiles.Hide();
-                        }
-                        Console.WriteLine("[host] pressing New Game");
-                        Click(Scenes.NewGameButton);
-                        break;
-                }
-            }
-
-            static void Click(Button button)
-            {
-                if (button) button.OnPointerClick(null);
-            }
-        }
+        static string F(float value) => value.ToString("0.###", CultureInfo.InvariantCulture);
     }
 }

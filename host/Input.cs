@@ -1,0 +1,172 @@
+// The player's input, read from a file before the loop and applied between frames through the input devices and the
+// event system, as the engine applies queued device events at the start of a frame.
+// A line: "<frame> <verb> args" (frame absolute from the start, or "+N" after the previous line fired), or
+// "wait <Scene>" (the following lines wait until that scene has loaded and the loading screen is done). "#" starts a
+// comment. Verbs: key <Key>, hold <Key> <frames>, pointer <x> <y>, tile <x> <z>, click [left|right], scroll <delta>,
+// button <path>, toggle <path>.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using Global;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.LowLevel;
+using UnityEngine.SceneManagement;
+
+namespace Host
+{
+    sealed class InputScript
+    {
+        /// <summary>What --new-game stands for: the first profile slot twice (a new slot creates the profile, the filled
+        /// slot chooses it and closes the panel), then New Game.</summary>
+        public const string NewGame = "wait MainMenu\n+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n+1 button MainMenu/newGameButton\n";
+
+        sealed class Line
+        {
+            public int Number, Frame;
+            public bool Relative;
+            public string[] Words;
+        }
+
+        readonly List<Line> _lines = new List<Line>();
+        readonly List<KeyValuePair<int, Action>> _later = new List<KeyValuePair<int, Action>>();
+        int _next, _anchor;
+
+        public static InputScript FromFile(string path) => Parse(File.ReadAllText(path));
+
+        public static InputScript Parse(string text)
+        {
+            var script = new InputScript();
+            var lines = text.Split('\n');
+            for (int i = 0; i < lines.Length; i++)
+            {
+                var content = lines[i];
+                int hash = content.IndexOf('#');
+                if (hash >= 0) content = content.Substring(0, hash);
+                var words = content.Split(new[] { ' ', '\t', '\r' }, StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 0) continue;
+                var line = new Line { Number = i + 1, Words = words };
+                if (words[0] == "wait" && words.Length != 2) throw new FormatException($"input line {line.Number}: expected 'wait <Scene>'");
+                if (words[0] != "wait")
+                {
+                    line.Relative = words[0].StartsWith("+");
+                    if (words.Length < 2 || !int.TryParse(words[0].TrimStart('+'), NumberStyles.None, CultureInfo.InvariantCulture, out line.Frame))
+                        throw new FormatException($"input line {line.Number}: expected '<frame> <verb> args' or 'wait <Scene>'");
+                    line.Words = words[1..];
+                }
+                script._lines.Add(line);
+            }
+            return script;
+        }
+
+        /// <summary>Applies what is due after <paramref name="frame"/> frames have run; it counts in the next frame.</summary>
+        public void Apply(int frame)
+        {
+            for (int i = 0; i < _later.Count; i++)
+                if (_later[i].Key <= frame) { Do(_later[i].Value); _later.RemoveAt(i--); }
+            while (_next < _lines.Count)
+            {
+                var line = _lines[_next];
+                if (line.Words[0] == "wait")
+                {
+                    if (SceneManager.GetActiveScene().name != line.Words[1] || LoadingScreenManager.IsLoading) return;
+                }
+                else if (frame < (line.Relative ? _anchor + line.Frame : line.Frame)) return;
+                else
+                {
+                    Console.WriteLine($"[host] frame {frame}: {string.Join(" ", line.Words)}");
+                    var l = line;
+                    Do(() => Fire(l, frame));
+                }
+                _anchor = frame;
+                _next++;
+            }
+        }
+
+        // An exception in the game's handlers is logged, as the engine logs it, and the run goes on.
+        static void Do(Action action)
+        {
+            try { action(); }
+            catch (Exception e) { Debug.LogException(e); }
+        }
+
+        void Fire(Line line, int frame)
+        {
+            var w = line.Words;
+            var mouse = Mouse.current;
+            switch (w[0])
+            {
+                case "key":
+                case "hold":
+                    var key = (Key)Enum.Parse(typeof(Key), w[1], true);
+                    Keyboard.current.SetKey(key, true);
+                    Later(frame + (w[0] == "hold" ? int.Parse(w[2], CultureInfo.InvariantCulture) : 1), () => Keyboard.current.SetKey(key, false));
+                    break;
+                case "pointer":
+                    mouse.SetPosition(new Vector2(Number(w[1]), Number(w[2])));
+                    break;
+                case "tile":
+                    mouse.SetPosition(TileOnScreen(int.Parse(w[1], CultureInfo.InvariantCulture), int.Parse(w[2], CultureInfo.InvariantCulture)));
+                    Console.WriteLine($"[host] tile {w[1]} {w[2]} is at screen point {mouse.position.ReadValue()}");
+                    break;
+                case "click":
+                    var button = w.Length > 1 && w[1] == "right" ? MouseButton.Right : MouseButton.Left;
+                    mouse.SetButton(button, true);
+                    Later(frame + 1, () =>
+                    {
+                        mouse.SetButton(button, false);
+                        // The event system clicks the UI under the pointer when the button comes up.
+                        if (button == MouseButton.Left) Click(UiUnderPointer(mouse.position.ReadValue()));
+                    });
+                    break;
+                case "scroll":
+                    mouse.SetScroll(new Vector2(0f, Number(w[1])));
+                    break;
+                case "button":
+                case "toggle":
+                    var target = GameObject.Find(w[1]);
+                    if (!target) throw new ArgumentException($"input line {line.Number}: no active object {w[1]}");
+                    Click(target);
+                    break;
+                default:
+                    throw new FormatException($"input line {line.Number}: unknown verb {w[0]}");
+            }
+        }
+
+        void Later(int frame, Action action) => _later.Add(new KeyValuePair<int, Action>(frame, action));
+
+        static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+
+        /// <summary>The screen point of a map tile's surface through the game camera's projection.</summary>
+        public static Vector2 TileOnScreen(int x, int z)
+        {
+            var tile = Controller.Map.MapController.Instance ? Controller.Map.MapController.Instance.GetGameplayTile(x, z) : null;
+            if (!tile) throw new ArgumentException($"no map tile ({x}, {z})");
+            var p = Camera.main.WorldToScreenPoint(tile.GetSurfacePosition());
+            return new Vector2(p.x, p.y);
+        }
+
+        static GameObject UiUnderPointer(Vector2 position)
+        {
+            var system = EventSystem.current;
+            if (!system) return null;
+            var hits = new List<RaycastResult>();
+            system.RaycastAll(new PointerEventData(system) { position = position }, hits);
+            return hits.Count > 0 ? hits[0].gameObject : null;
+        }
+
+        /// <summary>A pointer click as the event system sends it: to the nearest click handler from the object up.</summary>
+        static void Click(GameObject target)
+        {
+            for (var t = target ? target.transform : null; t; t = t.parent)
+            {
+                var handler = t.GetComponent<IPointerClickHandler>();
+                if (handler == null) continue;
+                handler.OnPointerClick(new PointerEventData(EventSystem.current) { position = Mouse.current.position.ReadValue() });
+                return;
+            }
+        }
+    }
+}
