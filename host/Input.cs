@@ -3,7 +3,8 @@
 // A line: "<frame> <verb> args" (frame absolute from the start, or "+N" after the previous line fired), or
 // "wait <Scene>" (the following lines wait until that scene has loaded and the loading screen is done). "#" starts a
 // comment. Verbs: key <Key>, hold <Key> <frames>, pointer <x> <y>, tile <x> <z>, click [left|right], scroll <delta>,
-// button <path>, toggle <path>.
+// button <path>, toggle <path>, type <path> <text> (into an input field), slide <path> <value> (a slider's handle
+// dragged to the value). A path's last name may end in [N]: the Nth (from 0) active child of that name, e.g. a list entry.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -126,13 +127,31 @@ namespace Host
                     break;
                 case "button":
                 case "toggle":
-                    var target = GameObject.Find(w[1]);
-                    if (!target) throw new ArgumentException($"input line {line.Number}: no active object {w[1]}");
-                    Click(target);
+                    Click(Find(line, w[1]));
+                    break;
+                case "type":
+                    Find(line, w[1]).GetComponent<TMPro.TMP_InputField>().text = string.Join(" ", w[2..]);
+                    break;
+                case "slide":
+                    Find(line, w[1]).GetComponent<UnityEngine.UI.Slider>().value = Number(w[2]);
                     break;
                 default:
                     throw new FormatException($"input line {line.Number}: unknown verb {w[0]}");
             }
+        }
+
+        static GameObject Find(Line line, string path)
+        {
+            var target = GameObject.Find(path);
+            int open = path.LastIndexOf('['), slash = path.LastIndexOf('/');
+            if (!target && open > slash && slash > 0 && GameObject.Find(path.Substring(0, slash)) is { } parent)
+            {
+                var name = path.Substring(slash + 1, open - slash - 1);
+                int n = int.Parse(path.Substring(open + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
+                foreach (Transform child in parent.transform)
+                    if (child.name == name && child.gameObject.activeInHierarchy && n-- == 0) return child.gameObject;
+            }
+            return target ? target : throw new ArgumentException($"input line {line.Number}: no active object {path}");
         }
 
         void Later(int frame, Action action) => _later.Add(new KeyValuePair<int, Action>(frame, action));
