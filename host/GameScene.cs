@@ -32,7 +32,10 @@ namespace Host
             // The camera carries the shader helper (water and terrain masks) and the undo glitch.
             var camera = Root<Camera>("Main Camera");
             camera.tag = "MainCamera";
-            Add<CameraController>(camera);
+            // Looking down 45° along the map's diagonal, its pivot kept on the map (CameraController.Start hangs it there).
+            camera.transform.SetPositionAndRotation(new Vector3(0f, 14.142f, 0f), Quaternion.LookRotation(new Vector3(1f, -Mathf.Sqrt(2f), 1f)));
+            var cameraController = Add<CameraController>(camera);
+            cameraController.maxBounds = new Vector2(64f, 64f);
             BlankMaterials(Add<ShaderHelper>(camera));
             BlankMaterials(Add<Rewind>(camera));
             Root<ControlsHandler>("ControlsHandler");
@@ -54,7 +57,8 @@ namespace Host
             var cell = Prefab<GameplayTile>("GameplayTile");
             Add<CellVisuals>(cell);
             Add<Burnable>(cell);
-            Set(cell, "tileCollider", ChildObject(cell, "Collider").transform);
+            // The tile's collider: a 1x1 box whose top is the tile's surface (UpdateSurfaceHeight moves it there).
+            Set(cell, "tileCollider", Colliders.Box(ChildObject(cell, "Collider").transform, Layer.Gameplay, new Vector3(0f, -0.5f, 0f), Vector3.one).transform);
             Child<GameplayTileDecorator>(cell, "Decorator");
             Set(map, "gameplayTilePrefab", cell);
             var corner = Prefab<LandscapeTile>("LandscapeTile");

@@ -17,7 +17,7 @@ using UnityEngine.SceneManagement;
 
 namespace Host
 {
-    sealed class InputScript
+    public sealed class InputScript
     {
         /// <summary>What --new-game stands for: the first profile slot twice (a new slot creates the profile, the filled
         /// slot chooses it and closes the panel), then New Game.</summary>

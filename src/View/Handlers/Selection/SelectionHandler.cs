@@ -514,10 +514,10 @@ namespace View.Handlers.Selection
             {
                 if (hits.Length > 1)
                 {
-                    // RaycastAll returns hits in no set order; sorting by descending distance
-                    // makes hits[0] the farthest hit along the ray, not the nearest. With one hit
+                    // RaycastAll returns hits in no set order; sorting by distance makes hits[0]
+                    // the nearest hit along the ray, the tile seen under the cursor. With one hit
                     // the sort is skipped.
-                    hits = hits.OrderByDescending(h => h.distance).ToArray();
+                    hits = hits.OrderBy(h => h.distance).ToArray();
                 }
 
                 var hit = hits[0];
@@ -536,8 +536,8 @@ namespace View.Handlers.Selection
                 if (hits.Length > 1)
                 {
                     // Same ordering as the screen-space version: after the sort, hits[0] is the
-                    // farthest hit within 1000 units.
-                    hits = hits.OrderByDescending(h => h.distance).ToArray();
+                    // nearest hit within 1000 units.
+                    hits = hits.OrderBy(h => h.distance).ToArray();
                 }
 
                 var hit = hits[0];
