@@ -117,14 +117,17 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
 
-        /// <summary>The box (in the collider's own space) a box or mesh collider is tested as.</summary>
-        internal virtual Bounds LocalBox => default;
-
         /// <summary>The ray's first contact with this collider, with a sphere of <paramref name="radius"/> swept along it.</summary>
         internal virtual bool Hit(Ray ray, float radius, RaySpace space, out RaycastHit hit)
         {
             hit = default;
-            var box = LocalBox;
+            return false;
+        }
+
+        /// <summary>The first contact with a box (in the collider's own space).</summary>
+        internal static bool BoxHit(Bounds box, Ray ray, float radius, RaySpace space, out RaycastHit hit)
+        {
+            hit = default;
             // In the collider's space the box is axis-aligned.
             Vector3 o = space.origin, d = space.direction, s = space.scale;
             Vector3 min = box.min, max = box.max;
@@ -160,7 +163,7 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
 
-        internal override Bounds LocalBox => new Bounds(center, size);
+        internal override bool Hit(Ray ray, float radius, RaySpace space, out RaycastHit hit) => BoxHit(new Bounds(center, size), ray, radius, space, out hit);
     }
 
     /// <summary>Tested as its mesh's bounds; no mesh, no hits.</summary>
@@ -171,10 +174,8 @@ namespace UnityEngine
         internal override bool Hit(Ray ray, float radius, RaySpace space, out RaycastHit hit)
         {
             hit = default;
-            return sharedMesh != null && base.Hit(ray, radius, space, out hit);
+            return sharedMesh != null && BoxHit(sharedMesh.bounds, ray, radius, space, out hit);
         }
-
-        internal override Bounds LocalBox => sharedMesh.bounds;
     }
 
     public class SphereCollider : Collider
