@@ -6,8 +6,9 @@ namespace Utils.MonoBehaviourMethodExtensions
 {
     /// <summary>
     /// Calls LateStart once on every live component that implements ILateStart. A request, made
-    /// when a singleton wakes, makes the runner look for new ones at the end of that frame, when
-    /// the Start methods of the objects loaded with the scene have run.
+    /// when a singleton wakes, makes the runner look for new ones in the next Update, when the
+    /// Start methods of the objects loaded with the scene have run and before the scene's own
+    /// first Update can deactivate any of them (the persistent runner updates first).
     /// </summary>
     public class LateStartRunner : MonoBehaviour
     {
@@ -28,7 +29,7 @@ namespace Utils.MonoBehaviourMethodExtensions
             _runner._requested = true;
         }
 
-        private void LateUpdate()
+        private void Update()
         {
             if (!_requested)
             {

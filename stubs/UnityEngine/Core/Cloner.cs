@@ -2,7 +2,7 @@
 // Game scripts: a fresh instance (constructor and field initialisers run) gets the serialized fields (public or [SerializeField]/
 // [SerializeReference]/[OdinSerialize], not [NonSerialized], not readonly) of the original. Engine and plug-in stand-ins: every field.
 // References to objects inside the copied hierarchy are pointed at their copies; arrays, lists, dictionaries and
-// [Serializable] classes are copied (up to 10 levels), UnityEvents start with no listeners, delegates are not copied.
+// [Serializable] classes are copied (up to 10 levels), UnityEvents keep only their persistent listeners (retargeted into the clone), delegates are not copied.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -161,7 +161,7 @@ namespace UnityEngine
             if (v is Object o) return map.TryGetValue(o, out var r) ? r : o;
             var t = v.GetType();
             if (t.IsPrimitive || t.IsEnum || v is string || v is Delegate || v is Type) return v;
-            if (v is UnityEventBase) return NewInstance(t);
+            if (v is UnityEventBase ev) return ev.CloneFor(map);
             if (depth >= 10) return v;
             if (v is Array a)
             {

@@ -1,0 +1,285 @@
+// The game scene's HUD and play path: the UI canvas with UIHandler (build bar, tabs, undo, tier dials, pop-ups), the
+// placement helpers (preview, highlights), dialogs, hints, the tutorial and intro controllers, the difficulty choice,
+// effects and achievements, and the intro scene (its film). Art stays blank; Scenes.Fill gives the rest its blank parts.
+using System.Collections.Generic;
+using BitCode.Profiles;
+using Controller;
+using Data.TutorialVideoRecoding;
+using External;
+using Framework;
+using Lib;
+using TMPro;
+using UnityEditor.Events;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using UnityEngine.Video;
+using Utils.UiAnimation;
+using View.Cutscenes;
+using View.HandbookPrototype;
+using View.Handlers;
+using View.Handlers.Selection;
+using View.Tiles.Landscape;
+using View.Tiles.New.Landscape;
+using View.UiHelpers;
+using View.UiHelpers.AnimalInterface;
+using View.UiHelpers.Panels;
+using static Host.Scenes;
+using Shape = View.Handlers.HighlightShapeComponent.HighlightShape;
+
+namespace Host
+{
+    static class Hud
+    {
+        /// <summary>The intro film's length (a placeholder: the clip itself is art).</summary>
+        const double IntroLength = 12;
+
+        public static void Build(GameController game)
+        {
+            Root<EventSystem>("EventSystem");
+            var ui = UiRoot<UIHandler>("UI");
+            var canvas = ui.gameObject.AddComponent<Canvas>();
+            ui.gameObject.AddComponent<GraphicRaycaster>();
+            ui.canvasScaler = ui.gameObject.AddComponent<CanvasScaler>();
+            ui.canvasGroup = ui.uiCanvas = canvas;
+            ui.mainCamera = Camera.main.gameObject;
+
+            // The build bar: a tab per tier and the weather, the buttons the loadout makes, the undo button last.
+            var tabs = new List<Button>();
+            var pips = new List<GameObject>();
+            var tabBar = Ui<RectTransform>(ui, "Tabs");
+            foreach (var tab in new[] { "Tier1Tab", "Tier2Tab", "Tier3Tab", "WeatherTab" })
+            {
+                var button = Ui<Button>(tabBar, tab);
+                button.targetGraphic = button.gameObject.AddComponent<Image>();
+                int index = tabs.Count;
+                UnityEventTools.AddPersistentListener(button.onClick, () => ui.PressTabButton(index));
+                button.gameObject.SetActive(index == 0); // the others open with their tier
+                tabs.Add(button);
+                var pip = ChildObject(button, "UnreadPip");
+                pip.SetActive(false);
+                pips.Add(pip);
+            }
+            Set(ui, "tierButtons", tabs);
+            Set(ui, "unreadPips", pips);
+            ui.buildingsBar = Ui<UiTweener>(ui, "BuildingBar");
+            ui.buildingPanel = Ui<UiTweener>(ui.buildingsBar, "BuildingPanel");
+            ui.buildingPanelButtonHolder = Ui<RectTransform>(ui.buildingPanel, "Buttons");
+            var undo = Ui<Button>(ui.buildingPanelButtonHolder, "UndoButton");
+            undo.targetGraphic = undo.gameObject.AddComponent<Image>();
+            UnityEventTools.AddPersistentListener(undo.onClick, ui.PressUndoButton);
+            ui.undoButton = Add<UiTweener>(undo);
+            Set(ui, "hiddenSelectable", Ui<Button>(ui, "HiddenSelectable"));
+
+            // The pop-ups: hover, building info (hidden until a button is held), the text above the cursor.
+            ui.hoverPopup = Popup<HoverPopup>(ui, "HoverPopup");
+            ui.infoPopup = Popup<InfoPopup>(ui, "InfoPopup");
+            ui.infoPopup.uiTweener = ui.infoPopup.GetComponent<UiTweener>();
+            Add<Utils.UiAnimation.Animations.OnShow.GrowOnShow>(ui.infoPopup);
+            foreach (var text in new[] { "requiresHeading", "providesHeading", "buildingName", "buildingDescription" })
+                Set(ui.infoPopup, text, Label<TextMeshProUGUI>(ui.infoPopup, text).GetComponent<TextMeshProUGUI>());
+            var conditions = ui.infoPopup.conditionsPanel = Ui<View.UiHelpers.Climate.ClimateInfoPanel>(ui.infoPopup, "ConditionsPanel");
+            foreach (var bar in new[] { "conditionsNone", "conditionsBad", "conditionsOkay", "conditionsIdeal" })
+                Set(conditions, bar, Ui<Image>(conditions, bar).rectTransform);
+            foreach (var number in new[] { "okStartNumber", "okEndNumber", "idealStartNumber", "idealEndNumber" })
+                Set(conditions, number, Text(Ui<UiTweener>(conditions, number), "Text").GetComponentInParent<UiTweener>());
+            ui.noPathArrow = Ui<AlertArrow>(ui, "NoPathArrow");
+            ui.noPathArrow.gameObject.SetActive(false); // the boat shows it when it has no path
+
+            // The tier dials: tier 1's goal icons are laid out in a grid; tier 3's launch button waits for its goal.
+            var dials = Ui<RectTransform>(ui, "ProgressDials");
+            Set(Get(ui, "tier1ProgressUI"), "iconParent", Ui<GridLayoutGroup>(dials, "Tier1Icons").transform);
+            var launch = Ui<Button>(dials, "LaunchButton");
+            launch.gameObject.SetActive(false);
+            Set(Get(ui, "tier3ProgressUI"), "launchButton", launch);
+
+            var handbook = Handbook();
+            var spawner = Root<PrefabSpawner>("HandbookSpawner");
+            spawner.selector.rulesContainer.profileRules.Add(new PrefabProfileRules { profile = handbook.gameObject });
+            ui.handbookSpawner = spawner;
+            ui.perspectiveCameraHolder = ChildObject(ui, "PerspectiveCamera");
+            Child<Camera>(ui.perspectiveCameraHolder.transform, "Camera");
+
+            // The tutorial: its panel (the mode shows the holder, a step shows the message), the skip button, the pointer.
+            var tutorialPanel = Ui<TutorialPanel>(ui, "TutorialPanel");
+            ui.tutorialPanel = Add<UiTweener>(tutorialPanel);
+            tutorialPanel.panel = Ui<UiTweener>(tutorialPanel, "Panel");
+            var close = Ui<Button>(tutorialPanel.panel, "CloseButton");
+            UnityEventTools.AddPersistentListener(close.onClick, tutorialPanel.Hide);
+            var ok = Ui<Button>(tutorialPanel.panel, "OkButton");
+            UnityEventTools.AddPersistentListener(ok.onClick, tutorialPanel.HideAndIncrement);
+            Set(tutorialPanel, "closeButton", close);
+            Set(tutorialPanel, "okButton", ok);
+            Set(tutorialPanel, "panelTitle", Label<TextMeshProUGUI>(tutorialPanel.panel, "Title").GetComponent<TextMeshProUGUI>());
+            Set(tutorialPanel, "panelText", Label<TextMeshProUGUI>(tutorialPanel.panel, "Text").GetComponent<TextMeshProUGUI>());
+            Set(tutorialPanel, "okayButtonText", Label<TextMeshProUGUI>(ok, "Label").GetComponent<TextMeshProUGUI>());
+            var skip = Ui<Button>(ui, "SkipTutorialButton");
+            UnityEventTools.AddPersistentListener(skip.onClick, tutorialPanel.SkipTutorial);
+            ui.skipTutorialButton = Add<UiTweener>(skip);
+            var tutorial = Root<TutorialController>("TutorialController");
+            Set(tutorial, "counterPopup", Popup<HoverPopup>(ui, "CounterPopup"));
+            Set(tutorial, "pointer", Add<UiTweener>(Ui<RectTransform>(ui, "TutorialPointer")).transform);
+            var recorder = Root<TutorialVideoRecorder>("TutorialVideoRecorder");
+            recorder.gameObject.SetActive(false);
+            Set(game, "tutorialVideoRecorder", recorder);
+
+            // The difficulty choice: a button per preset (the settings' presets, so the indices match), confirm.
+            var safeArea = Ui<RectTransform>(ui, "SafeArea");
+            var difficulty = Ui<DifficultySelectPanel>(safeArea, "DifficultySelectPanel");
+            ui.difficultySelectPanel = Add<UiTweener>(difficulty);
+            foreach (var text in new[] { "titleText", "approachText", "detailsTitleText", "detailsText", "settingsCanBeChangedText", "confirmButtonText" })
+                Set(difficulty, text, Label<TextMeshProUGUI>(difficulty, text));
+            var confirm = Ui<Button>(difficulty, "ConfirmButton");
+            confirm.targetGraphic = confirm.gameObject.AddComponent<Image>();
+            UnityEventTools.AddPersistentListener(confirm.onClick, difficulty.PressConfirmButton);
+            Set(difficulty, "confirmButton", confirm);
+            var choice = Ui<DifficultySelectButton>(Prefabs(), "DifficultySelectButton");
+            Set(choice, "titleText", Text(choice, "Title"));
+            Set(choice, "descText", Text(choice, "Description"));
+            UnityEventTools.AddPersistentListener(Add<Button>(choice).onClick, choice.Press);
+            Set(difficulty, "difficultySelectButtonPrefab", Fill(choice));
+            Set(difficulty, "presets", Settings.DifficultyDropdown.Instance.difficultyPresets);
+
+            // The intro's end: the film's handler, and the blocker the handbook waits behind.
+            var cutscene = Root<CutsceneHandler>("CutsceneHandler");
+            Set(cutscene.introCutscene, "scenePath", Get(game.introCinematic, "scenePath"));
+            var blocker = Ui<IntroCutsceneBlocker>(ui, "IntroCutsceneBlocker");
+            blocker.gameObject.AddComponent<Image>();
+            blocker.gameObject.SetActive(false);
+            Set(cutscene, "introCutsceneBlocker", blocker);
+
+            // Dialogs: the game's layer and the menu layer above it, one dialog prefab.
+            var messages = Root<MessageHandler>("MessageHandler");
+            Set(messages, "dialogParent", Ui<RectTransform>(ui, "Dialogs"));
+            Set(messages, "menuDialogParent", Ui<RectTransform>(ui, "MenuDialogs"));
+            Set(messages, "dialogPrefab", DialogPrefab());
+
+            // Placement: the preview, the allowed-tile outlines, the tile under the cursor.
+            Set(Root<PreviewHandler>("PreviewHandler"), "canvas", canvas);
+            Highlights();
+            Set(SelectionHandler.Instance, "tileHighlight", ChildObject(SelectionHandler.Instance, "TileHighlight"));
+            var progression = Root<ProgressionInterfaceHandler>("ProgressionInterfaceHandler");
+            Set(progression, "canvasGroup", ui.gameObject.AddComponent<CanvasGroup>());
+            Root<InterfaceController>("InterfaceController");
+            Root<HintHandler>("HintHandler");
+            var effects = Root<ParticleEffectsHandler>("ParticleEffectsHandler");
+            foreach (var f in typeof(ParticleEffectsHandler).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+                if (f.FieldType == typeof(ParticleSystem)) f.SetValue(effects, Prefab<ParticleSystem>(f.Name));
+            Root<AchievementsHandler>("AchievementsHandler").achievementPlatform = new SteamAchievements();
+            Add<UiTweener>(Ui<AnimalNotification>(ui, "AnimalNotification"));
+
+            foreach (var root in new Component[] { ui, tutorial, cutscene, messages, progression })
+                Fill(root);
+        }
+
+        /// <summary>The intro scene: the film plays once; its timeline's end signal reaches the cutscene handler.</summary>
+        public static void BuildIntro()
+        {
+            var intro = Root<IntroCutsceneObject>("IntroCutscene");
+            var film = intro.gameObject.AddComponent<VideoPlayer>();
+            film.clip = new VideoClip { name = "Intro", length = IntroLength };
+            var signal = intro.gameObject.AddComponent<CutsceneSignalEmitter>();
+            film.loopPointReached += _ => signal.EndOfIntroCutscene();
+        }
+
+        /// <summary>The handbook the spawner places: its book, cover and an index with blank pages (the pages' content
+        /// is the handbook's own part of the scene).</summary>
+        static HandbookHandler Handbook()
+        {
+            var handler = Ui<HandbookHandler>(Prefabs(), "Handbook");
+            Set(handler, "handbookHolder", handler.gameObject.AddComponent<Canvas>());
+            var book = Ui<View.HandbookPrototype.Handbook>(handler, "Book");
+            book.gameObject.AddComponent<Canvas>();
+            Set(handler, "rotatePivot", book.transform);
+            book.TabParent = Ui<RectTransform>(book, "Tabs");
+            book.background = Ui<Image>(book, "Background");
+            var cover = book.BookCover = Ui<HandbookCover>(book, "Cover");
+            cover.Book = book;
+            Set(handler, "bookCover", cover);
+            Set(Ui<IndexRoot>(book, "Index"), "indexText", Text(book, "IndexText"));
+            for (int i = 1; i < 4; i++) Ui<TextPage>(book, "Page" + i);
+            return Fill(handler);
+        }
+
+        static FlexibleTextDialog DialogPrefab()
+        {
+            var dialog = Ui<FlexibleTextDialog>(Prefabs(), "Dialog");
+            Add<UiTweener>(dialog);
+            Set(dialog, "buttonsParent", Ui<RectTransform>(dialog, "Buttons"));
+            Set(dialog, "titleText", Label<TextMeshProUGUI>(dialog, "Title").GetComponent<TextMeshProUGUI>());
+            Set(dialog, "messageText", Label<TextMeshProUGUI>(dialog, "Message").GetComponent<TextMeshProUGUI>());
+            var button = Prefab<Button>("TextButton");
+            button.targetGraphic = button.gameObject.AddComponent<Image>();
+            Label<TextMeshProUGUI>(button, "Label");
+            Set(dialog, "textButtonPrefab", button);
+            var blocker = Prefab<Image>("Blocker");
+            blocker.gameObject.AddComponent<CanvasGroup>();
+            Set(dialog, "fullscreenRaycastBlockerPrefab", blocker);
+            Fill(dialog);
+            return dialog;
+        }
+
+        /// <summary>The outline pieces (one prefab per shape, pooled) and the table that picks a piece by which of a
+        /// corner's four cells are highlighted.</summary>
+        static void Highlights()
+        {
+            var pool = Root<HighlightPoolHandler>("HighlightPool");
+            var shapes = new Dictionary<Shape, GameObject>();
+            var data = new List<HighlightPoolHandler.ShapeData>();
+            foreach (Shape shape in System.Enum.GetValues(typeof(Shape)))
+            {
+                var piece = Prefab<HighlightShapeComponent>("Highlight" + shape);
+                piece.highlightShape = shape;
+                piece.gameObject.layer = LayerMask.NameToLayer("Highlight");
+                piece.gameObject.AddComponent<MeshRenderer>();
+                Set(Add<HighlightMesh>(piece), "meshCollider", piece.gameObject.AddComponent<Collider>());
+                shapes[shape] = piece.gameObject;
+                data.Add(new HighlightPoolHandler.ShapeData { shape = shape, count = 50, prefab = piece.gameObject, parent = ChildObject(pool, shape.ToString()).transform });
+            }
+            Set(pool, "shapeData", data);
+            var table = new Dictionary<int, HighlightTileVariant>();
+            for (int bits = 1; bits < 16; bits++)
+            {
+                var key = new bool[4];
+                int n = 0;
+                for (int i = 0; i < 4; i++) if (key[i] = (bits & (1 << i)) != 0) n++;
+                var shape = n == 4 ? Shape.Square : n == 3 ? Shape.Concave : n == 1 ? Shape.Convex : key[0] == key[3] ? Shape.Cross : Shape.Straight;
+                table[HighlightTileVariant.HashCode(key)] = new HighlightTileVariant { key = key, result = shapes[shape] };
+            }
+            Set(ScriptableObjectSingleton<HighlightTileHolder>.Instance, "_hashedDictionary", table);
+            var highlights = Root<HighlightHandler>("HighlightHandler");
+            foreach (var f in new[] { "cachedParent", "nonCachedParent", "tutorialParent", "warningParent", "persistentHighlightParent", "abilityTargetParent", "abilityAreaParent", "animalAreaParent" })
+                Set(highlights, f, ChildObject(highlights, f).transform);
+        }
+
+        /// <summary>A pop-up: the script with its tweener and layout on one UI object.</summary>
+        static T Popup<T>(Component parent, string name) where T : Component
+        {
+            var popup = Ui<T>(parent, name);
+            Add<UiTweener>(popup).startsHidden = true;
+            popup.gameObject.AddComponent<VerticalLayoutGroup>();
+            return popup;
+        }
+
+        static T UiRoot<T>(string name) where T : Component => Deserialized(new GameObject(name, typeof(RectTransform)).AddComponent<T>());
+
+        static T Ui<T>(Component parent, string name) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent.transform, false);
+            return typeof(T) == typeof(RectTransform) ? go.GetComponent<T>() : Deserialized(go.AddComponent<T>());
+        }
+
+        static T Add<T>(Component on) where T : Component => Deserialized(on.gameObject.AddComponent<T>());
+
+        static object Get(object target, string field)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                if (f != null) return f.GetValue(target);
+            }
+            throw new System.MissingFieldException(target.GetType().Name, field);
+        }
+    }
+}
