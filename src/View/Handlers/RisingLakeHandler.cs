@@ -52,6 +52,8 @@ namespace View.Handlers
             if(GameController.Instance.Mission != Mission.TropicalCaldera)
             {
                 Destroy(this.gameObject);
+                // Destroy waits for the frame's end: without this the first Update still copies the null tile list.
+                enabled = false;
             }
         }
 

@@ -97,12 +97,13 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
 
-        // Reading mesh gives this filter its own copy of the shared mesh.
+        // Reading mesh gives this filter its own copy of the shared mesh (a new empty mesh when it has none).
         public Mesh mesh
         {
             get
             {
-                if (sharedMesh != null && !m_Owned)
+                if (sharedMesh == null) { sharedMesh = new Mesh(); m_Owned = true; }
+                if (!m_Owned)
                 {
                     var copy = new Mesh { name = sharedMesh.name + " Instance" };
                     copy.vertices = sharedMesh.vertices;
