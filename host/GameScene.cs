@@ -101,6 +101,7 @@ namespace Host
             Root<LodSpriteAtlas>("LodSpriteAtlas");
             Root<PersistentPropsController>("PersistentPropsController");
             Hud.Build(game);
+            MissionParts.Build();
         }
 
         static T Add<T>(Component on) where T : Component => Deserialized(on.gameObject.AddComponent<T>());
