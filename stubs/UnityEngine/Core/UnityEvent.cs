@@ -1,5 +1,5 @@
-// Stand-in for the engine's UnityEvent and UnityAction: listener lists that Invoke really calls, in the order they were added
-// (the editor's persistent calls first); and the editor's UnityEventTools, which adds a persistent call.
+// Stand-in for the engine's UnityEvent and UnityAction: listener lists that Invoke really calls, in the order they were added;
+// persistent listeners (the ones a scene or prefab file holds) come first and follow their target into a clone.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,11 +16,11 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<Delegate> m_Listeners = new List<Delegate>();
-        /// <summary>Calls set in the editor (UnityEventTools): called before the others, kept by Instantiate.</summary>
-        internal readonly List<Delegate> m_PersistentCalls = new List<Delegate>();
+
+        internal readonly List<Delegate> m_Persistent = new List<Delegate>();
 
         public void RemoveAllListeners() => m_Listeners.Clear();
-        public int GetPersistentEventCount() => m_PersistentCalls.Count;
+        public int GetPersistentEventCount() => m_Persistent.Count;
 
         protected void Add(Delegate d) { if (d != null) m_Listeners.Add(d); }
         protected void Remove(Delegate d)
@@ -28,7 +28,16 @@ namespace UnityEngine.Events
             int i = m_Listeners.FindLastIndex(x => Equals(x, d));
             if (i >= 0) m_Listeners.RemoveAt(i);
         }
-        protected Delegate[] Snapshot() => m_PersistentCalls.Concat(m_Listeners).ToArray();
+        protected Delegate[] Snapshot() => m_Persistent.Concat(m_Listeners).ToArray();
+
+        /// <summary>A copy for a clone: its persistent listeners call the clone's counterpart of their target.</summary>
+        internal UnityEventBase CloneFor(Dictionary<Object, Object> map)
+        {
+            var copy = (UnityEventBase)Activator.CreateInstance(GetType());
+            foreach (var d in m_Persistent)
+                copy.m_Persistent.Add(d.Target is Object o && map.TryGetValue(o, out var r) ? Delegate.CreateDelegate(d.GetType(), r, d.Method) : d);
+            return copy;
+        }
     }
 
     [Serializable]
@@ -66,10 +75,12 @@ namespace UnityEngine.Events
 
 namespace UnityEditor.Events
 {
+    using UnityEngine.Events;
+
+    /// <summary>The editor's way of wiring a listener into a scene or prefab file.</summary>
     public static class UnityEventTools
     {
-        /// <summary>A call as a scene or prefab file holds it: an Instantiate copy calls it on the copy of its target.</summary>
-        public static void AddPersistentListener(UnityEngine.Events.UnityEvent unityEvent, UnityEngine.Events.UnityAction call) =>
-            unityEvent.m_PersistentCalls.Add(call);
+        public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call) => unityEvent.m_Persistent.Add(call);
+        public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call) => unityEvent.m_Persistent.Add(call);
     }
 }
