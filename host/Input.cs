@@ -4,7 +4,7 @@
 // "wait <Scene>" (the following lines wait until that scene has loaded and the loading screen is done). "#" starts a
 // comment. Verbs: key <Key>, hold <Key> <frames>, pointer <x> <y>, tile <x> <z>, click [left|right], scroll <delta>,
 // button <path>, toggle <path>, type <path> <text> (into an input field), slide <path> <value> (a slider's handle
-// dragged to the value). A path's last name may end in [N]: the Nth (from 0) active child of that name, e.g. a list entry.
+// dragged to the value). A name in a path may end in [N]: the Nth (from 0) active child of that name, e.g. a list entry.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -143,15 +143,24 @@ namespace Host
         static GameObject Find(Line line, string path)
         {
             var target = GameObject.Find(path);
-            int open = path.LastIndexOf('['), slash = path.LastIndexOf('/');
-            if (!target && open > slash && slash > 0 && GameObject.Find(path.Substring(0, slash)) is { } parent)
+            if (!target && path.Contains('['))
             {
-                var name = path.Substring(slash + 1, open - slash - 1);
-                int n = int.Parse(path.Substring(open + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
-                foreach (Transform child in parent.transform)
-                    if (child.name == name && child.gameObject.activeInHierarchy && n-- == 0) return child.gameObject;
+                var names = path.Split('/');
+                var t = GameObject.Find(names[0]) is { } root ? root.transform : null;
+                for (int i = 1; t && i < names.Length; i++) t = Child(t, names[i]);
+                target = t ? t.gameObject : null;
             }
             return target ? target : throw new ArgumentException($"input line {line.Number}: no active object {path}");
+        }
+
+        /// <summary>The active child of that name; "name[N]" the Nth (from 0) of them.</summary>
+        static Transform Child(Transform parent, string name)
+        {
+            int open = name.IndexOf('['), n = open > 0 ? int.Parse(name[(open + 1)..^1], CultureInfo.InvariantCulture) : 0;
+            if (open > 0) name = name[..open];
+            foreach (Transform child in parent)
+                if (child.name == name && child.gameObject.activeInHierarchy && n-- == 0) return child;
+            return null;
         }
 
         void Later(int frame, Action action) => _later.Add(new KeyValuePair<int, Action>(frame, action));
