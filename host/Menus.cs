@@ -103,7 +103,7 @@ namespace Host
         {
             Messages();
             foreach (var slot in slots)
-                slot.transform.Find("existingDeleteButton").GetComponent<Button>().onClick.AddListener(slot.PressDeleteSave);
+                slot.transform.Find("existingSlot/existingDeleteButton").GetComponent<Button>().onClick.AddListener(slot.PressDeleteSave);
         }
 
         /// <summary>The message handler with the game scene's dialog prefab.</summary>

@@ -23,7 +23,7 @@ wait MainMenu
 +1 button ProfileSelect/Slots/0
 +1 button ProfileSelect/Slots/1
 +1 button ProfileSelect/Slots/2
-+1 button ProfileSelect/Slots/0/existingDeleteButton
++1 button ProfileSelect/Slots/0/existingSlot/existingDeleteButton
 +1 button MessageHandler/MenuDialogs/Dialog(Clone)/Buttons/TextButton(Clone)
 +25 button ProfileSelect/Slots/1
 +1 button MainMenu/settingsButton
