@@ -102,6 +102,7 @@ namespace Host
             Root<PersistentPropsController>("PersistentPropsController");
             Hud.Build(game);
             MissionParts.Build();
+            Menus.Game();
         }
 
         static T Add<T>(Component on) where T : Component => Deserialized(on.gameObject.AddComponent<T>());
