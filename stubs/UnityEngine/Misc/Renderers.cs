@@ -1,4 +1,4 @@
-// Stand-in for the engine's meshes, renderers, LOD groups, compute shaders and drawing calls: values kept, nothing drawn; bounds computed from the mesh.
+// Stand-in for the engine's meshes, renderers, LOD groups, compute shaders and drawing calls: values kept, nothing drawn (but the world map's AssignRegions kernel, run on the CPU); bounds computed from the mesh.
 using System.Collections.Generic;
 using UnityEngine.Rendering;
 
@@ -297,6 +297,7 @@ namespace UnityEngine
     public sealed class ComputeBuffer : System.IDisposable
     {
         System.Array m_Data;
+        internal System.Array Data => m_Data;
 
         public int count { get; }
         public int stride { get; }
@@ -314,12 +315,17 @@ namespace UnityEngine
         public void Dispose() => Release();
     }
 
-    // Dispatch does nothing; values set are kept.
+    // Dispatch does nothing, but for the world map's AssignRegions kernel, which runs on the CPU; values set are kept.
     public sealed class ComputeShader : Object
     {
         readonly PropertyStore m_Props = new PropertyStore();
+        readonly List<string> m_Kernels = new List<string>();
 
-        public int FindKernel(string name) => 0;
+        public int FindKernel(string name)
+        {
+            if (!m_Kernels.Contains(name)) m_Kernels.Add(name);
+            return m_Kernels.IndexOf(name);
+        }
         public void SetInt(string name, int val) => m_Props.Set(Shader.PropertyToID(name), val);
         public void SetInt(int nameID, int val) => m_Props.Set(nameID, val);
         public void SetFloat(string name, float val) => m_Props.Set(Shader.PropertyToID(name), val);
@@ -332,7 +338,35 @@ namespace UnityEngine
         public void SetTexture(int kernelIndex, int nameID, Texture texture) => m_Props.Set(nameID, texture);
         public void SetBuffer(int kernelIndex, string name, ComputeBuffer buffer) => m_Props.Set(Shader.PropertyToID(name), buffer);
         public void SetBuffer(int kernelIndex, int nameID, ComputeBuffer buffer) => m_Props.Set(nameID, buffer);
-        public void Dispatch(int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ) { }
+        public void Dispatch(int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ)
+        {
+            if (kernelIndex >= 0 && kernelIndex < m_Kernels.Count && m_Kernels[kernelIndex] == "AssignRegions") AssignRegions();
+        }
+
+        // The index map: each texel takes the map index (splat.w, stored as index/255) of the nearest splat whose radius
+        // (splat.z texels) covers it, 0 where none does; x wraps round the planet. Height and climate stay blank.
+        void AssignRegions()
+        {
+            int width = (int)m_Props.GetFloat(Shader.PropertyToID("width")), height = (int)m_Props.GetFloat(Shader.PropertyToID("height"));
+            var target = m_Props.Get<RenderTexture>(Shader.PropertyToID("IndexTexture"));
+            if (target == null || !(m_Props.Get<ComputeBuffer>(Shader.PropertyToID("splatBuffer"))?.Data is Vector4[] splats)) return;
+            var pixels = target.pixels = new Color[width * height];
+            var nearest = new float[pixels.Length];
+            for (int i = 0; i < pixels.Length; i++) { pixels[i] = Color.black; nearest[i] = float.MaxValue; }
+            foreach (var splat in splats)
+            {
+                int r = Mathf.CeilToInt(splat.z), cx = (int)splat.x, cy = (int)splat.y;
+                for (int y = Mathf.Max(0, cy - r); y <= Mathf.Min(height - 1, cy + r); y++)
+                    for (int dx = -r; dx <= r; dx++)
+                    {
+                        float d = dx * dx + (y - cy) * (y - cy);
+                        int i = y * width + ((cx + dx) % width + width) % width;
+                        if (d > splat.z * splat.z || d >= nearest[i]) continue;
+                        nearest[i] = d;
+                        pixels[i] = new Color(splat.w / 255f, 0f, 0f, 1f);
+                    }
+            }
+        }
     }
 }
 

@@ -1,4 +1,5 @@
-// Stand-in for the engine's textures: Texture2D keeps real pixels (get/set, raw data, PNG encode/decode); render textures stay blank.
+// Stand-in for the engine's textures: Texture2D keeps real pixels (get/set, raw data, PNG encode/decode); render textures stay blank
+// unless a CPU-run compute kernel wrote them, and ReadPixels copies those.
 using System;
 using UnityEngine.Experimental.Rendering;
 
@@ -113,8 +114,18 @@ namespace UnityEngine
         // Pixels live in memory already; there is no GPU copy to update.
         public void Apply() { }
 
-        // Render textures hold nothing, so there is nothing to copy.
-        public void ReadPixels(Rect source, int destX, int destY) { }
+        // Copies from the active render texture when it holds pixels (a CPU-run kernel wrote them); blank ones give nothing.
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            var rt = RenderTexture.active;
+            if (rt == null || rt.pixels == null) return;
+            for (int y = 0; y < (int)source.height; y++)
+                for (int x = 0; x < (int)source.width; x++)
+                {
+                    int sx = (int)source.x + x, sy = (int)source.y + y;
+                    if (sx < rt.width && sy < rt.height) SetPixel(destX + x, destY + y, rt.pixels[sy * rt.width + sx]);
+                }
+        }
 
         // ---- raw data, as laid out by the format (first mip level) ----
         int BytesPerPixel
@@ -205,10 +216,11 @@ namespace UnityEngine
 
     public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
 
-    // Blank: nothing is ever drawn into it.
+    // Blank: nothing is drawn into it; only a kernel run on the CPU fills its pixels.
     public class RenderTexture : Texture
     {
         public static RenderTexture active { get; set; }
+        internal Color[] pixels;
 
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
