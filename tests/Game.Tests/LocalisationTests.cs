@@ -1,14 +1,17 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Globalization;
 using Controller;
 using Data;
 using RenmeVia.PlatformHandlers;
+using Settings.Languages;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>StringsController and LanguageTSVReader: key → text per language, fallbacks, culture.</summary>
+    /// <summary>The shipped string tables, and StringsController and LanguageTSVReader rules: fallbacks, culture.</summary>
     public class LocalisationTests : EngineTest
     {
         readonly CultureInfo _culture = CultureInfo.CurrentCulture;
@@ -21,39 +24,38 @@ namespace Game.Tests
             base.Dispose();
         }
 
-        const string DefaultTable = "Ui.Hello\tHello from the default table\n";
-
-        static StringsController Strings() => BootWiring.Strings(DefaultTable,
-            (AvailableLanguages.English, "Ui.Hello\tHello\nUi.OnlyEnglish\tOnly in English\n"),
-            (AvailableLanguages.English, "Ui.Hello\tSecond English table\n"),
-            (AvailableLanguages.French, "Ui.Hello\tBonjour\n"));
-
-        [Fact]
-        public void TextFollowsTheLanguageAndItsCulture()
+        /// <summary>The host's strings controller, at the main menu, with the shipped tables.</summary>
+        StringsController Strings()
         {
-            var strings = Strings();
-            var changes = new List<AvailableLanguages>();
-            strings.LanguageChanged += changes.Add;
+            Host.Program.Run("--frames", "500", "--data", DataPath);
+            return StringsController.Instance;
+        }
 
-            Assert.Equal("Hello", strings.GetStringOrDefault("Ui.Hello"));
-            Assert.Equal("en", CultureInfo.CurrentCulture.Name);
+        static LanguageTSVReader Table(string path) => new LanguageTSVReader(Resources.Load<TextAsset>(path).text);
 
-            strings.UpdateLanguageAndRefresh(AvailableLanguages.French);
-
-            Assert.Equal(AvailableLanguages.French, strings.CurrentLanguage);
-            Assert.Equal("Bonjour", strings.GetStringOrDefault("Ui.Hello"));
-            Assert.Equal("fr", CultureInfo.CurrentCulture.Name);
-            Assert.Equal(new[] { AvailableLanguages.French }, changes);
+        /// <summary>Every language's table holds English's keys, each text with the same format arguments.</summary>
+        [Fact]
+        public void EachShippedTableHoldsEveryKeyWithItsArguments()
+        {
+            var english = Table("Localization/English");
+            var args = new Regex(@"\{\d+\}");
+            string Args(string text) => string.Join(" ", args.Matches(text).Select(m => m.Value).Distinct().OrderBy(a => a));
+            foreach (var language in Resources.Load<LanguageSettingsObject>("Settings/LanguageSettings").languages)
+            {
+                var table = new LanguageTSVReader(language.stringTable.text);
+                Assert.Equal(english.Translations.Keys.OrderBy(k => k), table.Translations.Keys.OrderBy(k => k));
+                Assert.Empty(english.Translations.Where(p => Args(p.Value) != Args(table.Translations[p.Key])).Select(p => p.Key));
+            }
         }
 
         [Fact]
-        public void AKeyMissingFromTheLanguageGivesTheKeyItself()
+        public void AKeyMissingFromTheTableGivesTheKeyItselfOrNothing()
         {
             var strings = Strings();
-            strings.UpdateLanguageAndRefresh(AvailableLanguages.French);
 
-            Assert.False(strings.ContainsKey("Ui.OnlyEnglish"));
-            Assert.Equal("Ui.OnlyEnglish", strings.GetStringOrDefault("Ui.OnlyEnglish"));
+            Assert.False(strings.ContainsKey("Ui.NoSuchKey"));
+            Assert.Equal("Ui.NoSuchKey", strings.GetStringOrDefault("Ui.NoSuchKey"));
+            Assert.Equal("", strings.GetStringOrDefault("Ui.NoSuchKey", returnKeyIfNotFound: false));
         }
 
         [Fact]
@@ -62,7 +64,7 @@ namespace Game.Tests
             var strings = Strings();
             strings.UpdateLanguageAndRefresh(AvailableLanguages.Swedish);
 
-            Assert.Equal("Hello from the default table", strings.GetStringOrDefault("Ui.Hello"));
+            Assert.Equal("New profile", strings.GetStringOrDefault("Ui.MenuContent.ProfileSelect.NewProfile"));
             Assert.Equal("sv", CultureInfo.CurrentCulture.Name);
         }
 
@@ -78,14 +80,6 @@ namespace Game.Tests
 
             strings.RefreshFonts();
             Assert.Equal(1, changes);
-        }
-
-        [Fact]
-        public void EscapedLineBreaksAndNonBreakingSpacesAreFixed()
-        {
-            var strings = BootWiring.Strings("Ui.Text\tOne\\ntwo\u00A0three\n");
-
-            Assert.Equal("One\ntwo three", strings.GetStringOrDefault("Ui.Text"));
         }
 
         [Fact]

@@ -1,0 +1,99 @@
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using View.Handlers;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The language switch from the host's start, with the shipped string tables: the profile panel's arrows and
+    /// the settings screen change the texts, the culture and the fonts, and the choice holds in a second run.</summary>
+    public class StringsHostTests : EngineTest
+    {
+        static readonly Regex RawKey = new Regex(@"\b(Ui|Building|Type|Animal|Mission|Region|Power|Climate|Photo)\.[A-Z]\w*");
+
+        public override void Dispose()
+        {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            base.Dispose();
+        }
+
+        /// <summary>A run of the host as a new process: the game's statics start over.</summary>
+        string Run(int frames, string input)
+        {
+            typeof(ProfileSelectionHandler).GetField("_hasProfileBeenSelectedOnce", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            var file = Path.Combine(DataPath, "input.txt");
+            File.WriteAllText(file, "wait MainMenu\n" + input);
+            return Host.Program.Run("--frames", frames.ToString(), "--data", DataPath, "--input", file);
+        }
+
+        /// <summary>An object by its path from a root, active or not.</summary>
+        static T Find<T>(string path)
+        {
+            int slash = path.IndexOf('/');
+            return GameObject.Find(path.Substring(0, slash)).transform.Find(path.Substring(slash + 1)).GetComponent<T>();
+        }
+
+        static string Text(string path) => Find<TextMeshProUGUI>(path).text;
+
+        static string[] Tabs() => Object.FindObjectsOfType<TextMeshProUGUI>().Where(t => t.transform.parent.name == "Tab(Clone)").Select(t => t.text).ToArray();
+
+        static void NoRawKeyShown()
+        {
+            var shown = Object.FindObjectsOfType<TextMeshProUGUI>().Where(t => RawKey.IsMatch(t.text)).Select(t => t.name + ": " + t.text);
+            Assert.Empty(shown);
+        }
+
+        [Fact]
+        public void TheProfilePanelsArrowSwitchesTextsCultureAndFontsAndTheChoiceHolds()
+        {
+            var summary = Run(600, "+1 button ProfileSelect/rightButton\n+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n+1 button MainMenu/settingsButton\n");
+
+            Assert.Contains("scene=MainMenu", summary);
+            Assert.Equal("fr", CultureInfo.CurrentCulture.Name);
+            Assert.Contains("Jeu", Tabs());
+            Assert.Equal("Placeholder-Latin-Medium", Find<TextMeshProUGUI>("Settings/gameplaySettingsPanel/Difficulty/Label").font.name);
+            NoRawKeyShown();
+
+            EngineLoop.Reset();
+            Run(600, "");
+
+            Assert.Equal("fr", CultureInfo.CurrentCulture.Name);
+            Assert.Equal("Français", Text("ProfileSelect/Language"));
+            Assert.Equal("Profil 0", Text("ProfileSelect/Slots/0/existingSlotName"));
+            Assert.Equal("Nouveau profil", Text("ProfileSelect/Slots/1/newSlotText"));
+        }
+
+        [Fact]
+        public void TheSettingsLanguageSwitchesTextsAndCultureAndTheChoiceHolds()
+        {
+            Run(600, "+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n+1 button MainMenu/settingsButton\n");
+
+            Assert.Equal("en", CultureInfo.CurrentCulture.Name);
+            Assert.Contains("Gameplay", Tabs());
+            NoRawKeyShown();
+
+            // The player picks the second option of the language list (the host's input has no verb for a list item).
+            var languages = Find<TMP_Dropdown>("Settings/generalSettingsPanel/Language/Dropdown");
+            Assert.Equal(new[] { "English", "Français" }, languages.options.Select(o => o.text));
+            languages.value = 1;
+            Find<Button>("Settings/acceptButton").onClick.Invoke();
+            Frames(2);
+
+            Assert.Equal("fr", CultureInfo.CurrentCulture.Name);
+            Assert.Contains("Jeu", Tabs());
+
+            EngineLoop.Reset();
+            Run(600, "+1 button ProfileSelect/Slots/0\n+1 button MainMenu/settingsButton\n");
+
+            Assert.Equal("fr", CultureInfo.CurrentCulture.Name);
+            Assert.Contains("Jeu", Tabs());
+            Assert.Equal("Français", Find<TMP_Dropdown>("Settings/generalSettingsPanel/Language/Dropdown").captionText.text);
+        }
+    }
+}
