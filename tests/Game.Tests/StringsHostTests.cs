@@ -17,9 +17,13 @@ namespace Game.Tests
     {
         static readonly Regex RawKey = new Regex(@"\b(Ui|Building|Type|Animal|Mission|Region|Power|Climate|Photo)\.[A-Z]\w*");
 
+        readonly CultureInfo _culture = CultureInfo.CurrentCulture;
+
         public override void Dispose()
         {
-            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            CultureInfo.CurrentCulture = _culture;
+            CultureInfo.DefaultThreadCurrentCulture = null;
+            CultureInfo.DefaultThreadCurrentUICulture = null;
             base.Dispose();
         }
 
