@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Utils.UiAnimation;
 using View.Handlers;
 using Xunit;
 
@@ -15,7 +16,7 @@ namespace Game.Tests
     /// the settings screen change the texts, the culture and the fonts, and the choice holds in a second run.</summary>
     public class StringsHostTests : EngineTest
     {
-        static readonly Regex RawKey = new Regex(@"\b(Ui|Building|Type|Animal|Mission|Region|Power|Climate|Photo)\.[A-Z]\w*");
+        static readonly Regex RawKey = new Regex(@"\b(Ui|Building|Type|Animal|Mission|Region|Power|Climate|Photo)\.[A-Z]\w*|^\.[A-Z]\w*$");
 
         readonly CultureInfo _culture = CultureInfo.CurrentCulture;
 
@@ -47,10 +48,11 @@ namespace Game.Tests
 
         static string[] Tabs() => Object.FindObjectsOfType<TextMeshProUGUI>().Where(t => t.transform.parent.name == "Tab(Clone)").Select(t => t.text).ToArray();
 
+        /// <summary>No active label outside a hidden panel shows a key.</summary>
         static void NoRawKeyShown()
         {
-            var shown = Object.FindObjectsOfType<TextMeshProUGUI>().Where(t => RawKey.IsMatch(t.text)).Select(t => t.name + ": " + t.text);
-            Assert.Empty(shown);
+            var shown = Object.FindObjectsOfType<TextMeshProUGUI>().Where(t => RawKey.IsMatch(t.text) && !t.GetComponentsInParent<UiTweener>(true).Any(u => u.IsHidden));
+            Assert.Empty(shown.Select(t => t.name + ": " + t.text));
         }
 
         [Fact]
@@ -98,6 +100,17 @@ namespace Game.Tests
             Assert.Equal("fr", CultureInfo.CurrentCulture.Name);
             Assert.Contains("Jeu", Tabs());
             Assert.Equal("Français", Find<TMP_Dropdown>("Settings/generalSettingsPanel/Language/Dropdown").captionText.text);
+        }
+
+        [Fact]
+        public void TheGameScenesHudShowsTheChosenLanguage()
+        {
+            var summary = Run(700, "+1 button ProfileSelect/rightButton\n+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n+1 button MainMenu/newGameButton\n");
+
+            Assert.Contains("scene=Main", summary);
+            Assert.Equal("fr", CultureInfo.CurrentCulture.Name);
+            Assert.Contains(Object.FindObjectsOfType<TextMeshProUGUI>(), t => t.text == "Des volées d’oiseaux survolent de nouveau la terre.");
+            NoRawKeyShown();
         }
     }
 }
