@@ -157,15 +157,16 @@ namespace Host
             return hits.Count > 0 ? hits[0].gameObject : null;
         }
 
-        /// <summary>A pointer click as the event system sends it: to the nearest click handler from the object up.</summary>
+        /// <summary>A pointer click as the event system sends it: to every click handler of the nearest object from the
+        /// target up that has one.</summary>
         static void Click(GameObject target)
         {
             for (var t = target ? target.transform : null; t; t = t.parent)
             {
-                var handler = t.GetComponent<IPointerClickHandler>();
-                if (handler == null) continue;
-                handler.OnPointerClick(new PointerEventData(EventSystem.current) { position = Mouse.current.position.ReadValue() });
-                return;
+                var handlers = t.GetComponents<IPointerClickHandler>();
+                foreach (var handler in handlers)
+                    handler.OnPointerClick(new PointerEventData(EventSystem.current) { position = Mouse.current.position.ReadValue() });
+                if (handlers.Length > 0) return;
             }
         }
     }
