@@ -100,6 +100,9 @@ namespace Host
             Root<MeshCombiningHandler>("MeshCombiningHandler");
             Root<LodSpriteAtlas>("LodSpriteAtlas");
             Root<PersistentPropsController>("PersistentPropsController");
+            Hud.Build(game);
+            MissionParts.Build();
+            Menus.Game();
         }
 
         static T Add<T>(Component on) where T : Component => Deserialized(on.gameObject.AddComponent<T>());
