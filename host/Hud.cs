@@ -43,6 +43,7 @@ namespace Host
             ui.canvasScaler = ui.gameObject.AddComponent<CanvasScaler>();
             ui.canvasGroup = ui.uiCanvas = canvas;
             ui.mainCamera = Camera.main.gameObject;
+            GameCamera(Camera.main);
 
             // The build bar: a tab per tier and the weather, the buttons the loadout makes, the undo button last.
             var tabs = new List<Button>();
@@ -170,6 +171,20 @@ namespace Host
 
             foreach (var root in new Component[] { ui, tutorial, cutscene, messages, progression })
                 Fill(root);
+        }
+
+        /// <summary>The game camera: orthographic, above the map looking down at 45 degrees towards +x +z (screen up), with
+        /// its zoom range (ortho size 4..20 over heights 10..35), scroll speed and the map's bounds.</summary>
+        static void GameCamera(Camera camera)
+        {
+            camera.orthographic = true;
+            camera.transform.SetPositionAndRotation(new Vector3(0, 20, 0), Quaternion.Euler(45, 45, 0));
+            var controller = camera.GetComponent<CameraController>();
+            controller.minOrthoSize = 4;
+            controller.maxOrthoSize = 20;
+            Set(controller, "_scrollSpeed", new Vector3(0, 0, 0.1f));
+            controller.minBounds = Vector2.zero;
+            controller.maxBounds = new Vector2(Config.GameConstants.MapSize, Config.GameConstants.MapSize);
         }
 
         /// <summary>The intro scene: the film plays once; its timeline's end signal reaches the cutscene handler.</summary>
