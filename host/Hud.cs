@@ -72,6 +72,18 @@ namespace Host
             ui.undoButton = Add<UiTweener>(undo);
             Set(ui, "hiddenSelectable", Ui<Button>(ui, "HiddenSelectable"));
 
+            // The utility bar: options, handbook, return to base, seedbank.
+            var utility = Ui<UtilityPanel>(ui, "UtilityPanel");
+            Add<UiTweener>(utility);
+            foreach (var (field, press) in new (string, UnityEngine.Events.UnityAction)[] { ("optionsButton", utility.PressOptionsButton),
+                         ("handbookButton", utility.PressHandbookButton), ("ejectButton", utility.PressEjectButton), ("seedbankButton", utility.PressSeedbankButton) })
+            {
+                var button = Ui<Button>(utility, field);
+                button.targetGraphic = button.gameObject.AddComponent<Image>();
+                UnityEventTools.AddPersistentListener(button.onClick, press);
+                Set(utility, field, Add<UiTweener>(button));
+            }
+
             // The pop-ups: hover, building info (hidden until a button is held), the text above the cursor.
             ui.hoverPopup = Popup<HoverPopup>(ui, "HoverPopup");
             ui.infoPopup = Popup<InfoPopup>(ui, "InfoPopup");
@@ -245,9 +257,9 @@ namespace Host
             {
                 var piece = Prefab<HighlightShapeComponent>("Highlight" + shape);
                 piece.highlightShape = shape;
-                piece.gameObject.layer = LayerMask.NameToLayer("Highlight");
                 piece.gameObject.AddComponent<MeshRenderer>();
-                Set(Add<HighlightMesh>(piece), "meshCollider", piece.gameObject.AddComponent<Collider>());
+                // The piece's mesh lies flat over the corner where four cells meet: a thin box a cell wide.
+                Set(Add<HighlightMesh>(piece), "meshCollider", Colliders.Box(piece, Layer.Highlight, Vector3.zero, new Vector3(1f, 0.02f, 1f)));
                 shapes[shape] = piece.gameObject;
                 data.Add(new HighlightPoolHandler.ShapeData { shape = shape, count = 50, prefab = piece.gameObject, parent = ChildObject(pool, shape.ToString()).transform });
             }
