@@ -26,7 +26,7 @@ namespace Model.State {
         public bool hasReplacedLakeFloor;
 
         // Time in seconds until the next "climate cycle" occurs
-        private static float _weatherCycleTimer = 0f;
+        private float _weatherCycleTimer = 0f;
         // How long it takes in seconds for the climate "cycle" to complete
         private float _totalCycleTime = 300f; // 5 minutes
         
