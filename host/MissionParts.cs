@@ -8,6 +8,7 @@ using Lib.Debug;
 using Model;
 using SoundManager;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UI;
@@ -27,12 +28,9 @@ namespace Host
 {
     static class MissionParts
     {
-        static Transform s_Prefabs;
-
         public static void Build()
         {
-            s_Prefabs = PrefabObject("Mission").transform;
-            var canvas = Root<Canvas>("MissionCanvas").transform;
+            var canvas = UIHandler.Instance.uiCanvas.transform;
             Climate(canvas);
             Weather();
             Root<EarthquakeHandler>("EarthquakeHandler");
@@ -48,6 +46,9 @@ namespace Host
             Fill(timelapse);
             Ending();
             Ambience();
+            // The launch button the tier-3 dial shows once the mission's goals are met.
+            var launch = (Button)Get(Get(UIHandler.Instance, "tier3ProgressUI"), "launchButton");
+            UnityEventTools.AddPersistentListener(launch.onClick, ProgressionInterfaceHandler.Instance.PressLaunchButton);
             Root<DebugUtils>("DebugUtils");
             Root<QFSW.QC.QuantumConsole>("Quantum Console");
             MapPrefabs();
@@ -59,7 +60,7 @@ namespace Host
         {
             Root<ClimateEffectsAndThresholdsHandler>("ClimateEffectsAndThresholds");
 
-            var item = Ui<ClimateAccordionItem>(s_Prefabs, "ClimateAccordionItem");
+            var item = Ui<ClimateAccordionItem>(Prefabs(), "ClimateAccordionItem");
             item.rectTransform = (RectTransform)item.transform;
             Fill(item);
             var accordion = Ui<ClimateAccordion>(canvas, "ClimateAccordion");
@@ -75,15 +76,17 @@ namespace Host
             Set(accordion, "scrollContentRectTransform", content);
             Fill(accordion);
 
-            var panel = Ui<ClimateParameterPanel>(s_Prefabs, "ClimateParameterPanel");
+            var panel = Ui<ClimateParameterPanel>(Prefabs(), "ClimateParameterPanel");
             panel.gameObject.AddComponent<UiTweener>();
-            var line = panel.thresholdLinePrefab = Ui<ClimateThresholdLine>(s_Prefabs, "ClimateThresholdLine");
+            var line = panel.thresholdLinePrefab = Ui<ClimateThresholdLine>(Prefabs(), "ClimateThresholdLine");
             line.gameObject.AddComponent<Image>();
             line.PipIcon = Ui<Image>(line.transform, "Pip");
             Fill(panel);
             var climate = Ui<ClimateInterfaceHandler>(canvas, "ClimateInterface");
             Set(climate, "climateTypePanel", panel);
             Set(climate, "climateConditionItem", item);
+            Set(climate, "impactIndicatorIcon", Fill(Ui<ClimateImpactIndicatorIcon>(Prefabs(), "ClimateImpactIndicatorIcon")));
+            Set(climate, "effectivenessIndicatorText", Fill(Ui<ClimateEffectivenessIndicatorText>(Prefabs(), "ClimateEffectivenessIndicatorText")));
             climate.climatePanelParent = Rect(climate.transform, "Meters");
             climate.thresholdPanelParent = items;
             climate.thresholdPanelParentMobile = content;
@@ -168,7 +171,7 @@ namespace Host
                 Set(leaf, "_possibleColours", new[] { Color.green });
             }
             foreach (var burnable in Object.FindObjectsOfType<Burnable>(true))
-                Set(burnable, "fireEffect", Child<ParticleSystem>(s_Prefabs, "Fire"));
+                Set(burnable, "fireEffect", Child<ParticleSystem>(Prefabs(), "Fire"));
             foreach (var morpher in Object.FindObjectsOfType<WaterCubeMorpher>(true))
                 ((MeshFilter)typeof(WaterCubeMorpher).GetField("waterCube", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(morpher))
                     .sharedMesh = new Mesh { name = "WaterCube", vertices = new Vector3[24] };
@@ -188,6 +191,9 @@ namespace Host
                     }
         }
 
+        static object Get(object target, string field) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+
         static T Ui<T>(Transform parent, string name) where T : Component
         {
             var go = new GameObject(name, typeof(RectTransform));
@@ -196,45 +202,5 @@ namespace Host
         }
 
         static RectTransform Rect(Transform parent, string name) => Ui<RectTransform>(parent, name);
-
-        // TEMP: a copy of the hud helper's Scenes.Fill until it is on main.
-        public static T Fill<T>(T root, int depth = 3) where T : Component
-        {
-            foreach (var script in root.GetComponentsInChildren<MonoBehaviour>(true))
-                if (script.GetType().Assembly == typeof(GameController).Assembly) FillFields(script, depth);
-            return root;
-        }
-
-        static void FillFields(MonoBehaviour target, int depth)
-        {
-            for (var t = target.GetType(); t != null && t.Assembly == typeof(GameController).Assembly; t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))
-                        || !typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType) || (UnityEngine.Object)f.GetValue(target) != null) continue;
-                    var value = Blank(target, f.FieldType, f.Name, depth);
-                    if (value != null) f.SetValue(target, value);
-                }
-        }
-
-        static UnityEngine.Object Blank(Component owner, System.Type type, string name, int depth)
-        {
-            if (type == typeof(Material)) return new Material((Shader)null) { name = name };
-            if (type == typeof(Mesh)) return new Mesh();
-            bool isObject = type == typeof(GameObject) || type == typeof(Transform) || type == typeof(RectTransform);
-            if (!isObject && (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract)) return null;
-            if (type == typeof(Camera)) return Camera.main;
-            if (type == typeof(Canvas) && owner.GetComponentInParent<Canvas>() is { } canvas) return canvas;
-            if (type == typeof(UnityEngine.EventSystems.EventSystem) || type.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy) != null)
-                return UnityEngine.Object.FindObjectOfType(type, true);
-            if (depth <= 0) return null;
-            var child = typeof(RectTransform) == type || typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(type) ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
-            child.transform.SetParent(name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 ? s_Prefabs : owner.transform, false);
-            if (type == typeof(GameObject)) return child;
-            var component = child.GetComponent(type) ?? child.AddComponent(type);
-            if (component is TMP_Text text) text.font = Asset<TMP_FontAsset>("Fonts/Placeholder-Medium");
-            if (component is MonoBehaviour script && type.Assembly == typeof(GameController).Assembly) FillFields(Deserialized(script), depth - 1);
-            return component;
-        }
     }
 }
