@@ -228,7 +228,7 @@ namespace Host
             return Fill(handler);
         }
 
-        static FlexibleTextDialog DialogPrefab()
+        public static FlexibleTextDialog DialogPrefab()
         {
             var dialog = Ui<FlexibleTextDialog>(Prefabs(), "Dialog");
             Add<UiTweener>(dialog);
