@@ -166,7 +166,7 @@ namespace Host
                 Set(mission, "mission", missions[i].mission);
                 var data = ScriptableObjectSingleton<MissionConfig>.Instance.GetDataForKey(missions[i].mission);
                 float latitude = data == null ? 0f : data.Region switch { Region.Tropical => 0f, Region.Polar => 55f, Region.City => -30f, _ => 25f };
-                float longitude = 360f * i / missions.Count;
+                float longitude = 25f * i;
                 mission.transform.position = Surface(latitude, longitude);
                 for (int m = -1; m <= 1; m++)
                 {
