@@ -30,7 +30,6 @@ namespace Host
             Scenes.Settings();
             Root<EventSystem>("EventSystem");
             Set(Root<AchievementsHandler>("AchievementsHandler"), "achievementPlatform", new SteamAchievements());
-            var silent = Asset<EffectSoundBank>("Sounds/WorldMap");
 
             // The camera looks at the planet (radius 5 at the origin) from the front; PlanetEffects zooms it.
             var camera = Root<Camera>("Main Camera");
@@ -61,7 +60,7 @@ namespace Host
             foreach (var (f, v) in new[] { ("maxRotationSpeed", 90f), ("accelerationForKeys", 180f), ("draggingMoveFactor", 180f), ("draggingIntertiaFactor", 1f),
                          ("draggingVelocityHistoryTime", 0.1f), ("deacceleration", 180f), ("airshipMoveAngleMax", 30f) })
                 Set(planet, f, v);
-            foreach (var f in new[] { "missionHover", "missionClick", "arcSound" }) Set(planet, f, silent);
+            foreach (var f in new[] { "missionHover", "missionClick", "arcSound" }) Set(planet, f, Asset<EffectSoundBank>("Sounds/" + f));
             var trail = Prefab<WorldMapTrail>("Trail");
             Set(trail, "lineRenderer", trail.gameObject.AddComponent<LineRenderer>());
             Set(trail, "heightCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f)));
