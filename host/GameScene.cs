@@ -52,7 +52,7 @@ namespace Host
             Set(map, "offsetGridParent", ChildObject(map, "OffsetGrid").transform);
             map.waterParent = ChildObject(map, "Water").transform;
             var cell = Prefab<GameplayTile>("GameplayTile");
-            Add<CellVisuals>(cell);
+            Set(Add<CellVisuals>(cell), "radiationCloudPrefab", PrefabObject("RadiationCloud"));
             Add<Burnable>(cell);
             Set(cell, "tileCollider", ChildObject(cell, "Collider").transform);
             Child<GameplayTileDecorator>(cell, "Decorator");
@@ -78,6 +78,7 @@ namespace Host
             bounce.WaterRenderer = Mesh(bounce, "Water");
             bounce.SideRenderer = Mesh(bounce, "Side");
             Set(Root<BounceTilePoolHandler>("BounceTilePool"), "bounceTilePrefab", bounce);
+            BuildingPrefabs.Build();
 
             // Batches of tiles run their rules in turn (the scene's values are not known: 8 batches, 0.1 s apart).
             var sync = Root<MapSyncController>("MapSyncController");
