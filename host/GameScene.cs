@@ -96,6 +96,7 @@ namespace Host
             Root<MeshCombiningHandler>("MeshCombiningHandler");
             Root<LodSpriteAtlas>("LodSpriteAtlas");
             Root<PersistentPropsController>("PersistentPropsController");
+            Wildlife.Build();
         }
 
         static T Add<T>(Component on) where T : Component => Deserialized(on.gameObject.AddComponent<T>());

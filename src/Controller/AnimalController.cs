@@ -1012,6 +1012,7 @@ namespace Controller
             {
                 if (!_modelToView.TryGetValue(group, out var view))
                 {
+                    _modelToView[group] = null;
                     var vag = ScriptableObjectSingleton<AnimalGroupsPrefabHolder>.Instance.SpawnAnimalGroup(group);
                     if (vag == null)
                     {

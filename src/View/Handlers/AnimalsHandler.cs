@@ -71,9 +71,16 @@ namespace View.Handlers
             animalsInCurrentRegion = new Dictionary<AnimalType, AnimalConfig>();
             _activeHerdCount = new Dictionary<AnimalType, int>();
             _activeAnimals = new List<AnimalType>();
+            // The region's animals: the configs of the types the mission holds, none of them in a herd yet.
+            foreach (var animalType in MonoSingleton<CampaignStateManager>.Instance.GameState.MissionData.animalsPresent.Keys)
+            {
+                if (ScriptableObjectSingleton<AnimalsPrefabHolder>.Instance.animalConfigs.TryGetValue(animalType, out var config))
+                {
+                    animalsInCurrentRegion[animalType] = config;
+                    _activeHerdCount[animalType] = 0;
+                }
+            }
 
-            // The dictionary was just created, so this warning fires on every start unless
-            // something fills it first.
             if (animalsInCurrentRegion.Count < 1)
             {
                 Debug.LogWarning("No animals found for current region!");
