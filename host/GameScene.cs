@@ -104,6 +104,7 @@ namespace Host
             Hud.Build(game);
             MissionParts.Build();
             Menus.Game();
+            Wildlife.Build();
         }
 
         static T Add<T>(Component on) where T : Component => Deserialized(on.gameObject.AddComponent<T>());
