@@ -109,7 +109,9 @@ namespace Host
                     break;
                 case "tile":
                     mouse.SetPosition(TileOnScreen(int.Parse(w[1], CultureInfo.InvariantCulture), int.Parse(w[2], CultureInfo.InvariantCulture)));
-                    Console.WriteLine($"[host] tile {w[1]} {w[2]} is at screen point {mouse.position.ReadValue()}");
+                    var point = mouse.position.ReadValue();
+                    if (point.x < 0f || point.y < 0f || point.x >= Screen.width || point.y >= Screen.height)
+                        Console.WriteLine($"[host] input line {line.Number}: tile {w[1]} {w[2]} is off the screen, at {point}");
                     break;
                 case "click":
                     var button = w.Length > 1 && w[1] == "right" ? MouseButton.Right : MouseButton.Left;

@@ -53,6 +53,8 @@ namespace Host
             {
                 Scenes.Register();
                 SceneManager.LoadScene(Scenes.Boot);
+                // The player's pointer rests mid-screen (at a screen edge the camera would pan).
+                UnityEngine.InputSystem.Mouse.current.SetPosition(new Vector2(Screen.width / 2f, Screen.height / 2f));
                 int frame = 0;
                 while (frame < frames && !EngineLoop.QuitRequested)
                 {
