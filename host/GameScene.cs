@@ -55,7 +55,7 @@ namespace Host
             Set(map, "offsetGridParent", ChildObject(map, "OffsetGrid").transform);
             map.waterParent = ChildObject(map, "Water").transform;
             var cell = Prefab<GameplayTile>("GameplayTile");
-            Add<CellVisuals>(cell);
+            Set(Add<CellVisuals>(cell), "radiationCloudPrefab", PrefabObject("RadiationCloud"));
             Add<Burnable>(cell);
             // The tile's collider: a 1x1 box whose top is the tile's surface (UpdateSurfaceHeight moves it there).
             Set(cell, "tileCollider", Colliders.Box(ChildObject(cell, "Collider").transform, Layer.Gameplay, new Vector3(0f, -0.5f, 0f), Vector3.one).transform);
@@ -82,6 +82,7 @@ namespace Host
             bounce.WaterRenderer = Mesh(bounce, "Water");
             bounce.SideRenderer = Mesh(bounce, "Side");
             Set(Root<BounceTilePoolHandler>("BounceTilePool"), "bounceTilePrefab", bounce);
+            BuildingPrefabs.Build();
 
             // Batches of tiles run their rules in turn (the scene's values are not known: 8 batches, 0.1 s apart).
             var sync = Root<MapSyncController>("MapSyncController");
@@ -103,6 +104,7 @@ namespace Host
             Hud.Build(game);
             MissionParts.Build();
             Menus.Game();
+            Wildlife.Build();
         }
 
         static T Add<T>(Component on) where T : Component => Deserialized(on.gameObject.AddComponent<T>());
