@@ -49,6 +49,7 @@ namespace Host
             // The launch button the tier-3 dial shows once the mission's goals are met.
             var launch = (Button)Get(Get(UIHandler.Instance, "tier3ProgressUI"), "launchButton");
             UnityEventTools.AddPersistentListener(launch.onClick, ProgressionInterfaceHandler.Instance.PressLaunchButton);
+            DebugMenu(UIHandler.Instance.debugMenuPanel.transform);
             Root<DebugUtils>("DebugUtils");
             Root<QFSW.QC.QuantumConsole>("Quantum Console");
             MapPrefabs();
@@ -81,6 +82,9 @@ namespace Host
             var line = panel.thresholdLinePrefab = Ui<ClimateThresholdLine>(Prefabs(), "ClimateThresholdLine");
             line.gameObject.AddComponent<Image>();
             line.PipIcon = Ui<Image>(line.transform, "Pip");
+            var debug = panel.debug = Rect(panel.transform, "Debug"); // the arrows the climate-debug cheat shows
+            UnityEventTools.AddPersistentListener(Ui<Button>(debug, "Up").onClick, panel.PressDebugUpArrow);
+            UnityEventTools.AddPersistentListener(Ui<Button>(debug, "Down").onClick, panel.PressDebugDownArrow);
             Fill(panel);
             var climate = Ui<ClimateInterfaceHandler>(canvas, "ClimateInterface");
             Set(climate, "climateTypePanel", panel);
@@ -131,6 +135,20 @@ namespace Host
             Fill(ending);
             buttons.gameObject.SetActive(false);
             group.gameObject.SetActive(false);
+        }
+
+        /// <summary>The debug menu (the settings' debug button opens it): the console and recycling ticks and its actions.</summary>
+        static void DebugMenu(Transform panel)
+        {
+            var menu = Deserialized(panel.gameObject.AddComponent<AccessibilityMenuHandler>());
+            foreach (var (name, press) in new (string, UnityEngine.Events.UnityAction)[] { ("ConsoleToggle", menu.ToggleDevConsole),
+                         ("SiloChainingToggle", menu.ToggleSiloChaining), ("MonorailSiloToggle", menu.ToggleSiloMonorailRecycling),
+                         ("RecycleAllButton", menu.RecycleAllBuildings), ("EndLevelButton", menu.EndLevel), ("GiveCurrencyButton", menu.GiveCurrency),
+                         ("UnlockAllButton", menu.UnlockAllBuildings), ("BackButton", menu.PressBackButton) })
+                UnityEventTools.AddPersistentListener(Ui<Button>(panel, name).onClick, press);
+            Set(menu, "consoleEnabledTick", Ui<Image>(panel.Find("ConsoleToggle"), "Tick").gameObject);
+            Set(menu, "siloChainingTick", Ui<Image>(panel.Find("SiloChainingToggle"), "Tick").gameObject);
+            Set(menu, "monorailSiloTick", Ui<Image>(panel.Find("MonorailSiloToggle"), "Tick").gameObject);
         }
 
         /// <summary>One looping ambience a kind of ground, each heard in the regions that have it.</summary>
