@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Controller;
+using Data;
+using Global;
+using Model;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Utils.UiAnimation;
+using View.Handlers;
+using WorldMap;
+using WorldMap.UiHelpers;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The world map from the host's start with the campaign's data: the first mission won (by its cheat) leads
+    /// to the map, whose win sequence unlocks the mission that required it; that mission, picked on the planet, shows its
+    /// pop-up, and Play with a typed seed loads its map; a second run opens the map from the menu's World Map button, and
+    /// the same seed gives the same map.</summary>
+    public class WorldMapHostTests : EngineTest
+    {
+        // TemperateQuarry's place on screen, the planet turned as the map opens (its mission 25 degrees east of the river's).
+        static string PickQuarryAndPlay(int after) => $"+{after} pointer 1109 712\n+1 click\n+10 button MainCanvas/MissionInfoPopup/seedButton\n" +
+                                                      "+2 button MainCanvas/CustomSeedInput/confirmButton\n+2 button MainCanvas/MissionInfoPopup/mainButton\nwait Main\n+10 key Escape\n";
+
+        const string WinFirstMission = "+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n+1 button MainMenu/newGameButton\nwait Main\n" +
+                                       "+20 hold RightShift 14\n+0 hold T 7\n+0 hold N 7\n+10 key E\n" + // cheats on, then the level won
+                                       "+240 button EndingScreen/EndingCanvas/Buttons/continueButton\nwait WorldMap\n";
+
+        string _title;
+        bool _winShown, _sequencePlayed, _playOffered;
+
+        /// <summary>The player's eyes and the keyboard the input file lacks: the pop-up's title and Play button as shown, the
+        /// win sequence's end, and the seed typed when its panel opens.</summary>
+        void Watch()
+        {
+            if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "WorldMap" || LoadingScreenManager.IsLoading) return;
+            if (WorldMapSceneHandler.WonLastLevel) _winShown = true;
+            else _sequencePlayed |= _winShown;
+            var popup = WorldMapSelectionHandler.Instance.MissionInfoPopup;
+            if (!popup.gameObject.activeSelf) return;
+            _title = popup.transform.Find("missionTitleStringLookup").GetComponent<TextMeshProUGUI>().text;
+            _playOffered = popup.transform.Find("mainButton").GetComponent<Button>().interactable;
+            var seed = popup.transform.parent.Find("CustomSeedInput");
+            var x = seed.Find("xInput").GetComponent<TMP_InputField>();
+            if (!seed.GetComponent<UiTweener>().IsHidden && x.text == "")
+            {
+                x.text = "12.5";
+                seed.Find("yInput").GetComponent<TMP_InputField>().text = "100.25";
+            }
+        }
+
+        /// <summary>A run of the host as a new process: the game's statics start over.</summary>
+        string Run(int frames, string input)
+        {
+            typeof(ProfileSelectionHandler).GetField("_hasProfileBeenSelectedOnce", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            WorldMapSceneHandler.WonLastLevel = WorldMapSceneHandler.WasEndGame = false;
+            var file = Path.Combine(DataPath, "input.txt");
+            File.WriteAllText(file, "wait MainMenu\n" + input);
+            EngineLoop.OnUpdate += Watch;
+            try { return Host.Program.Run("--frames", frames.ToString(), "--dt", "0.05", "--data", DataPath, "--input", file); }
+            finally { EngineLoop.OnUpdate -= Watch; }
+        }
+
+        static (Model.Type, int)[] Map() => CampaignStateManager.Instance.GameState.mapState.map.Select(t => (t.type, t.height)).ToArray();
+
+        [Fact]
+        public void AWonMissionUnlocksTheNextWhichThePlanetPicksAndPlaysWithItsSeedTheSameInASecondRun()
+        {
+            var first = Run(1050, WinFirstMission + PickQuarryAndPlay(370));
+
+            Assert.True(_sequencePlayed);
+            Assert.Equal(Controller.StringsController.Instance.GetStringOrDefault("Mission.TemperateQuarry.Name"), _title);
+            Assert.True(_playOffered);
+            Assert.Contains("scene=Main", first);
+            Assert.Contains("mission=TemperateQuarry", first);
+            Assert.Contains("unlocked=TemperateRiver,TemperateQuarry completed=TemperateRiver", first);
+            Assert.EndsWith("errors=0 exceptions=0", first);
+            var state = CampaignStateManager.Instance.GameState.mapState;
+            Assert.Equal(new Vector2(12.5f, 100.25f), state.seed);
+            Assert.Equal(MissionConfig.Instance.GetDataForKey(Mission.TemperateQuarry).mapSize, state.size);
+            var map = Map();
+
+            EngineLoop.Reset();
+            _title = null;
+            var second = Run(380, "+1 button ProfileSelect/Slots/0\n+1 button MainMenu/worldMapButton\nwait WorldMap\n" + PickQuarryAndPlay(40));
+
+            Assert.Contains("scene=Main", second);
+            Assert.Contains("mission=TemperateQuarry", second);
+            Assert.EndsWith("errors=0 exceptions=0", second);
+            Assert.Equal(map, Map());
+        }
+    }
+}
