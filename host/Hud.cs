@@ -43,6 +43,7 @@ namespace Host
             ui.canvasScaler = ui.gameObject.AddComponent<CanvasScaler>();
             ui.canvasGroup = ui.uiCanvas = canvas;
             ui.mainCamera = Camera.main.gameObject;
+            GameCamera(Camera.main);
 
             // The build bar: a tab per tier and the weather, the buttons the loadout makes, the undo button last.
             var tabs = new List<Button>();
@@ -70,6 +71,18 @@ namespace Host
             UnityEventTools.AddPersistentListener(undo.onClick, ui.PressUndoButton);
             ui.undoButton = Add<UiTweener>(undo);
             Set(ui, "hiddenSelectable", Ui<Button>(ui, "HiddenSelectable"));
+
+            // The utility bar: options, handbook, return to base, seedbank.
+            var utility = Ui<UtilityPanel>(ui, "UtilityPanel");
+            Add<UiTweener>(utility);
+            foreach (var (field, press) in new (string, UnityEngine.Events.UnityAction)[] { ("optionsButton", utility.PressOptionsButton),
+                         ("handbookButton", utility.PressHandbookButton), ("ejectButton", utility.PressEjectButton), ("seedbankButton", utility.PressSeedbankButton) })
+            {
+                var button = Ui<Button>(utility, field);
+                button.targetGraphic = button.gameObject.AddComponent<Image>();
+                UnityEventTools.AddPersistentListener(button.onClick, press);
+                Set(utility, field, Add<UiTweener>(button));
+            }
 
             // The pop-ups: hover, building info (hidden until a button is held), the text above the cursor.
             ui.hoverPopup = Popup<HoverPopup>(ui, "HoverPopup");
@@ -172,6 +185,20 @@ namespace Host
                 Fill(root);
         }
 
+        /// <summary>The game camera: orthographic, above the map looking down at 45 degrees towards +x +z (screen up), with
+        /// its zoom range (ortho size 4..20 over heights 10..35), scroll speed and the map's bounds.</summary>
+        static void GameCamera(Camera camera)
+        {
+            camera.orthographic = true;
+            camera.transform.SetPositionAndRotation(new Vector3(0, 20, 0), Quaternion.Euler(45, 45, 0));
+            var controller = camera.GetComponent<CameraController>();
+            controller.minOrthoSize = 4;
+            controller.maxOrthoSize = 20;
+            Set(controller, "_scrollSpeed", new Vector3(0, 0, 0.1f));
+            controller.minBounds = Vector2.zero;
+            controller.maxBounds = new Vector2(Config.GameConstants.MapSize, Config.GameConstants.MapSize);
+        }
+
         /// <summary>The intro scene: the film plays once; its timeline's end signal reaches the cutscene handler.</summary>
         public static void BuildIntro()
         {
@@ -201,7 +228,7 @@ namespace Host
             return Fill(handler);
         }
 
-        static FlexibleTextDialog DialogPrefab()
+        public static FlexibleTextDialog DialogPrefab()
         {
             var dialog = Ui<FlexibleTextDialog>(Prefabs(), "Dialog");
             Add<UiTweener>(dialog);
@@ -230,9 +257,9 @@ namespace Host
             {
                 var piece = Prefab<HighlightShapeComponent>("Highlight" + shape);
                 piece.highlightShape = shape;
-                piece.gameObject.layer = LayerMask.NameToLayer("Highlight");
                 piece.gameObject.AddComponent<MeshRenderer>();
-                Set(Add<HighlightMesh>(piece), "meshCollider", piece.gameObject.AddComponent<Collider>());
+                // The piece's mesh lies flat over the corner where four cells meet: a thin box a cell wide.
+                Set(Add<HighlightMesh>(piece), "meshCollider", Colliders.Box(piece, Layer.Highlight, Vector3.zero, new Vector3(1f, 0.02f, 1f)));
                 shapes[shape] = piece.gameObject;
                 data.Add(new HighlightPoolHandler.ShapeData { shape = shape, count = 50, prefab = piece.gameObject, parent = ChildObject(pool, shape.ToString()).transform });
             }

@@ -3,7 +3,8 @@
 // A line: "<frame> <verb> args" (frame absolute from the start, or "+N" after the previous line fired), or
 // "wait <Scene>" (the following lines wait until that scene has loaded and the loading screen is done). "#" starts a
 // comment. Verbs: key <Key>, hold <Key> <frames>, pointer <x> <y>, tile <x> <z>, click [left|right], scroll <delta>,
-// button <path>, toggle <path>.
+// button <path>, toggle <path>, type <path> <text> (into an input field), slide <path> <value> (a slider's handle
+// dragged to the value). A name in a path may end in [N]: the Nth (from 0) active child of that name, e.g. a list entry.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -126,13 +127,40 @@ namespace Host
                     break;
                 case "button":
                 case "toggle":
-                    var target = GameObject.Find(w[1]);
-                    if (!target) throw new ArgumentException($"input line {line.Number}: no active object {w[1]}");
-                    Click(target);
+                    Click(Find(line, w[1]));
+                    break;
+                case "type":
+                    Find(line, w[1]).GetComponent<TMPro.TMP_InputField>().text = string.Join(" ", w[2..]);
+                    break;
+                case "slide":
+                    Find(line, w[1]).GetComponent<UnityEngine.UI.Slider>().value = Number(w[2]);
                     break;
                 default:
                     throw new FormatException($"input line {line.Number}: unknown verb {w[0]}");
             }
+        }
+
+        static GameObject Find(Line line, string path)
+        {
+            var target = GameObject.Find(path);
+            if (!target && path.Contains('['))
+            {
+                var names = path.Split('/');
+                var t = GameObject.Find(names[0]) is { } root ? root.transform : null;
+                for (int i = 1; t && i < names.Length; i++) t = Child(t, names[i]);
+                target = t ? t.gameObject : null;
+            }
+            return target ? target : throw new ArgumentException($"input line {line.Number}: no active object {path}");
+        }
+
+        /// <summary>The active child of that name; "name[N]" the Nth (from 0) of them.</summary>
+        static Transform Child(Transform parent, string name)
+        {
+            int open = name.IndexOf('['), n = open > 0 ? int.Parse(name[(open + 1)..^1], CultureInfo.InvariantCulture) : 0;
+            if (open > 0) name = name[..open];
+            foreach (Transform child in parent)
+                if (child.name == name && child.gameObject.activeInHierarchy && n-- == 0) return child;
+            return null;
         }
 
         void Later(int frame, Action action) => _later.Add(new KeyValuePair<int, Action>(frame, action));
@@ -157,15 +185,16 @@ namespace Host
             return hits.Count > 0 ? hits[0].gameObject : null;
         }
 
-        /// <summary>A pointer click as the event system sends it: to the nearest click handler from the object up.</summary>
+        /// <summary>A pointer click as the event system sends it: to every click handler of the nearest object from the
+        /// target up that has one.</summary>
         static void Click(GameObject target)
         {
             for (var t = target ? target.transform : null; t; t = t.parent)
             {
-                var handler = t.GetComponent<IPointerClickHandler>();
-                if (handler == null) continue;
-                handler.OnPointerClick(new PointerEventData(EventSystem.current) { position = Mouse.current.position.ReadValue() });
-                return;
+                var handlers = t.GetComponents<IPointerClickHandler>();
+                foreach (var handler in handlers)
+                    handler.OnPointerClick(new PointerEventData(EventSystem.current) { position = Mouse.current.position.ReadValue() });
+                if (handlers.Length > 0) return;
             }
         }
     }
