@@ -10,6 +10,7 @@ using Lib;
 using Lib.Recyclers;
 using Menus.MenuElements;
 using Model;
+using SoundManager;
 using Shapes;
 using TMPro;
 using UnityEngine;
@@ -104,8 +105,8 @@ namespace Host
             Set(holder, "_rubbleBuildingLookup", rubble);
             holder.recyclerPrefabs = new PrefabHolder.RecyclerPrefabs
             {
-                waterRecyclerPrefab = Parts(Prefab<WaterRecycler>("WaterRecycler")),
-                airRecyclerPrefab = Parts(Prefab<AirRecycler>("AirRecycler")),
+                waterRecyclerPrefab = Boat(),
+                airRecyclerPrefab = Art(Fill(Prefab<AirRecycler>("AirRecycler"))),
             };
             holder.oceanSwellPrefab = PrefabObject("OceanSwell");
             UiPrefabs(ScriptableObjectSingleton<UiPrefabObjectsHolder>.Instance);
@@ -124,15 +125,23 @@ namespace Host
             model.sharedMaterial = new Material((Shader)null);
             Set(view, "highlightRenderers", new List<Renderer> { model });
             if (Views.TryGetValue(type, out var views))
-                foreach (var script in views) Parts((MonoBehaviour)Deserialized(view.gameObject.AddComponent(script)));
-            if (type == Type.Airship) Parts(Child<View.Buildings.Tier3.Airship>(view, "Airship"));
+                foreach (var script in views) Deserialized(view.gameObject.AddComponent(script));
+            if (type == Type.Airship) Child<View.Buildings.Tier3.Airship>(view, "Airship");
             if (Abilities.TryGetValue(type, out var power))
             {
                 var ability = Deserialized(view.gameObject.AddComponent<AbilityBuilding>());
                 ability.ability = power;
                 Set(ability, "buildingRenderer", model);
             }
-            return view;
+            return Art(Fill(view));
+        }
+
+        /// <summary>The boat (its target tile is set at run time, so only its model is a part).</summary>
+        static WaterRecycler Boat()
+        {
+            var boat = Prefab<WaterRecycler>("WaterRecycler");
+            boat.boat = Art(Child<Animation>(boat, "Boat"));
+            return boat;
         }
 
         /// <summary>The UI prefabs the game instantiates: the build bar's button (with its type, cost and icon), the unlock
@@ -144,19 +153,24 @@ namespace Host
             button.gameObject.AddComponent<Button>().targetGraphic = button.GetComponent<Image>();
             Deserialized(button.gameObject.AddComponent<TypeComponent>());
             Deserialized(button.gameObject.AddComponent<UiTweener>());
-            ui.buildingButtonPrefab = Parts(button);
-            ui.buttonUnlockConditionBlockerPrefab = Parts(UiPrefab<BuildingButtonUnlockConditionBlocker>("UnlockBlocker"));
+            // Its info pop-up is the HUD's, handed over in Init.
+            Set(button, "costText", Text(button, "Cost"));
+            Set(button, "costHolder", ChildObject(button, "CostHolder"));
+            foreach (var image in new[] { "icon", "border", "halfSplitBg" }) Set(button, image, Child<Image>(button, image));
+            Set(button, "halfSplitMask", ChildObject(button, "HalfSplitMask"));
+            ui.buildingButtonPrefab = button;
+            ui.buttonUnlockConditionBlockerPrefab = Fill(UiPrefab<BuildingButtonUnlockConditionBlocker>("UnlockBlocker"));
             var panel = UiPrefab<ExtraBuildingsPanel>("ExtraBuildingsPanel");
             Deserialized(panel.gameObject.AddComponent<UiTweener>());
-            ui.extraBuildingsPanel = Parts(panel);
+            ui.extraBuildingsPanel = Fill(panel);
             var hover = UiPrefab<ExtraBuildingsHoverButton>("ExtraBuildingsHoverButton");
             hover.gameObject.AddComponent<Button>();
             ui.extraBuildingsHoverButton = hover;
-            ui.buildingArrow = Parts(UiPrefab<AlertArrow>("BuildingArrow"));
-            ui.sadAnimalArrow = Parts(UiPrefab<AlertArrow>("SadAnimalArrow"));
+            ui.buildingArrow = Fill(UiPrefab<AlertArrow>("BuildingArrow"));
+            ui.sadAnimalArrow = Fill(UiPrefab<AlertArrow>("SadAnimalArrow"));
             ui.connectivityIndicator = Indicator(UiPrefab<ConnectivityIndicator>("ConnectivityIndicator"));
             ui.dredgeIndicator = Indicator(UiPrefab<DredgeIndicator>("DredgeIndicator"));
-            ui.confirmationDialogPrefab = Parts(UiPrefab<ConfirmationDialog>("ConfirmationDialog"));
+            ui.confirmationDialogPrefab = Fill(UiPrefab<ConfirmationDialog>("ConfirmationDialog"));
             foreach (var b in new[] { "confirmButton", "cancelButton" })
                 Text(((Component)typeof(ConfirmationDialog).GetField(b, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ui.confirmationDialogPrefab)), "Label");
             ui.lineIndicatorPrefab = Prefab<Polyline>("LineIndicator");
@@ -168,7 +182,7 @@ namespace Host
         static T Indicator<T>(T indicator) where T : BaseBuildingIndicator
         {
             Deserialized(indicator.gameObject.AddComponent<UiTweener>());
-            return Parts(indicator);
+            return Fill(indicator);
         }
 
         static T UiPrefab<T>(string name) where T : Component
@@ -178,37 +192,17 @@ namespace Host
             return Deserialized(go.AddComponent<T>());
         }
 
-        /// <summary>A blank part for each unset serialized reference of the script: a child with the field's component (and
-        /// that component's own references in turn; a "...Prefab" field gets an inactive template), a blank clip, material
-        /// or sound bank. References the game sets at run time (its views and tiles) stay unset.</summary>
-        static T Parts<T>(T script, int depth = 2) where T : MonoBehaviour
+        /// <summary>What Fill leaves for art: a blank clip in each animation and clip field, a silent bank in each sound field.</summary>
+        static T Art<T>(T root) where T : Component
         {
-            for (var t = script.GetType(); t != null && t.Assembly == typeof(GameController).Assembly; t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || (Object)(f.GetValue(script) as Object) != null) continue;
-                    var type = f.FieldType;
-                    object part = null;
-                    if (type == typeof(AnimationClip)) part = new AnimationClip { name = f.Name };
-                    else if (type == typeof(Material)) part = new Material((Shader)null) { name = f.Name };
-                    else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) part = ScriptableObject.CreateInstance(type);
-                    else if (type == typeof(GameObject)) part = ChildObject(script, f.Name);
-                    else if (type == typeof(Transform)) part = ChildObject(script, f.Name).transform;
-                    else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && depth > 0
-                             && !typeof(ViewBuilding).IsAssignableFrom(type) && !typeof(View.Tiles.Gameplay.GameplayTile).IsAssignableFrom(type))
-                    {
-                        var go = typeof(Graphic).IsAssignableFrom(type) || typeof(Selectable).IsAssignableFrom(type) || type == typeof(RectTransform)
-                            ? new GameObject(f.Name, typeof(RectTransform)) : new GameObject(f.Name);
-                        go.transform.SetParent(f.Name.ToLowerInvariant().Contains("prefab") ? PrefabObject(f.Name).transform : script.transform, false);
-                        var component = go.GetComponent(type) ?? go.AddComponent(type);
-                        if (component is Animation animation) animation.clip = new AnimationClip { name = f.Name };
-                        if (component is TMP_Text text) text.font = Asset<TMP_FontAsset>("Fonts/Placeholder-Medium");
-                        if (component is MonoBehaviour inner && type.Assembly == typeof(GameController).Assembly) Parts(Deserialized(inner), depth - 1);
-                        part = component;
-                    }
-                    if (part != null) f.SetValue(script, part);
-                }
-            return script;
+            foreach (var script in root.GetComponentsInChildren<MonoBehaviour>(true))
+                for (var t = script.GetType(); t != null && t.Assembly == typeof(GameController).Assembly; t = t.BaseType)
+                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (f.FieldType == typeof(AnimationClip) && f.GetValue(script) == null) f.SetValue(script, new AnimationClip { name = f.Name });
+                        else if (f.FieldType == typeof(EffectSoundBank) && f.GetValue(script) == null) f.SetValue(script, ScriptableObject.CreateInstance<EffectSoundBank>());
+            foreach (var animation in root.GetComponentsInChildren<Animation>(true))
+                if (!animation.clip) animation.clip = new AnimationClip { name = animation.name };
+            return root;
         }
     }
 }
