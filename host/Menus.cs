@@ -106,29 +106,13 @@ namespace Host
                 slot.transform.Find("existingDeleteButton").GetComponent<Button>().onClick.AddListener(slot.PressDeleteSave);
         }
 
-        /// <summary>The message handler with its dialog prefab (title, message, close button, text button and blocker).</summary>
-        public static MessageHandler Messages()
+        /// <summary>The message handler with the game scene's dialog prefab.</summary>
+        static void Messages()
         {
             var messages = Root<MessageHandler>("MessageHandler");
             Set(messages, "dialogParent", ChildObject(messages, "Dialogs").transform);
             Set(messages, "menuDialogParent", ChildObject(messages, "MenuDialogs").transform);
-            var dialog = Prefab<FlexibleTextDialog>("Dialog");
-            dialog.gameObject.AddComponent<UiTweener>();
-            Set(dialog, "buttonsParent", ChildObject(dialog, "Buttons").transform);
-            var close = Child<Button>(dialog, "closeButton");
-            UnityEventTools.AddPersistentListener(close.onClick, dialog.PressCloseButton);
-            Set(dialog, "closeButton", close);
-            Set(dialog, "titleText", Label<TextMeshProUGUI>(dialog, "Title").GetComponent<TextMeshProUGUI>());
-            Set(dialog, "messageText", Label<TextMeshProUGUI>(dialog, "Message").GetComponent<TextMeshProUGUI>());
-            var button = Prefab<Button>("TextButton");
-            button.targetGraphic = button.gameObject.AddComponent<Image>();
-            Label<TextMeshProUGUI>(button, "Label");
-            Set(dialog, "textButtonPrefab", button);
-            var blocker = Prefab<Image>("Blocker");
-            blocker.gameObject.AddComponent<CanvasGroup>();
-            Set(dialog, "fullscreenRaycastBlockerPrefab", blocker);
-            Set(messages, "dialogPrefab", dialog);
-            return messages;
+            Set(messages, "dialogPrefab", Hud.DialogPrefab());
         }
 
         /// <summary>The settings screen's widgets for a resolution carousel and a key binding.</summary>
