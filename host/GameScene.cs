@@ -103,6 +103,7 @@ namespace Host
             Hud.Build(game);
             MissionParts.Build();
             Menus.Game();
+            Handbooks.Build();
         }
 
         static T Add<T>(Component on) where T : Component => Deserialized(on.gameObject.AddComponent<T>());

@@ -93,7 +93,7 @@ namespace Host
             launch.gameObject.SetActive(false);
             Set(Get(ui, "tier3ProgressUI"), "launchButton", launch);
 
-            var handbook = Handbook();
+            var handbook = Handbooks.Book();
             var spawner = Root<PrefabSpawner>("HandbookSpawner");
             spawner.selector.rulesContainer.profileRules.Add(new PrefabProfileRules { profile = handbook.gameObject });
             ui.handbookSpawner = spawner;
@@ -180,25 +180,6 @@ namespace Host
             film.clip = new VideoClip { name = "Intro", length = IntroLength };
             var signal = intro.gameObject.AddComponent<CutsceneSignalEmitter>();
             film.loopPointReached += _ => signal.EndOfIntroCutscene();
-        }
-
-        /// <summary>The handbook the spawner places: its book, cover and an index with blank pages (the pages' content
-        /// is the handbook's own part of the scene).</summary>
-        static HandbookHandler Handbook()
-        {
-            var handler = Ui<HandbookHandler>(Prefabs(), "Handbook");
-            Set(handler, "handbookHolder", handler.gameObject.AddComponent<Canvas>());
-            var book = Ui<View.HandbookPrototype.Handbook>(handler, "Book");
-            book.gameObject.AddComponent<Canvas>();
-            Set(handler, "rotatePivot", book.transform);
-            book.TabParent = Ui<RectTransform>(book, "Tabs");
-            book.background = Ui<Image>(book, "Background");
-            var cover = book.BookCover = Ui<HandbookCover>(book, "Cover");
-            cover.Book = book;
-            Set(handler, "bookCover", cover);
-            Set(Ui<IndexRoot>(book, "Index"), "indexText", Text(book, "IndexText"));
-            for (int i = 1; i < 4; i++) Ui<TextPage>(book, "Page" + i);
-            return Fill(handler);
         }
 
         static FlexibleTextDialog DialogPrefab()

@@ -160,6 +160,9 @@ namespace Host
         /// <summary>A pointer click as the event system sends it: to the nearest click handler from the object up.</summary>
         static void Click(GameObject target)
         {
+            // The press before it reaches the nearest pointer-down handler (a blocker that listens for presses only).
+            for (var t = target ? target.transform : null; t; t = t.parent)
+                if (t.GetComponent<IPointerDownHandler>() is { } down) { down.OnPointerDown(new PointerEventData(EventSystem.current) { position = Mouse.current.position.ReadValue() }); break; }
             for (var t = target ? target.transform : null; t; t = t.parent)
             {
                 var handler = t.GetComponent<IPointerClickHandler>();
