@@ -1,6 +1,6 @@
 // The game scene's handbook (its pages as scene objects: cover, front pages, index, a chapter heading per part, a
-// region spread per mission, a page per building and per pair of animals of the missions, the summary), the utility
-// bar that opens it, the photo camera, the seedbank uplink panel, and the second handbook that holds the photo album.
+// region spread per mission, a page per building and per pair of animals of the missions, the summary), the photo
+// camera, the seedbank uplink panel, and the second handbook that holds the photo album.
 // Art stays blank; Scenes.Fill gives the rest its blank parts.
 using System.Collections.Generic;
 using System.Linq;
@@ -27,28 +27,9 @@ namespace Host
         public static void Build()
         {
             var ui = UIHandler.Instance;
-            Utilities(ui);
             Camera(ui);
             // The building pop-up's tutorial films per region: a blank asset (no film is known).
             Set(ui.infoPopup, "recordingData", Deserialized(ScriptableObject.CreateInstance<RecordingData>()));
-        }
-
-        /// <summary>The bar of options, handbook, return-to-base and seedbank buttons (it moves under the goal panel).</summary>
-        static void Utilities(UIHandler ui)
-        {
-            var bar = Ui<UtilityPanel>(ui, "UtilityPanel");
-            Add<UiTweener>(bar);
-            foreach (var (field, press) in new (string, UnityEngine.Events.UnityAction)[]
-                     { ("optionsButton", bar.PressOptionsButton), ("handbookButton", bar.PressHandbookButton), ("ejectButton", bar.PressEjectButton), ("seedbankButton", bar.PressSeedbankButton) })
-            {
-                var button = Ui<Button>(bar, field);
-                button.targetGraphic = button.gameObject.AddComponent<Image>();
-                UnityEventTools.AddPersistentListener(button.onClick, press);
-                Set(bar, field, Add<UiTweener>(button));
-            }
-            var highlight = Ui<Image>(ui, "SeedbankFirstAppearanceHighlight");
-            highlight.material = new Material((Shader)null);
-            Set(bar, "seedbankFirstAppearanceHighlight", highlight);
         }
 
         /// <summary>The photo camera (the cheat key O shows its power button): the viewfinder with shutter and close buttons,
