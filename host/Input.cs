@@ -191,6 +191,9 @@ namespace Host
         /// target up that has one.</summary>
         static void Click(GameObject target)
         {
+            // The press before it reaches the nearest pointer-down handler (a blocker that listens for presses only).
+            for (var t = target ? target.transform : null; t; t = t.parent)
+                if (t.GetComponent<IPointerDownHandler>() is { } down) { down.OnPointerDown(new PointerEventData(EventSystem.current) { position = Mouse.current.position.ReadValue() }); break; }
             for (var t = target ? target.transform : null; t; t = t.parent)
             {
                 var handlers = t.GetComponents<IPointerClickHandler>();
