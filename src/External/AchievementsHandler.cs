@@ -300,6 +300,7 @@ namespace External
 
         public void EvaluatePlaceBuildingCondition(ViewBuilding placedBuilding)
         {
+            EvaluatePlaceBuildingCondition(placedBuilding.UnderlyingBuilding);
         }
         
         public void EvaluatePlaceBuildingCondition(Building placedBuilding)

@@ -79,8 +79,6 @@ namespace View.UiHelpers.AnimalInterface
         {
             // Touches Instance so the singleton is resolved before anything else in Start uses it.
             var _ = Instance;
-            // Populate has an empty body, so _navButtons is never assigned here and the Update
-            // loop over it depends on it being set up by other means.
             Populate();
             // Starts hidden without animating, so the first Show call passes its IsHidden guard.
             _uiTweener.Hide(false, false);
@@ -94,6 +92,14 @@ namespace View.UiHelpers.AnimalInterface
 
         private void Populate()
         {
+            // One nav icon per animal of the mission, in the mission's order.
+            _navButtons = new List<AnimalNavIcon>();
+            foreach (AnimalType animalType in GameController.Instance.GameState.MissionData.animalsPresent.Keys)
+            {
+                AnimalNavIcon navButton = Instantiate(animalDisplayEntryPrefab, listParent);
+                navButton.Init(animalType);
+                _navButtons.Add(navButton);
+            }
         }
 
         private void Update()
