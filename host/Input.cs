@@ -185,15 +185,22 @@ namespace Host
             return hits.Count > 0 ? hits[0].gameObject : null;
         }
 
-        /// <summary>A pointer click as the event system sends it: to every click handler of the nearest object from the
-        /// target up that has one.</summary>
+        /// <summary>A pointer press as the event system sends it: down, up, then click, each to every handler of the nearest
+        /// object from the target up that has one.</summary>
         static void Click(GameObject target)
+        {
+            Send<IPointerDownHandler>(target, (h, e) => h.OnPointerDown(e));
+            Send<IPointerUpHandler>(target, (h, e) => h.OnPointerUp(e));
+            Send<IPointerClickHandler>(target, (h, e) => h.OnPointerClick(e));
+        }
+
+        static void Send<T>(GameObject target, Action<T, PointerEventData> send)
         {
             for (var t = target ? target.transform : null; t; t = t.parent)
             {
-                var handlers = t.GetComponents<IPointerClickHandler>();
+                var handlers = t.GetComponents<T>();
                 foreach (var handler in handlers)
-                    handler.OnPointerClick(new PointerEventData(EventSystem.current) { position = Mouse.current.position.ReadValue() });
+                    send(handler, new PointerEventData(EventSystem.current) { position = Mouse.current.position.ReadValue() });
                 if (handlers.Length > 0) return;
             }
         }
