@@ -142,7 +142,6 @@ namespace Host
             ui.difficultySelectPanel = Add<UiTweener>(difficulty);
             foreach (var text in new[] { "titleText", "approachText", "detailsTitleText", "detailsText", "settingsCanBeChangedText", "confirmButtonText" })
                 Set(difficulty, text, Label<TextMeshProUGUI>(difficulty, text));
-            Set(difficulty, "difficultyButtonsParent", Ui<RectTransform>(difficulty, "Buttons"));
             var confirm = Ui<Button>(difficulty, "ConfirmButton");
             confirm.targetGraphic = confirm.gameObject.AddComponent<Image>();
             UnityEventTools.AddPersistentListener(confirm.onClick, difficulty.PressConfirmButton);
