@@ -1,5 +1,9 @@
 // The "WorldMap" scene: the planet with its missions, the camera, the selection and its pop-up, the seed input, the
 // progress bar, the credits and the singletons the map's code reaches. Positions and tuning are placeholders.
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
 using Data;
 using Framework;
 using External;
@@ -107,6 +111,7 @@ namespace Host
             credits.gameObject.SetActive(false);
             Set(handler, "credits", credits);
 
+            BiomeIcons();
             var seed = SeedInput(main);
             var popup = Popup(main, handler, seed);
             Set(planet, "missionInfoPopup", popup);
@@ -217,6 +222,22 @@ namespace Host
             Set(unlock, "labelStringLookup", Label<TextMeshProUGUI>(unlock, "Label"));
             Set(popup, "unlockMissionButtonPrefab", unlock);
             return popup;
+        }
+
+        /// <summary>The biome icons the pop-up lists (UiPrefabObjectsHolder's type icons): a blank icon prefab for each tier-2
+        /// type a mission names.</summary>
+        static void BiomeIcons()
+        {
+            var field = typeof(UiPrefabObjectsHolder).GetField("typeIcons", BindingFlags.Instance | BindingFlags.NonPublic);
+            var icons = (IList)Activator.CreateInstance(field.FieldType);
+            foreach (var type in MissionConfig.Instance.missionData.SelectMany(m => m.tier2Types).Distinct())
+            {
+                var icon = Activator.CreateInstance(field.FieldType.GetGenericArguments()[0]);
+                Set(icon, "type", type);
+                Set(icon, "gameObject", Prefab<Image>(type + "Icon").gameObject);
+                icons.Add(icon);
+            }
+            field.SetValue(ScriptableObjectSingleton<UiPrefabObjectsHolder>.Instance, icons);
         }
 
         /// <summary>The custom seed panel: two coordinate fields with their placeholders, randomize, confirm and close.</summary>

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Controller;
 using Data;
 using Global;
@@ -24,8 +23,9 @@ namespace Game.Tests
     public class WorldMapHostTests : EngineTest
     {
         // TemperateQuarry's place on screen, the planet turned as the map opens (its mission 25 degrees east of the river's).
-        static string PickQuarryAndPlay(int after) => $"+{after} pointer 1109 712\n+1 click\n+10 button MainCanvas/MissionInfoPopup/seedButton\n" +
-                                                      "+2 button MainCanvas/CustomSeedInput/confirmButton\n+2 button MainCanvas/MissionInfoPopup/mainButton\nwait Main\n+10 key Escape\n";
+        static string PickQuarryAndPlay(int after) => $"+{after} pointer 1109 712\n+1 click\n+4 button MainCanvas/MissionInfoPopup/seedButton\n" +
+            "+1 type MainCanvas/CustomSeedInput/xInput 12.5\n+1 type MainCanvas/CustomSeedInput/yInput 100.25\n+1 button MainCanvas/CustomSeedInput/confirmButton\n" +
+            "+2 button MainCanvas/MissionInfoPopup/mainButton\nwait Main\n+10 key Escape\n";
 
         const string WinFirstMission = "+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n+1 button MainMenu/newGameButton\nwait Main\n" +
                                        "+20 hold RightShift 14\n+0 hold T 7\n+0 hold N 7\n+10 key E\n" + // cheats on, then the level won
@@ -34,8 +34,7 @@ namespace Game.Tests
         string _title;
         bool _winShown, _sequencePlayed, _playOffered;
 
-        /// <summary>The player's eyes and the keyboard the input file lacks: the pop-up's title and Play button as shown, the
-        /// win sequence's end, and the seed typed when its panel opens.</summary>
+        /// <summary>What the player sees on the map: the win sequence's end, the pop-up's title and its Play button.</summary>
         void Watch()
         {
             if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "WorldMap" || LoadingScreenManager.IsLoading) return;
@@ -45,20 +44,10 @@ namespace Game.Tests
             if (!popup.gameObject.activeSelf) return;
             _title = popup.transform.Find("missionTitleStringLookup").GetComponent<TextMeshProUGUI>().text;
             _playOffered = popup.transform.Find("mainButton").GetComponent<Button>().interactable;
-            var seed = popup.transform.parent.Find("CustomSeedInput");
-            var x = seed.Find("xInput").GetComponent<TMP_InputField>();
-            if (!seed.GetComponent<UiTweener>().IsHidden && x.text == "")
-            {
-                x.text = "12.5";
-                seed.Find("yInput").GetComponent<TMP_InputField>().text = "100.25";
-            }
         }
 
-        /// <summary>A run of the host as a new process: the game's statics start over.</summary>
         string Run(int frames, string input)
         {
-            typeof(ProfileSelectionHandler).GetField("_hasProfileBeenSelectedOnce", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            WorldMapSceneHandler.WonLastLevel = WorldMapSceneHandler.WasEndGame = false;
             var file = Path.Combine(DataPath, "input.txt");
             File.WriteAllText(file, "wait MainMenu\n" + input);
             EngineLoop.OnUpdate += Watch;
