@@ -125,15 +125,16 @@ namespace Host
             model.sharedMaterial = new Material((Shader)null);
             Set(view, "highlightRenderers", new List<Renderer> { model });
             if (Views.TryGetValue(type, out var views))
-                foreach (var script in views) Deserialized(view.gameObject.AddComponent(script));
-            if (type == Type.Airship) Child<View.Buildings.Tier3.Airship>(view, "Airship");
+                foreach (var script in views) FillFields(Deserialized(view.gameObject.AddComponent(script)), view, 3);
+            if (type == Type.Airship) Fill(Child<View.Buildings.Tier3.Airship>(view, "Airship"));
             if (Abilities.TryGetValue(type, out var power))
             {
                 var ability = Deserialized(view.gameObject.AddComponent<AbilityBuilding>());
                 ability.ability = power;
                 Set(ability, "buildingRenderer", model);
             }
-            return Art(Fill(view));
+            // ViewBuilding's own references past these (cable, arrow, indicator) are the game's to set at run time.
+            return Art(view);
         }
 
         /// <summary>The boat (its target tile is set at run time, so only its model is a part).</summary>
@@ -166,8 +167,8 @@ namespace Host
             var hover = UiPrefab<ExtraBuildingsHoverButton>("ExtraBuildingsHoverButton");
             hover.gameObject.AddComponent<Button>();
             ui.extraBuildingsHoverButton = hover;
-            ui.buildingArrow = Fill(UiPrefab<AlertArrow>("BuildingArrow"));
-            ui.sadAnimalArrow = Fill(UiPrefab<AlertArrow>("SadAnimalArrow"));
+            ui.buildingArrow = Arrow("BuildingArrow");
+            ui.sadAnimalArrow = Arrow("SadAnimalArrow");
             ui.connectivityIndicator = Indicator(UiPrefab<ConnectivityIndicator>("ConnectivityIndicator"));
             ui.dredgeIndicator = Indicator(UiPrefab<DredgeIndicator>("DredgeIndicator"));
             ui.confirmationDialogPrefab = Fill(UiPrefab<ConfirmationDialog>("ConfirmationDialog"));
@@ -177,6 +178,15 @@ namespace Host
             var line = Prefab<LineRenderer>("ParabolicLine");
             ui.parabolicLinePrefab = Deserialized(line.gameObject.AddComponent<ParabolicLine>());
             ui.tier3AnimalsButton = UiPrefab<Button>("Tier3AnimalsButton").gameObject;
+        }
+
+        /// <summary>An arrow: its image and its bounce (its test target stays unset: a set one would replace the real target).</summary>
+        static AlertArrow Arrow(string name)
+        {
+            var arrow = UiPrefab<AlertArrow>(name);
+            Set(arrow, "arrow", Child<Image>(arrow, "Arrow"));
+            Art(Child<Animation>(arrow, "arrowBounce")); // the clip the arrow rewinds by name
+            return arrow;
         }
 
         static T Indicator<T>(T indicator) where T : BaseBuildingIndicator
