@@ -10,6 +10,7 @@ using Lib;
 using Lib.Recyclers;
 using Menus.MenuElements;
 using Model;
+using Model.Buildings;
 using SoundManager;
 using Shapes;
 using TMPro;
@@ -127,6 +128,11 @@ namespace Host
             if (Views.TryGetValue(type, out var views))
                 foreach (var script in views) FillFields(Deserialized(view.gameObject.AddComponent(script)), view, 3);
             if (type == Type.Airship) Fill(Child<View.Buildings.Tier3.Airship>(view, "Airship"));
+            // The model's collider, where a ray looks for it: an ability building's to be pressed, a skyscraper's to be seen through.
+            var footprint = type.GetBuildingDataForType()?.footprint.x ?? 1;
+            var centre = (footprint - 1) / 2f;
+            if (Abilities.ContainsKey(type)) Colliders.Box(model, Layer.ActivatableBuilidng, new Vector3(centre, 0.5f, centre), new Vector3(footprint, 1f, footprint));
+            if (type.IsSkyscraper()) Colliders.Box(model, Layer.Skyscraper, new Vector3(centre, 1.5f, centre), new Vector3(footprint, 3f, footprint));
             if (Abilities.TryGetValue(type, out var power))
             {
                 var ability = Deserialized(view.gameObject.AddComponent<AbilityBuilding>());
