@@ -105,6 +105,7 @@ namespace Host
             MissionParts.Build();
             Menus.Game();
             Wildlife.Build();
+            Handbooks.Build();
         }
 
         static T Add<T>(Component on) where T : Component => Deserialized(on.gameObject.AddComponent<T>());
