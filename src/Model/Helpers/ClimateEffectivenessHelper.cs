@@ -33,15 +33,15 @@ namespace Model.Helpers
             var climateParameter = buildingData.GetClimateParameterForEffectivenessRanges();
             var climateState = GameController.Instance.GameState.climateState;
             var parameter = climateState.ClimateParameters[climateParameter];
-            // Indexed by the enum's int value, so the array order must match
-            // ClimateEffectivenessRange.
+            // The ranges are stored Poor, Adequate, Ideal (as BuildingData builds them and the
+            // climate panels read them), one below the enum's value: CantBuild has no range.
             var ranges = buildingData.GetClimateEffectivenessRanges();
             
             var idealMin = climateState.ConvertValue1To1000Range(
-                ranges[(int) ClimateEffectivenessRange.Ideal].minValue,
+                ranges[(int) ClimateEffectivenessRange.Ideal - 1].minValue,
                 climateParameter);
             var idealMax = climateState.ConvertValue1To1000Range(
-                ranges[(int) ClimateEffectivenessRange.Ideal].maxValue,
+                ranges[(int) ClimateEffectivenessRange.Ideal - 1].maxValue,
                 climateParameter);
             if (parameter >= idealMin &&
                 parameter <= idealMax)
@@ -50,10 +50,10 @@ namespace Model.Helpers
             }
 
             var standardMin = climateState.ConvertValue1To1000Range(
-                ranges[(int) ClimateEffectivenessRange.Adequate].minValue,
+                ranges[(int) ClimateEffectivenessRange.Adequate - 1].minValue,
                 climateParameter);
             var standardMax = climateState.ConvertValue1To1000Range(
-                ranges[(int) ClimateEffectivenessRange.Adequate].maxValue,
+                ranges[(int) ClimateEffectivenessRange.Adequate - 1].maxValue,
                 climateParameter);
             if (parameter >= standardMin && parameter <= standardMax)
             {
@@ -61,10 +61,10 @@ namespace Model.Helpers
             }
 
             var poorMin = climateState.ConvertValue1To1000Range(
-                ranges[(int) ClimateEffectivenessRange.Poor].minValue,
+                ranges[(int) ClimateEffectivenessRange.Poor - 1].minValue,
                 climateParameter);
             var poorMax = climateState.ConvertValue1To1000Range(
-                ranges[(int) ClimateEffectivenessRange.Poor].maxValue,
+                ranges[(int) ClimateEffectivenessRange.Poor - 1].maxValue,
                 climateParameter);
             if (parameter >= poorMin && parameter <= poorMax)
             {
