@@ -1,7 +1,7 @@
 // The wildlife of the "Main" scene: AnimalController with its tuning and the overhead flock, the animal tutorial, one view
-// prefab per animal group type (an individual with a collider on the Animal layer), and the older herds' parts (herd and
-// animal prefabs of the lure's configs, the sonar ping, the air reservation). Art stays blank; the tuning values are
-// placeholders (the scene's own aren't known).
+// prefab per animal group type (an individual with a collider on the Animal layer), the groups' dock and panel on the HUD,
+// and the older herds' parts (herd and animal prefabs of the lure's configs, the sonar ping, the air reservation). Art
+// stays blank; the tuning values are placeholders (the scene's own aren't known).
 using System;
 using System.Collections.Generic;
 using Controller;
@@ -9,10 +9,14 @@ using Data;
 using Framework;
 using Model;
 using UnityEngine;
+using TMPro;
+using UnityEngine.UI;
 using Utils.UiAnimation;
 using View;
 using View.Animals;
 using View.Handlers;
+using View.UiHelpers;
+using View.UiHelpers.AnimalInterface;
 using static Host.Scenes;
 
 namespace Host
@@ -52,6 +56,32 @@ namespace Host
                 groups.animalGroupPrefabs[data.type] = GroupView(data);
             groups.fallbackAnimalGroupPrefab = groups.animalGroupPrefabs[AnimalType.Deer];
 
+            // The HUD's groups: the dock (a button a group, the panel of the chosen one) and the panel over a hovered group.
+            var ui = UIHandler.Instance;
+            Set(ColorHandler.Instance, "happinessColorBlocks", new Dictionary<AnimalNeed.State, ColorHandler.HappinessColorBlock>
+            {
+                [AnimalNeed.State.Poor] = new ColorHandler.HappinessColorBlock { fill = Color.red },
+                [AnimalNeed.State.Adequate] = new ColorHandler.HappinessColorBlock { fill = Color.yellow },
+                [AnimalNeed.State.Ideal] = new ColorHandler.HappinessColorBlock { fill = Color.green },
+            });
+            Set(ui, "animalGroupPanelPrefab", GroupPanel(Prefabs(), "AnimalGroupPanel"));
+            var dock = Ui<AnimalNeedsDock>(ui, "AnimalNeedsDock");
+            dock.gameObject.AddComponent<UiTweener>().startsHidden = true;
+            ui.animalDock = dock.gameObject;
+            var button = Ui<AnimalGroupButton>(Prefabs(), "AnimalGroupButton");
+            button.gameObject.AddComponent<Button>();
+            FontText(button, "Name");
+            foreach (var field in new[] { "happiness", "flash", "icon" })
+            {
+                var image = Ui<Image>(button, field);
+                image.gameObject.AddComponent<IconHover>();
+                Set(button, field, image);
+            }
+            Set(dock, "groupButtonPrefab", Fill(button));
+            Set(dock, "infoPanel", GroupPanel(dock, "InfoPanel"));
+            Set(dock, "sortSprites", new Sprite[(int)AnimalNeedsDock.SortBy.Count]);
+            Fill(dock);
+
             // The older herds: the lure's configs get a herd and an animal prefab; the handler its ping and air reservation.
             var holder = ScriptableObjectSingleton<AnimalsPrefabHolder>.Instance;
             holder.herdPrefab = Prefab<Herd>("Herd");
@@ -59,7 +89,7 @@ namespace Host
             {
                 var animal = Prefab<Animal>(config.Key.ToString());
                 animal.gameObject.AddComponent<Animator>();
-                Child<MeshRenderer>(animal, "Model");
+                Model(animal);
                 animal.spawnParticlePrefab = PrefabObject("SpawnPoof");
                 animal.despawnParticlePrefab = PrefabObject("DespawnPoof");
                 config.Value.prefabs = new[] { animal };
@@ -72,6 +102,58 @@ namespace Host
             Set(herds, "overheadHeight", 14f);
             herds.overheadFlockPrefab = new Dictionary<Mission, GameObject>();
             foreach (Mission mission in Enum.GetValues(typeof(Mission))) herds.overheadFlockPrefab[mission] = flock.gameObject;
+        }
+
+        /// <summary>A group's panel: its happiness bar, info rows (label, value, warning), the need tiles and the bonuses.</summary>
+        static AnimalGroupPanel GroupPanel(Component parent, string name)
+        {
+            var panel = Ui<AnimalGroupPanel>(parent, name);
+            Set(panel, "uiTweener", panel.gameObject.AddComponent<UiTweener>());
+            var info = Ui<RectTransform>(panel, "InfoTiles");
+            for (int i = 0; i < 3; i++)
+            {
+                var row = Ui<RectTransform>(info, "Info" + i);
+                FontText(row, "Label");
+                FontText(row, "Value");
+                Ui<Image>(row, "Warning");
+            }
+            Set(panel, "infoTileContainer", info);
+            foreach (var title in new[] { "titleLabelObject", "needsTitleObject", "bonusTitleObject" })
+                Set(panel, title, FontText(panel, title).gameObject);
+            var need = Ui<NeedsTile>(Prefabs(), "NeedsTile");
+            Set(need, "labelObject", FontText(need, "Label").gameObject);
+            var threshold = Ui<Image>(Prefabs(), "Threshold");
+            FontText(threshold, "Text");
+            Set(need, "thresholdPrefab", threshold.gameObject);
+            Set(need, "thresholdColors", new[] { Color.red, Color.yellow, Color.green });
+            var icon = Ui<RectTransform>(Prefabs(), "TypeIcon");
+            Ui<Image>(icon, "Icon").gameObject.AddComponent<IconHover>();
+            Set(need, "typesIconPrefab", icon.gameObject);
+            Set(panel, "needsTilePrefab", Fill(need));
+            return Fill(panel);
+        }
+
+        /// <summary>An animal's blank model: a renderer with a blank material.</summary>
+        static MeshRenderer Model(Component animal)
+        {
+            var model = Child<MeshRenderer>(animal, "Model");
+            model.sharedMaterial = new Material((Shader)null);
+            return model;
+        }
+
+        static T Ui<T>(Component parent, string name) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent.transform, false);
+            return typeof(T) == typeof(RectTransform) ? go.GetComponent<T>() : Deserialized(go.AddComponent<T>());
+        }
+
+        /// <summary>A text whose font follows the language.</summary>
+        static TextMeshProUGUI FontText(Component parent, string name)
+        {
+            var text = Text(parent, name);
+            Deserialized(text.gameObject.AddComponent<FontLookup>());
+            return text;
         }
 
         static ViewAnimalGroup GroupView(AnimalGroupData data)
@@ -89,7 +171,7 @@ namespace Host
             Set(individual, "maxMoveSpeed", new FloatRange(0.5f, 1f));
             Set(individual, "rotationAnglePerSecond", 180f);
             Set(individual, "poofEffect", Prefab<ParticleSystem>("Poof"));
-            var model = Child<MeshRenderer>(individual, "Model");
+            var model = Model(individual);
             model.gameObject.layer = LayerMask.NameToLayer("Animal");
             model.gameObject.AddComponent<SphereCollider>().radius = 0.5f;
             individual.animalModel = model.transform;

@@ -99,9 +99,10 @@ namespace UnityEngine
 
         internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
         {
-            var gos = Objects.Where(g => !g.m_Destroyed && (includeInactive || g.activeInHierarchy)).ToList();
+            // Lazy: a single find stops at the first match (the callers copy the results before the world changes).
+            var gos = Objects.Where(g => !g.m_Destroyed && (includeInactive || g.activeInHierarchy));
             if (type.IsAssignableFrom(typeof(GameObject))) return gos.Cast<Object>();
-            return gos.SelectMany(g => g.Live(type)).Cast<Object>().ToList();
+            return gos.SelectMany(g => g.Live(type)).Cast<Object>();
         }
 
         // ---- life cycle ----
