@@ -2,6 +2,7 @@
 // parts its type's code reaches and the ability its building carries), the recyclers the stations launch, and the UI
 // prefabs of UiPrefabObjectsHolder. Art stays blank: each part a prefab's scripts reference is a blank child.
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Controller;
 using Data;
@@ -128,6 +129,14 @@ namespace Host
             if (Views.TryGetValue(type, out var views))
                 foreach (var script in views) FillFields(Deserialized(view.gameObject.AddComponent(script)), view, 3);
             if (type == Type.Airship) Fill(Child<View.Buildings.Tier3.Airship>(view, "Airship"));
+            // The animator or animation the view's script finds among the model's parts.
+            if (type is Type.RecyclingSilo or Type.LoadingPort) Child<Animator>(view, "Animator");
+            if (type is Type.Sandbank or Type.MonorailRecyclerStation) Child<Animation>(view, "Animation");
+            if (view.TryGetComponent<ViewIrrigator>(out var irrigator)) // a pair of sprinklers a rotation
+                Set(irrigator, "sprinklers", Enumerable.Range(0, 4).Select(r => new ViewIrrigator.GameObjectPair
+                    { first = ChildObject(view, "Sprinkler" + r + "A"), second = ChildObject(view, "Sprinkler" + r + "B") }).ToList());
+            if (view.TryGetComponent<ViewMonorailRecyclingStation>(out var station)) // its vehicle opens to take a building
+                Art(Child<Animation>((Component)typeof(ViewMonorailRecyclingStation).GetField("recyclingMonorailVehiclePrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(station), "Open"));
             // The model's collider, where a ray looks for it: an ability building's to be pressed, a skyscraper's to be seen through.
             var footprint = type.GetBuildingDataForType()?.footprint.x ?? 1;
             var centre = (footprint - 1) / 2f;
@@ -160,6 +169,8 @@ namespace Host
             button.gameObject.AddComponent<Button>().targetGraphic = button.GetComponent<Image>();
             Deserialized(button.gameObject.AddComponent<TypeComponent>());
             Deserialized(button.gameObject.AddComponent<UiTweener>());
+            var grow = Deserialized(button.gameObject.AddComponent<Utils.UiAnimation.Animations.OnShow.GrowOnShow>()); // the tier reveal grows it
+            grow.toAnimate = ChildObject(button, "Visual").transform;
             // Its info pop-up is the HUD's, handed over in Init.
             Set(button, "costText", Text(button, "Cost"));
             Set(button, "costHolder", ChildObject(button, "CostHolder"));
