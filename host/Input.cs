@@ -143,13 +143,19 @@ namespace Host
         static GameObject Find(Line line, string path)
         {
             var target = GameObject.Find(path);
-            int open = path.LastIndexOf('['), slash = path.LastIndexOf('/');
-            if (!target && open > slash && slash > 0 && GameObject.Find(path.Substring(0, slash)) is { } parent)
+            if (!target && path.Contains("[")) // name[n]: the n-th active child of that name, at any step of the path
             {
-                var name = path.Substring(slash + 1, open - slash - 1);
-                int n = int.Parse(path.Substring(open + 1).TrimEnd(']'), CultureInfo.InvariantCulture);
-                foreach (Transform child in parent.transform)
-                    if (child.name == name && child.gameObject.activeInHierarchy && n-- == 0) return child.gameObject;
+                var names = path.Split('/');
+                target = GameObject.Find(names[0]);
+                for (int i = 1; target && i < names.Length; i++)
+                {
+                    int open = names[i].IndexOf('['), n = open < 0 ? 0 : int.Parse(names[i][(open + 1)..^1], CultureInfo.InvariantCulture);
+                    var name = open < 0 ? names[i] : names[i][..open];
+                    GameObject next = null;
+                    foreach (Transform child in target.transform)
+                        if (child.name == name && child.gameObject.activeInHierarchy && n-- == 0) { next = child.gameObject; break; }
+                    target = next;
+                }
             }
             return target ? target : throw new ArgumentException($"input line {line.Number}: no active object {path}");
         }

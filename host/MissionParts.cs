@@ -2,6 +2,7 @@
 // capture, the timelapse, the ending, ambience and the cheats; and what the map's own prefabs carry for their code.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Controller;
 using Lib.Debug;
@@ -46,6 +47,9 @@ namespace Host
             Fill(timelapse);
             Ending();
             Ambience();
+            var pinger = Root<View.Audio.ScorePinger>("ScorePinger"); // the currency's ping as the leaves arrive
+            pinger.gameObject.AddComponent<AudioSource>();
+            pinger.clips = new[] { new AudioClip { name = "Ping", length = 0.2f } };
             // The launch button the tier-3 dial shows once the mission's goals are met.
             var launch = (Button)Get(Get(UIHandler.Instance, "tier3ProgressUI"), "launchButton");
             UnityEventTools.AddPersistentListener(launch.onClick, ProgressionInterfaceHandler.Instance.PressLaunchButton);
@@ -53,7 +57,7 @@ namespace Host
             Root<DebugUtils>("DebugUtils");
             Root<QFSW.QC.QuantumConsole>("Quantum Console");
             MapPrefabs();
-            foreach (var script in Object.FindObjectsOfType<MonoBehaviour>(true)) SilentBanks(script);
+            foreach (var script in Object.FindObjectsOfType<MonoBehaviour>(true).Concat(Prefabs().GetComponentsInChildren<MonoBehaviour>(true))) SilentBanks(script);
         }
 
         /// <summary>The payouts, the meters (one panel a parameter) and the goal list (one item a shown condition).</summary>
@@ -111,6 +115,7 @@ namespace Host
             var rain = Child<RainAndLightning>(camera, "RainAndLightning");
             var flash = Ui<LightningFlash>(rain.transform, "Lightning");
             flash.gameObject.AddComponent<Image>();
+            Set(flash, "flashBrightness", new Framework.FloatRange(0.5f, 1f));
             Set(rain, "lightning", flash);
             Fill(rain);
             var weather = BlankMaterials(Root<WeatherHandler>("WeatherHandler"));
@@ -188,11 +193,10 @@ namespace Host
                 Set(leaf, "_potentialLeaves", new[] { shape });
                 Set(leaf, "_possibleColours", new[] { Color.green });
             }
-            foreach (var burnable in Object.FindObjectsOfType<Burnable>(true))
-                Set(burnable, "fireEffect", Child<ParticleSystem>(Prefabs(), "Fire"));
-            foreach (var morpher in Object.FindObjectsOfType<WaterCubeMorpher>(true))
-                ((MeshFilter)typeof(WaterCubeMorpher).GetField("waterCube", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(morpher))
-                    .sharedMesh = new Mesh { name = "WaterCube", vertices = new Vector3[24] };
+            var tile = (Component)Get(Controller.Map.MapController.Instance, "gameplayTilePrefab");
+            Set(tile.GetComponent<Burnable>(), "fireEffect", Child<ParticleSystem>(Prefabs(), "Fire"));
+            var morpher = Framework.ScriptableObjectSingleton<Data.PrefabHolder>.Instance.waterCubeMorpherPrefab;
+            ((MeshFilter)Get(morpher, "waterCube")).sharedMesh = new Mesh { name = "WaterCube", vertices = new Vector3[24] };
         }
 
         /// <summary>A silent bank in each empty sound-bank field of a game script (the scene's own banks are art).</summary>
@@ -209,8 +213,11 @@ namespace Host
                     }
         }
 
-        static object Get(object target, string field) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+        static object Get(object target, string field)
+        {
+            for (var t = target.GetType(); ; t = t.BaseType)
+                if (t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) is { } f) return f.GetValue(target);
+        }
 
         static T Ui<T>(Transform parent, string name) where T : Component
         {

@@ -20,6 +20,8 @@ namespace UnityEngine
             set { if (this is Component c) { if (c.m_GameObject != null) c.m_GameObject.m_Name = value; } else m_Name = value; }
         }
 
+        public HideFlags hideFlags { get; set; }
+
         public int GetInstanceID() => m_InstanceID;
         internal void NewInstanceID() => m_InstanceID = ++s_NextId;
 
@@ -86,5 +88,12 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => World.FindObjects(typeof(T), includeInactive).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type type) => World.FindObjects(type, false).ToArray();
         public static Object[] FindObjectsOfType(Type type, bool includeInactive) => World.FindObjects(type, includeInactive).ToArray();
+    }
+
+    [Flags]
+    public enum HideFlags
+    {
+        None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32,
+        DontSave = 52, HideAndDontSave = 61
     }
 }

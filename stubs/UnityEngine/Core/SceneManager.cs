@@ -209,6 +209,7 @@ namespace UnityEngine.SceneManagement
             s_RootOrder.Clear();
             s_Loading = default;
             s_Inited = false;
+            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null; // a new process: the last run's listeners are gone
             Init();
         }
     }

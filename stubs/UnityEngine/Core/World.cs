@@ -99,7 +99,9 @@ namespace UnityEngine
 
         internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
         {
-            var gos = Objects.Where(g => !g.m_Destroyed && (includeInactive || g.activeInHierarchy)).ToList();
+            // Not the objects marked DontSave (here: also what they hold, as the host keeps its prefab templates, assets to
+            // the engine, under such a holder).
+            var gos = Objects.Where(g => !g.m_Destroyed && (includeInactive || g.activeInHierarchy) && (g.transform.root.gameObject.hideFlags & HideFlags.DontSave) != HideFlags.DontSave).ToList();
             if (type.IsAssignableFrom(typeof(GameObject))) return gos.Cast<Object>();
             return gos.SelectMany(g => g.Live(type)).Cast<Object>().ToList();
         }

@@ -1,0 +1,74 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Controller;
+using Lib.Debug;
+using QFSW.QC;
+using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
+using View.Audio;
+using View.Handlers;
+using View.UiHelpers.Panels;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The mission's other parts from the host's start, played with the host's input: the cheats, the climate
+    /// panel and its payouts, the weather, the music, the ending and the world map.</summary>
+    public class MissionHostTests : EngineTest
+    {
+        const string Meters = "UI/ClimateInterface/Meters/ClimateParameterPanel(Clone)";
+
+        /// <summary>A new game to default play (intro skipped, Normal chosen, tutorial skipped), then the cheats: Right
+        /// Shift+T+N opens them. Frames at 20 a second.</summary>
+        const string NewGameAndCheats = Host.InputScript.NewGame + "wait Main\n+70 key Escape\n" +
+            "+70 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]\n" +
+            "+1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton\n+20 button UI/SkipTutorialButton\n+20 hold RightShift 10\n+0 hold T 2\n+0 hold N 2\n";
+
+        string Run(int frames, string input)
+        {
+            // A run as a new process: the statics the cheats and the profile picker keep start over.
+            typeof(DebugUtils).GetField("_canUseCheats", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            typeof(ProfileSelectionHandler).GetField("_hasProfileBeenSelectedOnce", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            var file = Path.Combine(DataPath, "input.txt");
+            File.WriteAllText(file, NewGameAndCheats + input);
+            return Host.Program.Run("--frames", frames.ToString(), "--dt", "0.05", "--data", DataPath, "--input", file);
+        }
+
+        [Fact]
+        public void CheatsOpenTheClimatePanelPaysItsGoalsAndTheWeatherAndItsMusicStart()
+        {
+            // Right Shift+M: +1000; backquote: the console; 24 s on (a playlist track can be interrupted once it has played 20 s), Right
+            // Shift+C: the meters' debug arrows, which raise humidity to 60% (over 40%: the birds, 100) and lower the
+            // temperature to 20°C (with over 50%: the weather, 200).
+            var summary = Run(1100, "+5 hold RightShift 3\n+1 key M\n+5 key Backquote\n+480 hold RightShift 3\n+1 key C\n" +
+                string.Concat(Enumerable.Repeat($"+2 button {Meters}[1]/Debug/Up\n", 4)) + $"+2 button {Meters}[0]/Debug/Down\n+2 button {Meters}[0]/Debug/Down\n");
+
+            Assert.True(DebugUtils.CanUseCheats);
+            Assert.True(QuantumConsole.Instance.IsActive);
+            var meters = ClimateInterfaceHandler.Instance.climatePanelParent.GetComponentsInChildren<ClimateParameterPanel>().Select(p => p.text.text);
+            Assert.Equal(new[] { "20°C", "60%" }, meters);
+            Assert.Contains("currency=2300 ", summary); // 1000 + 1000 + 100 + 200
+            var climate = GameController.Instance.GameState.climateState;
+            Assert.Equal(new[] { "SpawnOverheadBirds", "WeatherRestored" }, climate.ClimateBlackboard.paidOutThresholds.OrderBy(k => k));
+            // The weather's cycle runs from the moment its condition was met: the rain's fog thickens, its music plays.
+            Assert.InRange(climate.WeatherCycleTimer, 11f, 13f);
+            Assert.True(((PostProcessVolume)typeof(WeatherHandler).GetField("rainVolume", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(WeatherHandler.Instance)).weight > 0.3f);
+            Assert.Equal("temperateRainTrack", MusicController.Instance.currentTrack.name);
+            Assert.Contains("errors=0 exceptions=0", summary);
+        }
+
+        [Fact]
+        public void TheDebugMenusEndLevelShowsTheEndingWhoseContinueLoadsTheWorldMapWithTheMissionCompleted()
+        {
+            // Paused, the options' debug menu button opens the debug menu; its End level shows the ending screen, whose
+            // buttons fade in; Continue zooms out and loads the world map.
+            var summary = Run(760, "+10 key Escape\n+10 button PauseMenu/optionsButton\n+10 button Settings/debugMenuButton\n" +
+                "+10 button UI/debugMenuPanel/EndLevelButton\n+170 button EndingScreen/EndingCanvas/Buttons/continueButton\nwait WorldMap\n+20 key Escape\n");
+
+            Assert.Contains("scene=WorldMap", summary);
+            Assert.Contains("unlocked=TemperateRiver,TemperateQuarry completed=TemperateRiver", summary);
+            Assert.Contains("errors=0 exceptions=0", summary);
+        }
+    }
+}
