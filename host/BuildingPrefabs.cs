@@ -10,6 +10,8 @@ using Lib;
 using Lib.Recyclers;
 using Menus.MenuElements;
 using Model;
+using Model.Buildings;
+using SoundManager;
 using Shapes;
 using TMPro;
 using UnityEngine;
@@ -104,8 +106,8 @@ namespace Host
             Set(holder, "_rubbleBuildingLookup", rubble);
             holder.recyclerPrefabs = new PrefabHolder.RecyclerPrefabs
             {
-                waterRecyclerPrefab = Parts(Prefab<WaterRecycler>("WaterRecycler")),
-                airRecyclerPrefab = Parts(Prefab<AirRecycler>("AirRecycler")),
+                waterRecyclerPrefab = Boat(),
+                airRecyclerPrefab = Art(Fill(Prefab<AirRecycler>("AirRecycler"))),
             };
             holder.oceanSwellPrefab = PrefabObject("OceanSwell");
             UiPrefabs(ScriptableObjectSingleton<UiPrefabObjectsHolder>.Instance);
@@ -124,15 +126,29 @@ namespace Host
             model.sharedMaterial = new Material((Shader)null);
             Set(view, "highlightRenderers", new List<Renderer> { model });
             if (Views.TryGetValue(type, out var views))
-                foreach (var script in views) Parts((MonoBehaviour)Deserialized(view.gameObject.AddComponent(script)));
-            if (type == Type.Airship) Parts(Child<View.Buildings.Tier3.Airship>(view, "Airship"));
+                foreach (var script in views) FillFields(Deserialized(view.gameObject.AddComponent(script)), view, 3);
+            if (type == Type.Airship) Fill(Child<View.Buildings.Tier3.Airship>(view, "Airship"));
+            // The model's collider, where a ray looks for it: an ability building's to be pressed, a skyscraper's to be seen through.
+            var footprint = type.GetBuildingDataForType()?.footprint.x ?? 1;
+            var centre = (footprint - 1) / 2f;
+            if (Abilities.ContainsKey(type)) Colliders.Box(model, Layer.ActivatableBuilidng, new Vector3(centre, 0.5f, centre), new Vector3(footprint, 1f, footprint));
+            if (type.IsSkyscraper()) Colliders.Box(model, Layer.Skyscraper, new Vector3(centre, 1.5f, centre), new Vector3(footprint, 3f, footprint));
             if (Abilities.TryGetValue(type, out var power))
             {
                 var ability = Deserialized(view.gameObject.AddComponent<AbilityBuilding>());
                 ability.ability = power;
                 Set(ability, "buildingRenderer", model);
             }
-            return view;
+            // ViewBuilding's own references past these (cable, arrow, indicator) are the game's to set at run time.
+            return Art(view);
+        }
+
+        /// <summary>The boat (its target tile is set at run time, so only its model is a part).</summary>
+        static WaterRecycler Boat()
+        {
+            var boat = Prefab<WaterRecycler>("WaterRecycler");
+            boat.boat = Art(Child<Animation>(boat, "Boat"));
+            return boat;
         }
 
         /// <summary>The UI prefabs the game instantiates: the build bar's button (with its type, cost and icon), the unlock
@@ -144,19 +160,24 @@ namespace Host
             button.gameObject.AddComponent<Button>().targetGraphic = button.GetComponent<Image>();
             Deserialized(button.gameObject.AddComponent<TypeComponent>());
             Deserialized(button.gameObject.AddComponent<UiTweener>());
-            ui.buildingButtonPrefab = Parts(button);
-            ui.buttonUnlockConditionBlockerPrefab = Parts(UiPrefab<BuildingButtonUnlockConditionBlocker>("UnlockBlocker"));
+            // Its info pop-up is the HUD's, handed over in Init.
+            Set(button, "costText", Text(button, "Cost"));
+            Set(button, "costHolder", ChildObject(button, "CostHolder"));
+            foreach (var image in new[] { "icon", "border", "halfSplitBg" }) Set(button, image, Child<Image>(button, image));
+            Set(button, "halfSplitMask", ChildObject(button, "HalfSplitMask"));
+            ui.buildingButtonPrefab = button;
+            ui.buttonUnlockConditionBlockerPrefab = Fill(UiPrefab<BuildingButtonUnlockConditionBlocker>("UnlockBlocker"));
             var panel = UiPrefab<ExtraBuildingsPanel>("ExtraBuildingsPanel");
             Deserialized(panel.gameObject.AddComponent<UiTweener>());
-            ui.extraBuildingsPanel = Parts(panel);
+            ui.extraBuildingsPanel = Fill(panel);
             var hover = UiPrefab<ExtraBuildingsHoverButton>("ExtraBuildingsHoverButton");
             hover.gameObject.AddComponent<Button>();
             ui.extraBuildingsHoverButton = hover;
-            ui.buildingArrow = Parts(UiPrefab<AlertArrow>("BuildingArrow"));
-            ui.sadAnimalArrow = Parts(UiPrefab<AlertArrow>("SadAnimalArrow"));
+            ui.buildingArrow = Arrow("BuildingArrow");
+            ui.sadAnimalArrow = Arrow("SadAnimalArrow");
             ui.connectivityIndicator = Indicator(UiPrefab<ConnectivityIndicator>("ConnectivityIndicator"));
             ui.dredgeIndicator = Indicator(UiPrefab<DredgeIndicator>("DredgeIndicator"));
-            ui.confirmationDialogPrefab = Parts(UiPrefab<ConfirmationDialog>("ConfirmationDialog"));
+            ui.confirmationDialogPrefab = Fill(UiPrefab<ConfirmationDialog>("ConfirmationDialog"));
             foreach (var b in new[] { "confirmButton", "cancelButton" })
                 Text(((Component)typeof(ConfirmationDialog).GetField(b, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ui.confirmationDialogPrefab)), "Label");
             ui.lineIndicatorPrefab = Prefab<Polyline>("LineIndicator");
@@ -165,10 +186,19 @@ namespace Host
             ui.tier3AnimalsButton = UiPrefab<Button>("Tier3AnimalsButton").gameObject;
         }
 
+        /// <summary>An arrow: its image and its bounce (its test target stays unset: a set one would replace the real target).</summary>
+        static AlertArrow Arrow(string name)
+        {
+            var arrow = UiPrefab<AlertArrow>(name);
+            Set(arrow, "arrow", Child<Image>(arrow, "Arrow"));
+            Art(Child<Animation>(arrow, "arrowBounce")); // the clip the arrow rewinds by name
+            return arrow;
+        }
+
         static T Indicator<T>(T indicator) where T : BaseBuildingIndicator
         {
             Deserialized(indicator.gameObject.AddComponent<UiTweener>());
-            return Parts(indicator);
+            return Fill(indicator);
         }
 
         static T UiPrefab<T>(string name) where T : Component
@@ -178,37 +208,17 @@ namespace Host
             return Deserialized(go.AddComponent<T>());
         }
 
-        /// <summary>A blank part for each unset serialized reference of the script: a child with the field's component (and
-        /// that component's own references in turn; a "...Prefab" field gets an inactive template), a blank clip, material
-        /// or sound bank. References the game sets at run time (its views and tiles) stay unset.</summary>
-        static T Parts<T>(T script, int depth = 2) where T : MonoBehaviour
+        /// <summary>What Fill leaves for art: a blank clip in each animation and clip field, a silent bank in each sound field.</summary>
+        static T Art<T>(T root) where T : Component
         {
-            for (var t = script.GetType(); t != null && t.Assembly == typeof(GameController).Assembly; t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || (Object)(f.GetValue(script) as Object) != null) continue;
-                    var type = f.FieldType;
-                    object part = null;
-                    if (type == typeof(AnimationClip)) part = new AnimationClip { name = f.Name };
-                    else if (type == typeof(Material)) part = new Material((Shader)null) { name = f.Name };
-                    else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) part = ScriptableObject.CreateInstance(type);
-                    else if (type == typeof(GameObject)) part = ChildObject(script, f.Name);
-                    else if (type == typeof(Transform)) part = ChildObject(script, f.Name).transform;
-                    else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && depth > 0
-                             && !typeof(ViewBuilding).IsAssignableFrom(type) && !typeof(View.Tiles.Gameplay.GameplayTile).IsAssignableFrom(type))
-                    {
-                        var go = typeof(Graphic).IsAssignableFrom(type) || typeof(Selectable).IsAssignableFrom(type) || type == typeof(RectTransform)
-                            ? new GameObject(f.Name, typeof(RectTransform)) : new GameObject(f.Name);
-                        go.transform.SetParent(f.Name.ToLowerInvariant().Contains("prefab") ? PrefabObject(f.Name).transform : script.transform, false);
-                        var component = go.GetComponent(type) ?? go.AddComponent(type);
-                        if (component is Animation animation) animation.clip = new AnimationClip { name = f.Name };
-                        if (component is TMP_Text text) text.font = Asset<TMP_FontAsset>("Fonts/Placeholder-Medium");
-                        if (component is MonoBehaviour inner && type.Assembly == typeof(GameController).Assembly) Parts(Deserialized(inner), depth - 1);
-                        part = component;
-                    }
-                    if (part != null) f.SetValue(script, part);
-                }
-            return script;
+            foreach (var script in root.GetComponentsInChildren<MonoBehaviour>(true))
+                for (var t = script.GetType(); t != null && t.Assembly == typeof(GameController).Assembly; t = t.BaseType)
+                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (f.FieldType == typeof(AnimationClip) && f.GetValue(script) == null) f.SetValue(script, new AnimationClip { name = f.Name });
+                        else if (f.FieldType == typeof(EffectSoundBank) && f.GetValue(script) == null) f.SetValue(script, ScriptableObject.CreateInstance<EffectSoundBank>());
+            foreach (var animation in root.GetComponentsInChildren<Animation>(true))
+                if (!animation.clip) animation.clip = new AnimationClip { name = animation.name };
+            return root;
         }
     }
 }

@@ -4,7 +4,7 @@
 // "wait <Scene>" (the following lines wait until that scene has loaded and the loading screen is done). "#" starts a
 // comment. Verbs: key <Key>, hold <Key> <frames>, pointer <x> <y>, tile <x> <z>, click [left|right], scroll <delta>,
 // button <path>, toggle <path>, type <path> <text> (into an input field), slide <path> <value> (a slider's handle
-// dragged to the value). A path's last name may end in [N]: the Nth (from 0) active child of that name, e.g. a list entry.
+// dragged to the value). A name in a path may end in [N]: the Nth (from 0) active child of that name, e.g. a list entry.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -110,7 +110,9 @@ namespace Host
                     break;
                 case "tile":
                     mouse.SetPosition(TileOnScreen(int.Parse(w[1], CultureInfo.InvariantCulture), int.Parse(w[2], CultureInfo.InvariantCulture)));
-                    Console.WriteLine($"[host] tile {w[1]} {w[2]} is at screen point {mouse.position.ReadValue()}");
+                    var point = mouse.position.ReadValue();
+                    if (point.x < 0f || point.y < 0f || point.x >= Screen.width || point.y >= Screen.height)
+                        Console.WriteLine($"[host] input line {line.Number}: tile {w[1]} {w[2]} is off the screen, at {point}");
                     break;
                 case "click":
                     var button = w.Length > 1 && w[1] == "right" ? MouseButton.Right : MouseButton.Left;
@@ -143,21 +145,24 @@ namespace Host
         static GameObject Find(Line line, string path)
         {
             var target = GameObject.Find(path);
-            if (!target && path.Contains("[")) // name[n]: the n-th active child of that name, at any step of the path
+            if (!target && path.Contains('['))
             {
                 var names = path.Split('/');
-                target = GameObject.Find(names[0]);
-                for (int i = 1; target && i < names.Length; i++)
-                {
-                    int open = names[i].IndexOf('['), n = open < 0 ? 0 : int.Parse(names[i][(open + 1)..^1], CultureInfo.InvariantCulture);
-                    var name = open < 0 ? names[i] : names[i][..open];
-                    GameObject next = null;
-                    foreach (Transform child in target.transform)
-                        if (child.name == name && child.gameObject.activeInHierarchy && n-- == 0) { next = child.gameObject; break; }
-                    target = next;
-                }
+                var t = GameObject.Find(names[0]) is { } root ? root.transform : null;
+                for (int i = 1; t && i < names.Length; i++) t = Child(t, names[i]);
+                target = t ? t.gameObject : null;
             }
             return target ? target : throw new ArgumentException($"input line {line.Number}: no active object {path}");
+        }
+
+        /// <summary>The active child of that name; "name[N]" the Nth (from 0) of them.</summary>
+        static Transform Child(Transform parent, string name)
+        {
+            int open = name.IndexOf('['), n = open > 0 ? int.Parse(name[(open + 1)..^1], CultureInfo.InvariantCulture) : 0;
+            if (open > 0) name = name[..open];
+            foreach (Transform child in parent)
+                if (child.name == name && child.gameObject.activeInHierarchy && n-- == 0) return child;
+            return null;
         }
 
         void Later(int frame, Action action) => _later.Add(new KeyValuePair<int, Action>(frame, action));
@@ -182,15 +187,22 @@ namespace Host
             return hits.Count > 0 ? hits[0].gameObject : null;
         }
 
-        /// <summary>A pointer click as the event system sends it: to every click handler of the nearest object from the
-        /// target up that has one.</summary>
+        /// <summary>A pointer press as the event system sends it: down, up, then click, each to every handler of the nearest
+        /// object from the target up that has one.</summary>
         static void Click(GameObject target)
+        {
+            Send<IPointerDownHandler>(target, (h, e) => h.OnPointerDown(e));
+            Send<IPointerUpHandler>(target, (h, e) => h.OnPointerUp(e));
+            Send<IPointerClickHandler>(target, (h, e) => h.OnPointerClick(e));
+        }
+
+        static void Send<T>(GameObject target, Action<T, PointerEventData> send)
         {
             for (var t = target ? target.transform : null; t; t = t.parent)
             {
-                var handlers = t.GetComponents<IPointerClickHandler>();
+                var handlers = t.GetComponents<T>();
                 foreach (var handler in handlers)
-                    handler.OnPointerClick(new PointerEventData(EventSystem.current) { position = Mouse.current.position.ReadValue() });
+                    send(handler, new PointerEventData(EventSystem.current) { position = Mouse.current.position.ReadValue() });
                 if (handlers.Length > 0) return;
             }
         }
