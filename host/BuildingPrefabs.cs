@@ -126,6 +126,13 @@ namespace Host
             if (Views.TryGetValue(type, out var views))
                 foreach (var script in views) Parts((MonoBehaviour)Deserialized(view.gameObject.AddComponent(script)));
             if (type == Type.Airship) Parts(Child<View.Buildings.Tier3.Airship>(view, "Airship"));
+            // The irrigator's pair of sprinklers for each of its six rotations.
+            if (view.GetComponent<ViewIrrigator>() is { } irrigator)
+            {
+                var sprinklers = new List<ViewIrrigator.GameObjectPair>();
+                for (int i = 0; i < 6; i++) sprinklers.Add(new ViewIrrigator.GameObjectPair { first = ChildObject(view, "SprinklerA" + i), second = ChildObject(view, "SprinklerB" + i) });
+                Set(irrigator, "sprinklers", sprinklers);
+            }
             if (Abilities.TryGetValue(type, out var power))
             {
                 var ability = Deserialized(view.gameObject.AddComponent<AbilityBuilding>());

@@ -3,6 +3,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] protected Material m_Material;

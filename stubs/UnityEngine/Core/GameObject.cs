@@ -64,13 +64,28 @@ namespace UnityEngine
             if (typeof(Transform).IsAssignableFrom(componentType)) return null;
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (rt != null && !typeof(Transform).IsAssignableFrom(rt) && GetComponent(rt) == null) AddComponent(rt);
+                    if (rt == typeof(RectTransform)) ToRectTransform();
+                    else if (rt != null && !typeof(Transform).IsAssignableFrom(rt) && GetComponent(rt) == null) AddComponent(rt);
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.m_GameObject = this;
             m_Components.Add(c);
             World.RegisterComponent(c);
             World.Refresh(this, false);
             return c;
+        }
+
+        /// <summary>A component that requires a RectTransform turns the object's Transform into one, keeping its place in the
+        /// hierarchy and its local values, as the engine does.</summary>
+        void ToRectTransform()
+        {
+            if (m_Transform is RectTransform) return;
+            var old = m_Transform;
+            var rect = new RectTransform { m_GameObject = this, m_Parent = old.m_Parent };
+            rect.CopyLocalFrom(old);
+            if (old.m_Parent != null) old.m_Parent.m_Children[old.m_Parent.m_Children.IndexOf(old)] = rect;
+            foreach (var child in old.m_Children) { child.m_Parent = rect; rect.m_Children.Add(child); }
+            m_Components[m_Components.IndexOf(old)] = rect;
+            m_Transform = rect;
         }
 
         internal IEnumerable<Component> Live(Type type) => m_Components.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c));
