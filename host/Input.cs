@@ -110,7 +110,9 @@ namespace Host
                     break;
                 case "tile":
                     mouse.SetPosition(TileOnScreen(int.Parse(w[1], CultureInfo.InvariantCulture), int.Parse(w[2], CultureInfo.InvariantCulture)));
-                    Console.WriteLine($"[host] tile {w[1]} {w[2]} is at screen point {mouse.position.ReadValue()}");
+                    var point = mouse.position.ReadValue();
+                    if (point.x < 0f || point.y < 0f || point.x >= Screen.width || point.y >= Screen.height)
+                        Console.WriteLine($"[host] input line {line.Number}: tile {w[1]} {w[2]} is off the screen, at {point}");
                     break;
                 case "click":
                     var button = w.Length > 1 && w[1] == "right" ? MouseButton.Right : MouseButton.Left;
@@ -185,18 +187,22 @@ namespace Host
             return hits.Count > 0 ? hits[0].gameObject : null;
         }
 
-        /// <summary>A pointer click as the event system sends it: to every click handler of the nearest object from the
-        /// target up that has one.</summary>
+        /// <summary>A pointer press as the event system sends it: down, up, then click, each to every handler of the nearest
+        /// object from the target up that has one.</summary>
         static void Click(GameObject target)
         {
-            // The press before it reaches the nearest pointer-down handler (a blocker that listens for presses only).
-            for (var t = target ? target.transform : null; t; t = t.parent)
-                if (t.GetComponent<IPointerDownHandler>() is { } down) { down.OnPointerDown(new PointerEventData(EventSystem.current) { position = Mouse.current.position.ReadValue() }); break; }
+            Send<IPointerDownHandler>(target, (h, e) => h.OnPointerDown(e));
+            Send<IPointerUpHandler>(target, (h, e) => h.OnPointerUp(e));
+            Send<IPointerClickHandler>(target, (h, e) => h.OnPointerClick(e));
+        }
+
+        static void Send<T>(GameObject target, Action<T, PointerEventData> send)
+        {
             for (var t = target ? target.transform : null; t; t = t.parent)
             {
-                var handlers = t.GetComponents<IPointerClickHandler>();
+                var handlers = t.GetComponents<T>();
                 foreach (var handler in handlers)
-                    handler.OnPointerClick(new PointerEventData(EventSystem.current) { position = Mouse.current.position.ReadValue() });
+                    send(handler, new PointerEventData(EventSystem.current) { position = Mouse.current.position.ReadValue() });
                 if (handlers.Length > 0) return;
             }
         }
