@@ -142,6 +142,13 @@ namespace Host
             var centre = (footprint - 1) / 2f;
             if (Abilities.ContainsKey(type)) Colliders.Box(model, Layer.ActivatableBuilidng, new Vector3(centre, 0.5f, centre), new Vector3(footprint, 1f, footprint));
             if (type.IsSkyscraper()) Colliders.Box(model, Layer.Skyscraper, new Vector3(centre, 1.5f, centre), new Vector3(footprint, 3f, footprint));
+            // The irrigator's pair of sprinklers for each of its six rotations.
+            if (view.GetComponent<ViewIrrigator>() is { } irrigator)
+            {
+                var sprinklers = new List<ViewIrrigator.GameObjectPair>();
+                for (int i = 0; i < 6; i++) sprinklers.Add(new ViewIrrigator.GameObjectPair { first = ChildObject(view, "SprinklerA" + i), second = ChildObject(view, "SprinklerB" + i) });
+                Set(irrigator, "sprinklers", sprinklers);
+            }
             if (Abilities.TryGetValue(type, out var power))
             {
                 var ability = Deserialized(view.gameObject.AddComponent<AbilityBuilding>());
