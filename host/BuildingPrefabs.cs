@@ -2,7 +2,6 @@
 // parts its type's code reaches and the ability its building carries), the recyclers the stations launch, and the UI
 // prefabs of UiPrefabObjectsHolder. Art stays blank: each part a prefab's scripts reference is a blank child.
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using Controller;
 using Data;
@@ -132,9 +131,6 @@ namespace Host
             // The animator or animation the view's script finds among the model's parts.
             if (type is Type.RecyclingSilo or Type.LoadingPort) Child<Animator>(view, "Animator");
             if (type is Type.Sandbank or Type.MonorailRecyclerStation) Child<Animation>(view, "Animation");
-            if (view.TryGetComponent<ViewIrrigator>(out var irrigator)) // a pair of sprinklers a rotation
-                Set(irrigator, "sprinklers", Enumerable.Range(0, 4).Select(r => new ViewIrrigator.GameObjectPair
-                    { first = ChildObject(view, "Sprinkler" + r + "A"), second = ChildObject(view, "Sprinkler" + r + "B") }).ToList());
             if (view.TryGetComponent<ViewMonorailRecyclingStation>(out var station)) // its vehicle opens to take a building
                 Art(Child<Animation>((Component)typeof(ViewMonorailRecyclingStation).GetField("recyclingMonorailVehiclePrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(station), "Open"));
             // The model's collider, where a ray looks for it: an ability building's to be pressed, a skyscraper's to be seen through.
