@@ -8,7 +8,6 @@ using Controller;
 using Lib.Debug;
 using Model;
 using SoundManager;
-using TMPro;
 using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
@@ -50,6 +49,9 @@ namespace Host
             var pinger = Root<View.Audio.ScorePinger>("ScorePinger"); // the currency's ping as the leaves arrive
             pinger.gameObject.AddComponent<AudioSource>();
             pinger.clips = new[] { new AudioClip { name = "Ping", length = 0.2f } };
+            // The airship's view (the tier-3 building that ends the mission): its cable draws a line.
+            var airship = Framework.ScriptableObjectSingleton<Data.PrefabHolder>.Instance.GetBuildingPrefabFromType(Model.Type.Airship).GetComponentInChildren<View.Buildings.Tier3.Airship>(true);
+            ((Component)Get(airship, "cableClaw")).gameObject.AddComponent<LineRenderer>();
             // The launch button the tier-3 dial shows once the mission's goals are met.
             var launch = (Button)Get(Get(UIHandler.Instance, "tier3ProgressUI"), "launchButton");
             UnityEventTools.AddPersistentListener(launch.onClick, ProgressionInterfaceHandler.Instance.PressLaunchButton);
@@ -132,11 +134,11 @@ namespace Host
             ending.fullCanvasGroup = group;
             var buttons = Child<CanvasGroup>(group, "Buttons");
             var next = Child<Button>(buttons, "continueButton");
-            next.onClick.AddListener(ending.PressContinueButton);
-            Child<Button>(buttons, "recapButton").onClick.AddListener(ending.PressRecapButton);
+            UnityEventTools.AddPersistentListener(next.onClick, ending.PressContinueButton);
+            UnityEventTools.AddPersistentListener(Child<Button>(buttons, "recapButton").onClick, ending.PressRecapButton);
             Set(ending, "buttonsGroup", buttons);
             Set(ending, "continueButton", next);
-            Set(ending, "endingVideo", new VideoClip());
+            Set(ending, "endingVideo", new VideoClip { name = "Ending", length = 30 }); // the film's length: a placeholder
             Fill(ending);
             buttons.gameObject.SetActive(false);
             group.gameObject.SetActive(false);
@@ -184,7 +186,7 @@ namespace Host
             var tornado = Object.FindObjectOfType<ResourceTornadoHandler>();
             foreach (var f in new[] { "leafUp", "leafDown", "leafRecycle" })
             {
-                var leaf = (RotatingFlyingObject)typeof(ResourceTornadoHandler).GetField(f, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(tornado);
+                var leaf = (RotatingFlyingObject)Get(tornado, f);
                 var spin = ChildObject(leaf, "Rotatable").transform;
                 Set(leaf, "rotatableObject", spin);
                 var shape = ChildObject(spin, "Leaf");
