@@ -32,10 +32,7 @@ namespace Host
             // The camera carries the shader helper (water and terrain masks) and the undo glitch.
             var camera = Root<Camera>("Main Camera");
             camera.tag = "MainCamera";
-            // Looking down 45° along the map's diagonal, its pivot kept on the map (CameraController.Start hangs it there).
-            camera.transform.SetPositionAndRotation(new Vector3(0f, 14.142f, 0f), Quaternion.LookRotation(new Vector3(1f, -Mathf.Sqrt(2f), 1f)));
-            var cameraController = Add<CameraController>(camera);
-            cameraController.maxBounds = new Vector2(64f, 64f);
+            Add<CameraController>(camera);
             BlankMaterials(Add<ShaderHelper>(camera));
             BlankMaterials(Add<Rewind>(camera));
             Root<ControlsHandler>("ControlsHandler");

@@ -25,7 +25,17 @@ namespace UnityEngine
             m_LocalScale = other.m_LocalScale;
         }
 
-        public bool hasChanged { get; set; }
+        public bool hasChanged { get => m_HasChanged; set { m_HasChanged = value; if (value) Changed(); } }
+        bool m_HasChanged;
+        // Count the changes of the local values and the parent: of this transform, and (on its root) of its whole tree.
+        // The physics stand-in keeps world bounds by them.
+        internal int m_Version, m_TreeChanges;
+
+        void Changed()
+        {
+            m_Version++;
+            root.m_TreeChanges++;
+        }
 
         // ---- hierarchy ----
         public Transform parent
@@ -49,6 +59,7 @@ namespace UnityEngine
             if (p == (object)m_Parent) { return; }
             if (p != null && p.IsChildOf(this)) { Debug.LogError("Cannot make a transform a child of itself or of its own child."); return; }
             Vector3 wp = position; Quaternion wr = rotation; Vector3 ws = lossyScale;
+            Changed(); // the tree it leaves
             m_Parent?.m_Children.Remove(this);
             m_Parent = p;
             if (p != null)

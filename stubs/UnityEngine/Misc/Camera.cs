@@ -27,10 +27,22 @@ namespace UnityEngine
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 
+        // Every camera made, so finding the enabled ones needn't search the world's objects.
+        static readonly System.Collections.Generic.List<Camera> s_Cameras = new System.Collections.Generic.List<Camera>();
+
+        public Camera() { s_Cameras.Add(this); }
+
         // First enabled camera on an active object tagged "MainCamera".
         public static Camera main => allCameras.FirstOrDefault(c => c.CompareTag("MainCamera"));
 
-        public static Camera[] allCameras => FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
+        public static Camera[] allCameras
+        {
+            get
+            {
+                s_Cameras.RemoveAll(c => c.m_Destroyed);
+                return s_Cameras.Where(c => c.m_GameObject != null && c.enabled && c.m_GameObject.activeInHierarchy).ToArray();
+            }
+        }
 
         public float aspect
         {

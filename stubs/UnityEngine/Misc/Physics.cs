@@ -65,7 +65,7 @@ namespace UnityEngine
                 var c = s_Colliders[i];
                 if (c.m_Destroyed) { s_Colliders.RemoveAt(i--); continue; }
                 var go = c.gameObject;
-                if (go == null || !c.enabled || (layerMask & (1 << go.layer)) == 0) continue;
+                if (go == null || !c.enabled || (layerMask & (1 << go.layer)) == 0 || !c.MayHit(ray, radius, maxDistance)) continue;
                 var space = RaySpace.In(c.transform, ray, parents, 0);
                 if (space.active && c.Hit(ray, radius, space, out var hit) && hit.distance <= maxDistance)
                 {
@@ -117,6 +117,78 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
 
+        // The world box around the collider, kept while its shape and the transforms from it up (each with its change
+        // count) stay the same, checked only when something in its tree changed: a quick test before the exact one. A clone
+        // shares the original's until it makes its own.
+        sealed class WorldBox
+        {
+            public Collider owner;
+            public Transform[] chain;
+            public int[] versions;
+            public int treeChanges;
+            public Bounds shape;
+            public Vector3 min, max;
+
+            public bool Current(Collider c)
+            {
+                if (!ReferenceEquals(owner, c)) return false;
+                var root = chain[chain.Length - 1];
+                if (treeChanges == root.m_TreeChanges) return true; // nothing in its tree changed since
+                int i = 0;
+                for (var t = c.transform; (object)t != null; t = t.m_Parent, i++)
+                    if (i >= chain.Length || !ReferenceEquals(chain[i], t) || versions[i] != t.m_Version) return false;
+                if (i != chain.Length || shape != c.Shape) return false;
+                treeChanges = root.m_TreeChanges;
+                return true;
+            }
+        }
+
+        WorldBox m_Box;
+
+        /// <summary>A new shape: the world box is made again (as when the transform changes).</summary>
+        protected void ShapeChanged() => m_Box = null;
+
+        /// <summary>The collider's own box (a sphere: its centre and diameter), in its own space.</summary>
+        internal virtual Bounds Shape => default;
+
+        /// <summary>Whether the ray (a swept sphere of <paramref name="radius"/>) comes near the world box within the distance.</summary>
+        internal bool MayHit(Ray ray, float radius, float maxDistance)
+        {
+            var box = m_Box;
+            if (box == null || !box.Current(this))
+            {
+                var chain = new List<Transform>();
+                for (var t = transform; (object)t != null; t = t.m_Parent) chain.Add(t);
+                box = m_Box = new WorldBox { owner = this, chain = chain.ToArray(), versions = chain.ConvertAll(t => t.m_Version).ToArray(), treeChanges = chain[chain.Count - 1].m_TreeChanges, shape = Shape };
+                var world = WorldBounds(transform, box.shape);
+                box.min = world.min;
+                box.max = world.max;
+            }
+            float near = 0f, far = maxDistance;
+            Vector3 o = ray.origin, d = ray.direction;
+            return Slab(o.x, d.x, box.min.x - radius, box.max.x + radius, ref near, ref far)
+                && Slab(o.y, d.y, box.min.y - radius, box.max.y + radius, ref near, ref far)
+                && Slab(o.z, d.z, box.min.z - radius, box.max.z + radius, ref near, ref far);
+        }
+
+        static bool Slab(float o, float d, float lo, float hi, ref float near, ref float far)
+        {
+            if (d > -1e-9f && d < 1e-9f) return o >= lo && o <= hi;
+            float t1 = (lo - o) / d, t2 = (hi - o) / d;
+            if (t1 > t2) (t1, t2) = (t2, t1);
+            if (t1 > near) near = t1;
+            if (t2 < far) far = t2;
+            return near <= far;
+        }
+
+        internal virtual Bounds WorldBounds(Transform t, Bounds shape)
+        {
+            var world = new Bounds(t.TransformPoint(shape.min), Vector3.zero);
+            for (int corner = 1; corner < 8; corner++)
+                world.Encapsulate(t.TransformPoint(new Vector3((corner & 1) != 0 ? shape.max.x : shape.min.x, (corner & 2) != 0 ? shape.max.y : shape.min.y, (corner & 4) != 0 ? shape.max.z : shape.min.z)));
+            return world;
+        }
+
         /// <summary>The ray's first contact with this collider, with a sphere of <paramref name="radius"/> swept along it.</summary>
         internal virtual bool Hit(Ray ray, float radius, RaySpace space, out RaycastHit hit)
         {
@@ -160,16 +232,23 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; } = Vector3.one;
+        Vector3 m_Center, m_Size = Vector3.one;
 
-        internal override bool Hit(Ray ray, float radius, RaySpace space, out RaycastHit hit) => BoxHit(new Bounds(center, size), ray, radius, space, out hit);
+        public Vector3 center { get => m_Center; set { m_Center = value; ShapeChanged(); } }
+        public Vector3 size { get => m_Size; set { m_Size = value; ShapeChanged(); } }
+
+        internal override Bounds Shape => new Bounds(center, size);
+        internal override bool Hit(Ray ray, float radius, RaySpace space, out RaycastHit hit) => BoxHit(Shape, ray, radius, space, out hit);
     }
 
     /// <summary>Tested as its mesh's bounds; no mesh, no hits.</summary>
     public class MeshCollider : Collider
     {
-        public Mesh sharedMesh { get; set; }
+        Mesh m_Mesh;
+
+        public Mesh sharedMesh { get => m_Mesh; set { m_Mesh = value; ShapeChanged(); } }
+
+        internal override Bounds Shape => sharedMesh != null ? sharedMesh.bounds : default;
 
         internal override bool Hit(Ray ray, float radius, RaySpace space, out RaycastHit hit)
         {
@@ -180,8 +259,19 @@ namespace UnityEngine
 
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
+        Vector3 m_Center;
+        float m_Radius = 0.5f;
+
+        public Vector3 center { get => m_Center; set { m_Center = value; ShapeChanged(); } }
+        public float radius { get => m_Radius; set { m_Radius = value; ShapeChanged(); } }
+
+        internal override Bounds Shape => new Bounds(center, Vector3.one * (2f * radius));
+
+        internal override Bounds WorldBounds(Transform t, Bounds shape)
+        {
+            var s = t.lossyScale;
+            return new Bounds(t.TransformPoint(shape.center), shape.size * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z)));
+        }
 
         internal override bool Hit(Ray ray, float castRadius, RaySpace space, out RaycastHit hit)
         {
