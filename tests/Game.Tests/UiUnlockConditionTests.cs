@@ -63,10 +63,10 @@ namespace Game.Tests
         [Fact]
         public void ABuildingTheMissionCannotHoldCountsAsMet()
         {
-            var silos = new BuildingCountUnlockCondition { type = Type.RecyclingSilo, countRequired = 4 };
+            var freezers = new BuildingCountUnlockCondition { type = Type.FlashFreezer, countRequired = 4 };
             Map();
 
-            Assert.Equal(1f, silos.GetProgress(_state));
+            Assert.Equal(1f, freezers.GetProgress(_state));
         }
 
         [Fact]
