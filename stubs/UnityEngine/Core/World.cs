@@ -100,7 +100,9 @@ namespace UnityEngine
         internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
         {
             // Lazy: a single find stops at the first match (the callers copy the results before the world changes).
-            var gos = Objects.Where(g => !g.m_Destroyed && (includeInactive || g.activeInHierarchy));
+            // Not the objects marked DontSave (here: also what they hold, as the host keeps its prefab templates, assets to
+            // the engine, under such a holder).
+            var gos = Objects.Where(g => !g.m_Destroyed && (includeInactive || g.activeInHierarchy) && (g.transform.root.gameObject.hideFlags & HideFlags.DontSave) != HideFlags.DontSave);
             if (type.IsAssignableFrom(typeof(GameObject))) return gos.Cast<Object>();
             return gos.SelectMany(g => g.Live(type)).Cast<Object>();
         }
