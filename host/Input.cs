@@ -165,6 +165,16 @@ namespace Host
             return null;
         }
 
+        /// <summary>The player's hands at the start: no key or button held, the pointer mid-screen (at a screen edge the
+        /// camera would pan).</summary>
+        public static void Rest()
+        {
+            foreach (Key key in Enum.GetValues(typeof(Key)))
+                if (key != Key.None) Keyboard.current.SetKey(key, false);
+            foreach (MouseButton button in Enum.GetValues(typeof(MouseButton))) Mouse.current.SetButton(button, false);
+            Mouse.current.SetPosition(new Vector2(Screen.width / 2f, Screen.height / 2f));
+        }
+
         void Later(int frame, Action action) => _later.Add(new KeyValuePair<int, Action>(frame, action));
 
         static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);

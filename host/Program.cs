@@ -52,9 +52,10 @@ namespace Host
             try
             {
                 Scenes.Register();
+                // The engine's random numbers start from a fixed seed, so a run (its map) replays.
+                UnityEngine.Random.InitState(0);
                 SceneManager.LoadScene(Scenes.Boot);
-                // The player's pointer rests mid-screen (at a screen edge the camera would pan).
-                UnityEngine.InputSystem.Mouse.current.SetPosition(new Vector2(Screen.width / 2f, Screen.height / 2f));
+                InputScript.Rest();
                 int frame = 0;
                 while (frame < frames && !EngineLoop.QuitRequested)
                 {
