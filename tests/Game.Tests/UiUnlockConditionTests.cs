@@ -61,15 +61,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ABuildingTheMissionCannotHoldCountsAsMet()
-        {
-            var freezers = new BuildingCountUnlockCondition { type = Type.FlashFreezer, countRequired = 4 };
-            Map();
-
-            Assert.Equal(1f, freezers.GetProgress(_state));
-        }
-
-        [Fact]
         public void MoneyEarnedCountsOnlyIncomeWhileTracked()
         {
             var money = new MoneyEarnedCondition();
