@@ -128,11 +128,23 @@ namespace Host
             if (Views.TryGetValue(type, out var views))
                 foreach (var script in views) FillFields(Deserialized(view.gameObject.AddComponent(script)), view, 3);
             if (type == Type.Airship) Fill(Child<View.Buildings.Tier3.Airship>(view, "Airship"));
+            // The animator or animation the view's script finds among the model's parts.
+            if (type is Type.RecyclingSilo or Type.LoadingPort) Child<Animator>(view, "Animator");
+            if (type is Type.Sandbank or Type.MonorailRecyclerStation) Child<Animation>(view, "Animation");
+            if (view.TryGetComponent<ViewMonorailRecyclingStation>(out var station)) // its vehicle opens to take a building
+                Art(Child<Animation>((Component)typeof(ViewMonorailRecyclingStation).GetField("recyclingMonorailVehiclePrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(station), "Open"));
             // The model's collider, where a ray looks for it: an ability building's to be pressed, a skyscraper's to be seen through.
             var footprint = type.GetBuildingDataForType()?.footprint.x ?? 1;
             var centre = (footprint - 1) / 2f;
             if (Abilities.ContainsKey(type)) Colliders.Box(model, Layer.ActivatableBuilidng, new Vector3(centre, 0.5f, centre), new Vector3(footprint, 1f, footprint));
             if (type.IsSkyscraper()) Colliders.Box(model, Layer.Skyscraper, new Vector3(centre, 1.5f, centre), new Vector3(footprint, 3f, footprint));
+            // The irrigator's pair of sprinklers for each of its six rotations.
+            if (view.GetComponent<ViewIrrigator>() is { } irrigator)
+            {
+                var sprinklers = new List<ViewIrrigator.GameObjectPair>();
+                for (int i = 0; i < 6; i++) sprinklers.Add(new ViewIrrigator.GameObjectPair { first = ChildObject(view, "SprinklerA" + i), second = ChildObject(view, "SprinklerB" + i) });
+                Set(irrigator, "sprinklers", sprinklers);
+            }
             if (Abilities.TryGetValue(type, out var power))
             {
                 var ability = Deserialized(view.gameObject.AddComponent<AbilityBuilding>());
@@ -160,6 +172,8 @@ namespace Host
             button.gameObject.AddComponent<Button>().targetGraphic = button.GetComponent<Image>();
             Deserialized(button.gameObject.AddComponent<TypeComponent>());
             Deserialized(button.gameObject.AddComponent<UiTweener>());
+            var grow = Deserialized(button.gameObject.AddComponent<Utils.UiAnimation.Animations.OnShow.GrowOnShow>()); // the tier reveal grows it
+            grow.toAnimate = ChildObject(button, "Visual").transform;
             // Its info pop-up is the HUD's, handed over in Init.
             Set(button, "costText", Text(button, "Cost"));
             Set(button, "costHolder", ChildObject(button, "CostHolder"));

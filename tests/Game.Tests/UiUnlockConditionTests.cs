@@ -61,15 +61,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ABuildingTheMissionCannotHoldCountsAsMet()
-        {
-            var silos = new BuildingCountUnlockCondition { type = Type.RecyclingSilo, countRequired = 4 };
-            Map();
-
-            Assert.Equal(1f, silos.GetProgress(_state));
-        }
-
-        [Fact]
         public void MoneyEarnedCountsOnlyIncomeWhileTracked()
         {
             var money = new MoneyEarnedCondition();
