@@ -15,14 +15,6 @@ namespace Game.Tests
     /// the settings and continues the autosave.</summary>
     public class MenuHostTests : EngineTest
     {
-        // The key rebind clears its (static) flag 0.1 s of game time after the key, which the paused game never reaches:
-        // left set, it would keep later tests' keyboard from panning.
-        public override void Dispose()
-        {
-            View.Handlers.ControlsHandler.IsRemappingControl = false;
-            base.Dispose();
-        }
-
         // Three profiles; slot 0 deleted; slot 1 chosen, its starting currency set and tutorials off; a new game (intro
         // skipped, Normal chosen); paused: saved without a name and as "My game", which is then loaded; paused again: the
         // options' master volume and first key binding changed and accepted.
