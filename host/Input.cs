@@ -184,7 +184,9 @@ namespace Host
         {
             var tile = Controller.Map.MapController.Instance ? Controller.Map.MapController.Instance.GetGameplayTile(x, z) : null;
             if (!tile) throw new ArgumentException($"no map tile ({x}, {z})");
-            var p = Camera.main.WorldToScreenPoint(tile.GetSurfacePosition());
+            var camera = Camera.main;
+            if (!camera) throw new ArgumentException("no game camera (the intro film hides it)");
+            var p = camera.WorldToScreenPoint(tile.GetSurfacePosition());
             return new Vector2(p.x, p.y);
         }
 
