@@ -222,7 +222,8 @@ namespace Host
             return Deserialized(go.AddComponent<T>());
         }
 
-        /// <summary>What Fill leaves for art: a blank clip in each animation and clip field, a silent bank in each sound field.</summary>
+        /// <summary>What Fill leaves for art: a blank clip in each animation and clip field, a silent bank in each sound field,
+        /// two points on each line.</summary>
         static T Art<T>(T root) where T : Component
         {
             foreach (var script in root.GetComponentsInChildren<MonoBehaviour>(true))
@@ -232,6 +233,8 @@ namespace Host
                         else if (f.FieldType == typeof(EffectSoundBank) && f.GetValue(script) == null) f.SetValue(script, ScriptableObject.CreateInstance<EffectSoundBank>());
             foreach (var animation in root.GetComponentsInChildren<Animation>(true))
                 if (!animation.clip) animation.clip = new AnimationClip { name = animation.name };
+            foreach (var line in root.GetComponentsInChildren<LineRenderer>(true))
+                if (line.positionCount == 0) line.positionCount = 2; // a line's two ends, as a new one has them
             return root;
         }
     }

@@ -15,6 +15,78 @@ namespace Game.Tests
     /// the unlock chain from the first mission.</summary>
     public class CampaignHostTests : EngineTest
     {
+        // A new profile with tutorials off; the intro film runs out, its handbook is closed and a difficulty chosen. The
+        // lower-left quarter of the first map is flat wasteland before the tutorial is played.
+        const string FirstMission = @"wait MainMenu
++1 button ProfileSelect/Slots/0
++1 button ProfileSelect/Slots/0
++1 button MainMenu/settingsButton
++1 button Settings/tabsPanel/Tab(Clone)[1]
++1 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[2]/Toggle
++1 button Settings/acceptButton
++1 button MainMenu/newGameButton
+wait Main
++300 key Escape
++40 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[0]
++1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
+# tier 1: power, soil, greenery
++10 button TurbineButton
++3 tile 8 8
++3 click
++5 button ToxinScrubberButton
++3 tile 10 8
++3 click
++60 button IrrigatorButton
++3 tile 10 12
++3 click
+# cheats on (right shift, T and N), then tier 2; its handbook page closes, its tab opens
++60 hold RightShift 6
++0 hold T 3
++0 hold N 3
++10 hold RightShift 2
++1 key Digit2
++40 key Escape
++80 key Digit2
+# the beehive turns greenery to fynbos; the solar amplifier, pressed, sets it on fire
++5 button BeehiveButton
++3 tile 12 12
++3 click
++10 button SolarAmplifierButton
++3 tile 14 10
++3 click
++150 tile 14 10
++10 click
++10 tile 13 11
++10 click
+# tier 3
++100 hold RightShift 2
++1 key Digit3
++40 key Escape
++110 key Digit3
++5 button RecyclingSiloButton
++3 tile 20 20
++3 click
+";
+
+        [Fact]
+        public void OnTheFirstMissionTheTiersOpenTheirBuildingsWhichArePlacedAndTheSolarAmplifierStartsAFire()
+        {
+            var input = System.IO.Path.Combine(DataPath, "input.txt");
+            System.IO.File.WriteAllText(input, FirstMission);
+            var summary = Host.Program.Run("--input", input, "--frames", "1300", "--dt", "0.05", "--data", DataPath);
+
+            Assert.Contains("mission=TemperateRiver tier=3", summary);
+            Assert.Contains("buildings=Beehive:1,Irrigator:1,RecyclingSilo:1,SolarAmplifier:1,ToxinScrubber:1,Turbine:1", summary);
+            Assert.EndsWith("errors=0 exceptions=0", summary);
+            var state = CampaignStateManager.Instance.GameState;
+            Assert.Equal(1, state.buildingUnlocksAuxState.GetAbilityUseCount(Power.StartFire));
+            // The build bar holds each tier's buildings.
+            var bar = View.Handlers.UIHandler.Instance.tierBuildings;
+            var data = state.MissionData;
+            Assert.Equal(data.tier2Buildings.Select(t => t + "Button"), bar.tier2Buttons.Select(b => b.name));
+            Assert.Equal(data.tier3Buildings.Select(t => t + "Button"), bar.tier3Buttons.Select(b => b.name));
+        }
+
         [Fact]
         public void EachMissionIsGeneratedByItsOwnGeneratorAndFinishingOneUnlocksTheNext()
         {

@@ -61,13 +61,14 @@ namespace View.UiHelpers.BuildingIndicators
     }
 
     /// <summary>
-    /// Other is expected to be non-null; it is dereferenced directly.
+    /// No building is held in the frame one is placed (the indicators go at the frame's end), so
+    /// none is in range then.
     /// </summary>
     private bool IsOtherBuildingInRangeOfOurBuilding(ViewBuilding other)
     {
         var resourceType = _resourceProvidingBuilding.ProvidedResources[0];
 
-        return ConnectivityHelper.CalculateResourceProviderForBuilding(other.UnderlyingBuilding, resourceType) == _resourceProvidingBuilding;
+        return other && ConnectivityHelper.CalculateResourceProviderForBuilding(other.UnderlyingBuilding, resourceType) == _resourceProvidingBuilding;
     }
 }
 }
