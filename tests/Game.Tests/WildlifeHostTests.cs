@@ -1,0 +1,83 @@
+using System.IO;
+using System.Linq;
+using Controller;
+using Global;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.LowLevel;
+using UnityEngine.UI;
+using View.Handlers.Selection;
+using View.UiHelpers.AnimalInterface;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Wildlife from the host's start: on the first mission, once the cheat restores the greenery and the rivers,
+    /// groups of the mission's animals spawn, show on the map and in the HUD's dock, their happiness moves to what their
+    /// territory's needs give, and a click on one of the animals opens the group's panel.</summary>
+    public class WildlifeHostTests : EngineTest
+    {
+        const string Opening = "wait Main\n+900 button IntroCutsceneBlocker\n+120 button DifficultySelectButton(Clone)\n+10 button ConfirmButton\n" +
+                               "+60 button SkipTutorialButton\n";
+        const string Greenery = "+30 hold RightShift 10\n+0 hold T 5\n+0 hold N 5\n+30 hold RightShift 5\n+1 key G\n" + // cheats on, then right Shift+G
+                                "+900 key Escape\n"; // closes the handbook that tier 2 opens
+
+        public override void Dispose()
+        {
+            Mouse.current.SetButton(MouseButton.Left, false);
+            base.Dispose();
+        }
+
+        static void Click(MouseButton button)
+        {
+            Mouse.current.SetButton(button, true);
+            Frames(1);
+            Mouse.current.SetButton(button, false);
+            Frames(2);
+        }
+
+        [Fact]
+        public void OnTheFirstMissionGroupsSpawnOnceTheirNeedsAreMetAndAClickOnOneOpensItsPanel()
+        {
+            var input = Path.Combine(DataPath, "input.txt");
+            File.WriteAllText(input, Host.InputScript.NewGame + Opening + Greenery);
+            var summary = Host.Program.Run("--input", input, "--frames", "3000", "--data", DataPath);
+            Assert.Contains("errors=0 exceptions=0", summary);
+
+            var state = CampaignStateManager.Instance.GameState;
+            for (int i = 0; i < 20 && state.animalState.GroupCount == 0; i++) Frames(60);
+            var group = state.animalState.GetGroups().First();
+            Assert.Contains(group.type, state.MissionData.animalsPresent.Keys);
+            var view = AnimalController.Instance.GetViewAnimalGroup(group);
+            Assert.NotEmpty(view.Animals);
+            Assert.Contains(AnimalNeedsDock.Instance.GetComponentsInChildren<AnimalGroupButton>(), b => b.TargetAnimalGroup == view);
+
+            // Happiness moves towards what the needs over the territory give, at its data's speed at most.
+            float target = group.Data.CalculateNeedsAndHappiness(group.GetTerritory().ToHashSet(), null, out _);
+            Assert.Equal(target, group.GetTargetHappiness(), 3);
+            float before = group.GetCurrentHappiness();
+            Frames(180);
+            float moved = group.GetCurrentHappiness() - before;
+            Assert.Equal(Mathf.Sign(group.GetTargetHappiness() - before), Mathf.Sign(moved));
+            Assert.InRange(Mathf.Abs(moved), 0.001f, group.Data.happinessUpdateSpeed * 3.5f);
+
+            // Its button in the dock shows its panel and brings the view to it; a right click lets it go.
+            var dock = AnimalNeedsDock.Instance;
+            var panel = dock.GetComponentInChildren<AnimalGroupPanel>(true);
+            dock.GetComponentsInChildren<AnimalGroupButton>().First(b => b.TargetAnimalGroup == view).GetComponent<Button>().OnPointerClick(null);
+            Frames(60);
+            Assert.Same(view, SelectionHandler.Instance.CurrentlySelectedAnimalGroup);
+            Assert.Same(view, panel.TargetGroup);
+            Click(MouseButton.Right);
+            Assert.Null(SelectionHandler.Instance.CurrentlySelectedAnimalGroup);
+
+            // The pointer over one of its animals on the map, then a click: the group is chosen again.
+            Mouse.current.SetPosition(Camera.main.WorldToScreenPoint(view.Animals[0].animalModel.position));
+            Frames(2);
+            Click(MouseButton.Left);
+            Assert.Same(view, SelectionHandler.Instance.CurrentlySelectedAnimalGroup);
+            Assert.True(dock.Expanded);
+            Assert.Same(view, panel.TargetGroup);
+        }
+    }
+}
