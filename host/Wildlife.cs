@@ -11,6 +11,7 @@ using Model;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
+using UnityEditor.Events;
 using Utils.UiAnimation;
 using View;
 using View.Animals;
@@ -82,6 +83,25 @@ namespace Host
             Set(dock, "sortSprites", new Sprite[(int)AnimalNeedsDock.SortBy.Count]);
             Fill(dock);
 
+            // The animal goal pop-up (the lure's choice of animal, its scans' results) on the tier-3 dial, and on the city's
+            // dial (shown at tier 3) the panel whose click opens it.
+            var dials = ProgressionInterfaceHandler.Instance;
+            var cityDial = (GameObject)Get(dials, "tier3CityProgressDial");
+            cityDial.SetActive(false);
+            var popup = Ui<AnimalGoalPopup>(ui, "AnimalGoalPopup");
+            Deserialized(popup.gameObject.AddComponent<UiTweener>());
+            Set(popup, "tier3Normal", ((GameObject)Get(dials, "tier3ProgressDial")).transform);
+            Set(popup, "tier3City", cityDial.transform);
+            foreach (var text in new[] { "hintText", "titleText" }) Set(popup, text, Label<TextMeshProUGUI>(popup, text));
+            popup.scanButton = Ui<Button>(popup, "ScanButton");
+            popup.scanButton.gameObject.AddComponent<Image>();
+            UnityEventTools.AddPersistentListener(popup.scanButton.onClick, popup.PressScanButton);
+            var result = Ui<AnimalPingResult>(Prefabs(), "AnimalPingResult");
+            Set(result, "text", Label<TextMeshProUGUI>(result, "Text").GetComponent<TextMeshProUGUI>());
+            Set(popup, "scanResultPrefab", Fill(result));
+            Set(Get(ui, "tier3ProgressUICity"), "animalGoalPopup", Fill(popup));
+            Fill(Ui<AnimalDisplayPanel>(cityDial.transform, "AnimalDisplayPanel"));
+
             // The older herds: the lure's configs get a herd and an animal prefab; the handler its ping and air reservation.
             var holder = ScriptableObjectSingleton<AnimalsPrefabHolder>.Instance;
             holder.herdPrefab = Prefab<Herd>("Herd");
@@ -103,6 +123,9 @@ namespace Host
             herds.overheadFlockPrefab = new Dictionary<Mission, GameObject>();
             foreach (Mission mission in Enum.GetValues(typeof(Mission))) herds.overheadFlockPrefab[mission] = flock.gameObject;
         }
+
+        static object Get(object target, string field) =>
+            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
 
         /// <summary>A group's panel: its happiness bar, info rows (label, value, warning), the need tiles and the bonuses.</summary>
         static AnimalGroupPanel GroupPanel(Component parent, string name)

@@ -100,6 +100,10 @@ namespace Model.State
         public AnimalGuessesState(MissionData missionData, MetaProgressState metaProgressState)
         {
             this.animalDiscoveryGuesses = new List<AnimalGuesses>();
+            foreach (var animalType in missionData.animalsPresent.Keys)
+            {
+                this.animalDiscoveryGuesses.Add(new AnimalGuesses(animalType, metaProgressState.AnimalDiscovered(animalType)));
+            }
         }
 
 

@@ -1,0 +1,85 @@
+using System.IO;
+using System.Linq;
+using Global;
+using Model;
+using View.Handlers;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The lure from the host's start: on the city at tier 3 (by the cheats) the observatory is placed, the animal
+    /// panel opens the goal pop-up (its first animal chosen), Scan takes the lure, and a click on a patch of greenery
+    /// spawns that animal's herd there, records the guess and discovers the animal.</summary>
+    public class WildlifeLureHostTests : EngineTest
+    {
+        // A new profile; on the city, cheats on, tiers 2 and 3 (each opens the handbook, Escape closes it), the greenery
+        // restored (right Shift+G), the tier-3 tab; the view panned (A, W) over the greenery in the north-west.
+        const string Script = @"wait MainMenu
++1 button ProfileSelect/Slots/0
++1 button ProfileSelect/Slots/0
+wait Main
++20 hold RightShift 14
++0 hold T 7
++0 hold N 7
++20 hold RightShift 2
++1 key Digit2
++40 key Escape
++100 hold RightShift 2
++1 key Digit3
++40 key Escape
++100 hold RightShift 2
++1 key G
++100 key Digit3
++10 hold A 40
++0 hold W 20
++50 button AnimalObservatoryButton
++3 tile 16 60
++3 click
++30 button AnimalDisplayPanel
++5 button ScanButton
++10 tile 12 60
++10 click
+";
+
+        int _menuFrames;
+
+        /// <summary>Once the profile is chosen, what the world map does for a player who has unlocked the city (here by the
+        /// map's cheat): its missions unlocked, then Play on the city.</summary>
+        void PlayCity()
+        {
+            if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "MainMenu" || LoadingScreenManager.IsLoading || ++_menuFrames != 30) return;
+            var campaign = CampaignStateManager.Instance;
+            campaign.PlayerProfileState.metaProgressState.DebugUnlockAllMissions();
+            LoadingScreenManager.Instance.LoadCampaignState(new LoadingScreenManager.LoadOperationData
+            {
+                LoadOperation = LoadingScreenManager.LoadOperation.LoadInProgressCampaign,
+                PlayerProfileState = campaign.PlayerProfileState,
+                NewMissionToStart = Mission.CoastalCity,
+            });
+        }
+
+        [Fact]
+        public void OnTheCityAtTier3TheLureSpawnsTheChosenAnimalsHerdWhereItsRequirementsAreMet()
+        {
+            var input = Path.Combine(DataPath, "input.txt");
+            File.WriteAllText(input, Script);
+            EngineLoop.OnUpdate += PlayCity;
+            string summary;
+            try { summary = Host.Program.Run("--input", input, "--frames", "1400", "--dt", "0.05", "--data", DataPath); }
+            finally { EngineLoop.OnUpdate -= PlayCity; }
+
+            Assert.Contains("mission=CoastalCity tier=3", summary);
+            Assert.Contains("AnimalObservatory:1", summary);
+            Assert.EndsWith("errors=0 exceptions=0", summary);
+            var herd = Assert.Single(AnimalsHandler.Instance.Herds);
+            Assert.Equal(AnimalType.RedFox, herd.AnimalTypeType);
+            Assert.Equal("RedFox herd at (12,60)", herd.name);
+            var campaign = CampaignStateManager.Instance;
+            Assert.True(campaign.PlayerProfileState.metaProgressState.AnimalDiscovered(AnimalType.RedFox));
+            var guess = campaign.GameState.animalGuessesState.GetPastGuessesForAnimal(AnimalType.RedFox).First();
+            Assert.Equal(new Vector2Int(12, 60), guess.coords);
+            Assert.True(guess.AllCorrect());
+        }
+    }
+}
