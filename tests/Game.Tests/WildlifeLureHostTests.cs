@@ -10,7 +10,7 @@ namespace Game.Tests
 {
     /// <summary>The lure from the host's start: on the city at tier 3 (by the cheats) the observatory is placed, the animal
     /// panel opens the goal pop-up (its first animal chosen), Scan takes the lure, and a click on a patch of greenery
-    /// spawns that animal's herd there, records the guess and discovers the animal.</summary>
+    /// spawns that animal's herd there, records the guess and discovers the animal; its animals come and idle on its territory.</summary>
     public class WildlifeLureHostTests : EngineTest
     {
         // A new profile; on the city, cheats on, tiers 2 and 3 (each opens the handbook, Escape closes it), the greenery
@@ -80,6 +80,16 @@ wait Main
             var guess = campaign.GameState.animalGuessesState.GetPastGuessesForAnimal(AnimalType.RedFox).First();
             Assert.Equal(new Vector2Int(12, 60), guess.coords);
             Assert.True(guess.AllCorrect());
+
+            // Its animals come one every half second up to the herd's size, on its territory (the fox's tiles around its
+            // home), idling as the fox's land behaviours say.
+            Frames(60, 0.05f);
+            var config = herd.animalConfig;
+            Assert.InRange(herd.animals.Count, 2, config.herdSize.Max);
+            Assert.All(herd.Territory, t => Assert.Contains(t.type, config.walkableTypes));
+            Assert.Contains(herd.homeTile, herd.Territory);
+            var idle = config.behaviourLists.behaviourLists[View.Animals.BehaviourMode.Land].idle;
+            Assert.All(herd.animals, a => Assert.Same(idle, a.behaviourController.CurrentBehaviour));
         }
     }
 }
