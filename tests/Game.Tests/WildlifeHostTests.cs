@@ -41,25 +41,29 @@ namespace Game.Tests
         {
             var input = Path.Combine(DataPath, "input.txt");
             File.WriteAllText(input, Host.InputScript.NewGame + Opening + Greenery);
-            var summary = Host.Program.Run("--input", input, "--frames", "3000", "--data", DataPath);
-            Assert.Contains("errors=0 exceptions=0", summary);
+            var summary = Host.Program.Run("--input", input, "--frames", "4000", "--data", DataPath);
+            // The summary shows the groups by type and happiness.
+            Assert.Contains("animals=Deer/Adequate:1,Goose/Adequate:1,Trout/Adequate:1 ", summary);
+            Assert.EndsWith("errors=0 exceptions=0", summary);
 
             var state = CampaignStateManager.Instance.GameState;
-            for (int i = 0; i < 20 && state.animalState.GroupCount == 0; i++) Frames(60);
             var group = state.animalState.GetGroups().First();
             Assert.Contains(group.type, state.MissionData.animalsPresent.Keys);
             var view = AnimalController.Instance.GetViewAnimalGroup(group);
             Assert.NotEmpty(view.Animals);
             Assert.Contains(AnimalNeedsDock.Instance.GetComponentsInChildren<AnimalGroupButton>(), b => b.TargetAnimalGroup == view);
 
-            // Happiness moves towards what the needs over the territory give, at its data's speed at most.
-            float target = group.Data.CalculateNeedsAndHappiness(group.GetTerritory().ToHashSet(), null, out _);
-            Assert.Equal(target, group.GetTargetHappiness(), 3);
-            float before = group.GetCurrentHappiness();
+            // Happiness moves towards what the needs over the territory give, at its data's speed at most (seen on the group
+            // furthest from it, the last to come).
+            var moving = state.animalState.GetGroups().OrderBy(g => Mathf.Abs(g.GetTargetHappiness() - g.GetCurrentHappiness())).Last();
+            float target = moving.Data.CalculateNeedsAndHappiness(moving.GetTerritory().ToHashSet(), null, out _);
+            Assert.Equal(target, moving.GetTargetHappiness(), 3);
+            float before = moving.GetCurrentHappiness();
+            Assert.True(Mathf.Abs(target - before) > 0.05f);
             Frames(180);
-            float moved = group.GetCurrentHappiness() - before;
-            Assert.Equal(Mathf.Sign(group.GetTargetHappiness() - before), Mathf.Sign(moved));
-            Assert.InRange(Mathf.Abs(moved), 0.001f, group.Data.happinessUpdateSpeed * 3.5f);
+            float moved = moving.GetCurrentHappiness() - before;
+            Assert.Equal(Mathf.Sign(moving.GetTargetHappiness() - before), Mathf.Sign(moved));
+            Assert.InRange(Mathf.Abs(moved), 0.001f, moving.Data.happinessUpdateSpeed * 3.5f);
 
             // Its button in the dock shows its panel and brings the view to it; a right click lets it go.
             var dock = AnimalNeedsDock.Instance;
@@ -71,8 +75,8 @@ namespace Game.Tests
             Click(MouseButton.Right);
             Assert.Null(SelectionHandler.Instance.CurrentlySelectedAnimalGroup);
 
-            // The pointer over one of its animals on the map, then a click: the group is chosen again.
-            Mouse.current.SetPosition(Camera.main.WorldToScreenPoint(view.Animals[0].animalModel.position));
+            // The pointer over one of its animals on the map (one no pop-up covers), then a click: the group is chosen again.
+            Mouse.current.SetPosition(view.Animals.Select(a => (Vector2)Camera.main.WorldToScreenPoint(a.animalModel.position)).First(p => !SelectionHandler.Instance.IsOverUI(p)));
             Frames(2);
             Click(MouseButton.Left);
             Assert.Same(view, SelectionHandler.Instance.CurrentlySelectedAnimalGroup);
