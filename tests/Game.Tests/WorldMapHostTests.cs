@@ -19,8 +19,7 @@ namespace Game.Tests
     /// <summary>The world map from the host's start with the campaign's data: the first mission won (by its cheat) leads
     /// to the map, whose win sequence unlocks the mission that required it; that mission, picked on the planet, shows its
     /// pop-up, and Play with a typed seed loads its map; a second run opens the map from the menu's World Map button, and
-    /// the same seed gives the same map, with no error on the map. (After the cheat's win at tier 1 the music controller keeps
-    /// the tier-1 list on the map and logs its blended track's missing game, so the first run's map isn't counted.)</summary>
+    /// the same seed gives the same map, with no error in either run.</summary>
     public class WorldMapHostTests : EngineTest
     {
         // TemperateQuarry's place on screen, the planet turned as the map opens (its mission 25 degrees east of the river's).
@@ -29,12 +28,12 @@ namespace Game.Tests
             "+2 button MainCanvas/MissionInfoPopup/mainButton\nwait Main\n+10 key Escape\n";
 
         const string WinFirstMission = "+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n+1 button MainMenu/newGameButton\nwait Main\n" +
+                                       "+300 button IntroCutsceneBlocker\n+40 button DifficultySelectButton(Clone)\n+4 button ConfirmButton\n+20 button SkipTutorialButton\n" +
                                        "+20 hold RightShift 14\n+0 hold T 7\n+0 hold N 7\n+10 key E\n" + // cheats on, then the level won
                                        "+240 button EndingScreen/EndingCanvas/Buttons/continueButton\nwait WorldMap\n";
 
         string _title;
         bool _winShown, _sequencePlayed, _playOffered;
-        int _mapErrors;
 
         /// <summary>What the player sees on the map: the win sequence's end, the pop-up's title and its Play button.</summary>
         void Watch()
@@ -48,19 +47,13 @@ namespace Game.Tests
             _playOffered = popup.transform.Find("mainButton").GetComponent<Button>().interactable;
         }
 
-        void Log(string text, string stack, LogType type)
-        {
-            if (type is LogType.Error or LogType.Exception && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "WorldMap") _mapErrors++;
-        }
-
         string Run(int frames, string input)
         {
             var file = Path.Combine(DataPath, "input.txt");
             File.WriteAllText(file, "wait MainMenu\n" + input);
             EngineLoop.OnUpdate += Watch;
-            Application.logMessageReceived += Log;
             try { return Host.Program.Run("--frames", frames.ToString(), "--dt", "0.05", "--data", DataPath, "--input", file); }
-            finally { EngineLoop.OnUpdate -= Watch; Application.logMessageReceived -= Log; }
+            finally { EngineLoop.OnUpdate -= Watch; }
         }
 
         static (Model.Type, int)[] Map() => CampaignStateManager.Instance.GameState.mapState.map.Select(t => (t.type, t.height)).ToArray();
@@ -68,12 +61,13 @@ namespace Game.Tests
         [Fact]
         public void AWonMissionUnlocksTheNextWhichThePlanetPicksAndPlaysWithItsSeedTheSameInASecondRun()
         {
-            var first = Run(1050, WinFirstMission + PickQuarryAndPlay(370));
+            var first = Run(1500, WinFirstMission + PickQuarryAndPlay(370));
 
             Assert.True(_sequencePlayed);
             Assert.Equal(Controller.StringsController.Instance.GetStringOrDefault("Mission.TemperateQuarry.Name"), _title);
             Assert.True(_playOffered);
             Assert.Contains("scene=Main", first);
+            Assert.Contains("errors=0 exceptions=0", first);
             Assert.Contains("mission=TemperateQuarry", first);
             Assert.Contains("unlocked=TemperateRiver,TemperateQuarry completed=TemperateRiver", first);
             var state = CampaignStateManager.Instance.GameState.mapState;
@@ -83,14 +77,13 @@ namespace Game.Tests
 
             EngineLoop.Reset();
             _title = null;
-            _mapErrors = 0;
             var second = Run(380, "+1 button ProfileSelect/Slots/0\n+1 button MainMenu/worldMapButton\nwait WorldMap\n" + PickQuarryAndPlay(40));
 
             Assert.Contains("scene=Main", second);
             Assert.Contains("mission=TemperateQuarry", second);
             Assert.Equal(map, Map());
             Assert.NotNull(_title);
-            Assert.Equal(0, _mapErrors);
+            Assert.Contains("errors=0 exceptions=0", second);
         }
     }
 }
