@@ -63,23 +63,38 @@ wait Main
 +1 key Digit3
 +40 key Escape
 +110 key Digit3
+# the recycling silo recycles the solar amplifier in its range
 +5 button RecyclingSiloButton
-+3 tile 20 20
++3 tile 16 8
 +3 click
+# a monorail pylon (its placing ended with a right click), pressed, moves the toxin scrubber along its line
++30 button MonorailPylonButton
++3 tile 10 5
++10 click
++10 click right
++140 tile 10 5
++10 click
++10 tile 10 8
++10 click
++10 tile 12 5
++10 click
 ";
 
         [Fact]
-        public void OnTheFirstMissionTheTiersOpenTheirBuildingsWhichArePlacedAndTheSolarAmplifierStartsAFire()
+        public void OnTheFirstMissionTheTiersOpenTheirBuildingsWhichArePlacedAndUsedTheSolarAmplifierFiresThePylonMoves()
         {
             var input = System.IO.Path.Combine(DataPath, "input.txt");
             System.IO.File.WriteAllText(input, FirstMission);
-            var summary = Host.Program.Run("--input", input, "--frames", "1300", "--dt", "0.05", "--data", DataPath);
+            var summary = Host.Program.Run("--input", input, "--frames", "1650", "--dt", "0.05", "--data", DataPath);
 
             Assert.Contains("mission=TemperateRiver tier=3", summary);
-            Assert.Contains("buildings=Beehive:1,Irrigator:1,RecyclingSilo:1,SolarAmplifier:1,ToxinScrubber:1,Turbine:1", summary);
+            Assert.Contains("buildings=Beehive:1,Irrigator:1,MonorailPylon:1,RecyclingSilo:1,ToxinScrubber:1,Turbine:1", summary);
             Assert.EndsWith("errors=0 exceptions=0", summary);
             var state = CampaignStateManager.Instance.GameState;
             Assert.Equal(1, state.buildingUnlocksAuxState.GetAbilityUseCount(Power.StartFire));
+            Assert.Equal(1, state.buildingUnlocksAuxState.GetAbilityUseCount(Power.Monorail));
+            Assert.Null(state.mapState.GetBuildingAt(state.mapState.GetTile(10, 8)));
+            Assert.Equal(Type.ToxinScrubber, state.mapState.GetBuildingAt(state.mapState.GetTile(12, 5)).Type);
             // The build bar holds each tier's buildings.
             var bar = View.Handlers.UIHandler.Instance.tierBuildings;
             var data = state.MissionData;

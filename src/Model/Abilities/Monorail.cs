@@ -227,7 +227,7 @@ namespace Model.Abilities
             if (toBuild == Type.RadialExcavator) { toBuild = Type.RadialExcavatorHill; }
             if (toBuild == Type.UberCloudSeeder) { toBuild = Type.UberCloudSeederLava; }
             
-            MonoSingleton<SelectionHandler>.Instance.CreateNewBuilding(toBuild); 
+            MonoSingleton<SelectionHandler>.Instance.CreateNewBuilding(toBuild, false);
             foreach (ViewBuilding building in _buildingsInRangeOnSource)
             {
                 if (building == _toMove)
