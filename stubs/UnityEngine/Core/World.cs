@@ -172,7 +172,7 @@ namespace UnityEngine
             foreach (var mb in Behaviours.ToArray())
             {
                 var m = pick(mb.m_Messages);
-                if (m == null || !mb.m_Started || mb.m_Destroyed || !mb.isActiveAndEnabled) continue;
+                if (m == null || !mb.m_Started || mb.m_Destroyed || !mb.isActiveAndEnabled || mb.m_DestroyQueued || mb.m_GameObject.m_DestroyQueued) continue; // destroyed this frame: no more messages
                 Call(mb, m);
             }
         }
