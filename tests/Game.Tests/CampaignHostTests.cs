@@ -103,9 +103,17 @@ wait Main
         }
 
         [Fact]
-        public void EachMissionIsGeneratedByItsOwnGeneratorAndFinishingOneUnlocksTheNext()
+        public void EachMissionIsGeneratedByItsOwnGeneratorLoadsToStableAndFinishingOneUnlocksTheNext()
         {
-            Host.Program.Run("--frames", "500", "--data", DataPath); // the main menu
+            var input = System.IO.Path.Combine(DataPath, "input.txt"); // a new profile at the main menu
+            System.IO.File.WriteAllText(input, "wait MainMenu\n+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n");
+            Host.Program.Run("--input", input, "--frames", "200", "--dt", "0.05", "--data", DataPath);
+            int stable = 0, errors = 0;
+            UnityEngine.Application.logMessageReceived += (text, _, type) =>
+            {
+                if (text.Contains("System stable")) stable++;
+                if (type is UnityEngine.LogType.Error or UnityEngine.LogType.Exception) errors++;
+            };
             var campaign = CampaignStateManager.Instance;
             var meta = campaign.PlayerProfileState.metaProgressState;
             var missions = ScriptableObjectSingleton<MissionConfig>.Instance.missionData;
@@ -117,9 +125,16 @@ wait Main
 
             foreach (var data in missions)
             {
-                bool inCampaign = campaign.campaignData.HasMission(data.mission);
-                if (inCampaign) Assert.Contains(data.mission, meta.unlockedMissions); // the missions before it unlocked it
-                campaign.StartMission(data.mission); // what the world map's Play does before loading the map
+                // What the world map's Play does: the mission started and its map loaded in Main.
+                stable = 0;
+                LoadingScreenManager.Instance.LoadCampaignState(new LoadingScreenManager.LoadOperationData
+                {
+                    LoadOperation = LoadingScreenManager.LoadOperation.LoadInProgressCampaign,
+                    PlayerProfileState = campaign.PlayerProfileState, NewMissionToStart = data.mission, IsStartingNewLevel = true,
+                });
+                Frames(300, 0.05f);
+                Assert.True(stable > 0, $"{data.mission} never stable");
+                Assert.True(errors == 0, $"{data.mission}: {errors} errors");
                 var state = campaign.GameState;
                 Assert.Equal(data.mapSize, state.mapState.size);
                 Assert.Equal(data.mapSize * data.mapSize, state.mapState.map.Length);
@@ -129,10 +144,17 @@ wait Main
                     t => Assert.True(ScriptableObjectSingleton<WaterTextureHolder>.Instance.WaterMapping.ContainsKey(t), $"{data.mission}: {t}"));
                 // Each tier's buildings have their data; tier 2 is measured over the mission's biomes.
                 Assert.All(state.loadoutState.AllBuildings, t => Assert.NotNull(t.GetBuildingDataForType()));
-                if (!inCampaign) continue;
+                if (!campaign.campaignData.HasMission(data.mission)) continue;
                 Assert.NotEmpty(data.tier2Buildings);
                 Assert.NotEmpty(data.tier3Buildings);
                 Assert.Equal(0f, state.progressionState.GetTotalTier2Progress());
+            }
+
+            // The unlock chain, with no frame run (completing clears the game state the map's scene reads).
+            foreach (var mission in campaign.campaignData.GetMissions())
+            {
+                Assert.Contains(mission, meta.unlockedMissions); // the missions before it unlocked it
+                campaign.StartMission(mission);
                 campaign.CompleteCurrentMission();
             }
             Assert.Equal(campaign.campaignData.GetMissions(), meta.completedMissions);
