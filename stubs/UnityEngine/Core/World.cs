@@ -289,7 +289,8 @@ namespace UnityEngine
         // Destroys at once every object of the given scene (scene unload) — or every object when scene is null.
         internal static void DestroyScene(Scene? scene)
         {
-            foreach (var go in Objects.Where(g => g.m_Transform.m_Parent == null && (scene == null || g.m_Scene == scene.Value)).ToList())
+            // The roots go last made first, so a scene's later objects (the HUD) go before the controllers they unsubscribe from.
+            foreach (var go in Objects.Where(g => g.m_Transform.m_Parent == null && (scene == null || g.m_Scene == scene.Value)).Reverse().ToList())
                 DestroyNow(go);
         }
 
