@@ -33,11 +33,12 @@ namespace Host
         }
 
         /// <summary>The photo camera (the cheat key O shows its power button): the viewfinder with shutter and close buttons,
-        /// the polaroid the shot develops on with its stamp spots and edit buttons, the flash. UiCanvas is the HUD's canvas,
-        /// which the camera hides while it is on.</summary>
+        /// the polaroid the shot develops on with its stamp spots and edit buttons, the flash. UiCanvas is the build bar,
+        /// which the camera hides while it is on (not the whole HUD: the climate meters' panel is looked up as the camera
+        /// deselects, which finds nothing under a hidden parent).</summary>
         static void Camera(UIHandler ui)
         {
-            Add<View.UiHelpers.UiCanvas>(ui);
+            Add<View.UiHelpers.UiCanvas>(ui.buildingsBar);
             var system = Root<Photography.PhotographySystem>("PhotographySystem");
             system.gameObject.AddComponent<Canvas>();
             var power = Button(system, "PowerButton");

@@ -276,6 +276,7 @@ namespace Controller {
 
             AudioHolder.Instance.PlayBuildingPlacementSounds(viewBuilding.UnderlyingBuilding.Type, viewBuilding);
             HintHandler.Instance.UpdateBuildingPlacementCount(viewBuilding.UnderlyingBuilding.Type);
+            HintHandler.Instance.TryShowHintMessage(viewBuilding.UnderlyingBuilding.Type);
 
             AchievementsHandler.Instance.EvaluatePlaceBuildingCondition(viewBuilding);
         }

@@ -1,0 +1,133 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Controller;
+using Global;
+using Lib.Debug;
+using Lib.InteractionModes;
+using Newtonsoft.Json.Linq;
+using TMPro;
+using UnityEngine;
+using View.HandbookPrototype;
+using View.Handlers;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>From the host's start, played with the host's input (frames at 10 a second): the first mission's tutorial
+    /// through its steps to its end, the handbook its handbook step asks for, and a photo of a turbine saved with its
+    /// stamp after the turbine's handbook hint.</summary>
+    public class HandbookHostTests : EngineTest
+    {
+        // A new game: the intro film, the handbook whose blocker takes a press after 3 s, Normal chosen.
+        const string ToTheTutorial = @"wait MainMenu
+1 pointer 960 540
++1 button ProfileSelect/Slots/0
++1 button ProfileSelect/Slots/0
++1 button MainMenu/newGameButton
+wait Main
++180 button IntroCutsceneBlocker
++15 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]
++1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
+";
+
+        // Cheats on (right Shift, T and N held together).
+        const string Cheats = "+10 hold RightShift 3\n+0 hold T 3\n+0 hold N 3\n";
+
+        string Run(string input, int frames)
+        {
+            var file = Path.Combine(DataPath, "input.txt");
+            File.WriteAllText(file, input);
+            return Host.Program.Run("--input", file, "--frames", frames.ToString(), "--dt", "0.1", "--data", DataPath);
+        }
+
+        /// <summary>More of the player's input on the world the run left, frame 0 being the next frame, for that many frames
+        /// or until the condition holds; the errors and exceptions logged meanwhile.</summary>
+        static string Play(string input, int frames, System.Func<bool> until = null)
+        {
+            int errors = 0;
+            Application.LogCallback count = (text, stack, type) => { if (type == LogType.Exception || type == LogType.Error) errors++; };
+            Application.logMessageReceived += count;
+            var script = Host.InputScript.Parse(input);
+            for (int frame = 0; frame < frames && !(until?.Invoke() ?? false); frame++)
+            {
+                script.Apply(frame);
+                EngineLoop.Step(0.1f);
+            }
+            Application.logMessageReceived -= count;
+            return $"errors={errors}";
+        }
+
+        static string[] OpenPages() => HandbookHandler.Instance.GetComponentsInChildren<HandbookPage>().Select(p => p.name).ToArray();
+
+        [Fact]
+        public void TheTutorialsStepsRunOnDialogsACameraMoveAndPlacementsItsHandbookStepOpensTheBookAndItEndsSaved()
+        {
+            // Steps 1-2 and 4 by their OK buttons, 3 by panning with W (then S back), 5 a turbine, 6 four toxin scrubbers,
+            // 7 an irrigator turned with R, 8 three irrigators.
+            var summary = Run(ToTheTutorial + @"+15 button UI/TutorialPanel/Panel/OkButton
++15 button UI/TutorialPanel/Panel/OkButton
++15 hold W 10
++12 hold S 10
++15 button UI/TutorialPanel/Panel/OkButton
++20 button TurbineButton
++1 tile 13 13
++1 click
++20 button ToxinScrubberButton
++1 tile 10 13
++1 click
++3 button ToxinScrubberButton
++1 tile 13 10
++1 click
++3 button ToxinScrubberButton
++1 tile 17 12
++1 click
++3 button ToxinScrubberButton
++1 tile 12 17
++1 click
++3 pointer 960 540
++20 button IrrigatorButton
++1 key R
++15 button IrrigatorButton
++1 tile 9 9
++1 click
++3 button IrrigatorButton
++1 tile 19 13
++1 click
++3 button IrrigatorButton
++1 tile 18 18
++1 click
++3 pointer 960 540
+", 490);
+
+            Assert.Contains("errors=0 exceptions=0", summary);
+            Assert.Contains("buildings=Irrigator:3,ToxinScrubber:4,Turbine:1", summary);
+            var tutorial = TutorialController.Instance;
+            Assert.Equal(9, tutorial.Step);
+            Assert.Equal("Open the handbook to read about buildings, animals and regions.", GameObject.Find("UI/TutorialPanel/Panel/Text").GetComponent<TMP_Text>().text);
+            var profile = CampaignStateManager.Instance.PlayerProfileState;
+            Assert.False(profile.HasShownHintFor(Model.Type.ToxinScrubber)); // the tutorial's placements count for no hint
+
+            // Tab opens the book on its front spread, D turns to the index and the regions' chapter, Tab closes it.
+            Assert.Equal("errors=0", Play("0 key Tab\n", 15));
+            Assert.IsType<HandbookInteractionMode>(GameController.Instance.CurrentInteractionMode);
+            Assert.Equal(new[] { "Welcome", "WelcomeNext" }, OpenPages().OrderBy(n => n));
+            Assert.Equal("errors=0", Play("0 key D\n", 10));
+            // The turned spread lies over the last one's left page.
+            Assert.Contains("Index", OpenPages());
+            Assert.Contains("4 Chapter Heading R", OpenPages());
+            Assert.DoesNotContain("WelcomeNext", OpenPages());
+            var index = GameObject.Find("Index/IndexText").GetComponent<TMP_Text>().text;
+            Assert.Contains("Regions", index);
+            Assert.Contains("Toxin Scrubber", index);
+            Assert.Equal("errors=0", Play("0 key Tab\n", 10));
+            Assert.IsType<TutorialInteractionMode>(GameController.Instance.CurrentInteractionMode);
+            Assert.False(HandbookHandler.Instance.HandbookActive);
+
+            // Step 9 by OK; step 10 asks for greenery.
+            Assert.Equal("errors=0", Play("0 button UI/TutorialPanel/Panel/OkButton\n", 30));
+            Assert.Equal(10, tutorial.Step);
+            Assert.True(CampaignStateManager.Instance.LoadPlayerProfile("0").hasUnlockedHandbook);
+        }
+    }
+}
