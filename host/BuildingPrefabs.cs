@@ -69,6 +69,7 @@ namespace Host
             [Type.AnimalObservatory] = new[] { typeof(ViewAnimalObservatory) },
             [Type.Airship] = new[] { typeof(ViewAirshipBuilding) },
             [Type.RocketSilo] = new[] { typeof(ViewRocketSilo) },
+            [Type.SeedbankUplink] = new[] { typeof(ViewSeedbankUplink) },
         };
 
         /// <summary>The ability each ability building carries (StartFire aims the solar amplifier's beam, Dredge digs with the

@@ -28,6 +28,7 @@ namespace Host
         {
             var ui = UIHandler.Instance;
             Camera(ui);
+            Seedbank(ui);
             // The building pop-up's tutorial films per region: a blank asset (no film is known).
             Set(ui.infoPopup, "recordingData", Deserialized(ScriptableObject.CreateInstance<RecordingData>()));
         }
@@ -75,6 +76,41 @@ namespace Host
             for (int i = 0; i < 4; i++) Ui<RectTransform>(spots, "Anchor" + i).anchoredPosition = new Vector2(i % 2 == 0 ? -120f : 120f, i < 2 ? 120f : -120f);
             Set(stamper, "definedStampAnchorPoints", spots.gameObject);
             Ui<Photography.CameraFlash>(system, "Flash");
+        }
+
+        /// <summary>The seedbank uplink's panel (its placed building shows the utility bar's button): the region rows and their
+        /// biome goals, the probe's readout, the map it aims over (a blank placeholder for each region's stored map), the
+        /// launch and recall buttons, the background that closes it. MapCapture takes a region's map.</summary>
+        static void Seedbank(UIHandler ui)
+        {
+            Root<View.Effects.MapCapture>("MapCapture");
+            // The balloon the placed building launches, with its animation.
+            var building = Framework.ScriptableObjectSingleton<PrefabHolder>.Instance.GetBuildingPrefabFromType(Model.Type.SeedbankUplink);
+            Set(building.GetComponent<View.Buildings.Tier3.ViewSeedbankUplink>(), "satelliteBalloonPrefab", Prefab<Animation>("SatelliteBalloon").gameObject);
+            var canvas = Root<Canvas>("SeedbankUi");
+            canvas.gameObject.AddComponent<GraphicRaycaster>();
+            var background = Ui<Image>(canvas, "Background");
+            var uplink = Ui<View.UiHelpers.SeedbankSatellitePanel.SeedbankSatelliteUplink>(canvas, "Seedbank");
+            Set(uplink, "background", background);
+            Set(uplink, "probeRadius", 2);
+            var blank = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+            Set(uplink, "blankSprite", blank);
+            var map = Ui<Image>(uplink, "Map");
+            map.rectTransform.sizeDelta = new Vector2(512f, 512f);
+            map.sprite = blank;
+            Set(uplink, "mapImage", map);
+            Set(uplink, "regionIconsForSeedStore", Enumerable.Range(0, 4).Select(i => Ui<Image>(uplink, "Region" + i)).ToList());
+            var row = Ui<View.UiHelpers.SeedbankSatellitePanel.SeedbankRegionBiomesRow>(Prefabs(), "BiomesRow");
+            Fill(Add<View.UiHelpers.SeedbankSatellitePanel.PhysicalScreen>(row));
+            Set(uplink, "biomeRowPrefab", row);
+            var size = Config.GameConstants.MapSize;
+            foreach (var fallback in new[] { "temperateFallback", "tropicalFallback", "polarFallback" })
+                Set(uplink, fallback, new TextAsset(View.Effects.Texture2DWithTypeArray.ToStringAsset(new View.Effects.Texture2DWithTypeArray
+                    { Texture2D = new Texture2D(1, 1, TextureFormat.R8, true, true), Types = new Model.Type[size * size] })) { name = fallback });
+            UnityEventTools.AddPersistentListener(Button(uplink, "LaunchProbeButton").onClick, uplink.PressLaunchProbe);
+            UnityEventTools.AddPersistentListener(Button(uplink, "RecallButton").onClick, uplink.PressRecallSatellite);
+            Fill(uplink);
+            ui.seedbankUi = canvas.gameObject; // the HUD hides it outside the seedbank mode, after its start
         }
 
         static Button Button(Component parent, string name)

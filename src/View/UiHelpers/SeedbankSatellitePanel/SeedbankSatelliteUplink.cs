@@ -255,13 +255,13 @@ namespace View.UiHelpers.SeedbankSatellitePanel
             // Rebuilt from scratch on every call, so counts from the previous aim position never
             // leak into the new one.
             _probeCounts = new();
+            // With no satellite yet (no current mission) the probe has nothing in range.
+            if (!_trackedTypes.ContainsKey(GetCurrentMissionFromIndex())) return;
             var cellsInRange = CartesianUtils.GetFilledCircle(probeRadius, center);
             foreach (var cell in cellsInRange)
             {
                 var type = _currentMap.GetTypeAt(cell);
                 var currentMission = GetCurrentMissionFromIndex();
-                // Throws if the current mission has no entry in _trackedTypes, for example when
-                // the index points past the list and None comes back.
                 var hasType = _trackedTypes[currentMission].Contains(type);
                 var ammount = 1;
                 var actualType = type;
