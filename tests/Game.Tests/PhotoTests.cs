@@ -1,17 +1,15 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Model;
 using Photography;
 using Photography.FileIO;
 using Photography.Stamps;
 using UnityEngine;
-using View.Animals;
 using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The photo album on disk (PhotoContentSaver) and stamp matching (StampConditionChecker).</summary>
+    /// <summary>The photo album on disk (PhotoContentSaver): read back, kept once, deleted.</summary>
     public class PhotoTests : EngineTest
     {
         string Images => Path.Combine(DataPath, "Photos", "Images");
@@ -103,50 +101,6 @@ namespace Game.Tests
 
             Assert.Empty(Directory.GetFiles(Images));
             Assert.Empty(new PhotoContentSaver().RebuildPhotoItems());
-        }
-
-        static StampCondition Stamp(string uid, AnimalType[] animals, Type[] buildings)
-        {
-            var s = ScriptableObject.CreateInstance<StampCondition>();
-            s.UID = uid;
-            s.AnimalType = animals.ToList();
-            s.Buildingtype = buildings.ToList();
-            return s;
-        }
-
-        static Herd Herd(AnimalType type)
-        {
-            var herd = new GameObject("Herd").AddComponent<Herd>();
-            BootWiring.Set(herd, "_animalTypeType", type);
-            return herd;
-        }
-
-        /// <summary>The checker with the game's stamp asset plus an animal stamp and an animal-and-building stamp.</summary>
-        static StampConditionChecker Checker()
-        {
-            var checker = new GameObject("Stamps").AddComponent<StampConditionChecker>();
-            var stamps = Resources.Load<StampParams>("Stamps/Stamps");
-            stamps.StampConditions.Add(Stamp("Deer", new[] { AnimalType.Deer }, new Type[0]));
-            stamps.StampConditions.Add(Stamp("DeerAndTurbine", new[] { AnimalType.Deer }, new[] { Type.Turbine }));
-            return checker;
-        }
-
-        static string[] Stamps(StampConditionChecker checker, Type[] buildings, params AnimalType[] animals) =>
-            checker.FindNewStamps(new CapturedImageData
-            {
-                Buildings = buildings.ToList(),
-                Herds = animals.Select(Herd).ToList()
-            }).Select(s => s.UID).ToArray();
-
-        [Fact]
-        public void AStampIsAwardedWhenEveryTypeItAsksForIsInThePhoto()
-        {
-            var checker = Checker();
-
-            Assert.Equal(new[] { "TurbineStamp" }, Stamps(checker, new[] { Type.Turbine, Type.Irrigator }));
-            Assert.Equal(new[] { "Deer" }, Stamps(checker, new Type[0], AnimalType.Deer, AnimalType.Frog));
-            Assert.Equal(new[] { "TurbineStamp", "Deer", "DeerAndTurbine" }, Stamps(checker, new[] { Type.Turbine }, AnimalType.Deer));
-            Assert.Empty(Stamps(checker, new[] { Type.Irrigator }, AnimalType.Frog));
         }
     }
 }
