@@ -1,22 +1,18 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Controller;
 using Global;
-using Lib.Debug;
 using Lib.InteractionModes;
-using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
 using View.HandbookPrototype;
-using View.Handlers;
 using Xunit;
 
 namespace Game.Tests
 {
     /// <summary>From the host's start, played with the host's input (frames at 10 a second): the first mission's tutorial
-    /// through its steps to its end, the handbook its handbook step asks for, and a photo of a turbine saved with its
-    /// stamp after the turbine's handbook hint.</summary>
+    /// through its steps (after the intro, its handbook and the difficulty choice) to its end, and the handbook its
+    /// handbook step asks for.</summary>
     public class HandbookHostTests : EngineTest
     {
         // A new game: the intro film, the handbook whose blocker takes a press after 3 s, Normal chosen.
@@ -30,9 +26,6 @@ wait Main
 +15 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]
 +1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
 ";
-
-        // Cheats on (right Shift, T and N held together).
-        const string Cheats = "+10 hold RightShift 3\n+0 hold T 3\n+0 hold N 3\n";
 
         string Run(string input, int frames)
         {
@@ -61,7 +54,7 @@ wait Main
         static string[] OpenPages() => HandbookHandler.Instance.GetComponentsInChildren<HandbookPage>().Select(p => p.name).ToArray();
 
         [Fact]
-        public void TheTutorialsStepsRunOnDialogsACameraMoveAndPlacementsItsHandbookStepOpensTheBookAndItEndsSaved()
+        public void TheTutorialsStepsRunOnDialogsACameraMoveAndPlacementsItsHandbookStepOpensTheBookAndItsEndIsSaved()
         {
             // Steps 1-2 and 4 by their OK buttons, 3 by panning with W (then S back), 5 a turbine, 6 four toxin scrubbers,
             // 7 an irrigator turned with R, 8 three irrigators.
@@ -128,6 +121,12 @@ wait Main
             Assert.Equal("errors=0", Play("0 button UI/TutorialPanel/Panel/OkButton\n", 30));
             Assert.Equal(10, tutorial.Step);
             Assert.True(CampaignStateManager.Instance.LoadPlayerProfile("0").hasUnlockedHandbook);
+
+            // Its goal (tier 1 at 0.299) asks for more greenery than this map's tutorial quarter holds: the player skips.
+            Assert.Equal("errors=0", Play("0 button SkipTutorialButton\n", 10));
+            Assert.False(tutorial.TutorialInProgress);
+            Assert.IsType<DefaultInteractionMode>(GameController.Instance.CurrentInteractionMode);
+            Assert.True(CampaignStateManager.Instance.LoadPlayerProfile("0").hasPlayedTutorial);
         }
     }
 }
