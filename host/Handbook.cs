@@ -29,6 +29,8 @@ namespace Host
             var ui = UIHandler.Instance;
             Camera(ui);
             Seedbank(ui);
+            // The climate tutorial (the research centre starts it) with its pointer.
+            Set(Root<TutorialControllerClimate>("TutorialControllerClimate"), "pointer", Add<UiTweener>(Ui<RectTransform>(ui, "ClimateTutorialPointer")).transform);
             // The building pop-up's tutorial films per region: a blank asset (no film is known).
             Set(ui.infoPopup, "recordingData", Deserialized(ScriptableObject.CreateInstance<RecordingData>()));
         }
