@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Model;
 using Photography;
 using Photography.FileIO;
 using Photography.Stamps;
@@ -9,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The photo album on disk (PhotoContentSaver): read back, kept once, deleted.</summary>
+    /// <summary>The photo album on disk (PhotoContentSaver): read back, kept once, deleted; a photo's stamps and description.</summary>
     public class PhotoTests : EngineTest
     {
         string Images => Path.Combine(DataPath, "Photos", "Images");
@@ -101,6 +102,23 @@ namespace Game.Tests
 
             Assert.Empty(Directory.GetFiles(Images));
             Assert.Empty(new PhotoContentSaver().RebuildPhotoItems());
+        }
+
+        /// <summary>The game's stamps and descriptions (src/Resources): the turbine's stamp needs a turbine in the shot, its
+        /// description a turbine on the first mission.</summary>
+        [Fact]
+        public void AStampAndADescriptionFollowWhatIsInThePhotoAndWhere()
+        {
+            var stamps = new GameObject("Stamps").AddComponent<StampConditionChecker>();
+            var descriptions = new GameObject("Descriptions").AddComponent<Photography.Descriptions.PhotoDescriptionChecker>();
+            CapturedImageData Shot(Mission mission, params Model.Type[] buildings) =>
+                new CapturedImageData { MissionKey = mission, Buildings = buildings.ToList(), Herds = new List<View.Animals.Herd>() };
+
+            Assert.Equal("TurbineStamp", Assert.Single(stamps.FindNewStamps(Shot(Mission.TropicalIsland, Model.Type.Irrigator, Model.Type.Turbine))).UID);
+            Assert.Empty(stamps.FindNewStamps(Shot(Mission.TemperateRiver, Model.Type.Irrigator)));
+            Assert.Equal("Photo.Description.TemperateRiverTurbine", descriptions.GetDescription(Shot(Mission.TemperateRiver, Model.Type.Irrigator, Model.Type.Turbine)));
+            Assert.Empty(descriptions.GetDescription(Shot(Mission.TropicalIsland, Model.Type.Turbine)));
+            Assert.Empty(descriptions.GetDescription(Shot(Mission.TemperateRiver, Model.Type.Irrigator)));
         }
     }
 }
