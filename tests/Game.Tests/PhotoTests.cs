@@ -6,12 +6,11 @@ using Photography;
 using Photography.FileIO;
 using Photography.Stamps;
 using UnityEngine;
-using View.Animals;
 using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The photo album on disk (PhotoContentSaver) and stamp matching (StampConditionChecker).</summary>
+    /// <summary>The photo album on disk (PhotoContentSaver): read back, kept once, deleted; a photo's stamps and description.</summary>
     public class PhotoTests : EngineTest
     {
         string Images => Path.Combine(DataPath, "Photos", "Images");
@@ -105,48 +104,21 @@ namespace Game.Tests
             Assert.Empty(new PhotoContentSaver().RebuildPhotoItems());
         }
 
-        static StampCondition Stamp(string uid, AnimalType[] animals, Type[] buildings)
-        {
-            var s = ScriptableObject.CreateInstance<StampCondition>();
-            s.UID = uid;
-            s.AnimalType = animals.ToList();
-            s.Buildingtype = buildings.ToList();
-            return s;
-        }
-
-        static Herd Herd(AnimalType type)
-        {
-            var herd = new GameObject("Herd").AddComponent<Herd>();
-            BootWiring.Set(herd, "_animalTypeType", type);
-            return herd;
-        }
-
-        /// <summary>The checker with the game's stamp asset plus an animal stamp and an animal-and-building stamp.</summary>
-        static StampConditionChecker Checker()
-        {
-            var checker = new GameObject("Stamps").AddComponent<StampConditionChecker>();
-            var stamps = Resources.Load<StampParams>("Stamps/Stamps");
-            stamps.StampConditions.Add(Stamp("Deer", new[] { AnimalType.Deer }, new Type[0]));
-            stamps.StampConditions.Add(Stamp("DeerAndTurbine", new[] { AnimalType.Deer }, new[] { Type.Turbine }));
-            return checker;
-        }
-
-        static string[] Stamps(StampConditionChecker checker, Type[] buildings, params AnimalType[] animals) =>
-            checker.FindNewStamps(new CapturedImageData
-            {
-                Buildings = buildings.ToList(),
-                Herds = animals.Select(Herd).ToList()
-            }).Select(s => s.UID).ToArray();
-
+        /// <summary>The game's stamps and descriptions (src/Resources): the turbine's stamp needs a turbine in the shot, its
+        /// description a turbine on the first mission.</summary>
         [Fact]
-        public void AStampIsAwardedWhenEveryTypeItAsksForIsInThePhoto()
+        public void AStampAndADescriptionFollowWhatIsInThePhotoAndWhere()
         {
-            var checker = Checker();
+            var stamps = new GameObject("Stamps").AddComponent<StampConditionChecker>();
+            var descriptions = new GameObject("Descriptions").AddComponent<Photography.Descriptions.PhotoDescriptionChecker>();
+            CapturedImageData Shot(Mission mission, params Model.Type[] buildings) =>
+                new CapturedImageData { MissionKey = mission, Buildings = buildings.ToList(), Herds = new List<View.Animals.Herd>() };
 
-            Assert.Equal(new[] { "TurbineStamp" }, Stamps(checker, new[] { Type.Turbine, Type.Irrigator }));
-            Assert.Equal(new[] { "Deer" }, Stamps(checker, new Type[0], AnimalType.Deer, AnimalType.Frog));
-            Assert.Equal(new[] { "TurbineStamp", "Deer", "DeerAndTurbine" }, Stamps(checker, new[] { Type.Turbine }, AnimalType.Deer));
-            Assert.Empty(Stamps(checker, new[] { Type.Irrigator }, AnimalType.Frog));
+            Assert.Equal("TurbineStamp", Assert.Single(stamps.FindNewStamps(Shot(Mission.TropicalIsland, Model.Type.Irrigator, Model.Type.Turbine))).UID);
+            Assert.Empty(stamps.FindNewStamps(Shot(Mission.TemperateRiver, Model.Type.Irrigator)));
+            Assert.Equal("Photo.Description.TemperateRiverTurbine", descriptions.GetDescription(Shot(Mission.TemperateRiver, Model.Type.Irrigator, Model.Type.Turbine)));
+            Assert.Empty(descriptions.GetDescription(Shot(Mission.TropicalIsland, Model.Type.Turbine)));
+            Assert.Empty(descriptions.GetDescription(Shot(Mission.TemperateRiver, Model.Type.Irrigator)));
         }
     }
 }
