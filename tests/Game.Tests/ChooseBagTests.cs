@@ -4,7 +4,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class ChooseBagTests
+    /// <summary>The weighted bag the generators and spawners choose from.</summary>
+    public class ChooseBagTests : EngineTest
     {
         [Fact]
         public void ChoosesOnlyElementsWithAChance()

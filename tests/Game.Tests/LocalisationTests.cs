@@ -27,7 +27,7 @@ namespace Game.Tests
         /// <summary>The host's strings controller, at the main menu, with the shipped tables.</summary>
         StringsController Strings()
         {
-            Host.Program.Run("--frames", "500", "--data", DataPath);
+            Host.Program.Run("--frames", "20", "--dt", "0.5", "--data", DataPath);
             return StringsController.Instance;
         }
 

@@ -1,67 +1,13 @@
-using Global;
 using Lib;
-using Model;
-using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
-using Utils.UiAnimation;
-using WorldMap;
 using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Seed coordinates: the random pair, the int seed made from it, and a seed typed on the world map.</summary>
+    /// <summary>Seed coordinates: the random pair and the int seed made from it (WorldMapHostTests types a seed on the
+    /// world map and gets the same map twice).</summary>
     public class MapSeedTests : EngineTest
     {
-        static CustomSeedInput SeedPanel(out TMP_InputField x, out TMP_InputField z)
-        {
-            TMP_InputField xi = null, zi = null;
-            var panel = MapScene.Add<CustomSeedInput>(c =>
-            {
-                GameObject Child(string name) { var g = new GameObject(name); g.transform.SetParent(c.transform); return g; }
-                MapScene.Set(c, "inputBlocker", Child("Blocker").AddComponent<Image>());
-                MapScene.Set(c, "uiTweener", c.gameObject.AddComponent<UiTweener>());
-                MapScene.Set(c, "xInput", xi = Child("X").AddComponent<TMP_InputField>());
-                MapScene.Set(c, "yInput", zi = Child("Y").AddComponent<TMP_InputField>());
-                MapScene.Set(c, "xPlaceholder", Child("XPlaceholder"));
-                MapScene.Set(c, "yPlaceholder", Child("YPlaceholder"));
-                MapScene.Set(c, "errorText", Child("Error"));
-            });
-            x = xi;
-            z = zi;
-            return panel;
-        }
-
-        [Fact]
-        public void ATypedSeedGivesTheSameMapWhateverTheRandomState()
-        {
-            MapScene.Boot();
-            var panel = SeedPanel(out var x, out var z);
-            try
-            {
-                x.text = "12.5";
-                z.text = "140.25";
-                panel.Confirm();
-
-                Random.InitState(1);
-                CampaignStateManager.Instance.StartMission(Mission.TemperateRiver);
-                var first = CampaignStateManager.Instance.GameState.mapState;
-                Random.InitState(2);
-                CampaignStateManager.Instance.StartMission(Mission.TemperateRiver);
-                var second = CampaignStateManager.Instance.GameState.mapState;
-
-                Assert.Equal(new Vector2(12.5f, 140.25f), first.seed);
-                Assert.Equal(first.seed, second.seed);
-                for (int i = 0; i < first.map.Length; i++)
-                    Assert.Equal((first.map[i].type, first.map[i].height), (second.map[i].type, second.map[i].height));
-            }
-            finally
-            {
-                SeedPanel(out _, out _); // waking a panel clears the static seed for the next test
-            }
-            Assert.False(CustomSeedInput.HasCustomSeed);
-        }
-
         [Fact]
         public void RandomCoordinatesStayInRangeWithThreeDecimals()
         {

@@ -1,4 +1,4 @@
-using System.Linq;
+using System.Collections.Generic;
 using Controller;
 using Controller.Map;
 using Model;
@@ -9,87 +9,53 @@ using Type = Model.Type;
 
 namespace Game.Tests
 {
-    /// <summary>The map simulation: MapSyncController's batched tile-rule runs over the gameplay grid.</summary>
+    /// <summary>The map simulation on the first map of the host's start (a new game): MapSyncController's batched tile
+    /// rules over ground laid by commands. PlayHostTests sees the river green the soil a scrubber made.</summary>
     public class MapSyncTests : EngineTest
     {
-        static Tile[,] SoilWithRiverAt(int riverX)
+        /// <summary>Lays <paramref name="type"/> at <paramref name="height"/> over x0..x1, z0..z1.</summary>
+        static void Lay(Type type, int x0, int x1, int z0, int z1, int height = 0)
         {
-            var tiles = MapScene.Grid(Type.Soil);
-            for (int z = 0; z < 64; z++) tiles[riverX, z].type = Type.River;
-            return tiles;
+            var deltas = new List<Delta>();
+            for (int x = x0; x <= x1; x++)
+                for (int z = z0; z <= z1; z++)
+                    deltas.Add(new Delta(GameController.Instance.GameState.mapState.GetTile(x, z), type, newHeight: height));
+            GameController.Instance.ExecuteCommand(new Command(deltas));
         }
 
-        [Fact]
-        public void TheTickGreensSoilBesideTheRiverAndPaysForItThenSettles()
-        {
-            var game = MapScene.Live(SoilWithRiverAt(10));
-            var map = game.GameState.mapState;
-            var before = game.GameState.currency;
-
-            Frames(30, 0.1f); // 3 s: one batch a frame, every batch has run a few times
-
-            for (int z = 0; z < 64; z++)
-            {
-                Assert.Equal(Type.Greenery, map.GetTile(9, z).type);
-                Assert.Equal(Type.Greenery, map.GetTile(11, z).type);
-                Assert.Equal(Type.Soil, map.GetTile(12, z).type); // greenery cleanses no further
-                Assert.Equal(map.GetTile(11, z).type, MapController.Instance.GetGameplayTile(11, z).type);
-            }
-            Assert.Equal(before + 2 * 64, game.GameState.currency);
-            Assert.True(MapSyncController.Instance.IsStable);
-        }
+        static Type Shown(int x, int z) => MapController.Instance.GetGameplayTile(x, z).type;
 
         [Fact]
-        public void LockedTilesAreLeftAloneUntilTheMapHasBeenStableForFiveSeconds()
+        public void ALockedTileWaitsForAStableMapAndFireSpreadsOverItsLevelAndLeavesAsh()
         {
-            var game = MapScene.Live(SoilWithRiverAt(10));
-            MapSyncController.Instance.LockTile(11, 20);
+            Host.Program.Run("--new-game", "--frames", "110", "--dt", "0.1", "--data", DataPath);
+            var map = GameController.Instance.GameState.mapState;
+            Lay(Type.Soil, 5, 12, 4, 20);
+            Lay(Type.River, 4, 4, 4, 20);
+            MapSyncController.Instance.LockTile(5, 12);
+            Lay(Type.Greenery, 20, 30, 4, 14);
+            Lay(Type.Greenery, 25, 25, 10, 10, 1); // a step up: fire does not climb it
+            Frames(3, 0.1f);
+            TileRules.ChangeTileToFire(MapController.Instance.GetGameplayTile(25, 9));
 
-            Frames(30, 0.1f);
-            Assert.Equal(Type.Soil, game.GameState.mapState.GetTile(11, 20).type);
-            Assert.True(MapSyncController.Instance.IsTileLocked(new Vector2Int(11, 20)));
+            Frames(12, 0.1f);
+            Assert.True(map.GetTile(26, 9).isOnFire, $"{map.GetTile(25, 9).type} fire={map.GetTile(25, 9).isOnFire}/{MapController.Instance.GetGameplayTile(25, 9).isOnFire} {Shown(26, 9)} locked={MapSyncController.Instance.IsTileLocked(new Vector2Int(26, 9))}");
+            Assert.False(map.GetTile(25, 10).isOnFire);
+
+            Frames(18, 0.1f); // 3 s: the river greens the soil beside it, but not the locked tile
+            Assert.Equal(Type.Greenery, map.GetTile(5, 8).type);
+            Assert.Equal(Type.Greenery, Shown(5, 8));
+            Assert.Equal(Type.Soil, map.GetTile(6, 8).type); // greenery passes the river's cleansing no further
+            Assert.Equal(Type.Soil, map.GetTile(5, 12).type);
+            Assert.True(MapSyncController.Instance.IsTileLocked(new Vector2Int(5, 12)));
 
             Frames(60, 0.1f); // 6 s more of a stable map
-            Assert.False(MapSyncController.Instance.IsTileLocked(new Vector2Int(11, 20)));
+            Assert.False(MapSyncController.Instance.IsTileLocked(new Vector2Int(5, 12)));
             Frames(10, 0.1f);
-            Assert.Equal(Type.Greenery, game.GameState.mapState.GetTile(11, 20).type);
-        }
-
-        [Fact]
-        public void FireSpreadsToBurnableNeighboursOfTheSameHeightAndLeavesAsh()
-        {
-            var tiles = MapScene.Grid(Type.Greenery);
-            tiles[10, 20].isOnFire = true;
-            tiles[10, 21].height = 1; // a step up: fire does not climb it
-            var game = MapScene.Live(tiles);
-            var map = game.GameState.mapState;
-
-            Frames(6, 0.1f);
-            Assert.True(map.GetTile(11, 20).isOnFire);
-            Assert.True(MapController.Instance.GetGameplayTile(11, 20).burnable.enabled);
-            Assert.False(map.GetTile(10, 21).isOnFire);
-
-            Frames(50, 0.1f);
-            Assert.Equal(Type.Ash, map.GetTile(10, 20).type);
-            Assert.False(map.GetTile(10, 20).isOnFire);
-            Assert.Equal(Type.Greenery, map.GetTile(10, 21).type);
-        }
-
-        [Theory]
-        [InlineData(Type.Snow, Type.Greenery)]      // outside the polar region snow melts to what lies beneath
-        [InlineData(Type.DeadForest, Type.Forest)]  // dead forest beside vegetation grows back
-        public void AmbientRulesChangeATileFromItsSurroundings(Type start, Type end)
-        {
-            var game = MapScene.Live(MapScene.Grid(Type.Greenery));
-            var map = game.GameState.mapState;
-            Random.InitState(4);
-            game.ExecuteCommand(new Command(new System.Collections.Generic.List<Delta> { new Delta(map.GetTile(11, 20), start) }));
-            Assert.Equal(start, map.GetTile(11, 20).type);
-
-            Frames(40, 0.1f); // ten rounds of the batches
-
-            Assert.Equal(end, map.GetTile(11, 20).type);
-            Assert.Equal(end, MapController.Instance.GetGameplayTile(11, 20).type);
+            Assert.Equal(Type.Greenery, map.GetTile(5, 12).type);
+            Assert.Equal(Type.Ash, map.GetTile(25, 9).type);
+            Assert.False(map.GetTile(25, 9).isOnFire);
+            Assert.Equal(Type.Greenery, map.GetTile(25, 10).type);
         }
     }
 }

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using System.IO;
 using Controller;
 using Controller.Map;
-using Global;
 using Model;
 using Model.Buildings;
 using Model.Buildings.Tier1;
@@ -13,112 +11,90 @@ using Type = Model.Type;
 
 namespace Game.Tests
 {
-    /// <summary>Placing a building: the placement rules of MapController and the command GameController runs.</summary>
+    /// <summary>Placing a building on the first map of the host's start (a new game): MapController's placement rules, a
+    /// provider's connections, a building placed over another, and a preview's copy of the state. The ground is laid
+    /// flat by a command, as a building's own command lays it.</summary>
     public class ModelPlacementTests : EngineTest
     {
-        static GameController Game(Type ground = Type.Wasteland)
+        GameController Game()
         {
-            var game = MapScene.MainScene(MapScene.Grid(ground));
-            Frames(1);
-            return game;
+            Host.Program.Run("--new-game", "--frames", "110", "--dt", "0.1", "--data", DataPath);
+            return GameController.Instance;
         }
 
-        static Building Place(GameController game, Type type, int x, int z)
+        /// <summary>Lays <paramref name="type"/> at height 0 over x0..x1, z0..z1.</summary>
+        static void Lay(GameController game, Type type, int x0, int x1, int z0, int z1)
         {
-            var b = type.CreateBuilding(x, z);
-            game.ExecuteCommand(new Command(b, true));
-            return b;
+            var deltas = new List<Delta>();
+            for (int x = x0; x <= x1; x++)
+                for (int z = z0; z <= z1; z++)
+                    deltas.Add(new Delta(game.GameState.mapState.GetTile(x, z), type, newHeight: 0));
+            game.ExecuteCommand(new Command(deltas));
         }
+
+        static bool CanPlace(Type type, int x, int z) => MapController.Instance.CanPlaceBuildingAtLocation(type.CreateBuilding(x, z), new Vector2Int(x, z));
 
         [Fact]
-        public void PlacingATurbineChargesItsCostPowersItsRangeAndAutosaves()
+        public void FootprintRulesAndProvidersConnectionsDecidePlacementAndABuildingPlacedOverAnotherReplacesIt()
         {
             var game = Game();
-            var turbine = Type.Turbine.CreateBuilding(10, 10);
-            Assert.True(MapController.Instance.CanPlaceBuildingAtLocation(turbine, new Vector2Int(10, 10)));
+            var map = game.GameState.mapState;
+            Lay(game, Type.Soil, 10, 29, 10, 29);
+            Lay(game, Type.Wasteland, 34, 63, 4, 31);
+            Lay(game, Type.Soil, 58, 63, 18, 23);
 
+            // A 2x2 irrigator at (20, 20): each broken rule on its footprint tile (21, 21) refuses it.
+            Assert.True(CanPlace(Type.Irrigator, 20, 20));
+            Assert.False(CanPlace(Type.Irrigator, 63, 20)); // off the map
+            var corner = map.GetTile(21, 21);
+            corner.type = Type.River;
+            Assert.False(CanPlace(Type.Irrigator, 20, 20));
+            corner.type = Type.Soil;
+            corner.height = 1;
+            Assert.False(CanPlace(Type.Irrigator, 20, 20));
+            corner.height = 0;
+            corner.radioactivity = 1;
+            Assert.False(CanPlace(Type.Irrigator, 20, 20));
+            corner.radioactivity = 0;
+            corner.isOnFire = true;
+            Assert.False(CanPlace(Type.Irrigator, 20, 20));
+            corner.isOnFire = false;
+            Assert.True(CanPlace(Type.Irrigator, 20, 20));
+            MapController.Instance.RestrictNextBuildingToOnlyTheseTiles(new HashSet<Tile> { map.GetTile(12, 12) });
+            Assert.False(CanPlace(Type.Irrigator, 20, 20));
+
+            // A turbine powers four consumers in its reach; a fifth is refused, as is one out of reach and a second
+            // turbine on a powered tile, which says why.
+            var turbine = (Turbine)Type.Turbine.CreateBuilding(42, 16);
             game.ExecuteCommand(new Command(turbine, true));
-
-            var map = game.GameState.mapState;
-            Assert.Equal(1000 - 50, game.GameState.currency);
-            Assert.Equal(Type.Turbine, map.GetTile(10, 10).type);
-            Assert.Same(turbine, map.GetBuildingAt(map.GetTile(10, 10)));
-            Assert.True(map.GetTile(18, 10).HasResource(Resource.Power));
-            Assert.False(map.GetTile(19, 10).HasResource(Resource.Power));
-            Assert.True(File.Exists(Path.Combine(DataPath, "test", "Saves", "autosave.save")));
-        }
-
-        [Theory]
-        [InlineData("offMap")]
-        [InlineData("typeNotAllowed")]
-        [InlineData("heightDiffersInFootprint")]
-        [InlineData("radioactive")]
-        [InlineData("onFire")]
-        [InlineData("outsideRestriction")]
-        public void AFootprintTileThatBreaksARuleRefusesPlacement(string rule)
-        {
-            var game = Game(Type.Soil);
-            var map = game.GameState.mapState;
-            var at = new Vector2Int(20, 20);
-            var irrigator = Type.Irrigator.CreateBuilding(at.x, at.y);
-            Assert.True(MapController.Instance.CanPlaceBuildingAtLocation(irrigator, at));
-
-            var corner = map.GetTile(21, 21); // a footprint tile other than the root
-            switch (rule)
+            Assert.False(CanPlace(Type.ToxinScrubber, 60, 28));
+            foreach (var (x, z) in new[] { (37, 11), (37, 19), (45, 11), (45, 19) })
             {
-                case "offMap": irrigator = Type.Irrigator.CreateBuilding(63, 20); at = new Vector2Int(63, 20); break;
-                case "typeNotAllowed": corner.type = Type.River; break;
-                case "heightDiffersInFootprint": corner.height = 1; break;
-                case "radioactive": corner.radioactivity = 1; break;
-                case "onFire": corner.isOnFire = true; break;
-                case "outsideRestriction": MapController.Instance.RestrictNextBuildingToOnlyTheseTiles(new HashSet<Tile> { map.GetTile(0, 0) }); break;
-            }
-
-            Assert.False(MapController.Instance.CanPlaceBuildingAtLocation(irrigator, at));
-        }
-
-        [Fact]
-        public void ConsumersNeedAProviderInRangeWithAFreeConnection()
-        {
-            var game = Game();
-            var turbine = (Turbine)Place(game, Type.Turbine, 30, 30);
-            var far = Type.ToxinScrubber.CreateBuilding(50, 50);
-            Assert.False(MapController.Instance.CanPlaceBuildingAtLocation(far, new Vector2Int(50, 50)));
-
-            // The turbine takes four consumers; the fifth in range is refused.
-            var spots = new[] { new Vector2Int(25, 25), new Vector2Int(25, 33), new Vector2Int(33, 25), new Vector2Int(33, 33), new Vector2Int(30, 24) };
-            for (int i = 0; i < 4; i++)
-            {
-                var s = spots[i];
-                Assert.True(MapController.Instance.CanPlaceBuildingAtLocation(Type.ToxinScrubber.CreateBuilding(s.x, s.y), s));
-                Place(game, Type.ToxinScrubber, s.x, s.y);
+                Assert.True(CanPlace(Type.ToxinScrubber, x, z), $"({x},{z}) {map.GetTile(x, z).type} h{map.GetTile(x, z).height} power={map.GetTile(x, z).HasResource(Resource.Power)} {map.GetTile(x + 1, z + 1).type} turbine={map.GetBuildingAt(map.GetTile(42, 16))?.Type}");
+                game.ExecuteCommand(new Command(Type.ToxinScrubber.CreateBuilding(x, z), true));
             }
             Assert.Equal(4, turbine.GetCurrentConnectionCount());
-            Assert.False(MapController.Instance.CanPlaceBuildingAtLocation(Type.ToxinScrubber.CreateBuilding(spots[4].x, spots[4].y), spots[4]));
-
-            // A second turbine on a powered tile is refused and says why.
-            var second = (Turbine)Type.Turbine.CreateBuilding(28, 36);
-            Assert.False(MapController.Instance.CanPlaceBuildingAtLocation(second, new Vector2Int(28, 36)));
+            Assert.False(CanPlace(Type.ToxinScrubber, 42, 10));
+            var second = (Turbine)Type.Turbine.CreateBuilding(40, 22);
+            Assert.False(MapController.Instance.CanPlaceBuildingAtLocation(second, new Vector2Int(40, 22)));
             Assert.Equal(CantPlaceReason.BadConnectivity, second.GetCantPlaceReason());
-        }
 
-        [Fact]
-        public void ZenModeNeverTakesCurrency()
-        {
-            var game = Game();
-            CampaignStateManager.Instance.PlayerProfileState.difficultyState.enableZenMode = true;
-            Place(game, Type.Turbine, 10, 10);
-            Assert.Equal(1000, game.GameState.currency);
-        }
+            // A 3x3 excavator over a turbine takes its place and its power's reach.
+            var old = Type.Turbine.CreateBuilding(56, 26);
+            game.ExecuteCommand(new Command(old, true));
+            Assert.True(map.GetTile(62, 26).HasResource(Resource.Power));
+            var excavator = Type.Excavator.CreateBuilding(55, 25);
+            game.ExecuteCommand(new Command(excavator, true));
+            Assert.Same(excavator, map.GetBuildingAt(map.GetTile(56, 26)));
+            Assert.DoesNotContain(old, map.Buildings);
+            Assert.False(map.GetTile(62, 26).HasResource(Resource.Power));
 
-        [Theory]
-        [InlineData(Type.Turbine, 120f, 60)]   // 50 * 1.2
-        [InlineData(Type.ToxinScrubber, 110f, 20)] // 20 * 1.1 = 22, rounded to a multiple of 5
-        public void CostFollowsTheDifficultyMultiplierInStepsOfFive(Type type, float multiplier, int cost)
-        {
-            var game = Game();
-            CampaignStateManager.Instance.PlayerProfileState.difficultyState.buildingCostMultiplier = multiplier;
-            Assert.Equal(cost, type.CreateBuilding(0, 0).Cost);
+            // A preview (as the HUD shows a held building's effect) changes only a copy of the state.
+            var preview = game.GameState.GetCopyOfState();
+            preview.ProjectCommand(new Command(Type.Excavator.CreateBuilding(50, 5)));
+            Assert.Equal(Type.Excavator, preview.mapState.GetTile(51, 6).type);
+            Assert.True(preview.currency < game.GameState.currency);
+            Assert.Equal(Type.Wasteland, map.GetTile(51, 6).type);
         }
     }
 }

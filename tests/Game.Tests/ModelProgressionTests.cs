@@ -1,9 +1,5 @@
-using System.IO;
-using Controller;
-using Data;
+using Global;
 using Model;
-using Model.Buildings;
-using Model.Commands;
 using Model.State;
 using UnityEngine;
 using Xunit;
@@ -11,29 +7,21 @@ using Type = Model.Type;
 
 namespace Game.Tests
 {
-    /// <summary>Tier progression: tier 1 by greenery and ocean share, tier 2 by per-biome targets.</summary>
+    /// <summary>Tier progression's rules on the missions' data: tier 1 by the share of greenery and ocean, tier 2 by
+    /// per-biome targets (with a profile of the host's start, whose difficulty scales the targets).</summary>
     public class ModelProgressionTests : EngineTest
     {
-        /// <summary>The first <paramref name="count"/> tiles (column by column) are <paramref name="type"/>, the rest wasteland.</summary>
-        static Model.Tile[,] Share(Type type, int count)
+        /// <summary>A game of <paramref name="mission"/> whose first <paramref name="count"/> tiles (column by column) are
+        /// <paramref name="type"/>, the rest wasteland.</summary>
+        GameState Game(Mission mission, Type type, int count)
         {
-            var tiles = MapScene.Grid(Type.Wasteland);
-            for (int i = 0; i < count; i++) tiles[i / 64, i % 64].type = type;
-            return tiles;
-        }
-
-        [Fact]
-        public void HalfTheMapGreenRaisesTheTierOnTheNextFrameAndSavesItsStart()
-        {
-            var game = MapScene.MainScene(Share(Type.Greenery, 2048));
-            Frames(1);
-            game.ExecuteCommand(new Command(Type.Turbine.CreateBuilding(40, 40), true));
-            Assert.Equal(1, game.GameState.progressionState.ProgressionTier);
-
-            Frames(1);
-
-            Assert.Equal(2, game.GameState.progressionState.ProgressionTier);
-            Assert.True(File.Exists(Path.Combine(DataPath, "test", "Saves", "start_of_2.save")));
+            Host.Program.Run("--frames", "2", "--data", DataPath);
+            CampaignStateManager.Instance.CreateAndAssignNewProfile("0");
+            var state = new GameState(mission, null);
+            var tiles = new Tile[64, 64];
+            for (int i = 0; i < 64 * 64; i++) tiles[i / 64, i % 64] = new Tile(i < count ? type : Type.Wasteland, i / 64, i % 64);
+            state.mapState = new MapState(tiles, Vector2.zero);
+            return state;
         }
 
         [Theory]
@@ -41,16 +29,12 @@ namespace Game.Tests
         [InlineData(Mission.PolarVolcano, 2)]   // needs 45%
         public void TheTier1TargetDependsOnTheMission(Mission mission, int tier)
         {
-            MapScene.Boot();
-            var state = MapScene.NewState(Share(Type.Ocean, 1930)); // 47%
-            var data = ScriptableObject.CreateInstance<MissionData>();
-            data.mission = mission;
-            var progression = new ProgressionState(data);
+            var state = Game(mission, Type.Ocean, 1930); // 47%
 
-            progression.UpdateCurrentProgress(state, false);
-            progression.UpdateTier();
+            state.progressionState.UpdateCurrentProgress(state);
+            state.progressionState.UpdateTier();
 
-            Assert.Equal(tier, progression.ProgressionTier);
+            Assert.Equal(tier, state.progressionState.ProgressionTier);
         }
 
         [Theory]
@@ -59,13 +43,12 @@ namespace Game.Tests
         [InlineData(Type.Bamboo, 390, 2)] // bamboo is never rounded up
         public void ABiomeCloseToItsTargetCompletesTier2(Type biome, int tiles, int tier)
         {
-            MapScene.Boot();
-            var state = MapScene.NewState(Share(biome, tiles));
+            var state = Game(Mission.TemperateRiver, biome, tiles);
             var progression = state.progressionState;
             progression.InitTier2Types(biome);
             progression.ChangeProgressionTier(2);
 
-            progression.UpdateCurrentProgress(state, false);
+            progression.UpdateCurrentProgress(state);
             progression.UpdateTier();
 
             Assert.Equal(tier, progression.ProgressionTier);

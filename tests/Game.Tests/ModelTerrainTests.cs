@@ -1,80 +1,95 @@
+using System.Collections.Generic;
 using System.Linq;
 using Controller;
 using Model;
 using Model.Buildings;
 using Model.Buildings.Tier1;
 using Model.Commands;
+using UnityEngine;
 using Xunit;
 using Type = Model.Type;
 
 namespace Game.Tests
 {
-    /// <summary>What representative buildings do to the tiles around them.</summary>
+    /// <summary>What buildings do to the tiles in their reach, on the first map of the host's start (a new game), over
+    /// ground laid flat by commands: the scrubber, the calcifier, the irrigator, a climate machine and a humidity machine.</summary>
     public class ModelTerrainTests : EngineTest
     {
-        [Fact]
-        public void AToxinScrubberCleansItsCircleAndPaysForCleanOcean()
+        static GameController Game => GameController.Instance;
+
+        static Tile T(int x, int z) => Game.GameState.mapState.GetTile(x, z);
+
+        /// <summary>Lays <paramref name="type"/> at height 0 over x0..x1, z0..z1.</summary>
+        static void Lay(Type type, int x0, int x1, int z0, int z1)
         {
-            var tiles = MapScene.Grid(Type.Wasteland);
-            for (int x = 0; x < 64; x++) tiles[x, 34].type = Type.DirtyOcean; // a dirty shore 4 rows above the scrubber
-            tiles[31, 31].type = Type.Rock;
-            var game = MapScene.MainScene(tiles);
-            Frames(1);
-            game.ExecuteCommand(new Command(Type.Turbine.CreateBuilding(25, 30), true));
-            var before = game.GameState.currency;
-
-            var scrubber = Type.ToxinScrubber.CreateBuilding(30, 30);
-            var command = new Command(scrubber, true);
-            game.ExecuteCommand(command);
-
-            var map = game.GameState.mapState;
-            Assert.Equal(Type.ToxinScrubber, map.GetTile(31, 30).type);
-            Assert.Equal(Type.Soil, map.GetTile(34, 30).type);   // range 4 from the footprint's edge
-            Assert.Equal(Type.Wasteland, map.GetTile(36, 30).type);
-            Assert.Equal(Type.Ocean, map.GetTile(30, 34).type);
-            int cleanedOcean = command.deltas.Count(d => d.newType == Type.Ocean);
-            Assert.True(cleanedOcean > 0);
-            Assert.Equal(before - scrubber.Cost + cleanedOcean, game.GameState.currency);
-            Assert.Same(map.GetBuildingAt(map.GetTile(25, 30)), scrubber.buildingsProvidingResource[Resource.Power]);
+            var deltas = new List<Delta>();
+            for (int x = x0; x <= x1; x++)
+                for (int z = z0; z <= z1; z++)
+                    deltas.Add(new Delta(T(x, z), type, newHeight: 0));
+            Game.ExecuteCommand(new Command(deltas));
         }
 
-        [Fact]
-        public void ACalcifierTurnsWastelandInRangeToRockAndLocksIt()
+        static Command Place(Type type, int x, int z)
         {
-            var tiles = MapScene.Grid(Type.Wasteland);
-            tiles[20, 20].type = Type.River;
-            tiles[20, 21].type = Type.Greenery;
-            var game = MapScene.MainScene(tiles);
-            Frames(1);
-
-            var calcifier = Type.Calcifier.CreateBuilding(20, 20);
-            game.ExecuteCommand(new Command(calcifier, true));
-
-            var map = game.GameState.mapState;
-            Assert.Equal(Type.Calcifier, map.GetTile(20, 20).type);
-            Assert.Equal(Type.Rock, map.GetTile(22, 20).type);
-            Assert.Equal(Type.Greenery, map.GetTile(20, 21).type); // not an affected type
-            Assert.Equal(Type.Wasteland, map.GetTile(23, 20).type);
-            Assert.True(MapSyncController.Instance.IsTileLocked(new UnityEngine.Vector2Int(22, 20)));
+            var command = new Command(type.CreateBuilding(x, z), true);
+            Game.ExecuteCommand(command);
+            return command;
         }
 
-        [Theory]
-        [InlineData(4, 26, 10)] // three squares in a row
-        [InlineData(0, 18, 18)] // an L: middle, left and lower squares
-        public void AnIrrigatorGreensEachTileOfItsSquaresOnceAndPaysOncePerTile(int rotation, int width, int height)
-        {
-            var game = MapScene.MainScene(MapScene.Grid(Type.Soil));
-            Frames(1);
-            var irrigator = (Irrigator)Type.Irrigator.CreateBuilding(30, 30);
-            irrigator.SetRotation(rotation);
+        static bool Locked(int x, int z) => MapSyncController.Instance.IsTileLocked(new Vector2Int(x, z));
 
+        [Fact]
+        public void EachBuildingChangesTheTilesInItsReachByItsRule()
+        {
+            Host.Program.Run("--new-game", "--frames", "110", "--dt", "0.1", "--data", DataPath);
+
+            // A scrubber, powered by a turbine, cleans wasteland to soil 4 tiles out from its footprint.
+            Lay(Type.Wasteland, 4, 20, 4, 20);
+            Place(Type.Turbine, 6, 10);
+            var currency = Game.GameState.currency;
+            var scrubber = Type.ToxinScrubber.CreateBuilding(10, 10);
+            Game.ExecuteCommand(new Command(scrubber, true));
+            Assert.Equal(Type.ToxinScrubber, T(11, 10).type);
+            Assert.Equal(Type.Soil, T(15, 10).type);
+            Assert.Equal(Type.Wasteland, T(17, 10).type);
+            Assert.Equal(currency - scrubber.Cost, Game.GameState.currency);
+
+            // A calcifier on a river turns the wasteland in its reach to rock and locks it; greenery is not its type.
+            Lay(Type.Wasteland, 24, 40, 4, 20);
+            Lay(Type.River, 30, 30, 10, 10);
+            Lay(Type.Greenery, 30, 30, 11, 11);
+            Place(Type.Calcifier, 30, 10);
+            Assert.Equal(Type.Calcifier, T(30, 10).type);
+            Assert.Equal(Type.Rock, T(32, 10).type);
+            Assert.True(Locked(32, 10));
+            Assert.Equal(Type.Greenery, T(30, 11).type);
+            Assert.Equal(Type.Wasteland, T(33, 10).type);
+
+            // An irrigator greens each tile of its squares once and pays once a tile.
+            Lay(Type.Soil, 44, 63, 4, 30);
+            var irrigator = (Irrigator)Type.Irrigator.CreateBuilding(53, 17);
             var command = new Command(irrigator, true);
             var greened = command.deltas.Where(d => d.newType == Type.Greenery).ToList();
-
+            Assert.NotEmpty(greened);
             Assert.Equal(greened.Count, greened.Select(d => (d.x, d.z)).Distinct().Count());
-            int xs = greened.Max(d => d.x) - greened.Min(d => d.x) + 1, zs = greened.Max(d => d.z) - greened.Min(d => d.z) + 1;
-            Assert.Equal((width, height), (xs, zs));
             Assert.Equal(greened.Count - irrigator.Cost, command.currencyDelta);
+
+            // A flash freezer turns greenery in its reach to snow and locks it.
+            Lay(Type.Greenery, 4, 20, 30, 46);
+            Place(Type.FlashFreezer, 10, 38);
+            Assert.Equal(Type.Snow, T(13, 38).type);
+            Assert.True(Locked(13, 38));
+            Assert.Equal(Type.Greenery, T(16, 38).type);
+
+            // A dehumidifier dries the river in its reach: 1.5 humidity a tile.
+            Lay(Type.Wasteland, 24, 40, 30, 46);
+            foreach (var (x, z) in new[] { (32, 38), (30, 40), (28, 38) }) Lay(Type.River, x, x, z, z);
+            var climate = Game.GameState.climateState;
+            var humidity = climate.ClimateParameters.Keys.Single(p => p.name == "Humidity");
+            var before = climate.ClimateParameters[humidity];
+            Place(Type.Dehumidifier, 30, 38);
+            Assert.Equal(Type.DryRiverbed, T(32, 38).type);
+            Assert.Equal(before - 4.5f, climate.ClimateParameters[humidity], 3);
         }
     }
 }

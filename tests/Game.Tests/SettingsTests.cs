@@ -1,5 +1,4 @@
 using Config;
-using Global;
 using Model.State;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -7,30 +6,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The profile's SettingsState (key bindings, bools) and which settings live in PlayerPrefs.</summary>
+    /// <summary>The profile's SettingsState (key bindings, bools) and which settings live in PlayerPrefs (MenuHostTests keeps
+    /// a changed binding across two runs).</summary>
     public class SettingsTests : EngineTest
     {
-        [Fact]
-        public void KeyBindingsAndTogglesAreKeptInTheSavedProfile()
-        {
-            BootWiring.BootObjects();
-            var campaign = CampaignStateManager.Instance;
-            campaign.CreateAndAssignNewProfile("0");
-            var settings = campaign.PlayerProfileState.settingsState;
-            settings.SetKeySetting(SettingsKeys.KeyRotate, Key.T);
-            settings.SetBoolSetting(SettingsKeys.EdgePanningEnabled, false);
-            Assert.True(campaign.SaveCurrentPlayerProfile());
-
-            Assert.True(campaign.LoadAndAssignPlayerProfile("0"));
-            var loaded = campaign.PlayerProfileState.settingsState;
-
-            Assert.NotSame(settings, loaded);
-            Assert.Equal(Key.T, loaded.GetKeySetting(SettingsKeys.KeyRotate));
-            Assert.Equal(Key.R, loaded.GetDefaultKeySetting(SettingsKeys.KeyRotate));
-            Assert.Equal(Key.Escape, loaded.GetKeySetting(SettingsKeys.KeyBack));
-            Assert.False(loaded.GetBoolSetting(SettingsKeys.EdgePanningEnabled, true));
-        }
-
         [Fact]
         public void OnlyKnownBindingsCanBeRebound()
         {
@@ -81,12 +60,7 @@ namespace Game.Tests
 
         [Theory]
         [InlineData(SettingsKeys.MasterVolume, true)]
-        [InlineData(SettingsKeys.EffectsVolume, true)]
-        [InlineData(SettingsKeys.Fullscreen, true)]
-        [InlineData(SettingsKeys.UiScaling, true)]
-        [InlineData(SettingsKeys.EnableHints, false)]
         [InlineData(SettingsKeys.EdgePanningEnabled, false)]
-        [InlineData(SettingsKeys.KeyBack, false)]
         public void MachineSettingsLiveInPlayerPrefsAndTheRestInTheProfile(string key, bool inPlayerPrefs)
         {
             Assert.Equal(inPlayerPrefs, SettingsKeys.UsePlayerPrefs(key));

@@ -16,7 +16,7 @@ namespace Game.Tests
 
         public UiUnlockConditionTests()
         {
-            BootWiring.BootObjects();
+            Host.Program.Run("--frames", "20", "--dt", "0.5", "--data", DataPath); // the main menu, with its string table
             CampaignStateManager.Instance.CreateAndAssignNewProfile("0");
             _state = new GameState(Mission.TemperateRiver, null);
         }
@@ -63,17 +63,15 @@ namespace Game.Tests
         [Fact]
         public void ABuildingTheMissionCannotHoldCountsAsMet()
         {
-            var freezers = new BuildingCountUnlockCondition { type = Type.FlashFreezer, countRequired = 4 };
+            var littaria = new BuildingCountUnlockCondition { type = Type.Littarium, countRequired = 4 }; // a tropical building
             Map();
 
-            Assert.Equal(1f, freezers.GetProgress(_state));
+            Assert.Equal(1f, littaria.GetProgress(_state));
         }
 
         [Fact]
         public void MoneyEarnedCountsOnlyIncomeWhileTracked()
         {
-            var money = new MoneyEarnedCondition();
-            BootWiring.Set(money, "amountRequired", 1000);
             var aux = _state.buildingUnlocksAuxState;
             aux.UpdateTrackedWithCommand(new Command(new List<Delta>()) { currencyDelta = 500 });
             aux.StartTracking(BuildingUnlocksAuxState.Tracked.MoneyEarned, 1000);
@@ -81,16 +79,31 @@ namespace Game.Tests
             aux.UpdateTrackedWithCommand(new Command(new List<Delta>()) { currencyDelta = 250 });
             aux.UpdateTrackedWithCommand(new Command(new List<Delta>()) { currencyDelta = -400 });
 
-            Assert.Equal(0.25f, money.GetProgress(_state), 4);
+            Assert.Equal(750, aux.moneyCountLeft); // what MoneyEarnedCondition measures against its amount
+        }
+
+        [Fact]
+        public void AStateCopyKeepsTheTrackedProgress()
+        {
+            Map();
+            var aux = _state.buildingUnlocksAuxState;
+            aux.StartTracking(BuildingUnlocksAuxState.Tracked.TypeRecycled, 3, Type.Turbine);
+            aux.hasRemovedOneFullyEmptyDredger = true;
+
+            var copy = _state.GetCopyOfState().buildingUnlocksAuxState; // the undo snapshot and the previews are copies
+
+            Assert.True(copy.isTrackingRecycling);
+            Assert.Equal(3, copy.recyclingCountLeft);
+            Assert.Equal(Type.Turbine, copy.recycledTypeToTrack);
+            Assert.True(copy.hasRemovedOneFullyEmptyDredger);
         }
 
         [Fact]
         public void TheHoverTextNamesTheTarget()
         {
-            BootWiring.Strings("Ui.UnlockCondition.TierReachedUnlockCondition\tReach tier {0}\n");
             var tier2 = new TierReachedUnlockCondition { targetTier = 2 };
 
-            Assert.Equal("Reach tier <color=green>2</color>", tier2.GetUnlockHoverText());
+            Assert.Equal("Reach stage <color=green>2</color>.", tier2.GetUnlockHoverText());
         }
     }
 }
