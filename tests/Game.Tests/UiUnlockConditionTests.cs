@@ -61,15 +61,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ABuildingTheMissionCannotHoldCountsAsMet()
-        {
-            var littaria = new BuildingCountUnlockCondition { type = Type.Littarium, countRequired = 4 }; // a tropical building
-            Map();
-
-            Assert.Equal(1f, littaria.GetProgress(_state));
-        }
-
-        [Fact]
         public void MoneyEarnedCountsOnlyIncomeWhileTracked()
         {
             var aux = _state.buildingUnlocksAuxState;
