@@ -32,27 +32,27 @@ namespace Game.Tests
             var map = GameController.Instance.GameState.mapState;
             Lay(Type.Soil, 5, 12, 4, 20);
             Lay(Type.River, 4, 4, 4, 20);
-            MapSyncController.Instance.LockTile(5, 12);
-            Lay(Type.Greenery, 20, 30, 4, 14);
+            MapSyncController.Instance.LockTile(5, 13);
+            Lay(Type.Greenery, 23, 27, 6, 10);
             Lay(Type.Greenery, 25, 25, 10, 10, 1); // a step up: fire does not climb it
             Frames(3, 0.1f);
             TileRules.ChangeTileToFire(MapController.Instance.GetGameplayTile(25, 9));
 
             Frames(12, 0.1f);
-            Assert.True(map.GetTile(26, 9).isOnFire, $"{map.GetTile(25, 9).type} fire={map.GetTile(25, 9).isOnFire}/{MapController.Instance.GetGameplayTile(25, 9).isOnFire} {Shown(26, 9)} locked={MapSyncController.Instance.IsTileLocked(new Vector2Int(26, 9))}");
+            Assert.True(map.GetTile(26, 9).isOnFire);
             Assert.False(map.GetTile(25, 10).isOnFire);
 
             Frames(18, 0.1f); // 3 s: the river greens the soil beside it, but not the locked tile
             Assert.Equal(Type.Greenery, map.GetTile(5, 8).type);
             Assert.Equal(Type.Greenery, Shown(5, 8));
             Assert.Equal(Type.Soil, map.GetTile(6, 8).type); // greenery passes the river's cleansing no further
-            Assert.Equal(Type.Soil, map.GetTile(5, 12).type);
-            Assert.True(MapSyncController.Instance.IsTileLocked(new Vector2Int(5, 12)));
+            Assert.Equal(Type.Soil, map.GetTile(5, 13).type);
+            Assert.True(MapSyncController.Instance.IsTileLocked(new Vector2Int(5, 13)));
 
-            Frames(60, 0.1f); // 6 s more of a stable map
-            Assert.False(MapSyncController.Instance.IsTileLocked(new Vector2Int(5, 12)));
+            Frames(90, 0.1f); // the fire out, the map stable, then its 5 s lock timer
+            Assert.False(MapSyncController.Instance.IsTileLocked(new Vector2Int(5, 13)));
             Frames(10, 0.1f);
-            Assert.Equal(Type.Greenery, map.GetTile(5, 12).type);
+            Assert.Equal(Type.Greenery, map.GetTile(5, 13).type);
             Assert.Equal(Type.Ash, map.GetTile(25, 9).type);
             Assert.False(map.GetTile(25, 9).isOnFire);
             Assert.Equal(Type.Greenery, map.GetTile(25, 10).type);

@@ -62,6 +62,7 @@ namespace Game.Tests
             Assert.True(CanPlace(Type.Irrigator, 20, 20));
             MapController.Instance.RestrictNextBuildingToOnlyTheseTiles(new HashSet<Tile> { map.GetTile(12, 12) });
             Assert.False(CanPlace(Type.Irrigator, 20, 20));
+            MapController.Instance.ClearTileRestrictions();
 
             // A turbine powers four consumers in its reach; a fifth is refused, as is one out of reach and a second
             // turbine on a powered tile, which says why.
@@ -70,7 +71,7 @@ namespace Game.Tests
             Assert.False(CanPlace(Type.ToxinScrubber, 60, 28));
             foreach (var (x, z) in new[] { (37, 11), (37, 19), (45, 11), (45, 19) })
             {
-                Assert.True(CanPlace(Type.ToxinScrubber, x, z), $"({x},{z}) {map.GetTile(x, z).type} h{map.GetTile(x, z).height} power={map.GetTile(x, z).HasResource(Resource.Power)} {map.GetTile(x + 1, z + 1).type} turbine={map.GetBuildingAt(map.GetTile(42, 16))?.Type}");
+                Assert.True(CanPlace(Type.ToxinScrubber, x, z));
                 game.ExecuteCommand(new Command(Type.ToxinScrubber.CreateBuilding(x, z), true));
             }
             Assert.Equal(4, turbine.GetCurrentConnectionCount());
