@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using System.Linq;
+using Controller;
+using Global;
+using Model;
+using UnityEngine;
+using Xunit;
+using Type = Model.Type;
+
+namespace Game.Tests
+{
+    /// <summary>A mission's event from the host's start: the caldera's rising lake, which the rain brings once tier 2 is
+    /// reached.</summary>
+    public class EventsHostTests : EngineTest
+    {
+        const string Meters = "UI/ClimateInterface/Meters/ClimateParameterPanel(Clone)";
+
+        [Fact]
+        public void OnTheCalderaAtTier2TheRestoredRainRaisesTheLakeWhoseFloorReplacesTheCraterThenSaves()
+        {
+            var file = Path.Combine(DataPath, "input.txt");
+            File.WriteAllText(file, "wait MainMenu\n+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n");
+            Host.Program.Run("--input", file, "--frames", "100", "--dt", "0.1", "--data", DataPath);
+            int errors = 0;
+            Application.LogCallback count = (text, stack, type) => errors += type is LogType.Error or LogType.Exception ? 1 : 0;
+            Application.logMessageReceived += count;
+            // What the world map's Play on the caldera asks for (WorldMapHostTests plays the map itself).
+            LoadingScreenManager.Instance.LoadCampaignState(new LoadingScreenManager.LoadOperationData
+            {
+                LoadOperation = LoadingScreenManager.LoadOperation.LoadInProgressCampaign,
+                PlayerProfileState = CampaignStateManager.Instance.PlayerProfileState,
+                NewMissionToStart = Mission.TropicalCaldera,
+                IsStartingNewLevel = true,
+            });
+            // Normal chosen; the cheats, tier 2 (Right Shift+2); the meters' debug arrows: humidity 80%, temperature 32°C,
+            // over the caldera's weather goal (70%, 25°C). The rain comes with the weather's cycle, the lake 12 s into it.
+            var script = Host.InputScript.Parse("wait Main\n+5 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]\n" +
+                "+1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton\n+4 hold RightShift 2\n+0 hold T 1\n+0 hold N 1\n+2 key Digit2\n+2 hold RightShift 2\n+1 key C\n" +
+                string.Concat(Enumerable.Repeat($"+1 button {Meters}[1]/Debug/Up\n", 5)) + string.Concat(Enumerable.Repeat($"+1 button {Meters}[0]/Debug/Up\n", 2)));
+            var climate = new Func<Model.State.ClimateState>(() => GameController.Instance?.GameState?.climateState);
+            bool lakeRose = false;
+            for (int frame = 0; frame < 400 && climate()?.hasReplacedLakeFloor != true; frame++)
+            {
+                script.Apply(frame);
+                EngineLoop.Step(0.25f);
+                lakeRose |= climate()?.hasPlayedRisingLake == true && GameController.Instance.CurrentInteractionMode.DisableBuildingPlacement;
+            }
+            Application.logMessageReceived -= count;
+
+            var state = GameController.Instance.GameState;
+            Assert.Equal(2, state.progressionState.ProgressionTier);
+            Assert.True(state.climateState.hasReplacedLakeFloor);
+            Assert.True(lakeRose); // no building placed while the lake rises
+            Assert.NotEmpty(state.mapState.tilesToReplaceWithLake);
+            // Ground, water and rock in the crater become lake floor (rock and lava ocean rock); other tiles stay.
+            var crater = state.mapState.tilesToReplaceWithLake.Select(p => state.mapState.GetTile(p).type).ToList();
+            Assert.DoesNotContain(crater, t => t is Type.Wasteland or Type.Soil or Type.Greenery or Type.DryRiverbed or Type.River or Type.Ash or Type.Rock or Type.Lava);
+            Assert.True(crater.Count(t => t == Type.LakeFloor) > crater.Count / 2);
+            var saved = GameManager.Instance.Platform.LoadFile<Model.State.GameState>(Path.Combine(GameManager.Instance.Platform.SavesDirectory, "autosave.save"));
+            Assert.True(saved.climateState.hasPlayedRisingLake);
+            Assert.Equal(Type.LakeFloor, saved.mapState.GetTile(state.mapState.tilesToReplaceWithLake.First(p => state.mapState.GetTile(p).type == Type.LakeFloor)).type);
+            Assert.Equal(0, errors);
+        }
+    }
+}
