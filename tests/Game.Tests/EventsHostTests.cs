@@ -2,22 +2,37 @@ using System;
 using System.IO;
 using System.Linq;
 using Controller;
+using Controller.Map;
 using Global;
 using Model;
+using Model.Buildings;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using View.Handlers.Selection;
 using Xunit;
 using Type = Model.Type;
 
 namespace Game.Tests
 {
-    /// <summary>A mission's event from the host's start: the caldera's rising lake, which the rain brings once tier 2 is
-    /// reached.</summary>
+    /// <summary>A mission's event and its launch from the host's start, on the caldera (no animals to please): the rising
+    /// lake, which the restored rain brings at tier 2, then at tier 3 the airship, whose launch ends the mission.</summary>
     public class EventsHostTests : EngineTest
     {
         const string Meters = "UI/ClimateInterface/Meters/ClimateParameterPanel(Clone)";
 
+        /// <summary>The player's input from the next frame on, frames of 1/4 s, until <paramref name="done"/> or the last frame.</summary>
+        static void Play(string input, int frames, Func<bool> done = null)
+        {
+            var script = Host.InputScript.Parse(input);
+            for (int frame = 0; frame < frames && done?.Invoke() != true; frame++)
+            {
+                script.Apply(frame);
+                EngineLoop.Step(0.25f);
+            }
+        }
+
         [Fact]
-        public void OnTheCalderaAtTier2TheRestoredRainRaisesTheLakeWhoseFloorReplacesTheCraterThenSaves()
+        public void OnTheCalderaTheRestoredRainRaisesTheLakeAtTier2AndAtTier3TheAirshipsLaunchEndsTheMission()
         {
             var file = Path.Combine(DataPath, "input.txt");
             File.WriteAllText(file, "wait MainMenu\n+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n");
@@ -35,31 +50,49 @@ namespace Game.Tests
             });
             // Normal chosen; the cheats, tier 2 (Right Shift+2); the meters' debug arrows: humidity 80%, temperature 32°C,
             // over the caldera's weather goal (70%, 25°C). The rain comes with the weather's cycle, the lake 12 s into it.
-            var script = Host.InputScript.Parse("wait Main\n+5 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]\n" +
-                "+1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton\n+4 hold RightShift 2\n+0 hold T 1\n+0 hold N 1\n+2 key Digit2\n+2 hold RightShift 2\n+1 key C\n" +
-                string.Concat(Enumerable.Repeat($"+1 button {Meters}[1]/Debug/Up\n", 5)) + string.Concat(Enumerable.Repeat($"+1 button {Meters}[0]/Debug/Up\n", 2)));
             var climate = new Func<Model.State.ClimateState>(() => GameController.Instance?.GameState?.climateState);
-            bool lakeRose = false;
-            for (int frame = 0; frame < 400 && climate()?.hasReplacedLakeFloor != true; frame++)
+            bool risingLocked = false;
+            Play("wait Main\n+5 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]\n" +
+                "+1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton\n+4 hold RightShift 2\n+0 hold T 1\n+0 hold N 1\n+2 key Digit2\n+2 hold RightShift 2\n+1 key C\n" +
+                string.Concat(Enumerable.Repeat($"+1 button {Meters}[1]/Debug/Up\n", 5)) + string.Concat(Enumerable.Repeat($"+1 button {Meters}[0]/Debug/Up\n", 2)), 400, () =>
+                {
+                    risingLocked |= climate()?.hasPlayedRisingLake == true && GameController.Instance.CurrentInteractionMode.DisableBuildingPlacement;
+                    return climate()?.hasReplacedLakeFloor == true;
+                });
+            var state = GameController.Instance.GameState;
+            var map = state.mapState;
+            var lake = map.tilesToReplaceWithLake;
+            // Ground, water and rock in the crater become lake floor (rock and lava ocean rock); other tiles stay.
+            var crater = lake.Select(p => map.GetTile(p).type).ToList();
+            var saved = GameManager.Instance.Platform.LoadFile<Model.State.GameState>(Path.Combine(GameManager.Instance.Platform.SavesDirectory, "autosave.save"));
+            var floorSaved = saved.mapState.GetTile(lake.First(p => map.GetTile(p).type == Type.LakeFloor)).type;
+
+            // Tier 3 (Right Shift+3), its tab (3); the airship on the tile nearest the view's centre where it fits; its
+            // launch button, once offered; the ending's Continue.
+            Play("0 hold RightShift 2\n+1 key Digit3\n+20 key Digit3\n+2 button AirshipButton\n", 26);
+            var pivot = CameraController.Instance.pivot.position;
+            var tile = map.map.OrderBy(t => (t.x - pivot.x) * (t.x - pivot.x) + (t.z - pivot.z) * (t.z - pivot.z)).First(t =>
             {
-                script.Apply(frame);
-                EngineLoop.Step(0.25f);
-                lakeRose |= climate()?.hasPlayedRisingLake == true && GameController.Instance.CurrentInteractionMode.DisableBuildingPlacement;
-            }
+                var p = Host.InputScript.TileOnScreen(t.x, t.z);
+                return p.x > 0 && p.y > 0 && p.x < Screen.width && p.y < Screen.height && !SelectionHandler.Instance.IsOverUI(p) &&
+                       MapController.Instance.CanPlaceBuildingAtLocation(Type.Airship.CreateBuilding(t.x, t.z), new Vector2Int(t.x, t.z));
+            });
+            Play($"0 tile {tile.x} {tile.z}\n+2 click\n", 10, () => GameObject.Find("LaunchButton"));
+            bool launchOffered = GameObject.Find("LaunchButton");
+            Play("0 button LaunchButton\n", 200, () => GameObject.Find("EndingScreen/EndingCanvas/Buttons/continueButton"));
+            Play("0 button EndingScreen/EndingCanvas/Buttons/continueButton\n", 200, () => SceneManager.GetActiveScene().name == "WorldMap" && !LoadingScreenManager.IsLoading);
             Application.logMessageReceived -= count;
 
-            var state = GameController.Instance.GameState;
-            Assert.Equal(2, state.progressionState.ProgressionTier);
-            Assert.True(state.climateState.hasReplacedLakeFloor);
-            Assert.True(lakeRose); // no building placed while the lake rises
-            Assert.NotEmpty(state.mapState.tilesToReplaceWithLake);
-            // Ground, water and rock in the crater become lake floor (rock and lava ocean rock); other tiles stay.
-            var crater = state.mapState.tilesToReplaceWithLake.Select(p => state.mapState.GetTile(p).type).ToList();
+            Assert.Equal(3, state.progressionState.ProgressionTier);
+            Assert.True(risingLocked); // no building placed while the lake rises
+            Assert.NotEmpty(lake);
             Assert.DoesNotContain(crater, t => t is Type.Wasteland or Type.Soil or Type.Greenery or Type.DryRiverbed or Type.River or Type.Ash or Type.Rock or Type.Lava);
             Assert.True(crater.Count(t => t == Type.LakeFloor) > crater.Count / 2);
-            var saved = GameManager.Instance.Platform.LoadFile<Model.State.GameState>(Path.Combine(GameManager.Instance.Platform.SavesDirectory, "autosave.save"));
             Assert.True(saved.climateState.hasPlayedRisingLake);
-            Assert.Equal(Type.LakeFloor, saved.mapState.GetTile(state.mapState.tilesToReplaceWithLake.First(p => state.mapState.GetTile(p).type == Type.LakeFloor)).type);
+            Assert.Equal(Type.LakeFloor, floorSaved);
+            Assert.True(launchOffered);
+            Assert.Equal("WorldMap", SceneManager.GetActiveScene().name);
+            Assert.Contains(Mission.TropicalCaldera, CampaignStateManager.Instance.PlayerProfileState.metaProgressState.completedMissions);
             Assert.Equal(0, errors);
         }
     }
