@@ -9,7 +9,6 @@ using External;
 using Global;
 using Model;
 using Model.Buildings;
-using Model.Buildings.Tier3;
 using Model.State;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -21,9 +20,9 @@ using Type = Model.Type;
 namespace Game.Tests
 {
     /// <summary>The first mission played once from the host's start, as a player does: the camera, a water pump, a
-    /// turbine and a scrubber whose soil the river greens, the cheats' tiers, an ability building, a recycling silo, the
-    /// pause menu's way back to the main menu and Continue, and the win with its achievement. Each test reads what the
-    /// play left at its step.</summary>
+    /// turbine and a scrubber whose soil the river greens, the cheats' tier 2 and its save, the pause menu's way back to
+    /// the main menu and Continue, and the win with its achievement (CampaignHostTests uses the tiers' buildings). Each
+    /// test reads what the play left at its step.</summary>
     public class PlayHostTests : EngineTest, IClassFixture<PlayHostTests.Play>
     {
         readonly Play _play;
@@ -50,13 +49,6 @@ namespace Game.Tests
             public int Rivers, SoilBefore, GreenBefore, GreenAfter, CurrencyBefore, CurrencyAfter;
             public bool GreeneryShown;
             public int Tier, SavedTier;
-            public bool Tier2TabShown, Tier2ButtonShown;
-            public string Ability, CurrencyShown;
-            public int Currency, AbilityCost;
-            public bool AbilityDropped;
-            public List<Type> Recycled = new List<Type>();
-            public int Stored, HalfCosts;
-            public float RecyclingProgress;
             public string MenuScene;
             public bool ContinueOffered;
             public string[] BuildingsLeft, BuildingsResumed;
@@ -94,29 +86,10 @@ namespace Game.Tests
                 (GreenAfter, CurrencyAfter) = (Count(Type.Greenery) + Count(Type.Forest), State.currency);
                 GreeneryShown = State.mapState.map.Where(t => t.type == Type.Greenery).All(t => MapController.Instance.GetGameplayTile(t.x, t.z).type == Type.Greenery);
 
-                // The cheats (Right Shift+T+N), then Right Shift+2: tier 2, whose handbook page is closed; key 2 opens its tab.
-                Input("0 hold RightShift 5\n+0 hold T 2\n+0 hold N 2\n+3 key Digit2\n+40 key Escape\n+3 key Digit2\n", 50);
+                // The cheats (Right Shift+T+N), then Right Shift+2: tier 2, whose handbook page is closed; its start is saved.
+                Input("0 hold RightShift 5\n+0 hold T 2\n+0 hold N 2\n+3 key Digit2\n+40 key Escape\n", 50);
                 Tier = State.progressionState.ProgressionTier;
                 SavedTier = Saved("start_of_2.save").progressionState.ProgressionTier;
-                (Tier2TabShown, Tier2ButtonShown) = (GameObject.Find("Tier2Tab"), GameObject.Find("SolarAmplifierButton"));
-
-                // The solar amplifier, then a click on it: its ability is taken up; a right click drops it.
-                var amplifier = Place(Type.SolarAmplifier, pivot);
-                Input($"20 tile {amplifier.x} {amplifier.z}\n+5 click\n", 28);
-                var ability = SelectionHandler.Instance.CurrentlySelectedAbility;
-                (Ability, AbilityCost, Currency, CurrencyShown) = (ability?.GetType().Name, ability?.Data.Cost ?? 0, State.currency, UIHandler.Instance.currencyText.text);
-                Input("0 click right\n", 3);
-                AbilityDropped = SelectionHandler.Instance.CurrentlySelectedAbility == null;
-
-                // Tier 3 (Right Shift+3): a recycling silo beside the turbine.
-                Input("0 hold RightShift 3\n+1 key Digit3\n+40 key Escape\n+3 key Digit3\n", 50);
-                var before = State.mapState.Buildings;
-                var silo = Place(Type.RecyclingSilo, turbine);
-                Input("", 25);
-                var recycled = before.Except(State.mapState.Buildings).ToList();
-                (Recycled, HalfCosts) = (recycled.Select(b => b.Type).ToList(), recycled.Sum(b => b.Cost / 2));
-                Stored = ((RecyclingSilo)State.mapState.GetBuildingAt(silo)).storedResources;
-                RecyclingProgress = State.progressionState.Tier3RecyclingProgress;
 
                 // The pause menu's Main Menu, confirmed; then Continue.
                 BuildingsLeft = Buildings();
@@ -198,29 +171,10 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheTierCheatOpensTier2sTabAndBuildingsAndSavesTheTiersStart()
+        public void TheTierCheatSavesTheTiersStart()
         {
             Assert.Equal(2, _play.Tier);
             Assert.Equal(2, _play.SavedTier);
-            Assert.True(_play.Tier2TabShown);
-            Assert.True(_play.Tier2ButtonShown);
-        }
-
-        [Fact]
-        public void AClickOnAnAbilityBuildingTakesUpItsAbilityWhoseCostTheCounterShows()
-        {
-            Assert.Equal(nameof(Model.Abilities.StartFire), _play.Ability);
-            Assert.True(_play.AbilityCost > 0);
-            Assert.Equal((_play.Currency - _play.AbilityCost).ToString("0000"), _play.CurrencyShown);
-            Assert.True(_play.AbilityDropped);
-        }
-
-        [Fact]
-        public void ARecyclingSiloTakesTheBuildingsAroundItAndStoresHalfTheirCostTowardTier3()
-        {
-            Assert.Contains(Type.Turbine, _play.Recycled);
-            Assert.Equal(_play.HalfCosts, _play.Stored);
-            Assert.True(_play.RecyclingProgress > 0f);
         }
 
         [Fact]
