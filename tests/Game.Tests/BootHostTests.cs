@@ -9,7 +9,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The host's start: the boot scene, the splash cards, the main menu; a key skips the card on screen.</summary>
+    /// <summary>The host's start: the boot scene with the platform and its quality profile, the splash cards, the main
+    /// menu; a key skips the card on screen.</summary>
     public class BootHostTests : EngineTest
     {
         readonly List<(string scene, float time)> _loads = new List<(string, float)>();
@@ -37,6 +38,8 @@ namespace Game.Tests
             Assert.EndsWith("errors=0 exceptions=0", summary);
             Assert.IsType<PlatformStandalone>(GameManager.Instance.Platform);
             Assert.True(GameManager.Instance.Platform.IsInitialized);
+            Assert.Equal(ShadowResolution.VeryHigh, QualitySettings.shadowResolution); // the desktop's quality profile
+            Assert.Equal(AnisotropicFiltering.ForceEnable, QualitySettings.anisotropicFiltering);
             foreach (var kept in new Component[] { GameManager.Instance, CampaignStateManager.Instance, LoadingScreenManager.Instance, GlobalCanvas.Instance })
                 Assert.Equal("DontDestroyOnLoad", kept.gameObject.scene.name);
             var menu = LoadTime("MainMenu");
