@@ -48,6 +48,8 @@ namespace Game.Tests
             public float SizeBefore, SizeAfter;
             public int Rivers, SoilBefore, GreenBefore, GreenAfter, CurrencyBefore, CurrencyAfter;
             public bool GreeneryShown;
+            public float Tier1Before, Tier1Progress;
+            public string Tier1Shown;
             public int Tier, SavedTier;
             public string MenuScene;
             public bool ContinueOffered;
@@ -81,10 +83,11 @@ namespace Game.Tests
                 Rivers = Count(Type.River);
                 var turbine = Place(Type.Turbine, pump);
                 Place(Type.ToxinScrubber, turbine);
-                (SoilBefore, GreenBefore, CurrencyBefore) = (Count(Type.Soil), Count(Type.Greenery) + Count(Type.Forest), State.currency);
+                (SoilBefore, GreenBefore, CurrencyBefore, Tier1Before) = (Count(Type.Soil), Count(Type.Greenery) + Count(Type.Forest), State.currency, State.progressionState.Tier1Progress);
                 Input("", 150);
                 (GreenAfter, CurrencyAfter) = (Count(Type.Greenery) + Count(Type.Forest), State.currency);
                 GreeneryShown = State.mapState.map.Where(t => t.type == Type.Greenery).All(t => MapController.Instance.GetGameplayTile(t.x, t.z).type == Type.Greenery);
+                (Tier1Progress, Tier1Shown) = (State.progressionState.Tier1Progress, GameObject.Find("tier1ProgressPercent")?.GetComponent<TMPro.TextMeshProUGUI>().text);
 
                 // The cheats (Right Shift+T+N), then Right Shift+2: tier 2, whose handbook page is closed; its start is saved.
                 Input("0 hold RightShift 5\n+0 hold T 2\n+0 hold N 2\n+3 key Digit2\n+40 key Escape\n", 50);
@@ -168,6 +171,9 @@ namespace Game.Tests
             Assert.True(_play.GreenAfter > _play.GreenBefore + 5);
             Assert.Equal(_play.GreenAfter - _play.GreenBefore, _play.CurrencyAfter - _play.CurrencyBefore);
             Assert.True(_play.GreeneryShown);
+            // Tier 1's goal, the map's share of greenery, grows; its dial shows it.
+            Assert.True(_play.Tier1Progress > _play.Tier1Before);
+            Assert.Equal(Mathf.FloorToInt(_play.Tier1Progress * 100) + "<size=42>%</size>", _play.Tier1Shown);
         }
 
         [Fact]
