@@ -20,7 +20,7 @@ using Type = Model.Type;
 namespace Game.Tests
 {
     /// <summary>The first mission played once from the host's start, as a player does: the camera, a water pump, a
-    /// turbine and a scrubber whose soil the river greens, the cheats' tier 2 and its save, the pause menu's way back to
+    /// turbine and a scrubber whose soil the river greens, the cheats' tier 2 and its save, tier 3's recycling arrows, the pause menu's way back to
     /// the main menu and Continue, and the win with its achievement (CampaignHostTests uses the tiers' buildings). Each
     /// test reads what the play left at its step.</summary>
     public class PlayHostTests : EngineTest, IClassFixture<PlayHostTests.Play>
@@ -50,7 +50,7 @@ namespace Game.Tests
             public bool GreeneryShown;
             public float Tier1Before, Tier1Progress;
             public string Tier1Shown;
-            public int Tier, SavedTier;
+            public int Tier, SavedTier, Required, Arrows;
             public string MenuScene;
             public bool ContinueOffered;
             public string[] BuildingsLeft, BuildingsResumed;
@@ -93,6 +93,11 @@ namespace Game.Tests
                 Input("0 hold RightShift 5\n+0 hold T 2\n+0 hold N 2\n+3 key Digit2\n+40 key Escape\n", 50);
                 Tier = State.progressionState.ProgressionTier;
                 SavedTier = Saved("start_of_2.save").progressionState.ProgressionTier;
+
+                // Right Shift+3: tier 3, whose page is closed; each building to clear before the launch gets its arrow.
+                Input("0 hold RightShift 3\n+1 key Digit3\n+40 key Escape\n", 50);
+                Required = MapController.Instance.RequiredBuildingsBeforeLiftoff.Count;
+                Arrows = UIHandler.Instance.uiMarkupLowerParent.GetComponentsInChildren<View.UiHelpers.AlertArrow>().Length;
 
                 // The pause menu's Main Menu, confirmed; then Continue.
                 BuildingsLeft = Buildings();
@@ -177,10 +182,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheTierCheatSavesTheTiersStart()
+        public void TheTierCheatSavesTheTiersStartAndTier3PointsAtTheBuildingsToClear()
         {
             Assert.Equal(2, _play.Tier);
             Assert.Equal(2, _play.SavedTier);
+            Assert.True(_play.Required > 0);
+            Assert.Equal(_play.Required, _play.Arrows);
         }
 
         [Fact]
