@@ -200,13 +200,21 @@ namespace UnityEngine
                     QueueDestroy(s_TimedDestroy[i].Key, 0f);
                     s_TimedDestroy.RemoveAt(i);
                 }
+            if (s_DestroyQueue.Count == 0) return;
+            // The destroyed leave the object lists in one sweep (a removal each took over half of a rainy frame).
+            s_Sweep = true;
             while (s_DestroyQueue.Count > 0)
             {
                 var batch = s_DestroyQueue.ToArray();
                 s_DestroyQueue.Clear();
                 foreach (var o in batch) DestroyNow(o);
             }
+            s_Sweep = false;
+            Objects.RemoveAll(g => g.m_Destroyed);
+            Behaviours.RemoveAll(b => b.m_Destroyed);
         }
+
+        static bool s_Sweep;
 
         internal static void DestroyNow(Object obj)
         {
@@ -244,7 +252,7 @@ namespace UnityEngine
                 if (mb.m_Awoken) Call(mb, mb.m_Messages.OnDestroy);
                 Scheduler.Stop(mb, r => true);
                 Scheduler.CancelInvoke(mb, null);
-                Behaviours.Remove(mb);
+                if (!s_Sweep) Behaviours.Remove(mb);
             }
             c.m_Destroyed = true;
         }
@@ -260,7 +268,7 @@ namespace UnityEngine
             {
                 foreach (var c in g.m_Components.ToArray()) DestroyComponent(c);
                 g.m_Destroyed = true;
-                Objects.Remove(g);
+                if (!s_Sweep) Objects.Remove(g);
             }
             go.m_Transform.m_Parent?.m_Children.Remove(go.m_Transform);
         }
