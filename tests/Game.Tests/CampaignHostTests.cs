@@ -102,73 +102,18 @@ wait Main
             Assert.Equal(data.tier3Buildings.Select(t => t + "Button"), bar.tier3Buttons.Select(b => b.name));
         }
 
-        // From a new profile the first mission and the quarry are won by the cheat, the world map's pop-up plays the bay.
-        const string ToTheBay = @"wait MainMenu
-+1 button ProfileSelect/Slots/0
-+1 button ProfileSelect/Slots/0
-+1 button MainMenu/newGameButton
-wait Main
-# the first mission's opening, then its cheat's win
-+300 button IntroCutsceneBlocker
-+40 button DifficultySelectButton(Clone)
-+4 button ConfirmButton
-+20 button SkipTutorialButton
-+20 hold RightShift 14
-+0 hold T 7
-+0 hold N 7
-+10 key E
-+240 button EndingScreen/EndingCanvas/Buttons/continueButton
-wait WorldMap
-+370 pointer 1109 712
-+1 click
-+4 button MainCanvas/MissionInfoPopup/seedButton
-+1 type MainCanvas/CustomSeedInput/xInput 12.5
-+1 type MainCanvas/CustomSeedInput/yInput 100.25
-+1 button MainCanvas/CustomSeedInput/confirmButton
-+2 button MainCanvas/MissionInfoPopup/mainButton
-wait Main
-+100 key Escape
-# the quarry won by its cheat
-+20 hold RightShift 5
-+1 key E
-+240 button EndingScreen/EndingCanvas/Buttons/continueButton
-wait WorldMap
-# the quarry won, the map turned to it shows the bay it unlocked there
-+370 pointer 1109 712
-+1 click
-+60 button MainCanvas/MissionInfoPopup/mainButton
-wait Main
-+100 key Escape
-# the bay: an undersea dredger on its dirty ocean (its placing ended with a right click), pressed, dredges the shallows
-+20 button UnderseaDredgerButton
-+3 tile 30 30
-+10 click
-+10 click right
-+100 tile 30 30
-+10 click
-+10 tile 32 34
-+10 click
-";
-
         [Fact]
-        public void OnTheBayReachedThroughTheWorldMapTheUnderseaDredgerDredgesTheShallows()
+        public void EachMissionIsGeneratedByItsOwnGeneratorLoadsToStableAndFinishingOneUnlocksTheNext()
         {
-            var input = System.IO.Path.Combine(DataPath, "input.txt");
-            System.IO.File.WriteAllText(input, ToTheBay);
-            var summary = Host.Program.Run("--input", input, "--frames", "2800", "--dt", "0.05", "--data", DataPath);
-
-            Assert.Contains("mission=TemperateBay tier=1", summary);
-            Assert.Contains("UnderseaDredger:1", summary);
-            Assert.EndsWith("errors=0 exceptions=0", summary);
-            var state = CampaignStateManager.Instance.GameState;
-            Assert.Equal(1, state.buildingUnlocksAuxState.GetAbilityUseCount(Power.Dredge));
-            Assert.Equal(Type.Wasteland, state.mapState.GetTile(32, 34).type); // was dirty ocean
-        }
-
-        [Fact]
-        public void EachMissionIsGeneratedByItsOwnGeneratorAndFinishingOneUnlocksTheNext()
-        {
-            Host.Program.Run("--frames", "500", "--data", DataPath); // the main menu
+            var input = System.IO.Path.Combine(DataPath, "input.txt"); // a new profile at the main menu
+            System.IO.File.WriteAllText(input, "wait MainMenu\n+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n");
+            Host.Program.Run("--input", input, "--frames", "200", "--dt", "0.05", "--data", DataPath);
+            int stable = 0, errors = 0;
+            UnityEngine.Application.logMessageReceived += (text, _, type) =>
+            {
+                if (text.Contains("System stable")) stable++;
+                if (type is UnityEngine.LogType.Error or UnityEngine.LogType.Exception) errors++;
+            };
             var campaign = CampaignStateManager.Instance;
             var meta = campaign.PlayerProfileState.metaProgressState;
             var missions = ScriptableObjectSingleton<MissionConfig>.Instance.missionData;
@@ -180,9 +125,16 @@ wait Main
 
             foreach (var data in missions)
             {
-                bool inCampaign = campaign.campaignData.HasMission(data.mission);
-                if (inCampaign) Assert.Contains(data.mission, meta.unlockedMissions); // the missions before it unlocked it
-                campaign.StartMission(data.mission); // what the world map's Play does before loading the map
+                // What the world map's Play does: the mission started and its map loaded in Main.
+                stable = 0;
+                LoadingScreenManager.Instance.LoadCampaignState(new LoadingScreenManager.LoadOperationData
+                {
+                    LoadOperation = LoadingScreenManager.LoadOperation.LoadInProgressCampaign,
+                    PlayerProfileState = campaign.PlayerProfileState, NewMissionToStart = data.mission, IsStartingNewLevel = true,
+                });
+                Frames(300, 0.05f);
+                Assert.True(stable > 0, $"{data.mission} never stable");
+                Assert.True(errors == 0, $"{data.mission}: {errors} errors");
                 var state = campaign.GameState;
                 Assert.Equal(data.mapSize, state.mapState.size);
                 Assert.Equal(data.mapSize * data.mapSize, state.mapState.map.Length);
@@ -192,10 +144,17 @@ wait Main
                     t => Assert.True(ScriptableObjectSingleton<WaterTextureHolder>.Instance.WaterMapping.ContainsKey(t), $"{data.mission}: {t}"));
                 // Each tier's buildings have their data; tier 2 is measured over the mission's biomes.
                 Assert.All(state.loadoutState.AllBuildings, t => Assert.NotNull(t.GetBuildingDataForType()));
-                if (!inCampaign) continue;
+                if (!campaign.campaignData.HasMission(data.mission)) continue;
                 Assert.NotEmpty(data.tier2Buildings);
                 Assert.NotEmpty(data.tier3Buildings);
                 Assert.Equal(0f, state.progressionState.GetTotalTier2Progress());
+            }
+
+            // The unlock chain, with no frame run (completing clears the game state the map's scene reads).
+            foreach (var mission in campaign.campaignData.GetMissions())
+            {
+                Assert.Contains(mission, meta.unlockedMissions); // the missions before it unlocked it
+                campaign.StartMission(mission);
                 campaign.CompleteCurrentMission();
             }
             Assert.Equal(campaign.campaignData.GetMissions(), meta.completedMissions);

@@ -99,11 +99,12 @@ namespace UnityEngine
 
         internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
         {
+            // Lazy: a single find stops at the first match (the callers copy the results before the world changes).
             // Not the objects marked DontSave (here: also what they hold, as the host keeps its prefab templates, assets to
             // the engine, under such a holder).
-            var gos = Objects.Where(g => !g.m_Destroyed && (includeInactive || g.activeInHierarchy) && (g.transform.root.gameObject.hideFlags & HideFlags.DontSave) != HideFlags.DontSave).ToList();
+            var gos = Objects.Where(g => !g.m_Destroyed && (includeInactive || g.activeInHierarchy) && (g.transform.root.gameObject.hideFlags & HideFlags.DontSave) != HideFlags.DontSave);
             if (type.IsAssignableFrom(typeof(GameObject))) return gos.Cast<Object>();
-            return gos.SelectMany(g => g.Live(type)).Cast<Object>().ToList();
+            return gos.SelectMany(g => g.Live(type)).Cast<Object>();
         }
 
         // ---- life cycle ----
@@ -296,7 +297,8 @@ namespace UnityEngine
         // Destroys at once every object of the given scene (scene unload) — or every object when scene is null.
         internal static void DestroyScene(Scene? scene)
         {
-            foreach (var go in Objects.Where(g => g.m_Transform.m_Parent == null && (scene == null || g.m_Scene == scene.Value)).ToList())
+            // The roots go last made first, so a scene's later objects (the HUD) go before the controllers they unsubscribe from.
+            foreach (var go in Objects.Where(g => g.m_Transform.m_Parent == null && (scene == null || g.m_Scene == scene.Value)).Reverse().ToList())
                 DestroyNow(go);
         }
 
