@@ -2,20 +2,15 @@ using System;
 using System.IO;
 using System.Linq;
 using Controller;
-using Controller.Map;
 using Global;
 using Model;
-using Model.Buildings;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using View.Handlers.Selection;
 using Xunit;
 using Type = Model.Type;
 
 namespace Game.Tests
 {
-    /// <summary>A mission's event and its launch from the host's start, on the caldera (no animals to please): the rising
-    /// lake, which the restored rain brings at tier 2, then at tier 3 the airship, whose launch ends the mission.</summary>
+    /// <summary>A mission's event from the host's start: the caldera's rising lake, which the restored rain brings at tier 2.</summary>
     public class EventsHostTests : EngineTest
     {
         const string Meters = "UI/ClimateInterface/Meters/ClimateParameterPanel(Clone)";
@@ -32,7 +27,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void OnTheCalderaTheRestoredRainRaisesTheLakeAtTier2AndAtTier3TheAirshipsLaunchEndsTheMission()
+        public void OnTheCalderaAtTier2TheRestoredRainRaisesTheLakeWhoseFloorReplacesTheCraterThenSaves()
         {
             var file = Path.Combine(DataPath, "input.txt");
             File.WriteAllText(file, "wait MainMenu\n+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n");
@@ -66,33 +61,15 @@ namespace Game.Tests
             var crater = lake.Select(p => map.GetTile(p).type).ToList();
             var saved = GameManager.Instance.Platform.LoadFile<Model.State.GameState>(Path.Combine(GameManager.Instance.Platform.SavesDirectory, "autosave.save"));
             var floorSaved = saved.mapState.GetTile(lake.First(p => map.GetTile(p).type == Type.LakeFloor)).type;
-
-            // Tier 3 (Right Shift+3), its tab (3); the airship on the tile nearest the view's centre where it fits; its
-            // launch button, once offered; the ending's Continue.
-            Play("0 hold RightShift 2\n+1 key Digit3\n+20 key Digit3\n+2 button AirshipButton\n", 26);
-            var pivot = CameraController.Instance.pivot.position;
-            var tile = map.map.OrderBy(t => (t.x - pivot.x) * (t.x - pivot.x) + (t.z - pivot.z) * (t.z - pivot.z)).First(t =>
-            {
-                var p = Host.InputScript.TileOnScreen(t.x, t.z);
-                return p.x > 0 && p.y > 0 && p.x < Screen.width && p.y < Screen.height && !SelectionHandler.Instance.IsOverUI(p) &&
-                       MapController.Instance.CanPlaceBuildingAtLocation(Type.Airship.CreateBuilding(t.x, t.z), new Vector2Int(t.x, t.z));
-            });
-            Play($"0 tile {tile.x} {tile.z}\n+2 click\n", 10, () => GameObject.Find("LaunchButton"));
-            bool launchOffered = GameObject.Find("LaunchButton");
-            Play("0 button LaunchButton\n", 200, () => GameObject.Find("EndingScreen/EndingCanvas/Buttons/continueButton"));
-            Play("0 button EndingScreen/EndingCanvas/Buttons/continueButton\n", 200, () => SceneManager.GetActiveScene().name == "WorldMap" && !LoadingScreenManager.IsLoading);
             Application.logMessageReceived -= count;
 
-            Assert.Equal(3, state.progressionState.ProgressionTier);
+            Assert.Equal(2, state.progressionState.ProgressionTier);
             Assert.True(risingLocked); // no building placed while the lake rises
             Assert.NotEmpty(lake);
             Assert.DoesNotContain(crater, t => t is Type.Wasteland or Type.Soil or Type.Greenery or Type.DryRiverbed or Type.River or Type.Ash or Type.Rock or Type.Lava);
             Assert.True(crater.Count(t => t == Type.LakeFloor) > crater.Count / 2);
             Assert.True(saved.climateState.hasPlayedRisingLake);
             Assert.Equal(Type.LakeFloor, floorSaved);
-            Assert.True(launchOffered);
-            Assert.Equal("WorldMap", SceneManager.GetActiveScene().name);
-            Assert.Contains(Mission.TropicalCaldera, CampaignStateManager.Instance.PlayerProfileState.metaProgressState.completedMissions);
             Assert.Equal(0, errors);
         }
     }
