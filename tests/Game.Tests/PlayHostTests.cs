@@ -50,7 +50,7 @@ namespace Game.Tests
             public bool GreeneryShown;
             public float Tier1Before, Tier1Progress;
             public string Tier1Shown;
-            public int Tier, SavedTier, Required, Arrows;
+            public int LockedMoney, Tier, SavedTier, Required, Arrows;
             public string MenuScene;
             public bool ContinueOffered;
             public string[] BuildingsLeft, BuildingsResumed;
@@ -76,6 +76,11 @@ namespace Game.Tests
                 (PivotBefore, SizeBefore) = (camera.pivot.position, camera.MainCamera.orthographicSize);
                 Input("0 hold W 15\n+16 scroll -120\n+2 scroll -120\n+2 scroll -120\n", 30);
                 (PivotAfter, SizeAfter) = (camera.pivot.position, camera.MainCamera.orthographicSize);
+
+                // Right Shift+M, the money cheat, before the cheats are opened.
+                LockedMoney = State.currency;
+                Input("0 hold RightShift 3\n+1 key M\n", 5);
+                LockedMoney = State.currency - LockedMoney;
 
                 // A pump on a riverbed, a turbine beside it and a scrubber in its reach; then 15 s of the map's ticks.
                 var pivot = State.mapState.GetTile(Mathf.RoundToInt(PivotAfter.x), Mathf.RoundToInt(PivotAfter.z));
@@ -182,9 +187,10 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheTierCheatSavesTheTiersStartAndTier3PointsAtTheBuildingsToClear()
+        public void TheCheatsWorkOnceOpenedTheTierCheatSavesTheTiersStartAndTier3PointsAtTheBuildingsToClear()
         {
             Assert.Equal(2, _play.Tier);
+            Assert.Equal(0, _play.LockedMoney); // the money cheat did nothing before
             Assert.Equal(2, _play.SavedTier);
             Assert.True(_play.Required > 0);
             Assert.Equal(_play.Required, _play.Arrows);
