@@ -1,12 +1,14 @@
 using Global;
 using Model;
 using Model.Abilities;
+using Model.Buildings;
 using Xunit;
+using Type = Model.Type;
 
 namespace Game.Tests
 {
     /// <summary>Building abilities: the factory pairs a power with its class and shipped data, whose cost follows the
-    /// difficulty of the profile (made on the host's start).</summary>
+    /// difficulty of the profile (made on the host's start); and the bonus a building pays in its ideal climate.</summary>
     public class BuildingAbilityTests : EngineTest
     {
         [Theory]
@@ -25,6 +27,19 @@ namespace Game.Tests
             Assert.IsType<StartFire>(ability);
             Assert.Equal(Power.StartFire, ability.Data.abilityType);
             Assert.Equal(cost, ability.Data.Cost);
+        }
+
+        [Theory]
+        [InlineData(Type.Turbine, 10)]      // 50 * 0.2
+        [InlineData(Type.ToxinScrubber, 5)] // 20 * 0.2 = 4, to the nearest 5
+        [InlineData(Type.Irrigator, 15)]    // 80 * 0.2 = 16, to the nearest 5
+        public void TheIdealClimateBonusIsAFifthOfTheCostToTheNearestFive(Type type, int bonus)
+        {
+            Host.Program.Run("--frames", "2", "--data", DataPath);
+            CampaignStateManager.Instance.CreateAndAssignNewProfile("0");
+            CampaignStateManager.Instance.PlayerProfileState.difficultyState.buildingCostMultiplier = 100f;
+
+            Assert.Equal(bonus, View.Handlers.ClimateEffectsAndThresholdsHandler.GetIdealBuildingValue(type.CreateBuilding(0, 0)));
         }
     }
 }
