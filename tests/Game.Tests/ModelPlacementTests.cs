@@ -6,19 +6,26 @@ using Model.Buildings;
 using Model.Buildings.Tier1;
 using Model.Commands;
 using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.LowLevel;
 using Xunit;
 using Type = Model.Type;
 
 namespace Game.Tests
 {
     /// <summary>Placing a building on the first map of the host's start (a new game): MapController's placement rules, a
-    /// provider's connections, a building placed over another, and a preview's copy of the state. The ground is laid
+    /// provider's connections, a building placed over another, a preview's copy of the state, and what click places the held building. The ground is laid
     /// flat by a command, as a building's own command lays it.</summary>
     public class ModelPlacementTests : EngineTest
     {
+        /// <summary>A new game past its intro (Escape), Normal chosen, the tutorial skipped.</summary>
         GameController Game()
         {
-            Host.Program.Run("--new-game", "--frames", "110", "--dt", "0.1", "--data", DataPath);
+            var file = System.IO.Path.Combine(DataPath, "input.txt");
+            System.IO.File.WriteAllText(file, Host.InputScript.NewGame + "wait Main\n+30 key Escape\n" +
+                "+30 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]\n" +
+                "+1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton\n+10 button UI/SkipTutorialButton\n");
+            Host.Program.Run("--input", file, "--frames", "200", "--dt", "0.1", "--data", DataPath);
             return GameController.Instance;
         }
 
@@ -30,6 +37,18 @@ namespace Game.Tests
                 for (int z = z0; z <= z1; z++)
                     deltas.Add(new Delta(game.GameState.mapState.GetTile(x, z), type, newHeight: 0));
             game.ExecuteCommand(new Command(deltas));
+        }
+
+        /// <summary>The left button pressed at <paramref name="from"/>, held <paramref name="frames"/> frames of 0.1 s, released at
+        /// <paramref name="to"/>.</summary>
+        static void Press(Vector2 from, Vector2 to, int frames)
+        {
+            Mouse.current.SetPosition(from);
+            Mouse.current.SetButton(MouseButton.Left, true);
+            Frames(frames, 0.1f);
+            Mouse.current.SetPosition(to);
+            Mouse.current.SetButton(MouseButton.Left, false);
+            Frames(2, 0.1f);
         }
 
         static bool CanPlace(Type type, int x, int z) => MapController.Instance.CanPlaceBuildingAtLocation(type.CreateBuilding(x, z), new Vector2Int(x, z));
@@ -96,6 +115,18 @@ namespace Game.Tests
             Assert.Equal(Type.Excavator, preview.mapState.GetTile(51, 6).type);
             Assert.True(preview.currency < game.GameState.currency);
             Assert.Equal(Type.Wasteland, map.GetTile(51, 6).type);
+
+            // The player's irrigator, held from the build bar, goes down on a short, still click, not at the end of a drag
+            // (the pointer moved 3 px) or of a press held over a second.
+            var script = Host.InputScript.Parse("0 button IrrigatorButton\n+1 tile 20 20\n");
+            for (int frame = 0; frame < 4; frame++) { script.Apply(frame); Frames(1, 0.1f); }
+            var spot = Host.InputScript.TileOnScreen(20, 20);
+            Press(spot, spot + new Vector2(3, 0), 1);
+            Assert.Null(map.GetBuildingAt(map.GetTile(20, 20)));
+            Press(spot, spot, 12);
+            Assert.Null(map.GetBuildingAt(map.GetTile(20, 20)));
+            Press(spot, spot, 1);
+            Assert.Equal(Type.Irrigator, map.GetBuildingAt(map.GetTile(20, 20))?.Type);
         }
     }
 }
