@@ -39,16 +39,16 @@ namespace Game.Tests
             game.ExecuteCommand(new Command(deltas));
         }
 
-        /// <summary>The left button pressed at <paramref name="from"/>, held <paramref name="frames"/> frames of 0.1 s, released at
+        /// <summary>The left button pressed at <paramref name="from"/>, held <paramref name="frames"/> frames of 1/4 s, released at
         /// <paramref name="to"/>.</summary>
         static void Press(Vector2 from, Vector2 to, int frames)
         {
             Mouse.current.SetPosition(from);
             Mouse.current.SetButton(MouseButton.Left, true);
-            Frames(frames, 0.1f);
+            Frames(frames, 0.25f);
             Mouse.current.SetPosition(to);
             Mouse.current.SetButton(MouseButton.Left, false);
-            Frames(2, 0.1f);
+            Frames(1, 0.1f);
         }
 
         static bool CanPlace(Type type, int x, int z) => MapController.Instance.CanPlaceBuildingAtLocation(type.CreateBuilding(x, z), new Vector2Int(x, z));
@@ -119,11 +119,11 @@ namespace Game.Tests
             // The player's irrigator, held from the build bar, goes down on a short, still click, not at the end of a drag
             // (the pointer moved 3 px) or of a press held over a second.
             var script = Host.InputScript.Parse("0 button IrrigatorButton\n+1 tile 20 20\n");
-            for (int frame = 0; frame < 4; frame++) { script.Apply(frame); Frames(1, 0.1f); }
+            for (int frame = 0; frame < 2; frame++) { script.Apply(frame); Frames(1, 0.1f); }
             var spot = Host.InputScript.TileOnScreen(20, 20);
             Press(spot, spot + new Vector2(3, 0), 1);
             Assert.Null(map.GetBuildingAt(map.GetTile(20, 20)));
-            Press(spot, spot, 12);
+            Press(spot, spot, 5);
             Assert.Null(map.GetBuildingAt(map.GetTile(20, 20)));
             Press(spot, spot, 1);
             Assert.Equal(Type.Irrigator, map.GetBuildingAt(map.GetTile(20, 20))?.Type);
