@@ -19,7 +19,7 @@ namespace Game.Tests
 
         public AnimalGroupTests()
         {
-            BootWiring.BootObjects();
+            Host.Program.Run("--frames", "2", "--data", DataPath); // the boot scene
             _campaign = CampaignStateManager.Instance;
             _campaign.CreateAndAssignNewProfile("0");
             _campaign.GameState = new GameState(Mission.CoastalCity, null);
