@@ -82,6 +82,10 @@ namespace Host
             Set(dock, "infoPanel", GroupPanel(dock, "InfoPanel"));
             Set(dock, "sortSprites", new Sprite[(int)AnimalNeedsDock.SortBy.Count]);
             Fill(dock);
+            // The chosen group's dismiss and relocate buttons act through its panel.
+            var info = (AnimalGroupPanel)Get(dock, "infoPanel");
+            UnityEventTools.AddPersistentListener(dock.dismissButton.onClick, info.DismissAnimalHerd);
+            UnityEventTools.AddPersistentListener(dock.relocateButton.onClick, info.MoveAnimalHerd);
 
             // The animal goal pop-up (the lure's choice of animal, its scans' results) on the tier-3 dial, and on the city's
             // dial (shown at tier 3) the panel whose click opens it.
