@@ -81,6 +81,7 @@ namespace Host
             Set(dock, "groupButtonPrefab", Fill(button));
             Set(dock, "infoPanel", GroupPanel(dock, "InfoPanel"));
             Set(dock, "sortSprites", new Sprite[(int)AnimalNeedsDock.SortBy.Count]);
+            Set(dock, "animalGroupCount", Text(Ui<RectTransform>(dock, "GroupCount"), "Count")); // its holder hides as the dock expands
             Fill(dock);
             // The chosen group's dismiss and relocate buttons act through its panel.
             var info = (AnimalGroupPanel)Get(dock, "infoPanel");

@@ -14,13 +14,16 @@ namespace Game.Tests
 {
     /// <summary>Wildlife from the host's start: on the first mission, once the cheat restores the greenery and the rivers,
     /// groups of the mission's animals spawn, show on the map and in the HUD's dock, their happiness moves to what their
-    /// territory's needs give, and a click on one of the animals opens the group's panel.</summary>
+    /// territory's needs give, and a click on one of the animals opens the group's panel; with the observatory placed at tier
+    /// 3, the panel's relocate button and a click on a tile move the group there.</summary>
     public class WildlifeHostTests : EngineTest
     {
         const string Opening = "wait Main\n+900 button IntroCutsceneBlocker\n+120 button DifficultySelectButton(Clone)\n+10 button ConfirmButton\n" +
                                "+60 button SkipTutorialButton\n";
         const string Greenery = "+30 hold RightShift 10\n+0 hold T 5\n+0 hold N 5\n+30 hold RightShift 5\n+1 key G\n" + // cheats on, then right Shift+G
                                 "+900 key Escape\n"; // closes the handbook that tier 2 opens
+        const string Observatory = "+1500 hold RightShift 5\n+1 key Digit3\n+900 key Escape\n+60 key Digit3\n" + // tier 3 by its cheat, its tab
+                                   "+5 button AnimalObservatoryButton\n+3 tile 16 8\n+10 click\n+10 click right\n";
 
         public override void Dispose()
         {
@@ -40,10 +43,10 @@ namespace Game.Tests
         public void OnTheFirstMissionGroupsSpawnOnceTheirNeedsAreMetAndAClickOnOneOpensItsPanel()
         {
             var input = Path.Combine(DataPath, "input.txt");
-            File.WriteAllText(input, Host.InputScript.NewGame + Opening + Greenery);
-            var summary = Host.Program.Run("--input", input, "--frames", "4000", "--data", DataPath);
+            File.WriteAllText(input, Host.InputScript.NewGame + Opening + Greenery + Observatory);
+            var summary = Host.Program.Run("--input", input, "--frames", "6000", "--data", DataPath);
             // The summary shows the groups by type and happiness.
-            Assert.Contains("animals=Deer/Adequate:1,Goose/Adequate:1,Trout/Adequate:1 ", summary);
+            Assert.Contains("animals=Deer/Adequate:2,Goose/Poor:1,Trout/Ideal:1 ", summary);
             Assert.EndsWith("errors=0 exceptions=0", summary);
 
             var state = CampaignStateManager.Instance.GameState;
@@ -82,6 +85,23 @@ namespace Game.Tests
             Assert.Same(view, SelectionHandler.Instance.CurrentlySelectedAnimalGroup);
             Assert.True(dock.Expanded);
             Assert.Same(view, panel.TargetGroup);
+
+            // Relocate, then the pointer over a tile the group may move to (its line shows green) and a click.
+            dock.relocateButton.OnPointerClick(null);
+            Frames(2);
+            var move = (Model.Abilities.MoveAnimalGroup)SelectionHandler.Instance.CurrentlySelectedAbility;
+            var home = group.TerritoryCenterInt;
+            var destination = Controller.Map.MapController.Instance.GetAllGameplayTiles().Where(t => (new Vector2Int(t.X, t.Z) - home).magnitude > 12)
+                .First(t =>
+                {
+                    Mouse.current.SetPosition(Camera.main.WorldToScreenPoint(t.GetSurfacePosition()));
+                    Frames(1);
+                    return move.TargetTile == t && move.IsCurrentTargetValid();
+                });
+            Click(MouseButton.Left);
+            Frames(30);
+            Assert.Equal(1, state.buildingUnlocksAuxState.GetAbilityUseCount(Model.Power.MoveAnimalGroup));
+            Assert.True((group.TerritoryCenterInt - new Vector2Int(destination.X, destination.Z)).magnitude < 4);
         }
     }
 }
