@@ -16,16 +16,7 @@ namespace Game.Tests
             // A new game, the main tutorial skipped; cheats on (right Shift, T and N held), tier 2 opened (its handbook page
             // closed, its tab opened); a research centre; OK on each of the climate tutorial's dialogs.
             var file = Path.Combine(DataPath, "input.txt");
-            File.WriteAllText(file, @"wait MainMenu
-1 pointer 960 540
-+1 button ProfileSelect/Slots/0
-+1 button ProfileSelect/Slots/0
-+1 button MainMenu/newGameButton
-wait Main
-+180 button IntroCutsceneBlocker
-+15 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]
-+1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
-+5 button SkipTutorialButton
+            File.WriteAllText(file, NewGameToTheTutorial + @"+5 button SkipTutorialButton
 +10 hold RightShift 6
 +0 hold T 3
 +0 hold N 3

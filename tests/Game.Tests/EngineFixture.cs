@@ -44,6 +44,19 @@ namespace Game.Tests
             _ = Model.Buildings.BuildingFactory.GetBuildingDataForType(Model.Type.Turbine);
         }
 
+        /// <summary>The host's input for a new game at ten frames a second: the intro film (12 s), then the handbook, whose
+        /// blocker takes a press after 3 s; Normal chosen.</summary>
+        protected const string NewGameToTheTutorial = @"wait MainMenu
+1 pointer 960 540
++1 button ProfileSelect/Slots/0
++1 button ProfileSelect/Slots/0
++1 button MainMenu/newGameButton
+wait Main
++180 button IntroCutsceneBlocker
++15 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]
++1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
+";
+
         /// <summary>Runs <paramref name="frames"/> frames of <paramref name="dt"/> seconds each.</summary>
         protected static void Frames(int frames, float dt = 1f / 60f)
         {

@@ -15,17 +15,6 @@ namespace Game.Tests
     /// handbook step asks for.</summary>
     public class HandbookHostTests : EngineTest
     {
-        // A new game: the intro film, the handbook whose blocker takes a press after 3 s, Normal chosen.
-        const string ToTheTutorial = @"wait MainMenu
-1 pointer 960 540
-+1 button ProfileSelect/Slots/0
-+1 button ProfileSelect/Slots/0
-+1 button MainMenu/newGameButton
-wait Main
-+180 button IntroCutsceneBlocker
-+15 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]
-+1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
-";
 
         string Run(string input, int frames)
         {
@@ -58,7 +47,7 @@ wait Main
         {
             // Steps 1-2 and 4 by their OK buttons, 3 by panning with W (then S back), 5 a turbine, 6 four toxin scrubbers,
             // 7 an irrigator turned with R, 8 three irrigators.
-            var summary = Run(ToTheTutorial + @"+15 button UI/TutorialPanel/Panel/OkButton
+            var summary = Run(NewGameToTheTutorial + @"+15 button UI/TutorialPanel/Panel/OkButton
 +15 button UI/TutorialPanel/Panel/OkButton
 +15 hold W 10
 +12 hold S 10

@@ -17,17 +17,6 @@ namespace Game.Tests
     /// tutorial; the build bar's tabs and keys; a building placed, refused on rock and taken back by the undo button.</summary>
     public class HudHostTests : EngineTest
     {
-        // A new game: the intro film (12 s), then the handbook, whose blocker takes a press after 3 s; Normal chosen.
-        const string ToTheTutorial = @"wait MainMenu
-1 pointer 960 540
-+1 button ProfileSelect/Slots/0
-+1 button ProfileSelect/Slots/0
-+1 button MainMenu/newGameButton
-wait Main
-+180 button IntroCutsceneBlocker
-+15 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]
-+1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
-";
 
         string Run(string input, int frames)
         {
@@ -59,7 +48,7 @@ wait Main
         [Fact]
         public void ANewProfilePassesTheIntroAndHandbookChoosesNormalAndStartsTheTutorialWhoseSkipLeadsToPlayWithTheTabKeys()
         {
-            var summary = Run(ToTheTutorial, 300);
+            var summary = Run(NewGameToTheTutorial, 300);
 
             Assert.Contains("scene=Main", summary);
             Assert.Contains("errors=0 exceptions=0", summary);
@@ -96,7 +85,7 @@ wait Main
         [Fact]
         public void ABuildingsButtonAndAClickOnAnAllowedTilePlaceItAClickOnRockIsRefusedAndTheUndoButtonTakesItBack()
         {
-            Run(ToTheTutorial + "+5 button SkipTutorialButton\n+5 button TurbineButton\n+1 tile 16 16\n+1 click\n", 312);
+            Run(NewGameToTheTutorial + "+5 button SkipTutorialButton\n+5 button TurbineButton\n+1 tile 16 16\n+1 click\n", 312);
 
             // The tutorial's rock: refused, nothing paid, the turbine still held.
             Assert.Equal(1000, GameController.Instance.GameState.currency);

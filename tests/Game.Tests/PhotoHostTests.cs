@@ -17,16 +17,7 @@ namespace Game.Tests
             // A new game with the tutorial skipped; two turbines; cheats on (right Shift, T and N held), right Shift+O shows
             // the camera's power button; a shot, then Save once the stamp is down.
             var file = Path.Combine(DataPath, "input.txt");
-            File.WriteAllText(file, @"wait MainMenu
-1 pointer 960 540
-+1 button ProfileSelect/Slots/0
-+1 button ProfileSelect/Slots/0
-+1 button MainMenu/newGameButton
-wait Main
-+180 button IntroCutsceneBlocker
-+15 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]
-+1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
-+5 button SkipTutorialButton
+            File.WriteAllText(file, NewGameToTheTutorial + @"+5 button SkipTutorialButton
 +5 button TurbineButton
 +1 tile 17 14
 +1 click
