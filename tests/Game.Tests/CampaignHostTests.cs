@@ -15,21 +15,9 @@ namespace Game.Tests
     /// the unlock chain from the first mission.</summary>
     public class CampaignHostTests : EngineTest
     {
-        // A new profile with tutorials off; the intro film runs out, its handbook is closed and a difficulty chosen. The
-        // lower-left quarter of the first map is flat wasteland before the tutorial is played.
-        const string FirstMission = @"wait MainMenu
-+1 button ProfileSelect/Slots/0
-+1 button ProfileSelect/Slots/0
-+1 button MainMenu/settingsButton
-+1 button Settings/tabsPanel/Tab(Clone)[1]
-+1 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[2]/Toggle
-+1 button Settings/acceptButton
-+1 button MainMenu/newGameButton
-wait Main
-+300 key Escape
-+40 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[0]
-+1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
-# tier 1: power, soil, greenery
+        // A new profile with tutorials off (the lower-left quarter of the first map is flat wasteland before the tutorial
+        // is played).
+        const string FirstMission = NewGameWithoutTutorials + @"# tier 1: power, soil, greenery
 +10 button TurbineButton
 +3 tile 8 8
 +3 click

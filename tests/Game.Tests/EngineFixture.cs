@@ -57,6 +57,22 @@ wait Main
 +1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
 ";
 
+        /// <summary>The host's input for a new profile with tutorials off at twenty frames a second: the intro film runs out,
+        /// its handbook is closed and a difficulty chosen.</summary>
+        protected const string NewGameWithoutTutorials = @"wait MainMenu
++1 button ProfileSelect/Slots/0
++1 button ProfileSelect/Slots/0
++1 button MainMenu/settingsButton
++1 button Settings/tabsPanel/Tab(Clone)[1]
++1 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[2]/Toggle
++1 button Settings/acceptButton
++1 button MainMenu/newGameButton
+wait Main
++300 key Escape
++40 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[0]
++1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
+";
+
         /// <summary>Runs <paramref name="frames"/> frames of <paramref name="dt"/> seconds each.</summary>
         protected static void Frames(int frames, float dt = 1f / 60f)
         {

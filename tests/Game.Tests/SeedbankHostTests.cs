@@ -19,19 +19,7 @@ namespace Game.Tests
             // A new profile with tutorials off; the cheats open tiers 2 and 3 (each tier's handbook page closed, the tier-3
             // tab opened); the uplink placed; its balloon rises for about 16 s before the button shows.
             var file = Path.Combine(DataPath, "input.txt");
-            File.WriteAllText(file, @"wait MainMenu
-+1 button ProfileSelect/Slots/0
-+1 button ProfileSelect/Slots/0
-+1 button MainMenu/settingsButton
-+1 button Settings/tabsPanel/Tab(Clone)[1]
-+1 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[2]/Toggle
-+1 button Settings/acceptButton
-+1 button MainMenu/newGameButton
-wait Main
-+300 key Escape
-+40 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[0]
-+1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
-+60 hold RightShift 6
+            File.WriteAllText(file, NewGameWithoutTutorials + @"+60 hold RightShift 6
 +0 hold T 3
 +0 hold N 3
 +10 hold RightShift 2
