@@ -105,7 +105,6 @@ namespace Host
             Handbooks.Build();
         }
 
-        static T Add<T>(Component on) where T : Component => Deserialized(on.gameObject.AddComponent<T>());
 
         /// <summary>A blank mesh part: renderer (with a blank material) and mesh filter.</summary>
         static MeshRenderer Mesh(Component parent, string name)

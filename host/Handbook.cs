@@ -279,13 +279,5 @@ namespace Host
 
         // ---- helpers ----
 
-        static T Ui<T>(Component parent, string name) where T : Component
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent.transform, false);
-            return typeof(T) == typeof(RectTransform) ? go.GetComponent<T>() : Deserialized(go.AddComponent<T>());
-        }
-
-        static T Add<T>(Component on) where T : Component => Deserialized(on.gameObject.AddComponent<T>());
     }
 }

@@ -271,23 +271,5 @@ namespace Host
 
         static T UiRoot<T>(string name) where T : Component => Deserialized(new GameObject(name, typeof(RectTransform)).AddComponent<T>());
 
-        static T Ui<T>(Component parent, string name) where T : Component
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent.transform, false);
-            return typeof(T) == typeof(RectTransform) ? go.GetComponent<T>() : Deserialized(go.AddComponent<T>());
-        }
-
-        static T Add<T>(Component on) where T : Component => Deserialized(on.gameObject.AddComponent<T>());
-
-        static object Get(object target, string field)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-                if (f != null) return f.GetValue(target);
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
     }
 }

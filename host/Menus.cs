@@ -65,7 +65,7 @@ namespace Host
 
             var options = Root<OptionsMenu>("OptionsMenu");
             Set(options, "uiTweener", Hidden(options));
-            Set(options, "mixer", Get<AudioMixer>(settings, "mixer"));
+            Set(options, "mixer", Get(settings, "mixer"));
             Set(options, "currentResolutionText", Text(options, "currentResolutionText"));
             foreach (var (field, press) in new (string, UnityAction)[] { ("applyButton", options.PressApplyButton), ("cancelButton", options.PressCancelButton),
                          ("resolutionIncrease", options.PressIncreaseResolution), ("resolutionDecrease", options.PressDecreaseResolution) })
@@ -154,9 +154,6 @@ namespace Host
             Set(entry, "timestamp", Text(entry, "Timestamp"));
             return entry;
         }
-
-        static T Get<T>(object target, string field) where T : class =>
-            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target) as T;
 
         /// <summary>Profiles in the order they are tried, each with the rule (an asset under Settings/Quality) that must hold,
         /// or none.</summary>

@@ -215,19 +215,6 @@ namespace Host
                     }
         }
 
-        static object Get(object target, string field)
-        {
-            for (var t = target.GetType(); ; t = t.BaseType)
-                if (t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) is { } f) return f.GetValue(target);
-        }
-
-        static T Ui<T>(Transform parent, string name) where T : Component
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent, false);
-            return Deserialized(go.GetComponent<T>() ?? go.AddComponent<T>());
-        }
-
         static RectTransform Rect(Transform parent, string name) => Ui<RectTransform>(parent, name);
     }
 }

@@ -129,9 +129,6 @@ namespace Host
             foreach (Mission mission in Enum.GetValues(typeof(Mission))) herds.overheadFlockPrefab[mission] = flock.gameObject;
         }
 
-        static object Get(object target, string field) =>
-            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
-
         /// <summary>A group's panel: its happiness bar, info rows (label, value, warning), the need tiles and the bonuses.</summary>
         static AnimalGroupPanel GroupPanel(Component parent, string name)
         {
@@ -167,13 +164,6 @@ namespace Host
             var model = Child<MeshRenderer>(animal, "Model");
             model.sharedMaterial = new Material((Shader)null);
             return model;
-        }
-
-        static T Ui<T>(Component parent, string name) where T : Component
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent.transform, false);
-            return typeof(T) == typeof(RectTransform) ? go.GetComponent<T>() : Deserialized(go.AddComponent<T>());
         }
 
         /// <summary>A text whose font follows the language.</summary>

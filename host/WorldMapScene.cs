@@ -283,6 +283,5 @@ namespace Host
             return go.AddComponent<Canvas>();
         }
 
-        static T Add<T>(Component on) where T : Component => Deserialized(on.gameObject.AddComponent<T>());
     }
 }
