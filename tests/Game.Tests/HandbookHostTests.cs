@@ -11,7 +11,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>From the host's start, played with the host's input (frames at 10 a second): the first mission's tutorial
-    /// through its steps (after the intro, its handbook and the difficulty choice) to its end, and the handbook its
+    /// through its steps (after the intro, its handbook and the difficulty choice) to its end by its own goal, and the handbook its
     /// handbook step asks for.</summary>
     public class HandbookHostTests : EngineTest
     {
@@ -39,6 +39,13 @@ namespace Game.Tests
             Application.logMessageReceived -= count;
             return $"errors={errors}";
         }
+
+        const string Drop = "+3 pointer 960 540\n";
+        static string Build(string type, int x, int z, int wait) => $"+{wait} button {type}Button\n+1 tile {x} {z}\n+1 click\n";
+        static string Irrigator(int x, int z) => Build("Irrigator", x, z, 5) + Drop;
+        /// <summary>A turbine with four toxin scrubbers around it.</summary>
+        static string Cluster(int x, int z) => Build("Turbine", x, z, 5) + Build("ToxinScrubber", x - 3, z, 3) + Build("ToxinScrubber", x, z - 3, 3)
+            + Build("ToxinScrubber", x + 3, z - 1, 3) + Build("ToxinScrubber", x - 1, z + 3, 3) + Drop;
 
         static string[] OpenPages() => HandbookHandler.Instance.GetComponentsInChildren<HandbookPage>().Select(p => p.name).ToArray();
 
@@ -111,8 +118,13 @@ namespace Game.Tests
             Assert.Equal(10, tutorial.Step);
             Assert.True(CampaignStateManager.Instance.LoadPlayerProfile("0").hasUnlockedHandbook);
 
-            // Its goal (tier 1 at 0.299) asks for more greenery than this map's tutorial quarter holds: the player skips.
-            Assert.Equal("errors=0", Play("0 button SkipTutorialButton\n", 10));
+            // Its goal, tier 1 at 0.299: the player greens the quarter with five more turbines, each with four scrubbers,
+            // and seven irrigators (one turned twice, the last three after panning down and left), and the tutorial ends.
+            Assert.Equal("errors=0", Play("+30 pointer 960 540\n" + Cluster(24, 20) + Cluster(20, 5) + Cluster(6, 20)
+                + Irrigator(26, 16) + Irrigator(22, 8) + Irrigator(8, 16) + Cluster(14, 29) + Irrigator(12, 24)
+                + "+5 button IrrigatorButton\n+1 key R\n+3 key R\n+3 tile 19 23\n+1 click\n" + Drop
+                + "+5 hold S 12\n+5 hold A 8\n" + Cluster(6, 5) + Irrigator(1, 1) + Irrigator(12, 2), 600));
+            Assert.True(GameController.Instance.GameState.progressionState.Tier1Progress >= 0.299f);
             Assert.False(tutorial.TutorialInProgress);
             Assert.IsType<DefaultInteractionMode>(GameController.Instance.CurrentInteractionMode);
             Assert.True(CampaignStateManager.Instance.LoadPlayerProfile("0").hasPlayedTutorial);
