@@ -2,6 +2,7 @@
 // parts its type's code reaches and the ability its building carries), the recyclers the stations launch, and the UI
 // prefabs of UiPrefabObjectsHolder. Art stays blank: each part a prefab's scripts reference is a blank child.
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Controller;
 using Data;
@@ -72,6 +73,10 @@ namespace Host
             [Type.SeedbankUplink] = new[] { typeof(ViewSeedbankUplink) },
         };
 
+        /// <summary>The regions whose satellites the city's first rocket stages put up, a stage each, in the order the
+        /// seedbank lists them.</summary>
+        static readonly Mission[] Satellites = { Mission.TemperateRiver, Mission.TropicalIsland, Mission.PolarVolcano, Mission.CoastalCity };
+
         /// <summary>The ability each ability building carries (StartFire aims the solar amplifier's beam, Dredge digs with the
         /// dredger, Monorail runs from a pylon, the observatory scans for animals).</summary>
         static readonly Dictionary<Type, Power> Abilities = new Dictionary<Type, Power>
@@ -126,9 +131,21 @@ namespace Host
             var model = view.buildingModel.AddComponent<MeshRenderer>();
             model.sharedMaterial = new Material((Shader)null);
             Set(view, "highlightRenderers", new List<Renderer> { model });
+            if (type == Type.RocketSilo || type.IsRocketStage()) // the rocket's parts send drones to spark on their points
+            {
+                var points = Deserialized(view.gameObject.AddComponent<DroneInterestPoints>());
+                Set(points, "_interestPoints", Enumerable.Range(0, 6).Select(i => ChildObject(view, "InterestPoint" + i).transform).ToArray());
+            }
             if (Views.TryGetValue(type, out var views))
                 foreach (var script in views) FillFields(Deserialized(view.gameObject.AddComponent(script)), view, 3);
             if (type == Type.Airship) Fill(Child<View.Buildings.Tier3.Airship>(view, "Airship"));
+            if (type.IsRocketStage()) // its seed store's fill, and the region its satellite looks at
+            {
+                var stage = Deserialized(view.gameObject.AddComponent<ViewRocketStage>());
+                FillFields(stage, view, 2);
+                ((ViewSeedStore)Get(stage, "seedStore")).gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+                if (type - Type.RocketStage1 < Satellites.Length) Set(stage, "missionSatelliteToEnable", Satellites[type - Type.RocketStage1]);
+            }
             // The animator or animation the view's script finds among the model's parts.
             if (type is Type.RecyclingSilo or Type.LoadingPort) Child<Animator>(view, "Animator");
             if (type is Type.Sandbank or Type.MonorailRecyclerStation) Child<Animation>(view, "Animation");

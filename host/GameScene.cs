@@ -88,7 +88,7 @@ namespace Host
 
             // The leaves that fly currency to the UI.
             var tornado = Root<ResourceTornadoHandler>("ResourceTornado");
-            tornado.resourceOriginOnUi = ChildObject(tornado, "CurrencyPoint").transform;
+            tornado.resourceOriginOnUi = Ui<RectTransform>(tornado, "CurrencyPoint"); // a point on the UI
             Set(tornado, "climateOnUi", ChildObject(tornado, "ClimatePoint").transform);
             foreach (var f in new[] { "leafUp", "leafDown", "leafRecycle" }) Set(tornado, f, Prefab<RotatingFlyingObject>(f));
             foreach (var f in new[] { "tempUpPrefab", "tempDownPrefab", "humUpPrefab", "humDownPrefab" }) Set(tornado, f, PrefabObject(f));

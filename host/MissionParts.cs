@@ -57,6 +57,9 @@ namespace Host
             UnityEventTools.AddPersistentListener(launch.onClick, ProgressionInterfaceHandler.Instance.PressLaunchButton);
             DebugMenu(UIHandler.Instance.debugMenuPanel.transform);
             Root<DebugUtils>("DebugUtils");
+            var drones = Root<DroneController>("DroneController"); // the flock a rocket stage sends out
+            Set(drones, "_spawnPoints", new[] { ChildObject(drones, "SpawnPoint").transform });
+            Set(drones, "_dronePrefab", Fill(Prefab<Drone>("Drone")));
             Root<QFSW.QC.QuantumConsole>("Quantum Console");
             MapPrefabs();
             foreach (var script in Object.FindObjectsOfType<MonoBehaviour>(true).Concat(Prefabs().GetComponentsInChildren<MonoBehaviour>(true))) SilentBanks(script);

@@ -151,7 +151,7 @@ namespace Controller
             MonoSingleton<External.AchievementsHandler>.Instance.EvaluateWonLevelAchievements(
             MonoSingleton<GameController>.Instance.GameState.missionKey, MonoSingleton<GameController>.Instance.GameState);
 
-            if (MonoSingleton<GameController>.Instance.Mission == Mission.TemperateQuarry
+            if (MonoSingleton<GameController>.Instance.Mission == Mission.TemperateRiver
                 || MonoSingleton<GameController>.Instance.Mission == Mission.TropicalIsland
                 || MonoSingleton<GameController>.Instance.Mission == Mission.PolarVolcano)
             {

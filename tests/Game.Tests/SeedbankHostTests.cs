@@ -1,7 +1,10 @@
 using System.IO;
 using System.Linq;
 using Controller;
+using Global;
 using Lib.InteractionModes;
+using Model;
+using Model.Buildings;
 using TMPro;
 using UnityEngine;
 using View.UiHelpers.SeedbankSatellitePanel;
@@ -9,43 +12,101 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>From the host's start: the seedbank uplink placed at tier 3 launches its balloon, then the utility bar's
-    /// seedbank button opens its panel.</summary>
+    /// <summary>From the host's start: the first mission, greened and its centre turned to fynbos by a beehive, is won and
+    /// its map captured; on the island city at tier 3 the rocket's first stage puts up that region's satellite, the placed
+    /// uplink's button opens the seedbank on it, and a probe launched over the map's centre stores its fynbos seeds and pays
+    /// for them.</summary>
     public class SeedbankHostTests : EngineTest
     {
-        [Fact]
-        public void ThePlacedUplinksButtonOpensTheSeedbankWithARowPerRegion()
-        {
-            // A new profile with tutorials off; the cheats open tiers 2 and 3 (each tier's handbook page closed, the tier-3
-            // tab opened); the uplink placed; its balloon rises for about 16 s before the button shows.
-            var file = Path.Combine(DataPath, "input.txt");
-            File.WriteAllText(file, NewGameWithoutTutorials + @"+60 hold RightShift 6
+        // Cheats on, the greenery restored (right Shift+G), tier 2's page closed and its tab opened, the view moved north
+        // over the centre, a beehive beside it; the level won (right Shift+E) and the ending's Continue.
+        const string FirstMission = @"+40 hold RightShift 6
 +0 hold T 3
 +0 hold N 3
 +10 hold RightShift 2
++1 key G
++400 key Escape
++80 key Digit2
++10 hold W 30
++40 button BeehiveButton
++3 tile 30 31
++3 click
++3 click right
++1 pointer 960 540
++100 hold RightShift 3
++1 key E
++240 button EndingScreen/EndingCanvas/Buttons/continueButton
+wait WorldMap
+";
+
+        // Tiers 2 and 3 (each page closed), the tier-3 tab; the air recycler's station, the rocket silo in the centre and its
+        // first stage on it, the uplink; its button once the balloon is up, then the probe.
+        const string IslandCity = @"wait Main
++1 pointer 960 540
++20 hold RightShift 2
 +1 key Digit2
 +40 key Escape
-+80 hold RightShift 2
++100 hold RightShift 2
 +1 key Digit3
 +40 key Escape
-+110 key Digit3
-+5 button SeedbankUplinkButton
-+3 tile 12 12
-+3 click
-+330 button seedbankButton
-+20 button Seedbank/LaunchProbeButton
-");
-            var summary = Host.Program.Run("--input", file, "--frames", "1240", "--dt", "0.05", "--data", DataPath);
++300 key Digit3
+" + "+5 button AirRecyclerStationButton\n+3 tile 30 36\n" + Place + "+100 button RocketSiloButton\n+3 tile 31 31\n" + Place +
+            "+100 button RocketStage1Button\n+3 tile 31 31\n" + Place + "+100 button SeedbankUplinkButton\n+3 tile 25 30\n" + Place +
+            "+400 button seedbankButton\n+20 button Seedbank/LaunchProbeButton\n";
 
-            Assert.Contains("buildings=SeedbankUplink:1", summary);
+        const string Place = "+3 click\n+3 click right\n+1 pointer 960 540\n";
+
+        int _mapFrames;
+
+        /// <summary>What the world map does, once its win sequence is over, for a player who has unlocked the island city
+        /// (here by the map's cheat): Play on the city.</summary>
+        void PlayIslandCity()
+        {
+            if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "WorldMap" || LoadingScreenManager.IsLoading || ++_mapFrames != 400) return;
+            var campaign = CampaignStateManager.Instance;
+            campaign.PlayerProfileState.metaProgressState.DebugUnlockAllMissions();
+            LoadingScreenManager.Instance.LoadCampaignState(new LoadingScreenManager.LoadOperationData
+            {
+                LoadOperation = LoadingScreenManager.LoadOperation.LoadInProgressCampaign,
+                PlayerProfileState = campaign.PlayerProfileState,
+                NewMissionToStart = Mission.IslandCity,
+            });
+        }
+
+        [Fact]
+        public void ARocketStagesSatelliteShowsItsRegionsCapturedMapInTheSeedbankWhoseProbeStoresTheSeedsThereAndPays()
+        {
+            var file = Path.Combine(DataPath, "input.txt");
+            File.WriteAllText(file, NewGameWithoutTutorials + FirstMission + IslandCity);
+            EngineLoop.OnUpdate += PlayIslandCity;
+            string summary;
+            try { summary = Host.Program.Run("--input", file, "--frames", "3300", "--dt", "0.05", "--data", DataPath); }
+            finally { EngineLoop.OnUpdate -= PlayIslandCity; }
+
+            Assert.Contains("mission=IslandCity tier=3", summary);
+            Assert.Contains("RocketStage1:1", summary);
+            Assert.Contains("SeedbankUplink:1", summary);
             Assert.Contains("errors=0 exceptions=0", summary);
+            // The first mission's end captured its map; the first stage's satellite looks at it.
+            var seedbank = CampaignStateManager.Instance.PlayerProfileState.seedbankState;
+            Assert.NotNull(seedbank.GetMissionImageData(Mission.TemperateRiver));
+            Assert.Equal(new[] { Mission.TemperateRiver }, seedbank.MissionsWithSatellites);
+
             Assert.IsType<SeedbankInteractionMode>(GameController.Instance.CurrentInteractionMode);
             var uplink = SeedbankSatelliteUplink.Instance;
             Assert.False(uplink.IsHidden);
-            // A row per region with its biome goals; no satellite is up yet (one comes with a region's rocket).
+            // A row per region with its biome goals.
             Assert.Equal(4, uplink.GetComponentsInChildren<SeedbankRegionBiomesRow>().Length);
             Assert.Equal(3, uplink.GetComponentsInChildren<SeedbankRegionBiomesRow>()[0].TrackedTypes.Count);
             Assert.Contains(uplink.GetComponentsInChildren<TMP_Text>(), t => t.text == "Biomes");
+
+            // The probe over the centre stored the fynbos there, twice its seeds were paid, and the profile kept them.
+            int seeds = seedbank.GetCountForBiome(Model.Type.Fynbos);
+            Assert.InRange(seeds, 1, 13);
+            Frames(60, 0.05f);
+            var costs = new[] { Model.Type.RocketStage1, Model.Type.SeedbankUplink }.Sum(t => t.CreateBuilding(0, 0).Cost);
+            Assert.Equal(1000 - costs + 2 * seeds, GameController.Instance.GameState.currency);
+            Assert.Equal(seeds, CampaignStateManager.Instance.LoadPlayerProfile("0").seedbankState.GetCountForBiome(Model.Type.Fynbos));
         }
     }
 }
