@@ -73,6 +73,31 @@ wait Main
 +1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
 ";
 
+        /// <summary>The host run with this input at twenty frames a second; once <paramref name="scene"/> has been up for
+        /// <paramref name="after"/> frames, what the world map does for a player who has unlocked every mission (here by the
+        /// map's cheat): Play on <paramref name="mission"/>.</summary>
+        protected string RunAndPlay(string input, int frames, string scene, int after, Model.Mission mission)
+        {
+            var file = Path.Combine(DataPath, "input.txt");
+            File.WriteAllText(file, input);
+            int shown = 0;
+            Action play = () =>
+            {
+                if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != scene || Global.LoadingScreenManager.IsLoading || ++shown != after) return;
+                var campaign = Global.CampaignStateManager.Instance;
+                campaign.PlayerProfileState.metaProgressState.DebugUnlockAllMissions();
+                Global.LoadingScreenManager.Instance.LoadCampaignState(new Global.LoadingScreenManager.LoadOperationData
+                {
+                    LoadOperation = Global.LoadingScreenManager.LoadOperation.LoadInProgressCampaign,
+                    PlayerProfileState = campaign.PlayerProfileState,
+                    NewMissionToStart = mission,
+                });
+            };
+            EngineLoop.OnUpdate += play;
+            try { return Host.Program.Run("--input", file, "--frames", frames.ToString(), "--dt", "0.05", "--data", DataPath); }
+            finally { EngineLoop.OnUpdate -= play; }
+        }
+
         /// <summary>Runs <paramref name="frames"/> frames of <paramref name="dt"/> seconds each.</summary>
         protected static void Frames(int frames, float dt = 1f / 60f)
         {

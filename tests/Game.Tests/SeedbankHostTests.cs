@@ -56,32 +56,11 @@ wait WorldMap
 
         const string Place = "+3 click\n+3 click right\n+1 pointer 960 540\n";
 
-        int _mapFrames;
-
-        /// <summary>What the world map does, once its win sequence is over, for a player who has unlocked the island city
-        /// (here by the map's cheat): Play on the city.</summary>
-        void PlayIslandCity()
-        {
-            if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "WorldMap" || LoadingScreenManager.IsLoading || ++_mapFrames != 400) return;
-            var campaign = CampaignStateManager.Instance;
-            campaign.PlayerProfileState.metaProgressState.DebugUnlockAllMissions();
-            LoadingScreenManager.Instance.LoadCampaignState(new LoadingScreenManager.LoadOperationData
-            {
-                LoadOperation = LoadingScreenManager.LoadOperation.LoadInProgressCampaign,
-                PlayerProfileState = campaign.PlayerProfileState,
-                NewMissionToStart = Mission.IslandCity,
-            });
-        }
-
         [Fact]
         public void ARocketStagesSatelliteShowsItsRegionsCapturedMapInTheSeedbankWhoseProbeStoresTheSeedsThereAndPays()
         {
-            var file = Path.Combine(DataPath, "input.txt");
-            File.WriteAllText(file, NewGameWithoutTutorials + FirstMission + IslandCity);
-            EngineLoop.OnUpdate += PlayIslandCity;
-            string summary;
-            try { summary = Host.Program.Run("--input", file, "--frames", "3300", "--dt", "0.05", "--data", DataPath); }
-            finally { EngineLoop.OnUpdate -= PlayIslandCity; }
+            // Once the world map's win sequence is over, Play on the island city.
+            var summary = RunAndPlay(NewGameWithoutTutorials + FirstMission + IslandCity, 3300, "WorldMap", 400, Mission.IslandCity);
 
             Assert.Contains("mission=IslandCity tier=3", summary);
             Assert.Contains("RocketStage1:1", summary);

@@ -42,32 +42,11 @@ wait Main
 +10 click
 ";
 
-        int _menuFrames;
-
-        /// <summary>Once the profile is chosen, what the world map does for a player who has unlocked the city (here by the
-        /// map's cheat): its missions unlocked, then Play on the city.</summary>
-        void PlayCity()
-        {
-            if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "MainMenu" || LoadingScreenManager.IsLoading || ++_menuFrames != 30) return;
-            var campaign = CampaignStateManager.Instance;
-            campaign.PlayerProfileState.metaProgressState.DebugUnlockAllMissions();
-            LoadingScreenManager.Instance.LoadCampaignState(new LoadingScreenManager.LoadOperationData
-            {
-                LoadOperation = LoadingScreenManager.LoadOperation.LoadInProgressCampaign,
-                PlayerProfileState = campaign.PlayerProfileState,
-                NewMissionToStart = Mission.CoastalCity,
-            });
-        }
-
         [Fact]
         public void OnTheCityAtTier3TheLureSpawnsTheChosenAnimalsHerdWhereItsRequirementsAreMet()
         {
-            var input = Path.Combine(DataPath, "input.txt");
-            File.WriteAllText(input, Script);
-            EngineLoop.OnUpdate += PlayCity;
-            string summary;
-            try { summary = Host.Program.Run("--input", input, "--frames", "1400", "--dt", "0.05", "--data", DataPath); }
-            finally { EngineLoop.OnUpdate -= PlayCity; }
+            // Once the profile is chosen, Play on the city.
+            var summary = RunAndPlay(Script, 1400, "MainMenu", 30, Mission.CoastalCity);
 
             Assert.Contains("mission=CoastalCity tier=3", summary);
             Assert.Contains("AnimalObservatory:1", summary);
