@@ -117,6 +117,7 @@ namespace Host
             var tutorialPanel = Ui<TutorialPanel>(ui, "TutorialPanel");
             ui.tutorialPanel = Add<UiTweener>(tutorialPanel);
             tutorialPanel.panel = Ui<UiTweener>(tutorialPanel, "Panel");
+            tutorialPanel.panel.startsHidden = true;
             var close = Ui<Button>(tutorialPanel.panel, "CloseButton");
             UnityEventTools.AddPersistentListener(close.onClick, tutorialPanel.Hide);
             var ok = Ui<Button>(tutorialPanel.panel, "OkButton");
