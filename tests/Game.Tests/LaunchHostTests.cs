@@ -17,8 +17,8 @@ namespace Game.Tests
 wait WorldMap
 ";
 
-        // The greenery restored (right Shift+G) and the region's handbook closed, tiers 2 and 3 (each page closed) while the groups settle, the tier-3 tab; the airship
-        // on flat snow, then the launch and the ending's Continue.
+        // The greenery restored (right Shift+G) and the region's handbook closed, tiers 2 and 3 (each page closed) while
+        // the groups settle, the tier-3 tab; the airship on flat snow, then the launch and the ending's Continue.
         const string PolarVolcano = @"wait Main
 +1 pointer 960 540
 +20 hold RightShift 2
