@@ -71,6 +71,9 @@ namespace Host
             UnityEventTools.AddPersistentListener(undo.onClick, ui.PressUndoButton);
             ui.undoButton = Add<UiTweener>(undo);
             Set(ui, "hiddenSelectable", Ui<Button>(ui, "HiddenSelectable"));
+            // The climate panel (its meters: MissionParts): the mode shows it and hides it, scaled to nothing.
+            ui.climatePanel = Ui<UiTweener>(ui, "ClimatePanel");
+            Add<Utils.UiAnimation.Animations.OnShow.GrowOnShow>(ui.climatePanel).toAnimate = ui.climatePanel.transform;
 
             // The utility bar: options, handbook, return to base, seedbank.
             var utility = Ui<UtilityPanel>(ui, "UtilityPanel");

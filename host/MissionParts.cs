@@ -100,7 +100,7 @@ namespace Host
             Set(climate, "climateConditionItem", item);
             Set(climate, "impactIndicatorIcon", Fill(Ui<ClimateImpactIndicatorIcon>(Prefabs(), "ClimateImpactIndicatorIcon")));
             Set(climate, "effectivenessIndicatorText", Fill(Ui<ClimateEffectivenessIndicatorText>(Prefabs(), "ClimateEffectivenessIndicatorText")));
-            climate.climatePanelParent = Rect(climate.transform, "Meters");
+            climate.climatePanelParent = Rect(UIHandler.Instance.climatePanel.transform, "Meters");
             climate.thresholdPanelParent = items;
             climate.thresholdPanelParentMobile = content;
             var growing = Rect(climate.transform, "GrowingConditions");

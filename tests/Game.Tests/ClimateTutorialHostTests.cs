@@ -1,20 +1,24 @@
 using System.IO;
+using System.Linq;
 using Controller;
 using Global;
 using Lib.InteractionModes;
+using UnityEngine;
+using View.Handlers;
+using View.UiHelpers.Panels;
 using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>From the host's start: the first research centre starts the climate tutorial, whose six dialogs lead to its
-    /// end, saved in the profile.</summary>
+    /// <summary>From the host's start: the first research centre shows the climate meters (hidden until then) and starts
+    /// the climate tutorial, whose six dialogs lead to its end, saved in the profile.</summary>
     public class ClimateTutorialHostTests : EngineTest
     {
         [Fact]
-        public void TheResearchCentreStartsTheClimateTutorialWhoseDialogsEndIt()
+        public void TheResearchCentreShowsTheMetersAndStartsTheClimateTutorialWhoseDialogsEndIt()
         {
             // A new game, the main tutorial skipped; cheats on (right Shift, T and N held), tier 2 opened (its handbook page
-            // closed, its tab opened); a research centre; OK on each of the climate tutorial's dialogs.
+            // closed, its tab opened).
             var file = Path.Combine(DataPath, "input.txt");
             File.WriteAllText(file, NewGameToTheTutorial + @"+5 button SkipTutorialButton
 +10 hold RightShift 6
@@ -24,7 +28,20 @@ namespace Game.Tests
 +1 key Digit2
 +20 key Escape
 +40 key Digit2
-+5 button ResearchCenterButton
+");
+            var summary = Host.Program.Run("--input", file, "--frames", "375", "--dt", "0.1", "--data", DataPath);
+
+            // The meters sit in the climate panel, which the first mission hides (scaled to nothing) until the research
+            // centre stands.
+            Assert.Contains("errors=0 exceptions=0", summary);
+            var meters = Object.FindObjectsOfType<ClimateParameterPanel>();
+            Assert.Equal(2, meters.Length);
+            Assert.All(meters, m => Assert.True(m.transform.IsChildOf(UIHandler.Instance.climatePanel.transform)));
+            Assert.True(UIHandler.Instance.climatePanel.IsHidden);
+            Assert.All(meters, m => Assert.Equal(Vector3.zero, m.transform.lossyScale));
+
+            // A research centre; OK on each of the climate tutorial's dialogs.
+            var script = Host.InputScript.Parse(@"0 button ResearchCenterButton
 +3 tile 12 12
 +3 click
 +3 pointer 960 540
@@ -35,14 +52,22 @@ namespace Game.Tests
 +15 button UI/TutorialPanel/Panel/OkButton
 +15 button UI/TutorialPanel/Panel/OkButton
 ");
-            var summary = Host.Program.Run("--input", file, "--frames", "490", "--dt", "0.1", "--data", DataPath);
+            for (int frame = 0; frame < 170; frame++)
+            {
+                script.Apply(frame);
+                EngineLoop.Step(0.1f);
+            }
 
-            Assert.Contains("buildings=ResearchCenter:1", summary);
-            Assert.Contains("errors=0 exceptions=0", summary);
+            Assert.Equal(1, GameController.Instance.GameState.mapState.Buildings.Count(b => b.Type == Model.Type.ResearchCenter));
             Assert.Equal(7, TutorialControllerClimate.Instance.Step); // past its sixth and last
             Assert.False(TutorialControllerClimate.ClimateTutorialInProgress);
             Assert.IsType<DefaultInteractionMode>(GameController.Instance.CurrentInteractionMode);
             Assert.True(CampaignStateManager.Instance.LoadPlayerProfile("0").hasPlayedClimateTutorial);
+            // The meters show, each with its parameter's value.
+            Assert.False(UIHandler.Instance.climatePanel.IsHidden);
+            var climate = GameController.Instance.GameState.climateState;
+            Assert.All(meters, m => Assert.Equal(Vector3.one, m.transform.lossyScale));
+            Assert.All(meters, m => Assert.Equal(climate.GetDisplayValue(m.climateParameter), m.text.text));
         }
     }
 }

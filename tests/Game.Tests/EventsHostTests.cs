@@ -13,7 +13,7 @@ namespace Game.Tests
     /// <summary>A mission's event from the host's start: the caldera's rising lake, which the restored rain brings at tier 2.</summary>
     public class EventsHostTests : EngineTest
     {
-        const string Meters = "UI/ClimateInterface/Meters/ClimateParameterPanel(Clone)";
+        const string Meters = "UI/ClimatePanel/Meters/ClimateParameterPanel(Clone)";
 
         /// <summary>The player's input from the next frame on, frames of 1/4 s, until <paramref name="done"/> or the last frame.</summary>
         static void Play(string input, int frames, Func<bool> done = null)

@@ -17,7 +17,7 @@ namespace Game.Tests
     /// panel and its payouts, the weather, the music, the ending and the world map.</summary>
     public class MissionHostTests : EngineTest
     {
-        const string Meters = "UI/ClimateInterface/Meters/ClimateParameterPanel(Clone)";
+        const string Meters = "UI/ClimatePanel/Meters/ClimateParameterPanel(Clone)";
 
         /// <summary>A new game to default play (intro skipped, Normal chosen, tutorial skipped), then the cheats: Right
         /// Shift+T+N opens them. Frames at 20 a second.</summary>
@@ -38,17 +38,19 @@ namespace Game.Tests
         [Fact]
         public void CheatsOpenTheClimatePanelPaysItsGoalsAndTheWeatherAndItsMusicStart()
         {
-            // Right Shift+M: +1000; backquote: the console; 24 s on (a playlist track can be interrupted once it has played 20 s), Right
-            // Shift+C: the meters' debug arrows, which raise humidity to 60% (over 40%: the birds, 100) and lower the
-            // temperature to 20°C (with over 50%: the weather, 200).
-            var summary = Run(1100, "+5 hold RightShift 3\n+1 key M\n+5 key Backquote\n+480 hold RightShift 3\n+1 key C\n" +
+            // Right Shift+2: tier 2 (its page closed, its tab opened), whose research centre (100) shows the meters; Right
+            // Shift+M: +1000; backquote: the console; 36 s on (tier 2's second track starts 20 s after the tier, and can be
+            // interrupted once it has played 20 s), Right Shift+C: the meters' debug arrows, which raise humidity to 60% (over
+            // 40%: the birds, 100) and lower the temperature to 20°C (with over 50%: the weather, 200).
+            var summary = Run(1480, "+5 hold RightShift 2\n+1 key Digit2\n+40 key Escape\n+80 key Digit2\n+5 button ResearchCenterButton\n" +
+                "+3 tile 12 12\n+3 click\n+3 pointer 960 540\n+5 hold RightShift 3\n+1 key M\n+5 key Backquote\n+720 hold RightShift 3\n+1 key C\n" +
                 string.Concat(Enumerable.Repeat($"+2 button {Meters}[1]/Debug/Up\n", 4)) + $"+2 button {Meters}[0]/Debug/Down\n+2 button {Meters}[0]/Debug/Down\n");
 
             Assert.True(DebugUtils.CanUseCheats);
             Assert.True(QuantumConsole.Instance.IsActive);
             var meters = ClimateInterfaceHandler.Instance.climatePanelParent.GetComponentsInChildren<ClimateParameterPanel>().Select(p => p.text.text);
             Assert.Equal(new[] { "20°C", "60%" }, meters);
-            Assert.Contains("currency=2300 ", summary); // 1000 + 1000 + 100 + 200
+            Assert.Contains("currency=2200 ", summary); // 1000 - 100 + 1000 + 100 + 200
             var climate = GameController.Instance.GameState.climateState;
             Assert.Equal(new[] { "SpawnOverheadBirds", "WeatherRestored" }, climate.ClimateBlackboard.paidOutThresholds.OrderBy(k => k));
             // The weather's cycle runs from the moment its condition was met: the rain's fog thickens, its music plays.
