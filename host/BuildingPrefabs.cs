@@ -198,7 +198,11 @@ namespace Host
             foreach (var image in new[] { "icon", "border", "halfSplitBg" }) Set(button, image, Child<Image>(button, image));
             Set(button, "halfSplitMask", ChildObject(button, "HalfSplitMask"));
             ui.buildingButtonPrefab = button;
-            ui.buttonUnlockConditionBlockerPrefab = Fill(UiPrefab<BuildingButtonUnlockConditionBlocker>("UnlockBlocker"));
+            // The unlock blocker covers its button: a player's click on a locked button ends on it.
+            var blocker = UiPrefab<BuildingButtonUnlockConditionBlocker>("UnlockBlocker");
+            Set(blocker, "parentImage", blocker.gameObject.AddComponent<Image>());
+            blocker.gameObject.AddComponent<Button>();
+            ui.buttonUnlockConditionBlockerPrefab = Fill(blocker);
             var panel = UiPrefab<ExtraBuildingsPanel>("ExtraBuildingsPanel");
             Deserialized(panel.gameObject.AddComponent<UiTweener>());
             ui.extraBuildingsPanel = Fill(panel);

@@ -8,6 +8,7 @@ using Model.Buildings.Tier1;
 using Model.State;
 using UnityEngine;
 using View.Handlers;
+using View.Buildings;
 using View.Handlers.Selection;
 using Xunit;
 
@@ -18,11 +19,11 @@ namespace Game.Tests
     public class HudHostTests : EngineTest
     {
 
-        string Run(string input, int frames)
+        string Run(string input, int frames, string dt = "0.1")
         {
             var file = Path.Combine(DataPath, "input.txt");
             File.WriteAllText(file, input);
-            return Host.Program.Run("--input", file, "--frames", frames.ToString(), "--dt", "0.1", "--data", DataPath);
+            return Host.Program.Run("--input", file, "--frames", frames.ToString(), "--dt", dt, "--data", DataPath);
         }
 
         /// <summary>More of the player's input on the world the run left, frame 0 being the next frame.</summary>
@@ -104,6 +105,40 @@ namespace Game.Tests
             Assert.Empty(MapController.Instance.Buildings);
             saved = Autosave();
             Assert.Null(saved.mapState.GetBuildingAt(saved.mapState.GetTile(20, 20)));
+        }
+    
+
+        static string Place(string building, int x, int z) => $"+5 button {building}Button\n+3 tile {x} {z}\n+3 click\n+3 pointer 960 540\n";
+
+        /// <summary>A turbine at (x, z), toxin scrubbers left, right, above and below it; after their soil spreads, an
+        /// irrigator at (ix, iz).</summary>
+        static string Cluster(int x, int z, int ix, int iz) => Place("Turbine", x, z) + Place("ToxinScrubber", x - 5, z) +
+            Place("ToxinScrubber", x + 4, z) + Place("ToxinScrubber", x, z + 4) + Place("ToxinScrubber", x, z - 5) +
+            $"+100 pointer 960 540\n" + Place("Irrigator", ix, iz);
+
+        [Fact]
+        public void ALockedWeatherBuildingsClickEndsOnItsBlockerUntilTheMoneyItsConditionAsksForIsEarned()
+        {
+            // Tutorials off, the view zoomed out. The first cluster's irrigator earns 75 of the flash freezer's 200: on the
+            // weather tab a click on its button ends on its blocker, so the tile's click places nothing. The second cluster
+            // earns the rest.
+            var summary = Run(NewGameWithoutTutorials + string.Concat(Enumerable.Repeat("+1 scroll -1\n", 12)) + "+1 scroll 0\n" + Cluster(20, 20, 21, 18) +
+                "+5 key Digit4\n+5 button FlashFreezerButton/UnlockBlocker(Clone)\n+3 tile 27 27\n+3 click\n+3 pointer 960 540\n+5 key Digit1\n" +
+                Cluster(12, 30, 13, 31), 1050, "0.05");
+
+            Assert.Contains("buildings=Irrigator:2,ToxinScrubber:8,Turbine:2 ", summary);
+            Assert.Contains("errors=0 exceptions=0", summary);
+            var blockers = Object.FindObjectsOfType<BuildingButtonUnlockConditionBlocker>(true).ToDictionary(b => b.transform.parent.name);
+            Assert.True(blockers["FlashFreezerButton"].UnlockCondition.GetProgress() >= 1f);
+            Assert.True(blockers["CloudSeederButton"].UnlockCondition.GetProgress() < 1f); // half the greening asked for
+
+            // The weather tab: the freezer's blocker plays its unlock and goes; its button places a flash freezer.
+            Play("0 key Digit4\n", 100);
+            Assert.Equal("CloudSeederButton", Object.FindObjectsOfType<BuildingButtonUnlockConditionBlocker>(true).Single().transform.parent.name);
+            Assert.Contains(Model.Type.FlashFreezer, CampaignStateManager.Instance.PlayerProfileState.metaProgressState.unlockedBuildings);
+            Play(Place("FlashFreezer", 32, 20), 20);
+            var freezer = MapController.Instance.Buildings.Single(b => b.type == Model.Type.FlashFreezer).UnderlyingBuilding;
+            Assert.Equal((32, 20), (freezer.x, freezer.z));
         }
     }
 }
