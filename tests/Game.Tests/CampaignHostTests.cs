@@ -90,6 +90,32 @@ namespace Game.Tests
             Assert.Equal(data.tier3Buildings.Select(t => t + "Button"), bar.tier3Buttons.Select(b => b.name));
         }
 
+        static string Place(string building, int x, int z) => $"+5 button {building}Button\n+3 tile {x} {z}\n+3 click\n+3 pointer 960 540\n";
+
+        [Fact]
+        public void OnTheFirstMissionsTier3TheBoatRecyclesByItsLoadingPortAndTheDroneByItsBeaconEachTakingItsOwnToo()
+        {
+            // The view zoomed out; turbines by the riverbed and by a beacon's place; a pump fills the river. Cheats on, tiers 2
+            // and 3 (their pages closed), the tier-3 tab. The airship by the river, the water recycler station beside it; the
+            // air recycler station; a loading port by the first turbine, a beacon by the second.
+            var input = System.IO.Path.Combine(DataPath, "input.txt");
+            System.IO.File.WriteAllText(input, NewGameWithoutTutorials + string.Concat(Enumerable.Repeat("+1 scroll -1\n", 12)) + "+1 scroll 0\n" +
+                Place("Turbine", 31, 4) + Place("Turbine", 27, 10) + Place("WaterPump", 38, 8) +
+                "+40 hold RightShift 6\n+0 hold T 3\n+0 hold N 3\n+20 hold RightShift 2\n+1 key Digit2\n+40 key Escape\n" +
+                "+100 hold RightShift 2\n+1 key Digit3\n+40 key Escape\n+200 key Digit3\n" +
+                Place("Airship", 45, 7) + Place("WaterRecyclerStation", 45, 10) + Place("AirRecyclerStation", 20, 20) +
+                Place("LoadingPort", 34, 4) + Place("StandaloneRecyclingBeacon", 25, 10));
+            // As in a new process: the cheats the other test opened start closed.
+            typeof(Lib.Debug.DebugUtils).GetField("_canUseCheats", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            var summary = Host.Program.Run("--input", input, "--frames", "1550", "--dt", "0.05", "--data", DataPath);
+
+            // The turbines, the port and the beacon are gone; both recyclers are home, ready to leave.
+            Assert.Contains("buildings=AirRecyclerStation:1,Airship:1,WaterPump:1,WaterRecyclerStation:1 ", summary);
+            Assert.EndsWith("errors=0 exceptions=0", summary);
+            Assert.True(Controller.GameController.Instance.AreRecyclersReadyToLeave());
+            Assert.True(Controller.GameController.Instance.airRecycler && Controller.GameController.Instance.waterRecycler);
+        }
+
         [Fact]
         public void EachMissionIsGeneratedByItsOwnGeneratorLoadsToStableAndFinishingOneUnlocksTheNext()
         {

@@ -368,7 +368,7 @@ namespace Lib.Recyclers
         ScriptableObjectSingleton<AudioHolder>.Instance.generalRecycle.Play();
       }
 
-      // The money is paid out later, together with a range 1 clear, after 2.5 seconds.
+      // The money is paid out later, together with a range 1 clear of the beacon, after 2.5 seconds.
       StartCoroutine(ResourceTornadoDelayed(t, moneyAwarded.Item1));
     }
 
@@ -382,7 +382,7 @@ namespace Lib.Recyclers
 
       var deltas = RecyclingHelper
         .GetRecyclingDeltasInCircle(
-          radius: 1, t, out var _);
+          radius: 1, t, out var _, Model.Type.StandaloneRecyclingBeacon);
 
       var command = new Command(deltas)
       {
