@@ -234,6 +234,7 @@ namespace Host
         static T Indicator<T>(T indicator) where T : BaseBuildingIndicator
         {
             Deserialized(indicator.gameObject.AddComponent<UiTweener>());
+            indicator.gameObject.AddComponent<CanvasGroup>().blocksRaycasts = false; // shown over the map: it takes no click
             return Fill(indicator);
         }
 

@@ -89,6 +89,7 @@ namespace Host
 
             // The pop-ups: hover, building info (hidden until a button is held), the text above the cursor.
             ui.hoverPopup = Popup<HoverPopup>(ui, "HoverPopup");
+            ui.hoverPopup.gameObject.AddComponent<CanvasGroup>().blocksRaycasts = false; // shown by the pointer: it takes no click
             ui.infoPopup = Popup<InfoPopup>(ui, "InfoPopup");
             ui.infoPopup.uiTweener = ui.infoPopup.GetComponent<UiTweener>();
             Add<Utils.UiAnimation.Animations.OnShow.GrowOnShow>(ui.infoPopup);

@@ -31,7 +31,7 @@ namespace View.UiHelpers.AnimalInterface
             // call so language changes are picked up.
             if (_buttonText == null)
             {
-                _buttonText = GetComponentInChildren<TextMeshProUGUI>();
+                _buttonText = GetComponentInChildren<TextMeshProUGUI>(true);
             }
             _buttonText.gameObject.GetComponent<FontLookup>().InitBaseFontType();
             _buttonText = StringsController.Instance.SetUpFont(_buttonText);
