@@ -62,7 +62,7 @@ public class DroneController : MonoSingleton<DroneController>
         {
             Debug.LogError("Drone spawner already spawning drones.");
         }
-        _spawnRoutine = StartCoroutine(SpawnRoutine(spawnPoint));
+        if (_drones.Count < _count) _spawnRoutine = StartCoroutine(SpawnRoutine(spawnPoint));
     }
 
     private IEnumerator SpawnRoutine(Vector3 spawnPoint)

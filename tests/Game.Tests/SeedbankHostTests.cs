@@ -86,6 +86,17 @@ wait WorldMap
             var costs = new[] { Model.Type.RocketStage1, Model.Type.SeedbankUplink }.Sum(t => t.CreateBuilding(0, 0).Cost);
             Assert.Equal(1000 - costs + 2 * seeds, GameController.Instance.GameState.currency);
             Assert.Equal(seeds, CampaignStateManager.Instance.LoadPlayerProfile("0").seedbankState.GetCountForBiome(Model.Type.Fynbos));
+
+            // A second run's Continue loads the stage from the autosave: its satellite is up once, in the profile the
+            // probe saves again.
+            EngineLoop.Reset();
+            var file = Path.Combine(DataPath, "input.txt");
+            File.WriteAllText(file, "wait MainMenu\n+1 button ProfileSelect/Slots/0\n+1 button MainMenu/continueButton\nwait Main\n" +
+                "+200 button seedbankButton\n+50 button Seedbank/LaunchProbeButton\n");
+            summary = Host.Program.Run("--input", file, "--frames", "500", "--dt", "0.05", "--data", DataPath);
+            Assert.Contains("mission=IslandCity tier=3", summary);
+            Assert.Contains("errors=0 exceptions=0", summary);
+            Assert.Equal(new[] { Mission.TemperateRiver }, CampaignStateManager.Instance.LoadPlayerProfile("0").seedbankState.MissionsWithSatellites);
         }
     }
 }

@@ -42,8 +42,8 @@ namespace View.Buildings.Tier3
         }
 
         /// <summary>
-        /// Shows the silo, starts the sink, swaps the build buttons and, when this stage carries a
-        /// mission, unlocks that mission view.
+        /// Shows the silo, starts the sink, swaps the build buttons and, when the player places a stage
+        /// that carries a mission, unlocks that mission view (a load finds it in the profile).
         /// </summary>
         public void PlaceBuilding(bool isLoadingFromSave)
         {
@@ -52,7 +52,7 @@ namespace View.Buildings.Tier3
 
             StartCoroutine(DisableMyButtonAndEnableNext());
             
-            if (missionSatelliteToEnable != Mission.None)
+            if (missionSatelliteToEnable != Mission.None && !isLoadingFromSave)
             {
                 foreach (var power in UIHandler.Instance.powers)
                 {

@@ -450,6 +450,7 @@ namespace View.UiHelpers.SeedbankSatellitePanel
 
         public void UnlockMissionView(Mission mission)
         {
+            if (CampaignStateManager.Instance.PlayerProfileState.seedbankState.MissionsWithSatellites.Contains(mission)) return;
             CampaignStateManager.Instance.PlayerProfileState.seedbankState.MissionsWithSatellites.Add(mission);
             toEnableWhenNextOpen.Add(mission);
         }
