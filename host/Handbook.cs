@@ -15,6 +15,7 @@ using Utils.UiAnimation;
 using View.HandbookPrototype;
 using View.Handlers;
 using View.UiHelpers.Panels;
+using View.UiHelpers.SeedbankSatellitePanel;
 using static Host.Scenes;
 
 namespace Host
@@ -81,8 +82,10 @@ namespace Host
         }
 
         /// <summary>The seedbank uplink's panel (its placed building shows the utility bar's button): the region rows and their
-        /// biome goals, the probe's readout, the map it aims over (a blank placeholder for each region's stored map), the
-        /// launch and recall buttons, the background that closes it. MapCapture takes a region's map.</summary>
+        /// biome goals, the probe's readout, the map it aims over in its window (a blank placeholder for each region's stored
+        /// map), the launch and recall buttons, the background that closes it. MapCapture takes a region's map. Its body
+        /// stands before the HUD's perspective camera with the physical buttons a player clicks on the screen: four pan the
+        /// map while held, two switch between the regions whose satellites are up.</summary>
         static void Seedbank(UIHandler ui)
         {
             Root<View.Effects.MapCapture>("MapCapture");
@@ -97,8 +100,11 @@ namespace Host
             Set(uplink, "probeRadius", 2);
             var blank = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
             Set(uplink, "blankSprite", blank);
-            var map = Ui<Image>(uplink, "Map");
-            map.rectTransform.sizeDelta = new Vector2(512f, 512f);
+            // The window, and the map in it at the capture's size (one unit a texel), which the pan buttons move.
+            var window = Ui<RectTransform>(uplink, "MapWindow");
+            window.sizeDelta = new Vector2(512f, 512f);
+            var map = Ui<Image>(window, "Map");
+            map.rectTransform.sizeDelta = new Vector2(2048f, 2048f);
             map.sprite = blank;
             Set(uplink, "mapImage", map);
             Set(uplink, "regionIconsForSeedStore", Enumerable.Range(0, 4).Select(i => Ui<Image>(uplink, "Region" + i)).ToList());
@@ -111,8 +117,39 @@ namespace Host
                     { Texture2D = new Texture2D(1, 1, TextureFormat.R8, true, true), Types = new Model.Type[size * size] })) { name = fallback });
             UnityEventTools.AddPersistentListener(Button(uplink, "LaunchProbeButton").onClick, uplink.PressLaunchProbe);
             UnityEventTools.AddPersistentListener(Button(uplink, "RecallButton").onClick, uplink.PressRecallSatellite);
+            var camera = ui.perspectiveCameraHolder.GetComponentInChildren<Camera>(true);
+            Set(uplink, "perspectiveCameraParent", ui.perspectiveCameraHolder);
+            Set(uplink, "perspectiveCamera", camera);
+            var body = ChildObject(canvas, "Body");
+            body.transform.position = camera.transform.position + camera.transform.forward * 10f;
+            Set(uplink, "mainBody", body);
+            foreach (var (name, x, y, delta) in new[] { ("PanUp", 300f, 300f, Vector2.down), ("PanDown", 300f, 140f, Vector2.up),
+                         ("PanLeft", 220f, 220f, Vector2.right), ("PanRight", 380f, 220f, Vector2.left) })
+            {
+                var pan = Physical(body, name, camera, new Vector2(x, y), PhysicalButton.PressMode.Hold);
+                var directional = pan.gameObject.AddComponent<DirectionalButton>();
+                directional.map = map.rectTransform;
+                directional.spriteMask = window;
+                directional.delta = delta;
+            }
+            UnityEventTools.AddPersistentListener(Physical(body, "PreviousRegion", camera, new Vector2(1540f, 220f), PhysicalButton.PressMode.Single).onPress, uplink.CycleMissionsBackwards);
+            UnityEventTools.AddPersistentListener(Physical(body, "NextRegion", camera, new Vector2(1700f, 220f), PhysicalButton.PressMode.Single).onPress, uplink.CycleMissionsForward);
             Fill(uplink);
             ui.seedbankUi = canvas.gameObject; // the HUD hides it outside the seedbank mode, after its start
+        }
+
+        /// <summary>A physical button of the seedbank's body: a box on the default layer, 10 units before the camera at that
+        /// screen point, pressed where the camera's ray through the pointer meets it.</summary>
+        static PhysicalButton Physical(GameObject body, string name, Camera camera, Vector2 screen, PhysicalButton.PressMode mode)
+        {
+            var go = ChildObject(body.transform, name);
+            go.transform.position = camera.ScreenToWorldPoint(new Vector3(screen.x, screen.y, 10f));
+            Colliders.Box(go.transform, Layer.Default, Vector3.zero, new Vector3(0.8f, 0.8f, 0.2f));
+            var button = Add<PhysicalButton>(go.transform);
+            button.cam = camera;
+            button.pressMode = mode;
+            button.pressedOffset = new Vector3(0f, 0f, 0.1f);
+            return button;
         }
 
         static Button Button(Component parent, string name)

@@ -2,7 +2,8 @@
 // event system, as the engine applies queued device events at the start of a frame.
 // A line: "<frame> <verb> args" (frame absolute from the start, or "+N" after the previous line fired), or
 // "wait <Scene>" (the following lines wait until that scene has loaded and the loading screen is done). "#" starts a
-// comment. Verbs: key <Key>, hold <Key> <frames>, pointer <x> <y>, tile <x> <z>, click [left|right], scroll <delta>,
+// comment. Verbs: key <Key>, hold <Key> <frames>, pointer <x> <y>, tile <x> <z>, click [left|right] [frames] (the
+// button held that many frames, 1 by default), scroll <delta>,
 // button <path>, toggle <path>, type <path> <text> (into an input field), slide <path> <value> (a slider's handle
 // dragged to the value). A name in a path may end in [N]: the Nth (from 0) active child of that name, e.g. a list entry.
 using System;
@@ -117,7 +118,7 @@ namespace Host
                 case "click":
                     var button = w.Length > 1 && w[1] == "right" ? MouseButton.Right : MouseButton.Left;
                     mouse.SetButton(button, true);
-                    Later(frame + 1, () =>
+                    Later(frame + (w.Length > 2 ? int.Parse(w[2], CultureInfo.InvariantCulture) : 1), () =>
                     {
                         mouse.SetButton(button, false);
                         // The event system clicks the UI under the pointer when the button comes up.

@@ -12,14 +12,15 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>From the host's start: the first mission, greened and its centre turned to fynbos by a beehive, is won and
-    /// its map captured; on the island city at tier 3 the rocket's first stage puts up that region's satellite, the placed
-    /// uplink's button opens the seedbank on it, and a probe launched over the map's centre stores its fynbos seeds and pays
-    /// for them.</summary>
+    /// <summary>From the host's start: the first mission, greened and a patch north of its centre turned to fynbos by a
+    /// beehive, is won and its map captured; on the island city at tier 3 the rocket's first two stages put up the river's
+    /// and the island's satellites, the placed uplink's button opens the seedbank on the last one, its region button
+    /// switches to the river, its pan button held moves the map over the patch, and a probe launched there stores the
+    /// fynbos seeds and pays for them; a second run's Continue puts up no satellite twice.</summary>
     public class SeedbankHostTests : EngineTest
     {
         // Cheats on, the greenery restored (right Shift+G), tier 2's page closed and its tab opened, the view moved north
-        // over the centre, a beehive beside it; the level won (right Shift+E) and the ending's Continue.
+        // over the centre, a beehive north of it; the level won (right Shift+E) and the ending's Continue.
         const string FirstMission = @"+40 hold RightShift 6
 +0 hold T 3
 +0 hold N 3
@@ -27,9 +28,9 @@ namespace Game.Tests
 +1 key G
 +400 key Escape
 +80 key Digit2
-+10 hold W 30
++10 hold W 45
 +40 button BeehiveButton
-+3 tile 30 31
++3 tile 38 38
 +3 click
 +3 click right
 +1 pointer 960 540
@@ -40,7 +41,8 @@ wait WorldMap
 ";
 
         // Tiers 2 and 3 (each page closed), the tier-3 tab; the air recycler's station, the rocket silo in the centre and its
-        // first stage on it, the uplink; its button once the balloon is up, then the probe.
+        // first two stages on it, the uplink; its button once the balloon is up. In the seedbank (the physical buttons are
+        // clicked on the screen), the next region, the map panned up for 1.75 s, then the probe.
         const string IslandCity = @"wait Main
 +1 pointer 960 540
 +20 hold RightShift 2
@@ -51,8 +53,9 @@ wait WorldMap
 +40 key Escape
 +300 key Digit3
 " + "+5 button AirRecyclerStationButton\n+3 tile 30 36\n" + Place + "+100 button RocketSiloButton\n+3 tile 31 31\n" + Place +
-            "+100 button RocketStage1Button\n+3 tile 31 31\n" + Place + "+100 button SeedbankUplinkButton\n+3 tile 25 30\n" + Place +
-            "+400 button seedbankButton\n+20 button Seedbank/LaunchProbeButton\n";
+            "+100 button RocketStage1Button\n+3 tile 31 31\n" + Place + "+100 button RocketStage2Button\n+3 tile 31 31\n" + Place +
+            "+100 button SeedbankUplinkButton\n+3 tile 25 30\n" + Place + "+400 button seedbankButton\n+20 pointer 1700 220\n+1 click\n" +
+            "+20 pointer 300 300\n+1 click left 35\n+40 pointer 960 540\n+1 button Seedbank/LaunchProbeButton\n";
 
         const string Place = "+3 click\n+3 click right\n+1 pointer 960 540\n";
 
@@ -60,16 +63,16 @@ wait WorldMap
         public void ARocketStagesSatelliteShowsItsRegionsCapturedMapInTheSeedbankWhoseProbeStoresTheSeedsThereAndPays()
         {
             // Once the world map's win sequence is over, Play on the island city.
-            var summary = RunAndPlay(NewGameWithoutTutorials + FirstMission + IslandCity, 3300, "WorldMap", 400, Mission.IslandCity);
+            var summary = RunAndPlay(NewGameWithoutTutorials + FirstMission + IslandCity, 3600, "WorldMap", 400, Mission.IslandCity);
 
             Assert.Contains("mission=IslandCity tier=3", summary);
-            Assert.Contains("RocketStage1:1", summary);
+            Assert.Contains("RocketStage2:1", summary);
             Assert.Contains("SeedbankUplink:1", summary);
             Assert.Contains("errors=0 exceptions=0", summary);
-            // The first mission's end captured its map; the first stage's satellite looks at it.
+            // The first mission's end captured its map; the first stage's satellite looks at it, the second's at the island.
             var seedbank = CampaignStateManager.Instance.PlayerProfileState.seedbankState;
             Assert.NotNull(seedbank.GetMissionImageData(Mission.TemperateRiver));
-            Assert.Equal(new[] { Mission.TemperateRiver }, seedbank.MissionsWithSatellites);
+            Assert.Equal(new[] { Mission.TemperateRiver, Mission.TropicalIsland }, seedbank.MissionsWithSatellites);
 
             Assert.IsType<SeedbankInteractionMode>(GameController.Instance.CurrentInteractionMode);
             var uplink = SeedbankSatelliteUplink.Instance;
@@ -79,15 +82,15 @@ wait WorldMap
             Assert.Equal(3, uplink.GetComponentsInChildren<SeedbankRegionBiomesRow>()[0].TrackedTypes.Count);
             Assert.Contains(uplink.GetComponentsInChildren<TMP_Text>(), t => t.text == "Biomes");
 
-            // The probe over the centre stored the fynbos there, twice its seeds were paid, and the profile kept them.
+            // The probe over the patch stored the fynbos there, twice its seeds were paid, and the profile kept them.
             int seeds = seedbank.GetCountForBiome(Model.Type.Fynbos);
             Assert.InRange(seeds, 1, 13);
             Frames(60, 0.05f);
-            var costs = new[] { Model.Type.RocketStage1, Model.Type.SeedbankUplink }.Sum(t => t.CreateBuilding(0, 0).Cost);
+            var costs = new[] { Model.Type.RocketStage1, Model.Type.RocketStage2, Model.Type.SeedbankUplink }.Sum(t => t.CreateBuilding(0, 0).Cost);
             Assert.Equal(1000 - costs + 2 * seeds, GameController.Instance.GameState.currency);
             Assert.Equal(seeds, CampaignStateManager.Instance.LoadPlayerProfile("0").seedbankState.GetCountForBiome(Model.Type.Fynbos));
 
-            // A second run's Continue loads the stage from the autosave: its satellite is up once, in the profile the
+            // A second run's Continue loads the stage from the autosave: each satellite is up once, in the profile the
             // probe saves again.
             EngineLoop.Reset();
             var file = Path.Combine(DataPath, "input.txt");
@@ -96,7 +99,7 @@ wait WorldMap
             summary = Host.Program.Run("--input", file, "--frames", "500", "--dt", "0.05", "--data", DataPath);
             Assert.Contains("mission=IslandCity tier=3", summary);
             Assert.Contains("errors=0 exceptions=0", summary);
-            Assert.Equal(new[] { Mission.TemperateRiver }, CampaignStateManager.Instance.LoadPlayerProfile("0").seedbankState.MissionsWithSatellites);
+            Assert.Equal(new[] { Mission.TemperateRiver, Mission.TropicalIsland }, CampaignStateManager.Instance.LoadPlayerProfile("0").seedbankState.MissionsWithSatellites);
         }
     }
 }
