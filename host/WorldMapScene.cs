@@ -66,7 +66,9 @@ namespace Host
                 Set(planet, f, v);
             foreach (var f in new[] { "missionHover", "missionClick", "arcSound" }) Set(planet, f, Asset<EffectSoundBank>("Sounds/" + f));
             var trail = Prefab<WorldMapTrail>("Trail");
-            Set(trail, "lineRenderer", trail.gameObject.AddComponent<LineRenderer>());
+            var line = trail.gameObject.AddComponent<LineRenderer>();
+            line.sharedMaterial = new Material((Shader)null) { name = "Trail" }; // its fade sets the colour's alpha
+            Set(trail, "lineRenderer", line);
             Set(trail, "heightCurve", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f)));
             Set(planet, "trailPrefab", trail);
             Missions(planet);

@@ -17,7 +17,8 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>The world map from the host's start with the campaign's data: the first mission won (by its cheat) leads
-    /// to the map, whose win sequence unlocks the mission that required it; that mission, picked on the planet, shows its
+    /// to the map, whose win sequence unlocks the mission that required it; a locked mission clicked shows its trail to
+    /// the one it needs; that mission, picked on the planet, shows its
     /// pop-up, and Play with a typed seed loads its map; a second run opens the map from the menu's World Map button, and
     /// the same seed gives the same map, with no error in either run.</summary>
     public class WorldMapHostTests : EngineTest
@@ -61,7 +62,8 @@ namespace Game.Tests
         [Fact]
         public void AWonMissionUnlocksTheNextWhichThePlanetPicksAndPlaysWithItsSeedTheSameInASecondRun()
         {
-            var first = Run(1500, WinFirstMission + PickQuarryAndPlay(370));
+            // First a click on TemperateBay, still locked: its trail to the quarry is drawn, then fades.
+            var first = Run(1600, WinFirstMission + "+370 pointer 1208 691\n+1 click\n" + PickQuarryAndPlay(80));
 
             Assert.True(_sequencePlayed);
             Assert.Equal(Controller.StringsController.Instance.GetStringOrDefault("Mission.TemperateQuarry.Name"), _title);
