@@ -183,17 +183,22 @@ namespace Host
             page.textKeyPairs = new[] { new View.HandbookPrototype.TextPage.TextKeyPair { key = key, text = text, textGameObject = text.gameObject } };
         }
 
-        /// <summary>A chapter's heading page (a right page) with its tab.</summary>
-        static void Chapter(Component book, int number, string key)
+        /// <summary>A chapter's heading page (a right page) with its tab, whose copy the book puts on its tab holder (shown
+        /// while the book is open), and the index page's link to it.</summary>
+        static void Chapter(View.HandbookPrototype.Handbook book, int number, string key)
         {
             var page = Page<ChapterPageRight>(book, "Chapter" + number);
             page.chapterNumber = number;
             page.chapterHeadingKey = key;
             page.pageTexture = s_Blank;
             Text(page, "Title");
-            var tab = Ui<HandbookTab>(page, "Tab");
+            var name = key.Substring(key.LastIndexOf('.') + 1);
+            var tab = Ui<HandbookTab>(page, name + "Tab");
             tab.gameObject.AddComponent<Image>();
-            tab.BackPage = page.transform;
+            tab.BackPage = book.TabParent;
+            var link = Ui<HandbookLink>(book.transform.Find("Index"), name + "Link");
+            link.gameObject.AddComponent<Image>();
+            link.TargetPage = page;
         }
 
         /// <summary>A mission's spread: its description and progress on the left, its three tiers' goals on the right.</summary>
@@ -258,7 +263,8 @@ namespace Host
                 Text(page, text);
         }
 
-        /// <summary>Two missions' progress, one above the other.</summary>
+        /// <summary>Two missions' progress, one above the other, each with its mission's button (its progress or stamp, its
+        /// hover outline) that turns to the mission's page.</summary>
         static void SummaryPage(Component book, MissionData top, MissionData bottom)
         {
             var page = Page<View.HandbookPrototype.SummaryPage>(book, "Summary" + top.mission);
@@ -274,6 +280,15 @@ namespace Host
                     Set(page, half + text, Text(go.transform, half + text));
                 foreach (var fill in new[] { "BiomesFill", "AnimalFill", "ClimateFill" })
                     Set(page, half + fill, Ui<Image>(go.transform, half + fill));
+                var press = Button(go.transform, half + "MissionButton");
+                var button = Add<HandbookMissionButton>(press);
+                button.mission = half == "top" ? top.mission : bottom.mission;
+                Set(button, "progressText", Text(button, "Progress"));
+                Set(button, "stamp", Ui<Image>(button, "Stamp"));
+                var hover = Ui<Image>(button, "Hover");
+                hover.enabled = false;
+                Set(button, "hover", hover);
+                UnityEventTools.AddPersistentListener(press.onClick, button.TurnToMissionPage);
             }
         }
 

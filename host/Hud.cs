@@ -84,13 +84,18 @@ namespace Host
                 Set(utility, field, Add<UiTweener>(button));
             }
 
-            // The pop-ups: hover, building info (hidden until a button is held), the text above the cursor.
+            // The pop-ups: hover, building info (hidden until a button is held; its handbook button opens the building's page), the
+            // text above the cursor.
             ui.hoverPopup = Popup<HoverPopup>(ui, "HoverPopup");
             ui.infoPopup = Popup<InfoPopup>(ui, "InfoPopup");
             ui.infoPopup.uiTweener = ui.infoPopup.GetComponent<UiTweener>();
             Add<Utils.UiAnimation.Animations.OnShow.GrowOnShow>(ui.infoPopup);
             foreach (var text in new[] { "requiresHeading", "providesHeading", "buildingName", "buildingDescription" })
                 Set(ui.infoPopup, text, Label<TextMeshProUGUI>(ui.infoPopup, text).GetComponent<TextMeshProUGUI>());
+            var handbookButton = Ui<Button>(ui.infoPopup, "handbookButton");
+            handbookButton.targetGraphic = handbookButton.gameObject.AddComponent<Image>();
+            UnityEventTools.AddPersistentListener(handbookButton.onClick, ui.infoPopup.PressHandbookButton);
+            Set(ui.infoPopup, "handbookButton", handbookButton);
             var conditions = ui.infoPopup.conditionsPanel = Ui<View.UiHelpers.Climate.ClimateInfoPanel>(ui.infoPopup, "ConditionsPanel");
             foreach (var bar in new[] { "conditionsNone", "conditionsBad", "conditionsOkay", "conditionsIdeal" })
                 Set(conditions, bar, Ui<Image>(conditions, bar).rectTransform);

@@ -97,12 +97,16 @@ namespace Game.Tests
             var profile = CampaignStateManager.Instance.PlayerProfileState;
             Assert.False(profile.HasShownHintFor(Model.Type.ToxinScrubber)); // the tutorial's placements count for no hint
 
-            // Tab opens the book on its front spread, D turns to the index and the regions' chapter, Tab closes it.
+            // Tab opens the book on its front spread; the buildings' tab, on the book's tab holder, turns to that chapter, the
+            // regions' tab to the index and the regions' chapter; Tab closes the book.
             Assert.Equal("errors=0", Play("0 key Tab\n", 15));
             Assert.IsType<HandbookInteractionMode>(GameController.Instance.CurrentInteractionMode);
             Assert.Equal(new[] { "Welcome", "WelcomeNext" }, OpenPages().OrderBy(n => n));
-            Assert.Equal("errors=0", Play("0 key D\n", 10));
-            // The turned spread lies over the last one's left page.
+            Assert.Equal("errors=0", Play("0 button HandbookSpawner/Handbook(Clone)/Book/Tabs/BuildingsTab(Clone)\n", 10));
+            Assert.Equal(2, HandbookHandler.Instance.GetComponentInChildren<ChapterPageRight>().chapterNumber);
+            Assert.DoesNotContain("WelcomeNext", OpenPages());
+            Assert.Equal("errors=0", Play("0 button HandbookSpawner/Handbook(Clone)/Book/Tabs/RegionsTab(Clone)\n", 10));
+            // The turned spread lies over a page of the last one.
             Assert.Contains("Index", OpenPages());
             Assert.Contains("4 Chapter Heading R", OpenPages());
             Assert.DoesNotContain("WelcomeNext", OpenPages());
