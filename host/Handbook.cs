@@ -7,6 +7,7 @@ using System.Linq;
 using Controller;
 using Data;
 using Data.TutorialVideoRecoding;
+using Handbook.Content;
 using TMPro;
 using UnityEditor.Events;
 using UnityEngine;
@@ -29,6 +30,7 @@ namespace Host
             var ui = UIHandler.Instance;
             Camera(ui);
             Seedbank(ui);
+            ContentBook(ui);
             // The climate tutorial (the research centre starts it) with its pointer.
             Set(Root<TutorialControllerClimate>("TutorialControllerClimate"), "pointer", Add<UiTweener>(Ui<RectTransform>(ui, "ClimateTutorialPointer")).transform);
             // The building pop-up's tutorial films per region: a blank asset (no film is known).
@@ -292,7 +294,149 @@ namespace Host
             }
         }
 
-        // ---- helpers ----
+        // ---- the second handbook (src/Handbook/Content) ----
+
+        /// <summary>The second handbook as its code expects it in the scene: HandbookController pointing at the book; the
+        /// book, a canvas over the screen held closed (inactive) until the HUD's button toggles it, with its photo content
+        /// manager (it wakes first, so its stamps are loaded when the book fills its photo pages), the page background with
+        /// its corner folds, its pages, a navigation tab per chapter and its front cover; its perspective camera. The pages
+        /// come from the content data under Resources/Handbook: the title page, both indexes, then each chapter
+        /// (ChapterTitleObject) with its pages (ContentPageObject; a Photos page holds two photos) or, for the animals, a page
+        /// per two AnimalObjects, numbered in the order the book lays them out.</summary>
+        static void ContentBook(UIHandler ui)
+        {
+            var root = new GameObject("HandbookStateManager", typeof(RectTransform));
+            root.SetActive(false);
+            var rect = (RectTransform)root.transform;
+            rect.sizeDelta = new Vector2(Screen.width, Screen.height);
+            rect.localPosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+            root.AddComponent<Canvas>();
+            root.AddComponent<GraphicRaycaster>();
+            var photos = Add<PhotoContentManager>(rect);
+            photos.stampImagePrefab = Prefabs().Find("Stamp").gameObject;
+            // A photo as the photo pages show it (at their scale of 0.25, 400 pixels square): picture, note, stamps, and the
+            // delete button with its two dialogs, shown while the photo is enlarged.
+            var display = Ui<Photography.Display.PhotoItemDisplay>(Prefabs(), "PhotoItemDisplay");
+            display.GetComponent<RectTransform>().sizeDelta = new Vector2(1600f, 1600f);
+            Set(display, "rawImage", Ui<RawImage>(display, "Photo"));
+            Set(display, "descriptionText", Text(display, "Description"));
+            var delete = display.GetComponent<Photography.FileIO.DeletePhotoHandbookComponent>();
+            Set(delete, "deleteButton", Button(display, "DeleteButton"));
+            foreach (var (dialog, buttons) in new[] { ("confirmDialog", new[] { "yesButton", "noButton" }), ("postDeleteDialog", new[] { "okayButton" }) })
+            {
+                var holder = Ui<Image>(display, dialog);
+                Set(delete, dialog, holder.gameObject);
+                foreach (var button in buttons) Set(delete, button, Button(holder, button));
+            }
+            photos.photoItemDisplay = display;
+            var book = Add<HandbookStateManager>(rect);
+            Set(Root<HandbookController>("HandbookController"), "_handbookStateManager", book);
+
+            var background = Ui<PageBackground>(rect, "PageBackground");
+            Fill(background);
+            Set(Get(background, "rightHoverController"), "pageSide", System.Enum.ToObject(typeof(PageFold).GetNestedType("PageSide", System.Reflection.BindingFlags.NonPublic), -1));
+            foreach (var image in background.GetComponentsInChildren<Image>(true)) image.raycastTarget = false;
+            book.PageBackground = background;
+
+            var pages = new List<PageComponentContainer>();
+            var title = BookPage<PageComponent>(rect, pages, "Title", PageType.HandbookTitle, null, 0);
+            Set(title, "handbookPageTemplate", new HandbookPageComponents { Title = Key(title, "Title", "Ui.Handbook.Front") });
+            var index = BookPage<IndexPageComponent>(rect, pages, "Index", PageType.PrimaryIndexPage, null, 1);
+            var chapterIndex = BookPage<IndexPageComponent>(rect, pages, "ChapterIndex", PageType.SecondaryIndexPage, null, 2);
+            pages.Reverse(1, 2); // the state manager takes the last index page of its list as the primary one
+            Set(index, "handbookPageTemplate", new HandbookPageComponents { Content = Text(index, "Content") });
+            Set(chapterIndex, "handbookPageTemplate", new HandbookPageComponents { Content = Text(chapterIndex, "Content") });
+            var tabs = Ui<RectTransform>(rect, "Tabs");
+            var contents = Resources.LoadAll<Handbook.Content.ContentPageData.ContentPageObject>("Handbook/Pages").Select(o => o.PageData).OrderBy(p => p.PageNumber).ToList();
+            var animals = Resources.LoadAll<Handbook.Content.AnimalData.AnimalObject>("Handbook/Animals").Select(o => o.AnimalData).ToList();
+            foreach (var data in Resources.LoadAll<Handbook.Content.ChapterTitleData.ChapterTitleObject>("Handbook/Chapters").Select(o => o.ChapterTitleData).OrderBy(c => c.ChapterNumber))
+            {
+                var chapter = BookPage<PageComponent>(rect, pages, data.Identifier, PageType.ChapterTitle, null, pages.Count);
+                Set(chapter, "handbookPageTemplate", new HandbookPageComponents { Title = Key(chapter, "Title", data.ChapterTitleText) });
+                var tab = Button(tabs, data.Identifier + "Tab");
+                tab.targetGraphic.color = data.ChapterNavigationTab.TabColor;
+                var navigation = Add<NavigationTabComponent>(tab);
+                var y = 300f - 150f * book.NavigationTabs.Length;
+                foreach (var (field, value) in new (string, object)[] { ("pageIdentifier", data.Identifier), ("pageNumber", chapter.PageNumber), ("handbookStateManager", book),
+                             ("positivePosition", new Vector2(880f, y)), ("negativePosition", new Vector2(-880f, y)), ("navTabRect", tab.transform) })
+                    Set(navigation, field, value);
+                book.NavigationTabs = book.NavigationTabs.Append(navigation).ToArray();
+                foreach (var content in contents.Where(c => c.PageChapter == data.ChapterType))
+                {
+                    if (data.ChapterType == Handbook.Generator.ChapterType.Photos)
+                    {
+                        var photoPage = BookPage<PhotoPageComponent>(rect, pages, content.Identifier, PageType.Content, chapter, pages.Count);
+                        Set(photoPage, "photoTopTitle", Text(photoPage, "TopTitle"));
+                        Set(photoPage, "photoBottomTitle", Text(photoPage, "BottomTitle"));
+                        var top = Ui<RectTransform>(photoPage, "TopAnchor");
+                        var bottom = Ui<RectTransform>(photoPage, "BottomAnchor");
+                        top.anchoredPosition = new Vector2(0f, 240f);
+                        bottom.anchoredPosition = new Vector2(0f, -240f);
+                        (photoPage.topAnchor, photoPage.bottomAnchor) = (top, bottom);
+                        continue;
+                    }
+                    var page = BookPage<PageComponent>(rect, pages, content.Identifier, PageType.Content, chapter, pages.Count);
+                    Set(page, "handbookPageTemplate", new HandbookPageComponents
+                        { Title = Key(page, "Title", content.ContentTitle), Content = Key(page, "Content", content.ContentText.FirstOrDefault()) });
+                }
+                if (data.ChapterType != Handbook.Generator.ChapterType.Animals) continue;
+                for (int i = 0; i < animals.Count; i += 2)
+                {
+                    var page = BookPage<AnimalPageComponent>(rect, pages, "Animals" + (i / 2 + 1), PageType.AnimalContent, chapter, pages.Count);
+                    page.Animals = animals.Skip(i).Take(2).Select(a =>
+                    {
+                        var animal = Ui<AnimalContent>(page, a.Identifier);
+                        animal.AnimalData = a;
+                        animal.Title = Text(animal, "Title");
+                        animal.Content = Text(animal, "Content");
+                        animal.AnimalIcon = Ui<Image>(animal, "Icon");
+                        animal.AnimalImage = Ui<Image>(animal, "Image");
+                        var sidebar = Button(animal, "Sidebar");
+                        animal.SidebarImage = (Image)sidebar.targetGraphic;
+                        UnityEventTools.AddPersistentListener(sidebar.onClick, Add<RegionLinkButton>(sidebar).GoToRegion);
+                        return animal;
+                    }).ToArray();
+                }
+            }
+            book.AllPages = pages.ToArray();
+            tabs.SetAsLastSibling();
+
+            var cover = Ui<HandbookCover>(rect, "FrontCover");
+            Set(cover, "spineBone", ChildObject(cover, "Spine").transform);
+            Set(cover, "coverBone", ChildObject(cover, "CoverBone").transform);
+            book.FrontCoverObject = cover.gameObject;
+            var perspective = new GameObject("HandbookPerspectiveCamera");
+            perspective.SetActive(false);
+            Child<Camera>(perspective.transform, "Camera");
+            book.perspectiveCameraParent = perspective;
+            UnityEventTools.AddPersistentListener(Button(ui, "PhotoAlbumButton").onClick, book.ToggleHandbookState);
+        }
+
+        /// <summary>A text whose string lookup shows the string of the key it holds, as a scene's localized text does.</summary>
+        static TextMeshProUGUI Key(Component parent, string name, string key)
+        {
+            var text = Label<TextMeshProUGUI>(parent, name).GetComponent<TextMeshProUGUI>();
+            text.text = key;
+            return text;
+        }
+
+        /// <summary>A page of the second book with what its code reaches on it (canvas and raycaster, canvas group, its
+        /// foreground image), numbered and filed under its chapter, on its side of the spread (an even page on the right).</summary>
+        static T BookPage<T>(RectTransform book, List<PageComponentContainer> pages, string identifier, PageType type, PageComponent chapter, int number)
+            where T : PageComponent
+        {
+            var page = Ui<T>(book, identifier);
+            foreach (var part in new[] { typeof(Canvas), typeof(GraphicRaycaster), typeof(CanvasGroup), typeof(Image) }) page.gameObject.AddComponent(part);
+            var rect = (RectTransform)page.transform;
+            rect.sizeDelta = new Vector2(800f, 1000f);
+            rect.anchoredPosition = new Vector2(number % 2 == 0 ? 420f : -420f, 0f);
+            page.PageNumber = number;
+            page.PageType = type;
+            page.PageIdentifier = identifier;
+            page.ParentChapter = chapter;
+            pages.Add(new PageComponentContainer(identifier, page, false, type));
+            return page;
+        }
 
     }
 }

@@ -87,13 +87,13 @@ namespace Handbook.Content
         private void Awake()
         {
             pageLinks = new();
+            photoContentManager = gameObject.GetComponent<PhotoContentManager>();
             // Runs in Awake so the pages exist before other scripts call into them in Start.
             BuildHandbookContent(true);
         }
 
         private void Start()
         {
-            photoContentManager = gameObject.GetComponent<PhotoContentManager>();
             frontCover = FrontCoverObject.GetComponent<HandbookCover>();
             pauseMenu = MonoSingleton<Menus.PauseMenu>.Instance;
             cameraController = MonoSingleton<CameraController>.Instance;
@@ -356,6 +356,7 @@ namespace Handbook.Content
             }
 
             currentPages = GenerateHandbook(handbookTitle, primaryIndex, chapterTitlesAndImages, remainingPages);
+            photoContentManager.BuildPhotoPages(photoPages);
             GoToPage(0);
         }
 
