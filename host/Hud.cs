@@ -36,19 +36,19 @@ namespace Host
 
         public static void Build(GameController game)
         {
-            Root<EventSystem>("EventSystem");
+            Events();
             var ui = UiRoot<UIHandler>("UI");
-            var canvas = ui.gameObject.AddComponent<Canvas>();
-            ui.gameObject.AddComponent<GraphicRaycaster>();
+            var canvas = ScreenCanvas(ui);
             ui.canvasScaler = ui.gameObject.AddComponent<CanvasScaler>();
             ui.canvasGroup = ui.uiCanvas = canvas;
             ui.mainCamera = Camera.main.gameObject;
             GameCamera(Camera.main);
 
-            // The build bar: a tab per tier and the weather, the buttons the loadout makes, the undo button last.
+            // The build bar at the screen's bottom: a tab per tier and the weather above a row of the buttons the loadout
+            // makes, the undo button last.
             var tabs = new List<Button>();
             var pips = new List<GameObject>();
-            var tabBar = Ui<RectTransform>(ui, "Tabs");
+            var tabBar = Place(Ui<HorizontalLayoutGroup>(ui, "Tabs"), 0.5f, 0f, 0f, 170f);
             foreach (var tab in new[] { "Tier1Tab", "Tier2Tab", "Tier3Tab", "WeatherTab" })
             {
                 var button = Ui<Button>(tabBar, tab);
@@ -63,17 +63,24 @@ namespace Host
             }
             Set(ui, "tierButtons", tabs);
             Set(ui, "unreadPips", pips);
-            ui.buildingsBar = Ui<UiTweener>(ui, "BuildingBar");
+            ui.buildingsBar = Place(Ui<UiTweener>(ui, "BuildingBar"), 0.5f, 0f, 0f, 60f);
             ui.buildingPanel = Ui<UiTweener>(ui.buildingsBar, "BuildingPanel");
-            ui.buildingPanelButtonHolder = Ui<RectTransform>(ui.buildingPanel, "Buttons");
+            var row = Ui<HorizontalLayoutGroup>(ui.buildingPanel, "Buttons");
+            row.childAlignment = TextAnchor.MiddleCenter;
+            ui.buildingPanelButtonHolder = (RectTransform)row.transform;
             var undo = Ui<Button>(ui.buildingPanelButtonHolder, "UndoButton");
             undo.targetGraphic = undo.gameObject.AddComponent<Image>();
             UnityEventTools.AddPersistentListener(undo.onClick, ui.PressUndoButton);
             ui.undoButton = Add<UiTweener>(undo);
-            Set(ui, "hiddenSelectable", Ui<Button>(ui, "HiddenSelectable"));
+            Set(ui, "hiddenSelectable", Place(Ui<Button>(ui, "HiddenSelectable"), 0f, 0f, -1000f, -1000f)); // off the screen
 
-            // The utility bar: options, handbook, return to base, seedbank.
+            // The goal panel along the top: the tier dials at its left; the utility bar (options, handbook, return to base,
+            // seedbank), which the game moves under the panel's shake pivot, down the right edge.
+            ui.goalPanel = Place(Ui<UiTweener>(ui, "GoalPanel"), 0.5f, 1f, 0f, -100f);
+            ui.goalPanelShakePivot = Ui<RectTransform>(ui.goalPanel, "ShakePivot");
             var utility = Ui<UtilityPanel>(ui, "UtilityPanel");
+            Set(utility, "standalonePosition", new Vector2(860f, -200f));
+            utility.gameObject.AddComponent<VerticalLayoutGroup>();
             Add<UiTweener>(utility);
             foreach (var (field, press) in new (string, UnityEngine.Events.UnityAction)[] { ("optionsButton", utility.PressOptionsButton),
                          ("handbookButton", utility.PressHandbookButton), ("ejectButton", utility.PressEjectButton), ("seedbankButton", utility.PressSeedbankButton) })
@@ -86,7 +93,7 @@ namespace Host
 
             // The pop-ups: hover, building info (hidden until a button is held), the text above the cursor.
             ui.hoverPopup = Popup<HoverPopup>(ui, "HoverPopup");
-            ui.infoPopup = Popup<InfoPopup>(ui, "InfoPopup");
+            ui.infoPopup = Place(Popup<InfoPopup>(ui, "InfoPopup", true), 0.5f, 1f, 0f, -130f); // a row under the goal panel; its code moves it along
             ui.infoPopup.uiTweener = ui.infoPopup.GetComponent<UiTweener>();
             Add<Utils.UiAnimation.Animations.OnShow.GrowOnShow>(ui.infoPopup);
             foreach (var text in new[] { "requiresHeading", "providesHeading", "buildingName", "buildingDescription" })
@@ -99,10 +106,11 @@ namespace Host
             ui.noPathArrow = Ui<AlertArrow>(ui, "NoPathArrow");
             ui.noPathArrow.gameObject.SetActive(false); // the boat shows it when it has no path
 
-            // The tier dials: tier 1's goal icons are laid out in a grid; tier 3's launch button waits for its goal.
-            var dials = Ui<RectTransform>(ui, "ProgressDials");
+            // The tier dials at the top left: tier 1's goal icons are laid out in a grid; tier 3's launch button waits for its goal.
+            var dials = Place(Ui<RectTransform>(ui.goalPanelShakePivot, "ProgressDials"), 0.5f, 0.5f, -700f, 0f);
             Set(Get(ui, "tier1ProgressUI"), "iconParent", Ui<GridLayoutGroup>(dials, "Tier1Icons").transform);
-            var launch = Ui<Button>(dials, "LaunchButton");
+            foreach (var tier in new[] { "tier2ProgressUI", "tier3ProgressUICity" }) Set(Get(ui, tier), "uiParent", Ui<RectTransform>(dials, tier).transform);
+            var launch = Place(Ui<Button>(dials, "LaunchButton"), 0.5f, 0.5f, 0f, -150f);
             launch.gameObject.SetActive(false);
             Set(Get(ui, "tier3ProgressUI"), "launchButton", launch);
 
@@ -113,11 +121,13 @@ namespace Host
             ui.perspectiveCameraHolder = ChildObject(ui, "PerspectiveCamera");
             Child<Camera>(ui.perspectiveCameraHolder.transform, "Camera");
 
-            // The tutorial: its panel (the mode shows the holder, a step shows the message), the skip button, the pointer.
-            var tutorialPanel = Ui<TutorialPanel>(ui, "TutorialPanel");
+            // The tutorial: its panel at the right (the mode shows the holder, a step shows the message), the skip button at
+            // the bottom right, the pointer.
+            var tutorialPanel = Place(Ui<TutorialPanel>(ui, "TutorialPanel"), 1f, 0.5f, -200f, 0f);
             ui.tutorialPanel = Add<UiTweener>(tutorialPanel);
             tutorialPanel.panel = Ui<UiTweener>(tutorialPanel, "Panel");
             tutorialPanel.panel.startsHidden = true;
+            tutorialPanel.panel.gameObject.AddComponent<HorizontalLayoutGroup>();
             var close = Ui<Button>(tutorialPanel.panel, "CloseButton");
             UnityEventTools.AddPersistentListener(close.onClick, tutorialPanel.Hide);
             var ok = Ui<Button>(tutorialPanel.panel, "OkButton");
@@ -127,7 +137,7 @@ namespace Host
             Set(tutorialPanel, "panelTitle", Label<TextMeshProUGUI>(tutorialPanel.panel, "Title").GetComponent<TextMeshProUGUI>());
             Set(tutorialPanel, "panelText", Label<TextMeshProUGUI>(tutorialPanel.panel, "Text").GetComponent<TextMeshProUGUI>());
             Set(tutorialPanel, "okayButtonText", Label<TextMeshProUGUI>(ok, "Label").GetComponent<TextMeshProUGUI>());
-            var skip = Ui<Button>(ui, "SkipTutorialButton");
+            var skip = Place(Ui<Button>(ui, "SkipTutorialButton"), 1f, 0f, -80f, 60f);
             UnityEventTools.AddPersistentListener(skip.onClick, tutorialPanel.SkipTutorial);
             ui.skipTutorialButton = Add<UiTweener>(skip);
             var tutorial = Root<TutorialController>("TutorialController");
@@ -137,13 +147,17 @@ namespace Host
             recorder.gameObject.SetActive(false);
             Set(game, "tutorialVideoRecorder", recorder);
 
-            // The difficulty choice: a button per preset (the settings' presets, so the indices match), confirm.
-            var safeArea = Ui<RectTransform>(ui, "SafeArea");
+            // The difficulty choice mid-screen: a row of buttons, one a preset (the settings' presets, so the indices match),
+            // confirm below.
+            var safeArea = Stretch(Ui<RectTransform>(ui, "SafeArea"));
             var difficulty = Ui<DifficultySelectPanel>(safeArea, "DifficultySelectPanel");
             ui.difficultySelectPanel = Add<UiTweener>(difficulty);
             foreach (var text in new[] { "titleText", "approachText", "detailsTitleText", "detailsText", "settingsCanBeChangedText", "confirmButtonText" })
                 Set(difficulty, text, Label<TextMeshProUGUI>(difficulty, text));
-            var confirm = Ui<Button>(difficulty, "ConfirmButton");
+            var choices = Ui<HorizontalLayoutGroup>(difficulty, "difficultyButtonsParent");
+            choices.childAlignment = TextAnchor.MiddleCenter;
+            Set(difficulty, "difficultyButtonsParent", choices.transform);
+            var confirm = Place(Ui<Button>(difficulty, "ConfirmButton"), 0.5f, 0.5f, 0f, -150f);
             confirm.targetGraphic = confirm.gameObject.AddComponent<Image>();
             UnityEventTools.AddPersistentListener(confirm.onClick, difficulty.PressConfirmButton);
             Set(difficulty, "confirmButton", confirm);
@@ -157,15 +171,15 @@ namespace Host
             // The intro's end: the film's handler, and the blocker the handbook waits behind.
             var cutscene = Root<CutsceneHandler>("CutsceneHandler");
             Set(cutscene.introCutscene, "scenePath", Get(game.introCinematic, "scenePath"));
-            var blocker = Ui<IntroCutsceneBlocker>(ui, "IntroCutsceneBlocker");
+            var blocker = Stretch(Ui<IntroCutsceneBlocker>(ui, "IntroCutsceneBlocker"));
             blocker.gameObject.AddComponent<Image>();
             blocker.gameObject.SetActive(false);
             Set(cutscene, "introCutsceneBlocker", blocker);
 
-            // Dialogs: the game's layer and the menu layer above it, one dialog prefab.
+            // Dialogs over the whole screen: the game's layer and the menu layer above it, one dialog prefab.
             var messages = Root<MessageHandler>("MessageHandler");
-            Set(messages, "dialogParent", Ui<RectTransform>(ui, "Dialogs"));
-            Set(messages, "menuDialogParent", Ui<RectTransform>(ui, "MenuDialogs"));
+            Set(messages, "dialogParent", Stretch(Ui<RectTransform>(ui, "Dialogs")));
+            Set(messages, "menuDialogParent", Stretch(Ui<RectTransform>(ui, "MenuDialogs")));
             Set(messages, "dialogPrefab", DialogPrefab());
 
             // Placement: the preview, the allowed-tile outlines, the tile under the cursor.
@@ -180,7 +194,7 @@ namespace Host
             foreach (var f in typeof(ParticleEffectsHandler).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
                 if (f.FieldType == typeof(ParticleSystem)) f.SetValue(effects, Prefab<ParticleSystem>(f.Name));
             Root<AchievementsHandler>("AchievementsHandler").achievementPlatform = new SteamAchievements();
-            Add<UiTweener>(Ui<AnimalNotification>(ui, "AnimalNotification"));
+            Add<UiTweener>(Place(Ui<AnimalNotification>(ui, "AnimalNotification"), 0.5f, 1f, 0f, -100f)).gameObject.AddComponent<HorizontalLayoutGroup>();
 
             foreach (var root in new Component[] { ui, tutorial, cutscene, messages, progression })
                 Fill(root);
@@ -214,14 +228,16 @@ namespace Host
         {
             var dialog = Ui<FlexibleTextDialog>(Prefabs(), "Dialog");
             Add<UiTweener>(dialog);
-            Set(dialog, "buttonsParent", Ui<RectTransform>(dialog, "Buttons"));
+            var buttons = Place(Ui<HorizontalLayoutGroup>(dialog, "Buttons"), 0.5f, 0.5f, 0f, -100f);
+            buttons.childAlignment = TextAnchor.MiddleCenter;
+            Set(dialog, "buttonsParent", buttons.transform);
             Set(dialog, "titleText", Label<TextMeshProUGUI>(dialog, "Title").GetComponent<TextMeshProUGUI>());
             Set(dialog, "messageText", Label<TextMeshProUGUI>(dialog, "Message").GetComponent<TextMeshProUGUI>());
             var button = Prefab<Button>("TextButton");
             button.targetGraphic = button.gameObject.AddComponent<Image>();
             Label<TextMeshProUGUI>(button, "Label");
             Set(dialog, "textButtonPrefab", button);
-            var blocker = Prefab<Image>("Blocker");
+            var blocker = Stretch(Ui<Image>(Prefabs(), "Blocker"));
             blocker.gameObject.AddComponent<CanvasGroup>();
             Set(dialog, "fullscreenRaycastBlockerPrefab", blocker);
             Fill(dialog);
@@ -261,12 +277,13 @@ namespace Host
                 Set(highlights, f, ChildObject(highlights, f).transform);
         }
 
-        /// <summary>A pop-up: the script with its tweener and layout on one UI object.</summary>
-        static T Popup<T>(Component parent, string name) where T : Component
+        /// <summary>A pop-up: the script with its tweener and layout (a column, or a row) on one UI object.</summary>
+        public static T Popup<T>(Component parent, string name, bool row = false) where T : Component
         {
             var popup = Ui<T>(parent, name);
             Add<UiTweener>(popup).startsHidden = true;
-            popup.gameObject.AddComponent<VerticalLayoutGroup>();
+            if (row) popup.gameObject.AddComponent<HorizontalLayoutGroup>().childAlignment = TextAnchor.MiddleCenter;
+            else popup.gameObject.AddComponent<VerticalLayoutGroup>();
             return popup;
         }
 

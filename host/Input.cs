@@ -3,8 +3,11 @@
 // A line: "<frame> <verb> args" (frame absolute from the start, or "+N" after the previous line fired), or
 // "wait <Scene>" (the following lines wait until that scene has loaded and the loading screen is done). "#" starts a
 // comment. Verbs: key <Key>, hold <Key> <frames>, pointer <x> <y>, tile <x> <z>, click [left|right], scroll <delta>,
-// button <path>, toggle <path>, type <path> <text> (into an input field), slide <path> <value> (a slider's handle
-// dragged to the value). A name in a path may end in [N]: the Nth (from 0) active child of that name, e.g. a list entry.
+// button <path> and toggle <path> (the pointer moves to the object's place and clicks there: the event system's hit test
+// decides what the click reaches; an object hidden, off the screen or covered is not reached, and the host says so),
+// choose <path> <N> (the dropdown clicked open, then its Nth option from 0 clicked in the list), type <path> <text> (into
+// an input field), slide <path> <value> (a slider's handle dragged to the value). A name in a path may end in [N]: the
+// Nth (from 0) active child of that name, e.g. a list entry.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -129,7 +132,13 @@ namespace Host
                     break;
                 case "button":
                 case "toggle":
-                    Click(Find(line, w[1]));
+                    Press(line, w[1]);
+                    break;
+                case "choose":
+                    var list = Press(line, w[1]) ? Lookup(w[1]).transform.Find("Dropdown List") : null;
+                    int option = int.Parse(w[2], CultureInfo.InvariantCulture);
+                    if (list && option < list.childCount) Press(line, list.GetChild(option).gameObject);
+                    else if (list) Console.WriteLine($"[host] input line {line.Number}: {w[1]} has no option {option}");
                     break;
                 case "type":
                     Find(line, w[1]).GetComponent<TMPro.TMP_InputField>().text = string.Join(" ", w[2..]);
@@ -142,7 +151,52 @@ namespace Host
             }
         }
 
-        static GameObject Find(Line line, string path)
+        /// <summary>A player's click at the object's place: the pointer moves to the centre of its rect on the screen, and the
+        /// event system's hit test there finds the frontmost UI; the click reaches the object only if that is the object or a
+        /// part of it (the same pointer handler takes it). Otherwise the host says what was there, and nothing is pressed.</summary>
+        static bool Press(Line line, string path)
+        {
+            var target = Lookup(path);
+            if (target) return Press(line, target);
+            Console.WriteLine($"[host] input line {line.Number}: no shown {path} to press");
+            return false;
+        }
+
+        static bool Press(Line line, GameObject target)
+        {
+            var rect = target.transform as RectTransform;
+            var canvas = target.GetComponentInParent<Canvas>();
+            if (!rect || !canvas) throw new ArgumentException($"input line {line.Number}: {target.name} is no UI object");
+            for (var t = canvas.transform.parent; t; t = t.parent) if (t.GetComponent<Canvas>() is { } outer) canvas = outer;
+            var corners = new Vector3[4];
+            rect.GetWorldCorners(corners);
+            var camera = canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera;
+            var point = RectTransformUtility.WorldToScreenPoint(camera, (corners[0] + corners[2]) / 2f);
+            Mouse.current.SetPosition(point);
+            var hit = point.x >= 0f && point.y >= 0f && point.x < Screen.width && point.y < Screen.height ? UiUnderPointer(point) : null;
+            if (hit && PointerHandler(hit) == PointerHandler(target))
+            {
+                Click(hit);
+                return true;
+            }
+            Console.WriteLine($"[host] input line {line.Number}: the click at {target.name}'s place {point} reaches " + (hit ? PathOf(hit.transform) : "nothing"));
+            return false;
+        }
+
+        static string PathOf(Transform t) => t.parent ? PathOf(t.parent) + "/" + t.name : t.name;
+
+        /// <summary>The object that takes a press there: the nearest from the object up with a pointer handler.</summary>
+        static GameObject PointerHandler(GameObject go)
+        {
+            for (var t = go.transform; t; t = t.parent)
+                if (t.GetComponent<IPointerClickHandler>() != null || t.GetComponent<IPointerDownHandler>() != null) return t.gameObject;
+            return null;
+        }
+
+        static GameObject Find(Line line, string path) =>
+            Lookup(path) is { } target && target ? target : throw new ArgumentException($"input line {line.Number}: no active object {path}");
+
+        static GameObject Lookup(string path)
         {
             var target = GameObject.Find(path);
             if (!target && path.Contains('['))
@@ -152,7 +206,7 @@ namespace Host
                 for (int i = 1; t && i < names.Length; i++) t = Child(t, names[i]);
                 target = t ? t.gameObject : null;
             }
-            return target ? target : throw new ArgumentException($"input line {line.Number}: no active object {path}");
+            return target;
         }
 
         /// <summary>The active child of that name; "name[N]" the Nth (from 0) of them.</summary>

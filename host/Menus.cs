@@ -34,7 +34,11 @@ namespace Host
         public static void Game()
         {
             var settings = UnityEngine.Object.FindObjectOfType<SettingsHandler>();
+            // The menus over the HUD: the pause menu's buttons in a column mid-screen; the save and load menus' lists at the
+            // left, their name and buttons at the right.
             var pause = Root<PauseMenu>("PauseMenu");
+            ScreenCanvas(pause, 1);
+            pause.gameObject.AddComponent<VerticalLayoutGroup>().childAlignment = TextAnchor.MiddleCenter;
             Set(pause, "uiTweener", Hidden(pause));
             Press(pause, "resumeButton", pause.PressResume);
             Press(pause, "saveButton", pause.PressSave);
@@ -50,18 +54,20 @@ namespace Host
             Set(pause, "seedDisplay", Text(pause, "seedDisplay").gameObject);
 
             var save = Root<SaveMenu>("SaveMenu");
+            ScreenCanvas(save, 1);
             Set(save, "uiTweener", Hidden(save));
-            Set(save, "listParent", ChildObject(save, "List").transform);
+            Set(save, "listParent", Place(Ui<VerticalLayoutGroup>(save, "List"), 0.5f, 0.5f, -300f, 300f).transform);
             Set(save, "saveButtonPrefab", Entry<SaveButton>(e => e.PressButton));
-            Set(save, "savePath", Child<TMP_InputField>(save, "SaveName").gameObject.AddComponent<SavePath>());
-            Press(save, "saveButton", save.Save);
-            Press(save, "closeButton", save.Hide);
+            Set(save, "savePath", Place(Child<TMP_InputField>(save, "SaveName"), 0.5f, 0.5f, 200f, 100f).gameObject.AddComponent<SavePath>());
+            Place(Press(save, "saveButton", save.Save), 0.5f, 0.5f, 200f);
+            Place(Press(save, "closeButton", save.Hide), 0.5f, 0.5f, 200f, -100f);
 
             var load = Root<LoadMenu>("LoadMenu");
+            ScreenCanvas(load, 1);
             Set(load, "uiTweener", Hidden(load));
-            Set(load, "listParent", ChildObject(load, "List").transform);
+            Set(load, "listParent", Place(Ui<VerticalLayoutGroup>(load, "List"), 0.5f, 0.5f, -300f, 300f).transform);
             Set(load, "loadButtonPrefab", Entry<LoadButton>(e => e.PressButton));
-            Press(load, "closeButton", load.Hide);
+            Place(Press(load, "closeButton", load.Hide), 0.5f, 0.5f, 200f, -100f);
 
             var options = Root<OptionsMenu>("OptionsMenu");
             Set(options, "uiTweener", Hidden(options));
@@ -110,22 +116,23 @@ namespace Host
         static void Messages()
         {
             var messages = Root<MessageHandler>("MessageHandler");
-            Set(messages, "dialogParent", ChildObject(messages, "Dialogs").transform);
-            Set(messages, "menuDialogParent", ChildObject(messages, "MenuDialogs").transform);
+            ScreenCanvas(messages, 3); // over the menus and the settings
+            Set(messages, "dialogParent", Stretch(Ui<RectTransform>(messages, "Dialogs")));
+            Set(messages, "menuDialogParent", Stretch(Ui<RectTransform>(messages, "MenuDialogs")));
             Set(messages, "dialogPrefab", Hud.DialogPrefab());
         }
 
         /// <summary>The settings screen's widgets for a resolution carousel and a key binding.</summary>
         public static void SettingPrefabs(GameSettings game)
         {
-            var resolution = game.resolutionSettingPrefab = Prefab<ResolutionSettings>("ResolutionSetting");
+            var resolution = game.resolutionSettingPrefab = Size(Ui<ResolutionSettings>(Prefabs(), "ResolutionSetting"), 600f, 40f);
             Label<RTLTextMeshPro>(resolution, "Label");
             Set(resolution, "carouselLabel", Text(resolution, "Value"));
-            foreach (var button in new[] { "leftButton", "rightButton" })
-                Set(resolution, button, Child<Button>(resolution, button));
-            var key = game.keyMapSettingPrefab = Prefab<KeyMapSetting>("KeyMapSetting");
+            foreach (var (button, x) in new[] { ("leftButton", -150f), ("rightButton", 150f) })
+                Set(resolution, button, Place(Size(Child<Button>(resolution, button), 40f, 40f), 0.5f, 0.5f, x));
+            var key = game.keyMapSettingPrefab = Size(Ui<KeyMapSetting>(Prefabs(), "KeyMapSetting"), 600f, 40f);
             Label<RTLTextMeshPro>(key, "Label");
-            Set(key, "settingsButton", Child<Button>(key, "settingsButton"));
+            Set(key, "settingsButton", Place(Size(Child<Button>(key, "settingsButton"), 200f, 40f), 1f, 0.5f, -100f));
             Set(key, "keySetting", Text(key, "Key"));
         }
 
@@ -146,7 +153,7 @@ namespace Host
         /// <summary>A save or load list entry: its button presses the entry (a call the prefab holds), its name and time.</summary>
         static T Entry<T>(Func<T, UnityAction> press) where T : Component
         {
-            var entry = Prefab<T>(typeof(T).Name);
+            var entry = Ui<T>(Prefabs(), typeof(T).Name);
             var button = entry.gameObject.AddComponent<Button>();
             UnityEventTools.AddPersistentListener(button.onClick, press(entry));
             Set(entry, "button", button);

@@ -42,7 +42,9 @@ namespace Host
             BlankMaterials(Root<MapCapture>("MapCapture"));
             Root<Timelapser>("Timelapser");
             var timelapse = Ui<TimelapseInterface>(canvas, "Timelapse");
-            Set(timelapse, "uiTweener", timelapse.gameObject.AddComponent<UiTweener>());
+            var replay = timelapse.gameObject.AddComponent<UiTweener>();
+            replay.startsHidden = true; // shown by the ending's recap
+            Set(timelapse, "uiTweener", replay);
             Fill(timelapse);
             Ending();
             Ambience();
@@ -133,9 +135,10 @@ namespace Host
         {
             var ending = Root<EndingScreenHandler>("EndingScreen");
             var group = Child<CanvasGroup>(ending, "EndingCanvas");
-            group.gameObject.AddComponent<Canvas>();
+            ScreenCanvas(group, 5); // over the HUD and the menus
             ending.fullCanvasGroup = group;
-            var buttons = Child<CanvasGroup>(group, "Buttons");
+            var buttons = Place(Child<CanvasGroup>(group, "Buttons"), 0.5f, 0f, 0f, 150f);
+            buttons.gameObject.AddComponent<HorizontalLayoutGroup>().childAlignment = TextAnchor.MiddleCenter;
             var next = Child<Button>(buttons, "continueButton");
             UnityEventTools.AddPersistentListener(next.onClick, ending.PressContinueButton);
             UnityEventTools.AddPersistentListener(Child<Button>(buttons, "recapButton").onClick, ending.PressRecapButton);

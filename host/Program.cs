@@ -57,11 +57,14 @@ namespace Host
                 SceneManager.LoadScene(Scenes.Boot);
                 InputScript.Rest();
                 int frame = 0;
+                string popup = null;
                 while (frame < frames && !EngineLoop.QuitRequested)
                 {
                     input?.Apply(frame);
                     EngineLoop.Step(dt);
                     frame++;
+                    if (BuildingPopup() is var shown && shown != popup && (popup = shown) != null)
+                        Console.WriteLine($"[host] frame {frame}: the building pop-up shows {shown}");
                 }
                 return Summary(frame, errors, exceptions);
             }
@@ -76,7 +79,7 @@ namespace Host
         /// the profile's unlocked and completed missions, animals by type and state, errors and exceptions.</summary>
         static string Summary(int frames, int errors, int exceptions)
         {
-            var line = $"scene={SceneManager.GetActiveScene().name} frames={frames} time={Time.time:0.00}s";
+            var line = $"scene={SceneManager.GetActiveScene().name} frames={frames} time={Time.time.ToString("0.00", CultureInfo.InvariantCulture)}s";
             var campaign = CampaignStateManager.Instance;
             if (campaign && campaign.HasGameState)
             {
@@ -104,6 +107,15 @@ namespace Host
                 line += " completed=" + string.Join(",", meta.completedMissions ?? new System.Collections.Generic.List<Model.Mission>());
             }
             return line + $" errors={errors} exceptions={exceptions}" + (EngineLoop.QuitRequested ? " quit" : "");
+        }
+
+        /// <summary>The HUD's building pop-up as a player reads it while it shows: the building's name and description.</summary>
+        static string BuildingPopup()
+        {
+            var popup = View.Handlers.UIHandler.InstanceExists() ? View.Handlers.UIHandler.Instance.infoPopup : null;
+            if (!popup || popup.uiTweener.IsHidden) return null;
+            string Text(string name) => popup.transform.Find(name).GetComponent<TMPro.TMP_Text>().text;
+            return $"\"{Text("buildingName")}\": \"{Text("buildingDescription")}\"";
         }
 
         static string F(float value) => value.ToString("0.###", CultureInfo.InvariantCulture);

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.EventSystems.EventSystem: the current event system, the selected object (with OnSelect/OnDeselect), and UI raycasts through every active raycaster.
+// Stand-in for UnityEngine.EventSystems.EventSystem, BaseRaycaster and BaseInputModule: the current event system, the selected object (with OnSelect/OnDeselect),
+// UI raycasts through every active raycaster, and each frame its input module's pass (pointer enter and exit to the UI under the pointer).
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -17,6 +18,12 @@ namespace UnityEngine.EventSystems
 
         protected virtual void OnEnable() { s_Systems.Remove(this); s_Systems.Add(this); }
         protected virtual void OnDisable() { s_Systems.Remove(this); }
+
+        /// <summary>Each frame the current event system lets its input module process the input.</summary>
+        protected virtual void Update()
+        {
+            if (current == this) GetComponent<BaseInputModule>()?.Process();
+        }
 
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
 
@@ -60,5 +67,28 @@ namespace UnityEngine.EventSystems
 
         protected virtual void OnEnable() { if (!s_Active.Contains(this)) s_Active.Add(this); }
         protected virtual void OnDisable() { s_Active.Remove(this); }
+    }
+
+    public abstract class BaseInputModule : UIBehaviour
+    {
+        List<GameObject> m_Hovered = new List<GameObject>();
+
+        public abstract void Process();
+
+        /// <summary>What the pointer is over now: the target and its parents. Those no longer under it get exit (from the old
+        /// target up), then those newly under it get enter (from the target up); the parents both share get neither.</summary>
+        protected void HandlePointerExitAndEnter(PointerEventData eventData, GameObject target)
+        {
+            var hovered = new List<GameObject>();
+            for (var t = target != null ? target.transform : null; t != null; t = t.parent) hovered.Add(t.gameObject);
+            foreach (var go in m_Hovered)
+                if (go != null && !hovered.Contains(go))
+                    foreach (var h in go.GetComponents<IPointerExitHandler>()) h.OnPointerExit(eventData);
+            var before = m_Hovered;
+            m_Hovered = hovered;
+            foreach (var go in hovered)
+                if (!before.Contains(go))
+                    foreach (var h in go.GetComponents<IPointerEnterHandler>()) h.OnPointerEnter(eventData);
+        }
     }
 }

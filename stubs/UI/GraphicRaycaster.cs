@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.UI.GraphicRaycaster: finds the raycast-target graphics of its canvas whose screen rectangle holds the pointer, frontmost first.
+// Stand-in for UnityEngine.UI.GraphicRaycaster: finds the raycast-target graphics of its canvas whose screen rectangle holds the pointer, frontmost first;
+// a root screen-space canvas covers the screen, as the engine sizes it.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -9,6 +10,24 @@ namespace UnityEngine.UI
         Canvas canvas => GetComponent<Canvas>();
 
         public override int sortOrderPriority => canvas != null ? canvas.sortingOrder : 0;
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            LateUpdate();
+        }
+
+        /// <summary>A root overlay canvas is the screen: its rect is the screen's size, centred on it.</summary>
+        void LateUpdate()
+        {
+            var c = canvas;
+            if (c == null || c.renderMode != RenderMode.ScreenSpaceOverlay || transform.parent != null && transform.parent.GetComponentInParent<Canvas>() != null) return;
+            var rect = (RectTransform)transform;
+            rect.sizeDelta = new Vector2(Screen.width, Screen.height) - Vector2.Scale(rect.anchorMax - rect.anchorMin, ParentSize(rect));
+            rect.position = new Vector3(Screen.width / 2f, Screen.height / 2f, rect.position.z);
+        }
+
+        static Vector2 ParentSize(RectTransform rect) => rect.parent is RectTransform p ? p.rect.size : Vector2.zero;
 
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
@@ -32,6 +51,7 @@ namespace UnityEngine.UI
                     min = Vector2.Min(min, p);
                     max = Vector2.Max(max, p);
                 }
+                if (max.x <= min.x || max.y <= min.y) continue; // scaled to nothing: hidden
                 var pad = g.raycastPadding;
                 min += new Vector2(pad.x, pad.y);
                 max -= new Vector2(pad.z, pad.w);

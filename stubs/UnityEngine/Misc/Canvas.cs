@@ -9,6 +9,7 @@ namespace UnityEngine
         LowerLeft = 6, LowerCenter = 7, LowerRight = 8
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
