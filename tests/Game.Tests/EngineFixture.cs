@@ -57,8 +57,9 @@ wait Main
 +1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
 ";
 
-        /// <summary>The host's input for a new profile with tutorials off at twenty frames a second: the intro film runs out,
-        /// its handbook is closed and a difficulty chosen.</summary>
+        /// <summary>The host's input for a new profile with tutorials off at twenty frames a second: the intro film skipped
+        /// (the game takes keys 2 s after the scene starts), its handbook closed through the blocker (a press counts 3 s after
+        /// the book opens), and a difficulty chosen.</summary>
         protected const string NewGameWithoutTutorials = @"wait MainMenu
 +1 button ProfileSelect/Slots/0
 +1 button ProfileSelect/Slots/0
@@ -68,8 +69,9 @@ wait Main
 +1 button Settings/acceptButton
 +1 button MainMenu/newGameButton
 wait Main
-+300 key Escape
-+40 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[0]
++50 key Escape
++110 button IntroCutsceneBlocker
++30 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[0]
 +1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
 ";
 

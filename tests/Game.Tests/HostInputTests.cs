@@ -3,13 +3,15 @@ using System.Linq;
 using Controller.Map;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using View.Handlers;
 using View.Handlers.Selection;
 using Xunit;
 
 namespace Game.Tests
 {
     /// <summary>The host's input file from its start: menu buttons and keys lead into the first mission, then the
-    /// pointer over a map tile makes it the selected tile through the camera's ray, before and after a pan.</summary>
+    /// pointer over a map tile makes it the selected tile through the camera's ray, before and after a pan; a button press
+    /// reaches only a shown button; the pointer over a build-bar button shows its pop-up.</summary>
     public class HostInputTests : EngineTest
     {
         public override void Dispose()
@@ -18,14 +20,17 @@ namespace Game.Tests
             base.Dispose();
         }
 
+        string Run(string input, int frames)
+        {
+            var file = Path.Combine(DataPath, "input.txt");
+            File.WriteAllText(file, input);
+            return Host.Program.Run("--input", file, "--frames", frames.ToString(), "--dt", "0.05", "--data", DataPath);
+        }
+
         [Fact]
         public void ThePointerOverATileSelectsThatTileFromTheStartingViewAndAfterAPan()
         {
-            // Escape skips the intro film, Escape closes the handbook, then a difficulty is chosen and confirmed.
-            var input = Path.Combine(DataPath, "input.txt");
-            File.WriteAllText(input, Host.InputScript.NewGame + "wait Main\n+30 key Escape\n+60 key Escape\n" +
-                "+30 button DifficultySelectButton(Clone)\n+10 button ConfirmButton\n+120 tile 20 24\n");
-            var summary = Host.Program.Run("--input", input, "--frames", "780", "--data", DataPath);
+            var summary = Run(NewGameWithoutTutorials + "+20 tile 20 24\n", 420);
 
             Assert.Contains("scene=Main", summary);
             Assert.Contains("mission=TemperateRiver tier=1", summary);
@@ -43,8 +48,7 @@ namespace Game.Tests
             Assert.False(Physics.Raycast(ray, out _, 100f, LayerMasks.Highlight));
             Assert.False(Physics.Raycast(ray, out _, hit.distance - 0.1f, LayerMasks.Gameplay));
 
-            // Holding the pan key moves the view up the map's diagonal; the pointer then goes over another tile (the
-            // tutorial shows the map's first quarter only).
+            // Holding the pan key moves the view up the map's diagonal; the pointer then goes over another tile.
             var pivot = CameraController.Instance.pivot.position;
             Keyboard.current.SetKey(Key.W, true);
             Frames(60);
@@ -54,6 +58,37 @@ namespace Game.Tests
             Mouse.current.SetPosition(Host.InputScript.TileOnScreen(27, 29));
             Frames(2);
             Assert.Same(MapController.Instance.GetGameplayTile(27, 29), selection.SelectedTile);
+        }
+
+        [Fact]
+        public void AButtonTheGameHidTakesNoPressTheUndoButtonAfterAnUndo()
+        {
+            // A turbine and a scrubber placed, the undo button takes the scrubber back and hides; a second press at its
+            // place reaches nothing (the game has no move left to undo).
+            var summary = Run(NewGameWithoutTutorials + "+20 button TurbineButton\n+3 tile 20 20\n+3 click\n+20 button ToxinScrubberButton\n" +
+                              "+3 tile 22 20\n+3 click\n+20 button UndoButton\n+20 button UndoButton\n", 520);
+
+            Assert.Contains("currency=950 buildings=Turbine:1 ", summary);
+            Assert.EndsWith("errors=0 exceptions=0", summary);
+        }
+
+        [Fact]
+        public void ThePointerOverABuildBarButtonShowsThatBuildingsPopUpAndMovingOffHidesIt()
+        {
+            Run(NewGameWithoutTutorials, 400);
+            var popup = UIHandler.Instance.infoPopup;
+            var corners = new Vector3[4];
+            ((RectTransform)GameObject.Find("TurbineButton").transform).GetWorldCorners(corners);
+            var over = (corners[0] + corners[2]) / 2f;
+
+            Mouse.current.SetPosition(over);
+            Frames(30);
+            Assert.False(popup.uiTweener.IsHidden);
+            Assert.Equal(Controller.StringsController.Instance.GetStringOrDefault("Building.Turbine.Name"),
+                popup.transform.Find("buildingName").GetComponent<TMPro.TMP_Text>().text);
+            Mouse.current.SetPosition(new Vector2(960f, 540f));
+            Frames(5);
+            Assert.True(popup.uiTweener.IsHidden);
         }
     }
 }
