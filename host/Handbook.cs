@@ -44,11 +44,14 @@ namespace Host
         static void Camera(UIHandler ui)
         {
             Add<View.UiHelpers.UiCanvas>(ui.buildingsBar);
+            // Over the HUD: the power button at the bottom left, the viewfinder over the screen with its buttons in a row at
+            // the bottom, the polaroid mid-screen with its edit buttons in a row below it and the note panel above them.
             var system = Root<Photography.PhotographySystem>("PhotographySystem");
-            system.gameObject.AddComponent<Canvas>();
-            var power = Button(system, "PowerButton");
-            var viewfinder = Ui<Image>(system, "CameraMask").gameObject;
-            var buttons = Ui<RectTransform>(system, "CameraButtons");
+            ScreenCanvas(system, 2);
+            var power = Place(Button(system, "PowerButton"), 0f, 0f, 80f, 60f);
+            var viewfinder = Stretch(Ui<Image>(system, "CameraMask")).gameObject;
+            var buttons = Place(Ui<HorizontalLayoutGroup>(system, "CameraButtons"), 0.5f, 0f, 0f, 60f);
+            buttons.childAlignment = TextAnchor.MiddleCenter;
             Set(system, "powerButton", power);
             Set(system, "cameraMaskOverlay", viewfinder);
             Set(system, "cameraButtons", buttons.gameObject);
@@ -60,13 +63,15 @@ namespace Host
             Set(display, "previewImage", Ui<RawImage>(display, "Preview"));
             Set(display, "descriptionLabel", Text(display, "Description"));
             Set(display, "dateTimeLabel", Text(display, "DateTime"));
-            var edit = Ui<RectTransform>(display, "EditButtons");
+            var edit = Place(Ui<HorizontalLayoutGroup>(display, "EditButtons"), 0.5f, 0.5f, 0f, -300f);
+            edit.childAlignment = TextAnchor.MiddleCenter;
             Set(display, "editButtonsHolder", edit.gameObject);
             Set(system, "saveImageButton", Button(edit, "SaveButton"));
             Set(system, "endCameraButton", Button(edit, "DoneButton"));
             Set(display, "retakePhotoButton", Button(edit, "RetakeButton"));
             Set(display, "showNotInput", Button(edit, "NoteButton"));
-            var note = Ui<RectTransform>(display, "NotePanel");
+            var note = Place(Ui<HorizontalLayoutGroup>(display, "NotePanel"), 0.5f, 0.5f, 0f, -180f);
+            note.childAlignment = TextAnchor.MiddleCenter;
             note.gameObject.SetActive(false);
             Set(display, "inputPanel", note.gameObject);
             var input = Ui<TMP_InputField>(note, "Input");
@@ -132,9 +137,12 @@ namespace Host
         {
             s_Blank = new Texture2D(1, 1) { name = "BlankPage" };
             var handler = Ui<HandbookHandler>(Prefabs(), "Handbook");
-            Set(handler, "handbookHolder", handler.gameObject.AddComponent<Canvas>());
+            Set(handler, "handbookHolder", ScreenCanvas(handler, 3)); // over the HUD
             var book = Ui<View.HandbookPrototype.Handbook>(handler, "Book");
-            book.gameObject.AddComponent<Canvas>();
+            var pages = book.gameObject.AddComponent<Canvas>();
+            pages.overrideSorting = true;
+            pages.sortingOrder = 3;
+            book.gameObject.AddComponent<GraphicRaycaster>();
             Set(handler, "rotatePivot", book.transform);
             book.background = Ui<Image>(book, "Background");
             book.TabParent = Ui<RectTransform>(book, "Tabs");
@@ -149,7 +157,9 @@ namespace Host
             TextPage(book, "FrontPage", "Ui.Handbook.Front");
             TextPage(book, "Welcome", "Ui.Handbook.Welcome");
             TextPage(book, "WelcomeNext", "Ui.Handbook.WelcomeNext");
-            Set(Page<IndexRoot>(book, "Index"), "indexText", Text(book.transform.Find("Index"), "IndexText"));
+            var index = Page<IndexRoot>(book, "Index");
+            index.gameObject.AddComponent<VerticalLayoutGroup>(); // its text, then a link a chapter
+            Set(index, "indexText", Text(index, "IndexText"));
             Chapter(book, 1, "Ui.Handbook.Headings.Regions");
             foreach (var mission in missions)
                 RegionSpread(book, mission);
@@ -195,7 +205,7 @@ namespace Host
             page.pageTexture = s_Blank;
             Text(page, "Title");
             var name = key.Substring(key.LastIndexOf('.') + 1);
-            var tab = Ui<HandbookTab>(page, name + "Tab");
+            var tab = Place(Ui<HandbookTab>(page, name + "Tab"), 0.5f, 0.5f, 500f, 300f - 120f * number); // out of the page's side
             tab.gameObject.AddComponent<Image>();
             tab.BackPage = book.TabParent;
             var link = Ui<HandbookLink>(book.transform.Find("Index"), name + "Link");
@@ -276,7 +286,7 @@ namespace Host
             page.missionBot = bottom.mission;
             foreach (var half in new[] { "top", "bot" })
             {
-                var go = Ui<RectTransform>(page, half + "GO").gameObject;
+                var go = Place(Ui<RectTransform>(page, half + "GO"), 0.5f, 0.5f, 0f, half == "top" ? 150f : -150f).gameObject;
                 Set(page, half + "GO", go);
                 foreach (var text in new[] { "Heading", "Biomes", "Animals", "Climate" })
                     Set(page, half + text, Text(go.transform, half + text));
@@ -310,7 +320,7 @@ namespace Host
             var rect = (RectTransform)root.transform;
             rect.sizeDelta = new Vector2(Screen.width, Screen.height);
             rect.localPosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
-            root.AddComponent<Canvas>();
+            root.AddComponent<Canvas>().sortingOrder = 3; // over the HUD
             root.AddComponent<GraphicRaycaster>();
             var photos = Add<PhotoContentManager>(rect);
             photos.stampImagePrefab = Prefabs().Find("Stamp").gameObject;
@@ -409,7 +419,7 @@ namespace Host
             perspective.SetActive(false);
             Child<Camera>(perspective.transform, "Camera");
             book.perspectiveCameraParent = perspective;
-            UnityEventTools.AddPersistentListener(Button(ui, "PhotoAlbumButton").onClick, book.ToggleHandbookState);
+            UnityEventTools.AddPersistentListener(Place(Button(ui, "PhotoAlbumButton"), 1f, 1f, -200f, -60f).onClick, book.ToggleHandbookState); // at the top right
         }
 
         /// <summary>A text whose string lookup shows the string of the key it holds, as a scene's localized text does.</summary>

@@ -2,6 +2,7 @@
 // placement helpers (preview, highlights), dialogs, hints, the tutorial and intro controllers, the difficulty choice,
 // effects and achievements, and the intro scene (its film). Art stays blank; Scenes.Fill gives the rest its blank parts.
 using System.Collections.Generic;
+using System.Linq;
 using BitCode.Profiles;
 using Controller;
 using Data.TutorialVideoRecoding;
@@ -44,11 +45,11 @@ namespace Host
             ui.mainCamera = Camera.main.gameObject;
             GameCamera(Camera.main);
 
-            // The build bar at the screen's bottom: a tab per tier and the weather above a row of the buttons the loadout
-            // makes, the undo button last.
+            // The build bar along the screen's bottom: a tab per tier and the weather at the left, then a row of the buttons
+            // the loadout makes, the undo button last.
             var tabs = new List<Button>();
             var pips = new List<GameObject>();
-            var tabBar = Place(Ui<HorizontalLayoutGroup>(ui, "Tabs"), 0.5f, 0f, 0f, 170f);
+            var tabBar = Place(Ui<HorizontalLayoutGroup>(ui, "Tabs"), 0f, 0f, 250f, 60f);
             foreach (var tab in new[] { "Tier1Tab", "Tier2Tab", "Tier3Tab", "WeatherTab" })
             {
                 var button = Ui<Button>(tabBar, tab);
@@ -63,7 +64,9 @@ namespace Host
             }
             Set(ui, "tierButtons", tabs);
             Set(ui, "unreadPips", pips);
+            // The bar slides off the bottom when hidden (the modes' in-place hide leaves it: a tutorial step shows its panel).
             ui.buildingsBar = Place(Ui<UiTweener>(ui, "BuildingBar"), 0.5f, 0f, 0f, 60f);
+            Add<Utils.UiAnimation.Animations.OnShow.SlideOnShow>(ui.buildingsBar);
             ui.buildingPanel = Ui<UiTweener>(ui.buildingsBar, "BuildingPanel");
             var row = Ui<HorizontalLayoutGroup>(ui.buildingPanel, "Buttons");
             row.childAlignment = TextAnchor.MiddleCenter;
@@ -77,6 +80,7 @@ namespace Host
             // The goal panel along the top: the tier dials at its left; the utility bar (options, handbook, return to base,
             // seedbank), which the game moves under the panel's shake pivot, down the right edge.
             ui.goalPanel = Place(Ui<UiTweener>(ui, "GoalPanel"), 0.5f, 1f, 0f, -100f);
+            Set(Add<Utils.UiAnimation.Animations.OnShow.SlideOnShow>(ui.goalPanel), "hiddenOffset", new Vector2(0f, 200f)); // off the top
             ui.goalPanelShakePivot = Ui<RectTransform>(ui.goalPanel, "ShakePivot");
             var utility = Ui<UtilityPanel>(ui, "UtilityPanel");
             Set(utility, "standalonePosition", new Vector2(860f, -200f));
@@ -94,7 +98,7 @@ namespace Host
             // The pop-ups: hover, building info (hidden until a button is held; its handbook button opens the building's page), the
             // text above the cursor.
             ui.hoverPopup = Popup<HoverPopup>(ui, "HoverPopup");
-            ui.infoPopup = Place(Popup<InfoPopup>(ui, "InfoPopup", true), 0.5f, 1f, 0f, -130f); // a row under the goal panel; its code moves it along
+            ui.infoPopup = Place(Popup<InfoPopup>(ui, "InfoPopup", true), 0.5f, 1f, 0f, -20f); // a thin row along the top; its code moves it along
             ui.infoPopup.uiTweener = ui.infoPopup.GetComponent<UiTweener>();
             Add<Utils.UiAnimation.Animations.OnShow.GrowOnShow>(ui.infoPopup);
             foreach (var text in new[] { "requiresHeading", "providesHeading", "buildingName", "buildingDescription" })
@@ -111,13 +115,19 @@ namespace Host
             ui.noPathArrow = Ui<AlertArrow>(ui, "NoPathArrow");
             ui.noPathArrow.gameObject.SetActive(false); // the boat shows it when it has no path
 
-            // The tier dials at the top left: tier 1's goal icons are laid out in a grid; tier 3's launch button waits for its goal.
+            // The tier dials at the goal panel's left, a dial a tier (the progression shows the current tier's): tier 1's goal
+            // icons in a grid, tier 2's and the city's rings; tier 3's launch button, and the city's, wait for their goals.
             var dials = Place(Ui<RectTransform>(ui.goalPanelShakePivot, "ProgressDials"), 0.5f, 0.5f, -700f, 0f);
-            Set(Get(ui, "tier1ProgressUI"), "iconParent", Ui<GridLayoutGroup>(dials, "Tier1Icons").transform);
-            foreach (var tier in new[] { "tier2ProgressUI", "tier3ProgressUICity" }) Set(Get(ui, tier), "uiParent", Ui<RectTransform>(dials, tier).transform);
-            var launch = Place(Ui<Button>(dials, "LaunchButton"), 0.5f, 0.5f, 0f, -150f);
-            launch.gameObject.SetActive(false);
-            Set(Get(ui, "tier3ProgressUI"), "launchButton", launch);
+            var dial = new[] { "tier1ProgressDial", "tier2ProgressDial", "tier3ProgressDial", "tier3CityProgressDial" }.ToDictionary(d => d, d => Ui<RectTransform>(dials, d));
+            Set(Get(ui, "tier1ProgressUI"), "iconParent", Ui<GridLayoutGroup>(dial["tier1ProgressDial"], "Tier1Icons").transform);
+            Set(Get(ui, "tier2ProgressUI"), "uiParent", dial["tier2ProgressDial"].transform);
+            Set(Get(ui, "tier3ProgressUICity"), "uiParent", dial["tier3CityProgressDial"].transform);
+            foreach (var (tier, progress) in new[] { ("tier3ProgressDial", "tier3ProgressUI"), ("tier3CityProgressDial", "tier3ProgressUICity") })
+            {
+                var launch = Place(Ui<Button>(dial[tier], "LaunchButton"), 0.5f, 0.5f, 0f, -150f);
+                launch.gameObject.SetActive(false);
+                Set(Get(ui, progress), "launchButton", launch);
+            }
 
             var handbook = Handbooks.Book();
             var spawner = Root<PrefabSpawner>("HandbookSpawner");
@@ -184,7 +194,11 @@ namespace Host
             // Dialogs over the whole screen: the game's layer and the menu layer above it, one dialog prefab.
             var messages = Root<MessageHandler>("MessageHandler");
             Set(messages, "dialogParent", Stretch(Ui<RectTransform>(ui, "Dialogs")));
-            Set(messages, "menuDialogParent", Stretch(Ui<RectTransform>(ui, "MenuDialogs")));
+            var menuDialogs = Stretch(Ui<Canvas>(ui, "MenuDialogs")); // a canvas of its own, over the menus
+            menuDialogs.overrideSorting = true;
+            menuDialogs.sortingOrder = 4;
+            menuDialogs.gameObject.AddComponent<GraphicRaycaster>();
+            Set(messages, "menuDialogParent", menuDialogs.transform);
             Set(messages, "dialogPrefab", DialogPrefab());
 
             // Placement: the preview, the allowed-tile outlines, the tile under the cursor.
@@ -192,6 +206,7 @@ namespace Host
             Highlights();
             Set(SelectionHandler.Instance, "tileHighlight", ChildObject(SelectionHandler.Instance, "TileHighlight"));
             var progression = Root<ProgressionInterfaceHandler>("ProgressionInterfaceHandler");
+            foreach (var tier in dial) Set(progression, tier.Key, tier.Value.gameObject);
             Set(progression, "canvasGroup", ui.gameObject.AddComponent<CanvasGroup>());
             Root<InterfaceController>("InterfaceController");
             Root<HintHandler>("HintHandler");
@@ -203,6 +218,7 @@ namespace Host
 
             foreach (var root in new Component[] { ui, tutorial, cutscene, messages, progression })
                 Fill(root);
+            foreach (RectTransform part in ui.infoPopup.transform) Size(part, 60f, 40f);
         }
 
         /// <summary>The game camera: orthographic, above the map looking down at 45 degrees towards +x +z (screen up), with

@@ -34,8 +34,8 @@ namespace Host
         public static void Game()
         {
             var settings = UnityEngine.Object.FindObjectOfType<SettingsHandler>();
-            // The menus over the HUD: the pause menu's buttons in a column mid-screen; the save and load menus' lists at the
-            // left, their name and buttons at the right.
+            // The menus over the HUD: the pause menu's buttons in a column mid-screen; over it the save and load menus, their
+            // lists at the left, their name and buttons at the right.
             var pause = Root<PauseMenu>("PauseMenu");
             ScreenCanvas(pause, 1);
             pause.gameObject.AddComponent<VerticalLayoutGroup>().childAlignment = TextAnchor.MiddleCenter;
@@ -52,9 +52,10 @@ namespace Host
             Set(pause, "exitButton", Press(pause, "exitButton", pause.PressExit).gameObject);
             Set(pause, "screenshotModeText", Text(pause, "screenshotModeText"));
             Set(pause, "seedDisplay", Text(pause, "seedDisplay").gameObject);
+            foreach (RectTransform row in pause.transform) Size(row, 300f, 60f);
 
             var save = Root<SaveMenu>("SaveMenu");
-            ScreenCanvas(save, 1);
+            ScreenCanvas(save, 2);
             Set(save, "uiTweener", Hidden(save));
             Set(save, "listParent", Place(Ui<VerticalLayoutGroup>(save, "List"), 0.5f, 0.5f, -300f, 300f).transform);
             Set(save, "saveButtonPrefab", Entry<SaveButton>(e => e.PressButton));
@@ -63,7 +64,7 @@ namespace Host
             Place(Press(save, "closeButton", save.Hide), 0.5f, 0.5f, 200f, -100f);
 
             var load = Root<LoadMenu>("LoadMenu");
-            ScreenCanvas(load, 1);
+            ScreenCanvas(load, 2);
             Set(load, "uiTweener", Hidden(load));
             Set(load, "listParent", Place(Ui<VerticalLayoutGroup>(load, "List"), 0.5f, 0.5f, -300f, 300f).transform);
             Set(load, "loadButtonPrefab", Entry<LoadButton>(e => e.PressButton));

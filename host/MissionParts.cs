@@ -54,9 +54,9 @@ namespace Host
             // The airship's view (the tier-3 building that ends the mission): its cable draws a line.
             var airship = Framework.ScriptableObjectSingleton<Data.PrefabHolder>.Instance.GetBuildingPrefabFromType(Model.Type.Airship).GetComponentInChildren<View.Buildings.Tier3.Airship>(true);
             ((Component)Get(airship, "cableClaw")).gameObject.AddComponent<LineRenderer>();
-            // The launch button the tier-3 dial shows once the mission's goals are met.
-            var launch = (Button)Get(Get(UIHandler.Instance, "tier3ProgressUI"), "launchButton");
-            UnityEventTools.AddPersistentListener(launch.onClick, ProgressionInterfaceHandler.Instance.PressLaunchButton);
+            // The launch button the tier-3 dial (or the city's) shows once the mission's goals are met.
+            foreach (var dial in new[] { "tier3ProgressUI", "tier3ProgressUICity" })
+                UnityEventTools.AddPersistentListener(((Button)Get(Get(UIHandler.Instance, dial), "launchButton")).onClick, ProgressionInterfaceHandler.Instance.PressLaunchButton);
             DebugMenu(UIHandler.Instance.debugMenuPanel.transform);
             Root<DebugUtils>("DebugUtils");
             var drones = Root<DroneController>("DroneController"); // the flock a rocket stage sends out

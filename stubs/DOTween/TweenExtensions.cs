@@ -15,6 +15,13 @@ namespace DG.Tweening
             return t;
         }
 
+        /// <summary>With true the tween runs on real time, also while the game's time is stopped.</summary>
+        public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
+        {
+            if (t != null) t.unscaledTime = isIndependentUpdate;
+            return t;
+        }
+
         public static T SetDelay<T>(this T t, float delay) where T : Tween
         {
             if (t != null) t.delay = delay;

@@ -47,9 +47,8 @@ namespace UnityEngine.EventSystems
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
-            var raycasters = new List<BaseRaycaster>(BaseRaycaster.s_Active);
-            raycasters.Sort((a, b) => b.sortOrderPriority.CompareTo(a.sortOrderPriority));
-            foreach (var r in raycasters)
+            // Equal orders keep the order the raycasters were enabled in.
+            foreach (var r in System.Linq.Enumerable.OrderByDescending(BaseRaycaster.s_Active.ToArray(), r => r.sortOrderPriority))
             {
                 if (r == null || !r.IsActive()) continue;
                 r.Raycast(eventData, raycastResults);

@@ -13,29 +13,35 @@ namespace Game.Tests
         [Fact]
         public void TheResearchCentreStartsTheClimateTutorialWhoseDialogsEndIt()
         {
-            // A new game, the main tutorial skipped; cheats on (right Shift, T and N held), tier 2 opened (its handbook page
-            // closed, its tab opened); a research centre; OK on each of the climate tutorial's dialogs.
+            // A new game with tutorials off (the main tutorial doesn't run), then tutorials turned on in the pause menu's
+            // options; cheats on (right Shift, T and N held), tier 2 opened (its handbook page closed, its tab opened); a
+            // research centre; OK on each of the climate tutorial's dialogs.
             var file = Path.Combine(DataPath, "input.txt");
-            File.WriteAllText(file, NewGameToTheTutorial + @"+5 button SkipTutorialButton
-+10 hold RightShift 6
+            File.WriteAllText(file, NewGameWithoutTutorials + @"+20 key Escape
++10 button PauseMenu/optionsButton
++10 button Settings/tabsPanel/Tab(Clone)[1]
++10 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[2]/Toggle
++10 button Settings/acceptButton
++10 key Escape
++20 hold RightShift 6
 +0 hold T 3
 +0 hold N 3
-+10 hold RightShift 2
++20 hold RightShift 2
 +1 key Digit2
-+20 key Escape
-+40 key Digit2
-+5 button ResearchCenterButton
-+3 tile 12 12
-+3 click
-+3 pointer 960 540
-+15 button UI/TutorialPanel/Panel/OkButton
-+15 button UI/TutorialPanel/Panel/OkButton
-+15 button UI/TutorialPanel/Panel/OkButton
-+15 button UI/TutorialPanel/Panel/OkButton
-+15 button UI/TutorialPanel/Panel/OkButton
-+15 button UI/TutorialPanel/Panel/OkButton
++40 key Escape
++80 key Digit2
++10 button ResearchCenterButton
++6 tile 20 20
++6 click
++6 pointer 960 540
++30 button UI/TutorialPanel/Panel/OkButton
++30 button UI/TutorialPanel/Panel/OkButton
++30 button UI/TutorialPanel/Panel/OkButton
++30 button UI/TutorialPanel/Panel/OkButton
++30 button UI/TutorialPanel/Panel/OkButton
++30 button UI/TutorialPanel/Panel/OkButton
 ");
-            var summary = Host.Program.Run("--input", file, "--frames", "490", "--dt", "0.1", "--data", DataPath);
+            var summary = Host.Program.Run("--input", file, "--frames", "850", "--dt", "0.05", "--data", DataPath);
 
             Assert.Contains("buildings=ResearchCenter:1", summary);
             Assert.Contains("errors=0 exceptions=0", summary);

@@ -15,7 +15,8 @@ namespace Game.Tests
 +1 button MainMenu/newGameButton
 wait Main
 # the first mission's opening, then its cheat's win
-+300 button IntroCutsceneBlocker
++300 pointer 100 540
++0 click
 +40 button DifficultySelectButton(Clone)
 +4 button ConfirmButton
 +20 button SkipTutorialButton

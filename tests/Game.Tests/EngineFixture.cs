@@ -52,7 +52,8 @@ namespace Game.Tests
 +1 button ProfileSelect/Slots/0
 +1 button MainMenu/newGameButton
 wait Main
-+180 button IntroCutsceneBlocker
++180 pointer 100 540
++0 click
 +15 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]
 +1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
 ";
@@ -70,7 +71,8 @@ wait Main
 +1 button MainMenu/newGameButton
 wait Main
 +50 key Escape
-+110 button IntroCutsceneBlocker
++110 pointer 100 540
++0 click
 +30 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[0]
 +1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
 ";

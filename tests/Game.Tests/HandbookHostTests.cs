@@ -78,7 +78,7 @@ namespace Game.Tests
 +20 button IrrigatorButton
 +1 key R
 +15 button IrrigatorButton
-+1 tile 9 9
++1 tile 11 9
 +1 click
 +3 button IrrigatorButton
 +1 tile 19 13

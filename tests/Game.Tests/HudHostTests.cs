@@ -14,25 +14,26 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>The game scene's play path from the host's start: a new profile's intro, handbook, difficulty choice and
-    /// tutorial; the build bar's tabs and keys; a building placed, refused on rock and taken back by the undo button.</summary>
+    /// tutorial; with tutorials off, the build bar's tabs and keys, a building placed, refused on rock and taken back by the
+    /// undo button.</summary>
     public class HudHostTests : EngineTest
     {
 
-        string Run(string input, int frames)
+        string Run(string input, int frames, float dt = 0.1f)
         {
             var file = Path.Combine(DataPath, "input.txt");
             File.WriteAllText(file, input);
-            return Host.Program.Run("--input", file, "--frames", frames.ToString(), "--dt", "0.1", "--data", DataPath);
+            return Host.Program.Run("--input", file, "--frames", frames.ToString(), "--dt", dt.ToString(System.Globalization.CultureInfo.InvariantCulture), "--data", DataPath);
         }
 
         /// <summary>More of the player's input on the world the run left, frame 0 being the next frame.</summary>
-        static void Play(string input, int frames)
+        static void Play(string input, int frames, float dt = 0.1f)
         {
             var script = Host.InputScript.Parse(input);
             for (int frame = 0; frame < frames; frame++)
             {
                 script.Apply(frame);
-                EngineLoop.Step(0.1f);
+                EngineLoop.Step(dt);
             }
         }
 
@@ -46,7 +47,7 @@ namespace Game.Tests
         static bool Shown(string button) => GameObject.Find(button);
 
         [Fact]
-        public void ANewProfilePassesTheIntroAndHandbookChoosesNormalAndStartsTheTutorialWhoseSkipLeadsToPlayWithTheTabKeys()
+        public void ANewProfilePassesTheIntroAndHandbookChoosesNormalAndStartsTheTutorial()
         {
             var summary = Run(NewGameToTheTutorial, 300);
 
@@ -59,11 +60,13 @@ namespace Game.Tests
             Assert.Equal(1, profile.difficultyState.presetIndex); // Normal
             Assert.IsType<TutorialInteractionMode>(GameController.Instance.CurrentInteractionMode);
             Assert.True(TutorialController.Instance.TutorialInProgress);
+        }
 
-            Play("0 button SkipTutorialButton\n", 3);
+        [Fact]
+        public void TheTabKeysOpenTheBarsABuildingsButtonAndAClickOnAnAllowedTilePlaceItAClickOnRockIsRefusedAndTheUndoButtonTakesItBack()
+        {
+            Run(NewGameWithoutTutorials, 400, 0.05f);
             Assert.IsType<DefaultInteractionMode>(GameController.Instance.CurrentInteractionMode);
-            Assert.True(profile.hasPlayedTutorial);
-            Assert.True(Shown("TurbineButton"));
 
             // Key 4 opens the weather tab (open from tier 1: the mission has two weather buildings); 2 is the tier-2 tab,
             // still closed, so nothing changes; 1 goes back.
@@ -80,14 +83,9 @@ namespace Game.Tests
             Assert.All(weather, b => Assert.False(b.gameObject.activeSelf));
             Play("0 button WeatherTab\n", 2);
             Assert.All(weather, b => Assert.True(b.gameObject.activeSelf));
-        }
+            Play("0 key Digit1\n+1 button TurbineButton\n+1 tile 16 16\n+1 click\n", 5);
 
-        [Fact]
-        public void ABuildingsButtonAndAClickOnAnAllowedTilePlaceItAClickOnRockIsRefusedAndTheUndoButtonTakesItBack()
-        {
-            Run(NewGameToTheTutorial + "+5 button SkipTutorialButton\n+5 button TurbineButton\n+1 tile 16 16\n+1 click\n", 312);
-
-            // The tutorial's rock: refused, nothing paid, the turbine still held.
+            // The rock: refused, nothing paid, the turbine still held.
             Assert.Equal(1000, GameController.Instance.GameState.currency);
             Assert.Empty(MapController.Instance.Buildings);
             Assert.Equal(Model.Type.Turbine, SelectionHandler.Instance.CurrentlySelectedBuilding.type);

@@ -16,7 +16,7 @@ namespace Game.Tests
     public class MenuHostTests : EngineTest
     {
         // Three profiles; slot 0 deleted; slot 1 chosen, its starting currency set and tutorials off; a new game (intro
-        // skipped, Normal chosen); paused: saved without a name and as "My game", which is then loaded; paused again: the
+        // skipped, its handbook's blocker pressed, Normal chosen); paused: saved without a name and as "My game", which is then loaded; paused again: the
         // options' master volume and first key binding changed and accepted.
         const string FirstRun = @"
 wait MainMenu
@@ -33,26 +33,28 @@ wait MainMenu
 +1 button Settings/acceptButton
 +1 button MainMenu/newGameButton
 wait Main
-+70 key Escape
-+70 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]
++50 key Escape
++110 pointer 100 540
++0 click
++30 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]
 +1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
 +25 key Escape
-+1 button PauseMenu/saveButton
-+1 type SaveMenu/SaveName
++5 button PauseMenu/saveButton
++5 type SaveMenu/SaveName
 +1 button SaveMenu/saveButton
-+1 button UI/MenuDialogs/Dialog(Clone)[0]/Buttons/TextButton(Clone)
-+1 type SaveMenu/SaveName My game
++5 button UI/MenuDialogs/Dialog(Clone)[0]/Buttons/TextButton(Clone)
++5 type SaveMenu/SaveName My game
 +1 button SaveMenu/saveButton
-+1 button UI/MenuDialogs/Dialog(Clone)[1]/Buttons/TextButton(Clone)
-+1 button SaveMenu/closeButton
-+1 button PauseMenu/loadButton
-+1 button LoadMenu/List/LoadButton(Clone)
-+1 button UI/MenuDialogs/Dialog(Clone)[2]/Buttons/TextButton(Clone)
++5 button UI/MenuDialogs/Dialog(Clone)[1]/Buttons/TextButton(Clone)
++5 button SaveMenu/closeButton
++5 button PauseMenu/loadButton
++5 button LoadMenu/List/LoadButton(Clone)
++5 button UI/MenuDialogs/Dialog(Clone)[2]/Buttons/TextButton(Clone)
 wait Main
 +10 key Tab
 +45 key Escape
-+1 button PauseMenu/optionsButton
-+1 button Settings/tabsPanel/Tab(Clone)[3]
++5 button PauseMenu/optionsButton
++5 button Settings/tabsPanel/Tab(Clone)[3]
 +1 slide Settings/audioSettingsPanel/SliderSetting(Clone)/Slider 0.5
 +1 button Settings/tabsPanel/Tab(Clone)[4]
 +1 button Settings/controlsSettingsPanel/KeyMapSetting(Clone)/settingsButton
@@ -76,7 +78,7 @@ wait Main
             UnityEngine.Events.UnityAction<Scene, LoadSceneMode> loaded = (scene, _) => mainLoads += scene.name == "Main" ? 1 : 0;
             SceneManager.sceneLoaded += loaded;
             string summary;
-            try { summary = Run(FirstRun, 500); }
+            try { summary = Run(FirstRun, 600); }
             finally { SceneManager.sceneLoaded -= loaded; }
 
             Assert.False(Directory.Exists(Path.Combine(DataPath, "0")));

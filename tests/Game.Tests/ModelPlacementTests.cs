@@ -18,14 +18,12 @@ namespace Game.Tests
     /// flat by a command, as a building's own command lays it.</summary>
     public class ModelPlacementTests : EngineTest
     {
-        /// <summary>A new game past its intro (Escape), Normal chosen, the tutorial skipped.</summary>
+        /// <summary>A new game with tutorials off, past its intro and handbook, a difficulty chosen.</summary>
         GameController Game()
         {
             var file = System.IO.Path.Combine(DataPath, "input.txt");
-            System.IO.File.WriteAllText(file, Host.InputScript.NewGame + "wait Main\n+30 key Escape\n" +
-                "+30 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]\n" +
-                "+1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton\n+10 button UI/SkipTutorialButton\n");
-            Host.Program.Run("--input", file, "--frames", "200", "--dt", "0.1", "--data", DataPath);
+            System.IO.File.WriteAllText(file, NewGameWithoutTutorials);
+            Host.Program.Run("--input", file, "--frames", "400", "--dt", "0.05", "--data", DataPath);
             return GameController.Instance;
         }
 

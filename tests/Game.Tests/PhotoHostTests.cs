@@ -15,40 +15,45 @@ namespace Game.Tests
         [Fact]
         public void ASecondTurbineShowsItsHintAndTwoPhotosSavedShowOnTheSecondHandbooksPhotoPages()
         {
-            // A new game with the tutorial skipped; two turbines; cheats on (right Shift, T and N held), right Shift+O shows
+            // A new game with tutorials off, hints turned on in the pause menu's options; two turbines; cheats on (right Shift, T and N held), right Shift+O shows
             // the camera's power button; a shot, then Save once the stamp is down; a retake far up the map, with a note, saved;
             // the camera off. The HUD's button opens the second handbook on its title page, a click on it turns to the
             // index, the Photos tab to the photo pages.
             var file = Path.Combine(DataPath, "input.txt");
-            File.WriteAllText(file, NewGameToTheTutorial + @"+5 button SkipTutorialButton
-+5 button TurbineButton
-+1 tile 17 14
-+1 click
-+3 button TurbineButton
-+1 tile 10 10
-+1 click
-+3 pointer 960 540
-+10 hold RightShift 3
-+0 hold T 3
-+0 hold N 3
-+5 hold RightShift 2
-+1 key O
-+2 button PhotographySystem/PowerButton
-+2 button PhotographySystem/CameraButtons/ShutterButton
-+40 button PhotographySystem/PhotoDisplay/EditButtons/SaveButton
-+10 button PhotographySystem/PhotoDisplay/EditButtons/RetakeButton
-+5 hold W 40
-+50 button PhotographySystem/CameraButtons/ShutterButton
-+40 button PhotographySystem/PhotoDisplay/EditButtons/NoteButton
-+5 type PhotographySystem/PhotoDisplay/NotePanel/Input An empty valley
-+2 button PhotographySystem/PhotoDisplay/NotePanel/AcceptButton
-+5 button PhotographySystem/PhotoDisplay/EditButtons/SaveButton
-+10 button PhotographySystem/PhotoDisplay/EditButtons/DoneButton
-+20 button UI/PhotoAlbumButton
-+10 button HandbookStateManager/Title
-+10 button HandbookStateManager/Tabs/PhotosTab
+            File.WriteAllText(file, NewGameWithoutTutorials + @"+20 key Escape
++10 button PauseMenu/optionsButton
++10 button Settings/tabsPanel/Tab(Clone)[1]
++10 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[4]/Toggle
++10 button Settings/acceptButton
++10 key Escape
++20 button TurbineButton
++2 tile 17 14
++2 click
++6 button TurbineButton
++2 tile 22 22
++2 click
++6 pointer 960 540
++20 hold RightShift 6
++0 hold T 6
++0 hold N 6
++10 hold RightShift 4
++2 key O
++4 button PhotographySystem/PowerButton
++4 button PhotographySystem/CameraButtons/ShutterButton
++80 button PhotographySystem/PhotoDisplay/EditButtons/SaveButton
++20 button PhotographySystem/PhotoDisplay/EditButtons/RetakeButton
++10 hold W 80
++100 button PhotographySystem/CameraButtons/ShutterButton
++80 button PhotographySystem/PhotoDisplay/EditButtons/NoteButton
++10 type PhotographySystem/PhotoDisplay/NotePanel/Input An empty valley
++4 button PhotographySystem/PhotoDisplay/NotePanel/AcceptButton
++10 button PhotographySystem/PhotoDisplay/EditButtons/SaveButton
++20 button PhotographySystem/PhotoDisplay/EditButtons/DoneButton
++40 button UI/PhotoAlbumButton
++20 button HandbookStateManager/Title
++20 button HandbookStateManager/Tabs/PhotosTab
 ");
-            var summary = Host.Program.Run("--input", file, "--frames", "570", "--dt", "0.1", "--data", DataPath);
+            var summary = Host.Program.Run("--input", file, "--frames", "970", "--dt", "0.05", "--data", DataPath);
 
             Assert.Contains("buildings=Turbine:2", summary);
             Assert.Contains("errors=0 exceptions=0", summary);

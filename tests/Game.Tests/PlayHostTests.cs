@@ -64,12 +64,9 @@ namespace Game.Tests
                 EngineLoop.Reset();
                 Directory.CreateDirectory(_data);
                 var file = Path.Combine(_data, "input.txt");
-                // A new profile's new game: the intro, the handbook's blocker, Normal chosen, the tutorial skipped.
-                File.WriteAllText(file, "wait MainMenu\n1 pointer 960 540\n+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n" +
-                    "+1 button MainMenu/newGameButton\nwait Main\n+180 button IntroCutsceneBlocker\n" +
-                    "+15 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]\n" +
-                    "+1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton\n+5 button SkipTutorialButton\n");
-                Summary = Host.Program.Run("--input", file, "--frames", "320", "--dt", "0.1", "--data", _data);
+                // A new profile's new game with tutorials off: the intro, the handbook's blocker, a difficulty chosen.
+                File.WriteAllText(file, NewGameWithoutTutorials);
+                Summary = Host.Program.Run("--input", file, "--frames", "400", "--dt", "0.05", "--data", _data);
 
                 // The pan key takes the view up the map's diagonal from the tutorial's corner; the wheel zooms out.
                 var camera = CameraController.Instance;

@@ -18,7 +18,7 @@ namespace Game.Tests
     /// 3, the panel's relocate button and a click on a tile move the group there.</summary>
     public class WildlifeHostTests : EngineTest
     {
-        const string Opening = "wait Main\n+900 button IntroCutsceneBlocker\n+120 button DifficultySelectButton(Clone)\n+10 button ConfirmButton\n" +
+        const string Opening = "wait Main\n+900 pointer 100 540\n+0 click\n+120 button DifficultySelectButton(Clone)\n+10 button ConfirmButton\n" +
                                "+60 button SkipTutorialButton\n";
         const string Greenery = "+30 hold RightShift 10\n+0 hold T 5\n+0 hold N 5\n+30 hold RightShift 5\n+1 key G\n" + // cheats on, then right Shift+G
                                 "+900 key Escape\n"; // closes the handbook that tier 2 opens

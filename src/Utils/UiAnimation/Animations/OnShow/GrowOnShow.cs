@@ -6,7 +6,7 @@ namespace Utils.UiAnimation.Animations.OnShow
 {
     /// <summary>
     /// Grows the element from nothing to targetScale when shown, and shrinks it back to nothing
-    /// when hidden.
+    /// when hidden, on real time (a menu shown while the game is paused grows too).
     /// </summary>
     public class GrowOnShow : MonoBehaviour, IOnShow, IOnHide
     {
@@ -24,7 +24,7 @@ namespace Utils.UiAnimation.Animations.OnShow
         public void OnShow()
         {
             Target.DOKill();
-            Target.DOScale(Vector3.one * targetScale, duration).SetEase(Ease.OutBack);
+            Target.DOScale(Vector3.one * targetScale, duration).SetEase(Ease.OutBack).SetUpdate(true);
         }
 
         public void OnHide(bool immediate)
@@ -35,7 +35,7 @@ namespace Utils.UiAnimation.Animations.OnShow
                 Target.localScale = Vector3.zero;
                 return;
             }
-            Target.DOScale(Vector3.zero, duration).SetEase(Ease.InBack);
+            Target.DOScale(Vector3.zero, duration).SetEase(Ease.InBack).SetUpdate(true);
         }
     }
 }

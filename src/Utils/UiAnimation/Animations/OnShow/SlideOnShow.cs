@@ -6,7 +6,7 @@ namespace Utils.UiAnimation.Animations.OnShow
 {
     /// <summary>
     /// Slides the element in to where it was placed when shown, at targetScale, and out by
-    /// hiddenOffset when hidden.
+    /// hiddenOffset when hidden, on real time.
     /// </summary>
     [RequireComponent(typeof(RectTransform))]
     public class SlideOnShow : MonoBehaviour, IOnShow, IOnHide
@@ -45,7 +45,7 @@ namespace Utils.UiAnimation.Animations.OnShow
             Init();
             _rect.DOKill();
             _rect.localScale = Vector3.one * targetScale;
-            _rect.DOAnchorPos(_shownPosition, duration).SetEase(Ease.OutCubic);
+            _rect.DOAnchorPos(_shownPosition, duration).SetEase(Ease.OutCubic).SetUpdate(true);
         }
 
         public void OnHide(bool immediate)
@@ -58,7 +58,7 @@ namespace Utils.UiAnimation.Animations.OnShow
                 _rect.anchoredPosition = hiddenPosition;
                 return;
             }
-            _rect.DOAnchorPos(hiddenPosition, duration).SetEase(Ease.InCubic);
+            _rect.DOAnchorPos(hiddenPosition, duration).SetEase(Ease.InCubic).SetUpdate(true);
         }
     }
 }
