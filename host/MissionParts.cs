@@ -93,16 +93,17 @@ namespace Host
             var line = panel.thresholdLinePrefab = Ui<ClimateThresholdLine>(Prefabs(), "ClimateThresholdLine");
             line.gameObject.AddComponent<Image>();
             line.PipIcon = Ui<Image>(line.transform, "Pip");
-            var debug = panel.debug = Rect(panel.transform, "Debug"); // the arrows the climate-debug cheat shows
+            var debug = panel.debug = Rect(panel.transform, "Debug"); // the arrows the climate-debug cheat shows, side by side
+            debug.gameObject.AddComponent<HorizontalLayoutGroup>();
             UnityEventTools.AddPersistentListener(Ui<Button>(debug, "Up").onClick, panel.PressDebugUpArrow);
             UnityEventTools.AddPersistentListener(Ui<Button>(debug, "Down").onClick, panel.PressDebugDownArrow);
             Fill(panel);
-            var climate = Ui<ClimateInterfaceHandler>(canvas, "ClimateInterface");
+            var climate = Place(Ui<ClimateInterfaceHandler>(canvas, "ClimateInterface"), 0f, 0.5f, 150f, 0f); // at the left, the meters one above the other
             Set(climate, "climateTypePanel", panel);
             Set(climate, "climateConditionItem", item);
             Set(climate, "impactIndicatorIcon", Fill(Ui<ClimateImpactIndicatorIcon>(Prefabs(), "ClimateImpactIndicatorIcon")));
             Set(climate, "effectivenessIndicatorText", Fill(Ui<ClimateEffectivenessIndicatorText>(Prefabs(), "ClimateEffectivenessIndicatorText")));
-            climate.climatePanelParent = Rect(climate.transform, "Meters");
+            climate.climatePanelParent = Ui<VerticalLayoutGroup>(climate.transform, "Meters").transform;
             climate.thresholdPanelParent = items;
             climate.thresholdPanelParentMobile = content;
             var growing = Rect(climate.transform, "GrowingConditions");
@@ -153,6 +154,7 @@ namespace Host
         /// <summary>The debug menu (the settings' debug button opens it): the console and recycling ticks and its actions.</summary>
         static void DebugMenu(Transform panel)
         {
+            panel.gameObject.AddComponent<VerticalLayoutGroup>().childAlignment = TextAnchor.MiddleCenter; // its buttons in a column
             var menu = Deserialized(panel.gameObject.AddComponent<AccessibilityMenuHandler>());
             foreach (var (name, press) in new (string, UnityEngine.Events.UnityAction)[] { ("ConsoleToggle", menu.ToggleDevConsole),
                          ("SiloChainingToggle", menu.ToggleSiloChaining), ("MonorailSiloToggle", menu.ToggleSiloMonorailRecycling),

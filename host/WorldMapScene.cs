@@ -32,7 +32,7 @@ namespace Host
             Root<SceneReferences>("SceneReferences");
             Strings();
             Scenes.Settings();
-            Root<EventSystem>("EventSystem");
+            Events();
             Set(Root<AchievementsHandler>("AchievementsHandler"), "achievementPlatform", new SteamAchievements());
 
             // The camera looks at the planet (radius 5 at the origin) from the front; PlanetEffects zooms it.
@@ -90,15 +90,16 @@ namespace Host
             handler.lockImage = Prefab<Image>("Lock");
             handler.lightBeamPrefab = PrefabObject("LightBeam").transform;
 
-            // The canvases: the main one (its raycaster tells UI from planet), the labels' one, and the credits'.
-            var main = MakeCanvas("MainCanvas");
-            main.gameObject.AddComponent<GraphicRaycaster>();
+            // The canvases: the main one (its raycaster tells UI from planet), the labels' one, and the credits'. On the main
+            // one: the options button at the top right, the progress bar at the bottom, the mission's pop-up at the right, the
+            // seed input mid-screen.
+            var main = ScreenCanvas(new GameObject("MainCanvas", typeof(RectTransform)).transform);
             handler.mainCanvas = main.gameObject.AddComponent<CanvasGroup>();
             handler.mapInfoCanvas = MakeCanvas("MapInfoCanvas");
             handler.mapInfoCanvas.gameObject.AddComponent<CanvasGroup>();
             Set(handler, "globalProgressText", Text(main, "GlobalProgress"));
             foreach (var group in new[] { "planetReclaimedGroup", "skipCredits" }) Set(handler, group, Child<CanvasGroup>(main, group));
-            Set(handler, "optionsButton", Child<Button>(main, "optionsButton"));
+            Set(handler, "optionsButton", Place(Child<Button>(main, "optionsButton"), 1f, 1f, -60f, -60f));
             var hover = Child<HoverPopup>(main, "HoverPopup");
             hover.gameObject.AddComponent<VerticalLayoutGroup>();
             Add<UiTweener>(hover);
@@ -125,7 +126,7 @@ namespace Host
             Set(label, "targetDot", Child<Image>(label, "Dot").rectTransform);
             Set(selection, "regionProgressLabelPrefab", label);
 
-            var bar = Child<CampaignProgressBar>(main, "CampaignProgressBar");
+            var bar = Place(Child<CampaignProgressBar>(main, "CampaignProgressBar"), 0.5f, 0f, 0f, 60f);
             bar.gameObject.AddComponent<CanvasGroup>();
             Set(bar, "_camera", camera);
             Set(bar, "barBorder", Child<Image>(bar, "Border").rectTransform);
@@ -151,6 +152,8 @@ namespace Host
             foreach (var f in new[] { "tempUpPrefab", "tempDownPrefab", "humUpPrefab", "humDownPrefab" }) Set(tornado, f, PrefabObject(f));
 
             var pause = Root<PauseMenu>("PauseMenu");
+            ScreenCanvas(pause, 1);
+            pause.gameObject.AddComponent<VerticalLayoutGroup>().childAlignment = TextAnchor.MiddleCenter;
             Add<UiTweener>(pause).startsHidden = true;
             Set(pause, "uiTweener", pause.GetComponent<UiTweener>());
             foreach (var b in new[] { "returnToWorldMapButton", "returnToMainMenuButton", "restartTierButton", "restartMapButton", "screenshotModeButton" })
@@ -190,21 +193,22 @@ namespace Host
         /// <summary>The mission's pop-up: its panels, labels and buttons, wired as the scene wires them (Play, seed).</summary>
         static MissionInfoPopup Popup(Component parent, WorldMapSceneHandler handler, CustomSeedInput seed)
         {
-            var popup = Child<MissionInfoPopup>(parent, "MissionInfoPopup");
+            var popup = Place(Child<MissionInfoPopup>(parent, "MissionInfoPopup"), 1f, 0.5f, -300f, 0f);
             Set(popup, "regionIcon", Child<Image>(popup, "RegionIcon"));
             foreach (var panel in new[] { "unlockRequirementsPanel", "biomePanel", "animalPanel", "climatePanel" }) Set(popup, panel, ChildObject(popup, panel));
-            foreach (var parentField in new[] { "biomeParent", "animalParent", "unlockMissionButtons" }) Set(popup, parentField, ChildObject(popup, parentField).transform);
+            foreach (var parentField in new[] { "biomeParent", "animalParent" }) Set(popup, parentField, ChildObject(popup, parentField).transform);
+            Set(popup, "unlockMissionButtons", Place(Child<VerticalLayoutGroup>(popup, "unlockMissionButtons"), 0.5f, 0.5f, 0f, 250f).transform);
             var fill = Child<Image>(popup, "ClimateFill");
             Set(popup, "climateFill", fill);
             foreach (var lookup in new[] { "missionTitleStringLookup", "regionTitleStringLookup", "unlockRequirementsStringLookup", "biomeStringLookup",
                          "animalLabelStringLookup", "climateLabelStringLookup" })
                 Set(popup, lookup, Label<TextMeshProUGUI>(popup, lookup));
-            var play = Child<Button>(popup, "mainButton");
+            var play = Place(Child<Button>(popup, "mainButton"), 0.5f, 0.5f, 0f, -250f);
             play.gameObject.AddComponent<Image>();
             play.onClick.AddListener(handler.PressPlayButton);
             Set(popup, "mainButton", play);
             Set(popup, "mainButtonStringLookup", Label<TextMeshProUGUI>(play, "Label"));
-            var seedButton = Child<Button>(popup, "seedButton");
+            var seedButton = Place(Child<Button>(popup, "seedButton"), 0.5f, 0.5f, 0f, -360f);
             seedButton.onClick.AddListener(seed.Show);
             Set(popup, "seedButton", seedButton);
             Set(popup, "buttonOrangeColour", new Color(1f, 0.55f, 0.1f));
@@ -243,8 +247,11 @@ namespace Host
         /// <summary>The custom seed panel: two coordinate fields with their placeholders, randomize, confirm and close.</summary>
         static CustomSeedInput SeedInput(Component parent)
         {
+            var blocker = Stretch(Child<Image>(parent, "SeedInputBlocker")); // over the screen, under the input, while it shows
+            blocker.gameObject.SetActive(false);
             var seed = Child<CustomSeedInput>(parent, "CustomSeedInput");
-            Set(seed, "inputBlocker", Child<Image>(parent, "SeedInputBlocker"));
+            seed.gameObject.AddComponent<VerticalLayoutGroup>().childAlignment = TextAnchor.MiddleCenter;
+            Set(seed, "inputBlocker", blocker);
             Set(seed, "uiTweener", Add<UiTweener>(seed));
             seed.GetComponent<UiTweener>().startsHidden = true;
             var validator = ScriptableObject.CreateInstance<SeedInputValidator>();

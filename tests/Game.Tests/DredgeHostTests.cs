@@ -8,18 +8,8 @@ namespace Game.Tests
     /// cheats on, and this one turns them on from a new game).</summary>
     public class DredgeHostTests : EngineTest
     {
-        // From a new profile the first mission and the quarry are won by the cheat, the world map's pop-up plays the bay.
-        const string ToTheBay = @"wait MainMenu
-+1 button ProfileSelect/Slots/0
-+1 button ProfileSelect/Slots/0
-+1 button MainMenu/newGameButton
-wait Main
-# the first mission's opening, then its cheat's win
-+300 pointer 100 540
-+0 click
-+40 button DifficultySelectButton(Clone)
-+4 button ConfirmButton
-+20 button SkipTutorialButton
+        // From a new profile (tutorials off) the first mission and the quarry are won by the cheat, the world map's pop-up plays the bay.
+        const string ToTheBay = NewGameWithoutTutorials + @"# the first mission's cheat's win
 +20 hold RightShift 14
 +0 hold T 7
 +0 hold N 7

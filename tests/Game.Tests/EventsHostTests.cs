@@ -43,12 +43,12 @@ namespace Game.Tests
                 NewMissionToStart = Mission.TropicalCaldera,
                 IsStartingNewLevel = true,
             });
-            // Normal chosen; the cheats, tier 2 (Right Shift+2); the meters' debug arrows: humidity 80%, temperature 32°C,
-            // over the caldera's weather goal (70%, 25°C). The rain comes with the weather's cycle, the lake 12 s into it.
+            // The mission starts in play (a mission played from the map shows no intro); the cheats, tier 2 (Right Shift+2);
+            // the meters' debug arrows: humidity 80%, temperature 32°C, over the caldera's weather goal (70%, 25°C). The rain
+            // comes with the weather's cycle, the lake 12 s into it.
             var climate = new Func<Model.State.ClimateState>(() => GameController.Instance?.GameState?.climateState);
             bool risingLocked = false;
-            Play("wait Main\n+5 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]\n" +
-                "+1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton\n+4 hold RightShift 2\n+0 hold T 1\n+0 hold N 1\n+2 key Digit2\n+2 hold RightShift 2\n+1 key C\n" +
+            Play("wait Main\n+15 hold RightShift 2\n+0 hold T 1\n+0 hold N 1\n+2 key Digit2\n+2 hold RightShift 2\n+1 key C\n" +
                 string.Concat(Enumerable.Repeat($"+1 button {Meters}[1]/Debug/Up\n", 5)) + string.Concat(Enumerable.Repeat($"+1 button {Meters}[0]/Debug/Up\n", 2)), 400, () =>
                 {
                     risingLocked |= climate()?.hasPlayedRisingLake == true && GameController.Instance.CurrentInteractionMode.DisableBuildingPlacement;

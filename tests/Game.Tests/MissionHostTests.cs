@@ -19,11 +19,9 @@ namespace Game.Tests
     {
         const string Meters = "UI/ClimateInterface/Meters/ClimateParameterPanel(Clone)";
 
-        /// <summary>A new game to default play (intro skipped, Normal chosen, tutorial skipped), then the cheats: Right
-        /// Shift+T+N opens them. Frames at 20 a second.</summary>
-        const string NewGameAndCheats = Host.InputScript.NewGame + "wait Main\n+70 key Escape\n" +
-            "+70 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]\n" +
-            "+1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton\n+20 button UI/SkipTutorialButton\n+20 hold RightShift 10\n+0 hold T 2\n+0 hold N 2\n";
+        /// <summary>A new game to default play (tutorials off), then the cheats: Right Shift+T+N opens them. Frames at 20 a
+        /// second.</summary>
+        const string NewGameAndCheats = NewGameWithoutTutorials + "+20 hold RightShift 10\n+0 hold T 2\n+0 hold N 2\n";
 
         string Run(int frames, string input)
         {
@@ -38,10 +36,10 @@ namespace Game.Tests
         [Fact]
         public void CheatsOpenTheClimatePanelPaysItsGoalsAndTheWeatherAndItsMusicStart()
         {
-            // Right Shift+M: +1000; backquote: the console; 24 s on (a playlist track can be interrupted once it has played 20 s), Right
+            // Right Shift+M: +1000; backquote: the console; 28 s on (a playlist track can be interrupted once it has played 20 s), Right
             // Shift+C: the meters' debug arrows, which raise humidity to 60% (over 40%: the birds, 100) and lower the
             // temperature to 20°C (with over 50%: the weather, 200).
-            var summary = Run(1100, "+5 hold RightShift 3\n+1 key M\n+5 key Backquote\n+480 hold RightShift 3\n+1 key C\n" +
+            var summary = Run(1210, "+5 hold RightShift 3\n+1 key M\n+5 key Backquote\n+560 hold RightShift 3\n+1 key C\n" +
                 string.Concat(Enumerable.Repeat($"+2 button {Meters}[1]/Debug/Up\n", 4)) + $"+2 button {Meters}[0]/Debug/Down\n+2 button {Meters}[0]/Debug/Down\n");
 
             Assert.True(DebugUtils.CanUseCheats);

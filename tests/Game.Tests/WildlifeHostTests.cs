@@ -18,8 +18,11 @@ namespace Game.Tests
     /// 3, the panel's relocate button and a click on a tile move the group there.</summary>
     public class WildlifeHostTests : EngineTest
     {
-        const string Opening = "wait Main\n+900 pointer 100 540\n+0 click\n+120 button DifficultySelectButton(Clone)\n+10 button ConfirmButton\n" +
-                               "+60 button SkipTutorialButton\n";
+        // A new profile with tutorials off, at 60 frames a second: the intro skipped, its handbook's blocker pressed.
+        const string Opening = "wait MainMenu\n+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n+1 button MainMenu/settingsButton\n" +
+                               "+10 button Settings/tabsPanel/Tab(Clone)[1]\n+10 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[2]/Toggle\n" +
+                               "+10 button Settings/acceptButton\n+10 button MainMenu/newGameButton\nwait Main\n+150 key Escape\n+310 pointer 100 540\n+0 click\n" +
+                               "+90 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[0]\n+10 button ConfirmButton\n";
         const string Greenery = "+30 hold RightShift 10\n+0 hold T 5\n+0 hold N 5\n+30 hold RightShift 5\n+1 key G\n" + // cheats on, then right Shift+G
                                 "+900 key Escape\n"; // closes the handbook that tier 2 opens
         const string Observatory = "+1500 hold RightShift 5\n+1 key Digit3\n+900 key Escape\n+60 key Digit3\n" + // tier 3 by its cheat, its tab
@@ -43,10 +46,10 @@ namespace Game.Tests
         public void OnTheFirstMissionGroupsSpawnOnceTheirNeedsAreMetAndAClickOnOneOpensItsPanel()
         {
             var input = Path.Combine(DataPath, "input.txt");
-            File.WriteAllText(input, Host.InputScript.NewGame + Opening + Greenery + Observatory);
-            var summary = Host.Program.Run("--input", input, "--frames", "6000", "--data", DataPath);
+            File.WriteAllText(input, Opening + Greenery + Observatory);
+            var summary = Host.Program.Run("--input", input, "--frames", "5100", "--data", DataPath);
             // The summary shows the groups by type and happiness.
-            Assert.Contains("animals=Deer/Adequate:2,Goose/Poor:1,Trout/Ideal:1 ", summary);
+            Assert.Contains("animals=Deer/Adequate:2,Goose/Adequate:1,Trout/Adequate:1 ", summary);
             Assert.EndsWith("errors=0 exceptions=0", summary);
 
             var state = CampaignStateManager.Instance.GameState;

@@ -27,9 +27,7 @@ namespace Game.Tests
             "+1 type MainCanvas/CustomSeedInput/xInput 12.5\n+1 type MainCanvas/CustomSeedInput/yInput 100.25\n+1 button MainCanvas/CustomSeedInput/confirmButton\n" +
             "+2 button MainCanvas/MissionInfoPopup/mainButton\nwait Main\n+10 key Escape\n";
 
-        const string WinFirstMission = "+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n+1 button MainMenu/newGameButton\nwait Main\n" +
-                                       "+300 pointer 100 540\n+0 click\n+40 button DifficultySelectButton(Clone)\n+4 button ConfirmButton\n+20 button SkipTutorialButton\n" +
-                                       "+20 hold RightShift 14\n+0 hold T 7\n+0 hold N 7\n+10 key E\n" + // cheats on, then the level won
+        const string WinFirstMission = NewGameWithoutTutorials + "+20 hold RightShift 14\n+0 hold T 7\n+0 hold N 7\n+10 key E\n" + // cheats on, then the level won
                                        "+240 button EndingScreen/EndingCanvas/Buttons/continueButton\nwait WorldMap\n";
 
         string _title;
