@@ -222,7 +222,9 @@ namespace Host
         static AlertArrow Arrow(string name)
         {
             var arrow = UiPrefab<AlertArrow>(name);
-            Set(arrow, "arrow", Child<Image>(arrow, "Arrow"));
+            var image = Child<Image>(arrow, "Arrow");
+            image.raycastTarget = false; // it points, the pointer goes through
+            Set(arrow, "arrow", image);
             Art(Child<Animation>(arrow, "arrowBounce")); // the clip the arrow rewinds by name
             return arrow;
         }

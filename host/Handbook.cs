@@ -96,9 +96,10 @@ namespace Host
             // The balloon the placed building launches, with its animation.
             var building = Framework.ScriptableObjectSingleton<PrefabHolder>.Instance.GetBuildingPrefabFromType(Model.Type.SeedbankUplink);
             Set(building.GetComponent<View.Buildings.Tier3.ViewSeedbankUplink>(), "satelliteBalloonPrefab", Prefab<Animation>("SatelliteBalloon").gameObject);
-            var canvas = Root<Canvas>("SeedbankUi");
-            canvas.gameObject.AddComponent<GraphicRaycaster>();
-            var background = Ui<Image>(canvas, "Background");
+            // Over the HUD: the background over the screen, the map mid-screen, the regions' icons in a row above it, the
+            // buttons below it.
+            var canvas = ScreenCanvas(new GameObject("SeedbankUi", typeof(RectTransform)).transform, 2);
+            var background = Stretch(Ui<Image>(canvas, "Background"));
             var uplink = Ui<View.UiHelpers.SeedbankSatellitePanel.SeedbankSatelliteUplink>(canvas, "Seedbank");
             Set(uplink, "background", background);
             Set(uplink, "probeRadius", 2);
@@ -108,7 +109,7 @@ namespace Host
             map.rectTransform.sizeDelta = new Vector2(512f, 512f);
             map.sprite = blank;
             Set(uplink, "mapImage", map);
-            Set(uplink, "regionIconsForSeedStore", Enumerable.Range(0, 4).Select(i => Ui<Image>(uplink, "Region" + i)).ToList());
+            Set(uplink, "regionIconsForSeedStore", Enumerable.Range(0, 4).Select(i => Place(Ui<Image>(uplink, "Region" + i), 0.5f, 0.5f, 100f * i - 150f, 320f)).ToList());
             var row = Ui<View.UiHelpers.SeedbankSatellitePanel.SeedbankRegionBiomesRow>(Prefabs(), "BiomesRow");
             Fill(Add<View.UiHelpers.SeedbankSatellitePanel.PhysicalScreen>(row));
             Set(uplink, "biomeRowPrefab", row);
@@ -116,8 +117,8 @@ namespace Host
             foreach (var fallback in new[] { "temperateFallback", "tropicalFallback", "polarFallback" })
                 Set(uplink, fallback, new TextAsset(View.Effects.Texture2DWithTypeArray.ToStringAsset(new View.Effects.Texture2DWithTypeArray
                     { Texture2D = new Texture2D(1, 1, TextureFormat.R8, true, true), Types = new Model.Type[size * size] })) { name = fallback });
-            UnityEventTools.AddPersistentListener(Button(uplink, "LaunchProbeButton").onClick, uplink.PressLaunchProbe);
-            UnityEventTools.AddPersistentListener(Button(uplink, "RecallButton").onClick, uplink.PressRecallSatellite);
+            UnityEventTools.AddPersistentListener(Place(Button(uplink, "LaunchProbeButton"), 0.5f, 0.5f, -100f, -320f).onClick, uplink.PressLaunchProbe);
+            UnityEventTools.AddPersistentListener(Place(Button(uplink, "RecallButton"), 0.5f, 0.5f, 100f, -320f).onClick, uplink.PressRecallSatellite);
             Fill(uplink);
             ui.seedbankUi = canvas.gameObject; // the HUD hides it outside the seedbank mode, after its start
         }

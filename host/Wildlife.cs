@@ -105,7 +105,9 @@ namespace Host
             Set(result, "text", Label<TextMeshProUGUI>(result, "Text").GetComponent<TextMeshProUGUI>());
             Set(popup, "scanResultPrefab", Fill(result));
             Set(Get(ui, "tier3ProgressUICity"), "animalGoalPopup", Fill(popup));
-            Fill(Ui<AnimalDisplayPanel>(cityDial.transform, "AnimalDisplayPanel"));
+            var display = Place(Ui<AnimalDisplayPanel>(cityDial.transform, "AnimalDisplayPanel"), 0.5f, 0.5f, 150f, -150f); // beside the ring
+            display.gameObject.AddComponent<Image>();
+            Fill(display);
 
             // The older herds: the lure's configs get a herd and an animal prefab; the handler its ping and air reservation.
             var holder = ScriptableObjectSingleton<AnimalsPrefabHolder>.Instance;

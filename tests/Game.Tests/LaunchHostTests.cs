@@ -32,8 +32,8 @@ wait WorldMap
 +40 key Escape
 +300 key Digit3
 +5 button AirshipButton
-+3 tile 18 34
-+3 click
++3 tile 18 35
++6 click
 +3 click right
 +1 pointer 960 540
 +200 button LaunchButton
