@@ -45,11 +45,14 @@ namespace Host
         static void Camera(UIHandler ui)
         {
             Add<View.UiHelpers.UiCanvas>(ui.buildingsBar);
+            // Over the HUD: the power button at the bottom left, the viewfinder over the screen with its buttons in a row at
+            // the bottom, the polaroid mid-screen with its edit buttons in a row below it and the note panel above them.
             var system = Root<Photography.PhotographySystem>("PhotographySystem");
-            system.gameObject.AddComponent<Canvas>();
-            var power = Button(system, "PowerButton");
-            var viewfinder = Ui<Image>(system, "CameraMask").gameObject;
-            var buttons = Ui<RectTransform>(system, "CameraButtons");
+            ScreenCanvas(system, 2);
+            var power = Place(Button(system, "PowerButton"), 0f, 0f, 80f, 60f);
+            var viewfinder = Stretch(Ui<Image>(system, "CameraMask")).gameObject;
+            var buttons = Place(Ui<HorizontalLayoutGroup>(system, "CameraButtons"), 0.5f, 0f, 0f, 60f);
+            buttons.childAlignment = TextAnchor.MiddleCenter;
             Set(system, "powerButton", power);
             Set(system, "cameraMaskOverlay", viewfinder);
             Set(system, "cameraButtons", buttons.gameObject);
@@ -61,13 +64,15 @@ namespace Host
             Set(display, "previewImage", Ui<RawImage>(display, "Preview"));
             Set(display, "descriptionLabel", Text(display, "Description"));
             Set(display, "dateTimeLabel", Text(display, "DateTime"));
-            var edit = Ui<RectTransform>(display, "EditButtons");
+            var edit = Place(Ui<HorizontalLayoutGroup>(display, "EditButtons"), 0.5f, 0.5f, 0f, -300f);
+            edit.childAlignment = TextAnchor.MiddleCenter;
             Set(display, "editButtonsHolder", edit.gameObject);
             Set(system, "saveImageButton", Button(edit, "SaveButton"));
             Set(system, "endCameraButton", Button(edit, "DoneButton"));
             Set(display, "retakePhotoButton", Button(edit, "RetakeButton"));
             Set(display, "showNotInput", Button(edit, "NoteButton"));
-            var note = Ui<RectTransform>(display, "NotePanel");
+            var note = Place(Ui<HorizontalLayoutGroup>(display, "NotePanel"), 0.5f, 0.5f, 0f, -180f);
+            note.childAlignment = TextAnchor.MiddleCenter;
             note.gameObject.SetActive(false);
             Set(display, "inputPanel", note.gameObject);
             var input = Ui<TMP_InputField>(note, "Input");
@@ -94,9 +99,10 @@ namespace Host
             // The balloon the placed building launches, with its animation.
             var building = Framework.ScriptableObjectSingleton<PrefabHolder>.Instance.GetBuildingPrefabFromType(Model.Type.SeedbankUplink);
             Set(building.GetComponent<View.Buildings.Tier3.ViewSeedbankUplink>(), "satelliteBalloonPrefab", Prefab<Animation>("SatelliteBalloon").gameObject);
-            var canvas = Root<Canvas>("SeedbankUi");
-            canvas.gameObject.AddComponent<GraphicRaycaster>();
-            var background = Ui<Image>(canvas, "Background");
+            // Over the HUD: the background over the screen, the map mid-screen, the regions' icons in a row above it, the
+            // buttons below it.
+            var canvas = ScreenCanvas(new GameObject("SeedbankUi", typeof(RectTransform)).transform, 2);
+            var background = Stretch(Ui<Image>(canvas, "Background"));
             var uplink = Ui<View.UiHelpers.SeedbankSatellitePanel.SeedbankSatelliteUplink>(canvas, "Seedbank");
             Set(uplink, "background", background);
             Set(uplink, "probeRadius", 2);
@@ -109,7 +115,7 @@ namespace Host
             map.rectTransform.sizeDelta = new Vector2(2048f, 2048f);
             map.sprite = blank;
             Set(uplink, "mapImage", map);
-            Set(uplink, "regionIconsForSeedStore", Enumerable.Range(0, 4).Select(i => Ui<Image>(uplink, "Region" + i)).ToList());
+            Set(uplink, "regionIconsForSeedStore", Enumerable.Range(0, 4).Select(i => Place(Ui<Image>(uplink, "Region" + i), 0.5f, 0.5f, 100f * i - 150f, 320f)).ToList());
             var row = Ui<View.UiHelpers.SeedbankSatellitePanel.SeedbankRegionBiomesRow>(Prefabs(), "BiomesRow");
             Fill(Add<View.UiHelpers.SeedbankSatellitePanel.PhysicalScreen>(row));
             Set(uplink, "biomeRowPrefab", row);
@@ -117,8 +123,8 @@ namespace Host
             foreach (var fallback in new[] { "temperateFallback", "tropicalFallback", "polarFallback" })
                 Set(uplink, fallback, new TextAsset(View.Effects.Texture2DWithTypeArray.ToStringAsset(new View.Effects.Texture2DWithTypeArray
                     { Texture2D = new Texture2D(1, 1, TextureFormat.R8, true, true), Types = new Model.Type[size * size] })) { name = fallback });
-            UnityEventTools.AddPersistentListener(Button(uplink, "LaunchProbeButton").onClick, uplink.PressLaunchProbe);
-            UnityEventTools.AddPersistentListener(Button(uplink, "RecallButton").onClick, uplink.PressRecallSatellite);
+            UnityEventTools.AddPersistentListener(Place(Button(uplink, "LaunchProbeButton"), 0.5f, 0.5f, -100f, -320f).onClick, uplink.PressLaunchProbe);
+            UnityEventTools.AddPersistentListener(Place(Button(uplink, "RecallButton"), 0.5f, 0.5f, 100f, -320f).onClick, uplink.PressRecallSatellite);
             var camera = ui.perspectiveCameraHolder.GetComponentInChildren<Camera>(true);
             Set(uplink, "perspectiveCameraParent", ui.perspectiveCameraHolder);
             Set(uplink, "perspectiveCamera", camera);
@@ -169,9 +175,12 @@ namespace Host
         {
             s_Blank = new Texture2D(1, 1) { name = "BlankPage" };
             var handler = Ui<HandbookHandler>(Prefabs(), "Handbook");
-            Set(handler, "handbookHolder", handler.gameObject.AddComponent<Canvas>());
+            Set(handler, "handbookHolder", ScreenCanvas(handler, 3)); // over the HUD
             var book = Ui<View.HandbookPrototype.Handbook>(handler, "Book");
-            book.gameObject.AddComponent<Canvas>();
+            var pages = book.gameObject.AddComponent<Canvas>();
+            pages.overrideSorting = true;
+            pages.sortingOrder = 3;
+            book.gameObject.AddComponent<GraphicRaycaster>();
             Set(handler, "rotatePivot", book.transform);
             book.background = Ui<Image>(book, "Background");
             book.TabParent = Ui<RectTransform>(book, "Tabs");
@@ -186,7 +195,9 @@ namespace Host
             TextPage(book, "FrontPage", "Ui.Handbook.Front");
             TextPage(book, "Welcome", "Ui.Handbook.Welcome");
             TextPage(book, "WelcomeNext", "Ui.Handbook.WelcomeNext");
-            Set(Page<IndexRoot>(book, "Index"), "indexText", Text(book.transform.Find("Index"), "IndexText"));
+            var index = Page<IndexRoot>(book, "Index");
+            index.gameObject.AddComponent<VerticalLayoutGroup>(); // its text, then a link a chapter
+            Set(index, "indexText", Text(index, "IndexText"));
             Chapter(book, 1, "Ui.Handbook.Headings.Regions");
             foreach (var mission in missions)
                 RegionSpread(book, mission);
@@ -232,7 +243,7 @@ namespace Host
             page.pageTexture = s_Blank;
             Text(page, "Title");
             var name = key.Substring(key.LastIndexOf('.') + 1);
-            var tab = Ui<HandbookTab>(page, name + "Tab");
+            var tab = Place(Ui<HandbookTab>(page, name + "Tab"), 0.5f, 0.5f, 500f, 300f - 120f * number); // out of the page's side
             tab.gameObject.AddComponent<Image>();
             tab.BackPage = book.TabParent;
             var link = Ui<HandbookLink>(book.transform.Find("Index"), name + "Link");
@@ -313,7 +324,7 @@ namespace Host
             page.missionBot = bottom.mission;
             foreach (var half in new[] { "top", "bot" })
             {
-                var go = Ui<RectTransform>(page, half + "GO").gameObject;
+                var go = Place(Ui<RectTransform>(page, half + "GO"), 0.5f, 0.5f, 0f, half == "top" ? 150f : -150f).gameObject;
                 Set(page, half + "GO", go);
                 foreach (var text in new[] { "Heading", "Biomes", "Animals", "Climate" })
                     Set(page, half + text, Text(go.transform, half + text));
@@ -347,7 +358,7 @@ namespace Host
             var rect = (RectTransform)root.transform;
             rect.sizeDelta = new Vector2(Screen.width, Screen.height);
             rect.localPosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
-            root.AddComponent<Canvas>();
+            root.AddComponent<Canvas>().sortingOrder = 3; // over the HUD
             root.AddComponent<GraphicRaycaster>();
             var photos = Add<PhotoContentManager>(rect);
             photos.stampImagePrefab = Prefabs().Find("Stamp").gameObject;
@@ -446,7 +457,7 @@ namespace Host
             perspective.SetActive(false);
             Child<Camera>(perspective.transform, "Camera");
             book.perspectiveCameraParent = perspective;
-            UnityEventTools.AddPersistentListener(Button(ui, "PhotoAlbumButton").onClick, book.ToggleHandbookState);
+            UnityEventTools.AddPersistentListener(Place(Button(ui, "PhotoAlbumButton"), 1f, 1f, -200f, -60f).onClick, book.ToggleHandbookState); // at the top right
         }
 
         /// <summary>A text whose string lookup shows the string of the key it holds, as a scene's localized text does.</summary>
