@@ -17,13 +17,7 @@ namespace Game.Tests
             // options; cheats on (right Shift, T and N held), tier 2 opened (its handbook page closed, its tab opened); a
             // research centre; OK on each of the climate tutorial's dialogs.
             var file = Path.Combine(DataPath, "input.txt");
-            File.WriteAllText(file, NewGameWithoutTutorials + @"+20 key Escape
-+10 button PauseMenu/optionsButton
-+10 button Settings/tabsPanel/Tab(Clone)[1]
-+10 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[2]/Toggle
-+10 button Settings/acceptButton
-+10 key Escape
-+20 hold RightShift 6
+            File.WriteAllText(file, NewGameWithoutTutorials + GameplayToggle(2) + @"+20 hold RightShift 6
 +0 hold T 3
 +0 hold N 3
 +20 hold RightShift 2

@@ -77,6 +77,11 @@ wait Main
 +1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
 ";
 
+        /// <summary>In play at twenty frames a second, the pause menu's options: on the gameplay tab the Nth toggle (from 0;
+        /// 2 is tutorials, 4 hints) pressed, accepted, the menu closed.</summary>
+        protected static string GameplayToggle(int n) => "+20 key Escape\n+10 button PauseMenu/optionsButton\n+10 button Settings/tabsPanel/Tab(Clone)[1]\n" +
+            $"+10 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[{n}]/Toggle\n+10 button Settings/acceptButton\n+10 key Escape\n";
+
         /// <summary>The host run with this input at twenty frames a second; once <paramref name="scene"/> has been up for
         /// <paramref name="after"/> frames, what the world map does for a player who has unlocked every mission (here by the
         /// map's cheat): Play on <paramref name="mission"/>.</summary>

@@ -20,13 +20,7 @@ namespace Game.Tests
             // the camera off. The HUD's button opens the second handbook on its title page, a click on it turns to the
             // index, the Photos tab to the photo pages.
             var file = Path.Combine(DataPath, "input.txt");
-            File.WriteAllText(file, NewGameWithoutTutorials + @"+20 key Escape
-+10 button PauseMenu/optionsButton
-+10 button Settings/tabsPanel/Tab(Clone)[1]
-+10 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[4]/Toggle
-+10 button Settings/acceptButton
-+10 key Escape
-+20 button TurbineButton
+            File.WriteAllText(file, NewGameWithoutTutorials + GameplayToggle(4) + @"+20 button TurbineButton
 +2 tile 17 14
 +2 click
 +6 button TurbineButton
