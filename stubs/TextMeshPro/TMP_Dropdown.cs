@@ -40,13 +40,11 @@ namespace TMPro
 
         GameObject m_List, m_Blocker;
 
-        public bool IsExpanded => m_List != null;
-
         public virtual void OnPointerClick(PointerEventData eventData) => Show();
 
         public void Show()
         {
-            if (IsExpanded || !IsActive() || !interactable) return;
+            if (m_List != null || !IsActive() || !interactable) return;
             var root = GetComponentInParent<Canvas>();
             for (var c = root; c != null; c = c.transform.parent != null ? c.transform.parent.GetComponentInParent<Canvas>() : null) root = c;
             if (root == null) return;
@@ -55,6 +53,7 @@ namespace TMPro
             blocker.anchorMin = Vector2.zero;
             blocker.anchorMax = Vector2.one;
             blocker.sizeDelta = Vector2.zero;
+            m_Blocker.AddComponent<Image>();
             m_Blocker.AddComponent<Button>().onClick.AddListener(Hide);
             m_List = Layer("Dropdown List", transform, 30000);
             var size = ((RectTransform)transform).rect.size;
@@ -88,7 +87,6 @@ namespace TMPro
             canvas.overrideSorting = true;
             canvas.sortingOrder = order;
             layer.AddComponent<GraphicRaycaster>();
-            if (name == "Blocker") layer.AddComponent<Image>();
             return layer;
         }
 
