@@ -2,6 +2,7 @@
 // placement helpers (preview, highlights), dialogs, hints, the tutorial and intro controllers, the difficulty choice,
 // effects and achievements, and the intro scene (its film). Art stays blank; Scenes.Fill gives the rest its blank parts.
 using System.Collections.Generic;
+using System.Linq;
 using BitCode.Profiles;
 using Controller;
 using Data.TutorialVideoRecoding;
@@ -36,19 +37,19 @@ namespace Host
 
         public static void Build(GameController game)
         {
-            Root<EventSystem>("EventSystem");
+            Events();
             var ui = UiRoot<UIHandler>("UI");
-            var canvas = ui.gameObject.AddComponent<Canvas>();
-            ui.gameObject.AddComponent<GraphicRaycaster>();
+            var canvas = ScreenCanvas(ui);
             ui.canvasScaler = ui.gameObject.AddComponent<CanvasScaler>();
             ui.canvasGroup = ui.uiCanvas = canvas;
             ui.mainCamera = Camera.main.gameObject;
             GameCamera(Camera.main);
 
-            // The build bar: a tab per tier and the weather, the buttons the loadout makes, the undo button last.
+            // The build bar along the screen's bottom: a tab per tier and the weather at the left, then a row of the buttons
+            // the loadout makes, the undo button last.
             var tabs = new List<Button>();
             var pips = new List<GameObject>();
-            var tabBar = Ui<RectTransform>(ui, "Tabs");
+            var tabBar = Place(Ui<HorizontalLayoutGroup>(ui, "Tabs"), 0f, 0f, 250f, 60f);
             foreach (var tab in new[] { "Tier1Tab", "Tier2Tab", "Tier3Tab", "WeatherTab" })
             {
                 var button = Ui<Button>(tabBar, tab);
@@ -63,20 +64,31 @@ namespace Host
             }
             Set(ui, "tierButtons", tabs);
             Set(ui, "unreadPips", pips);
-            ui.buildingsBar = Ui<UiTweener>(ui, "BuildingBar");
+            // The bar slides off the bottom when hidden (the modes' in-place hide leaves it: a tutorial step shows its panel).
+            ui.buildingsBar = Place(Ui<UiTweener>(ui, "BuildingBar"), 0.5f, 0f, 0f, 60f);
+            Add<Utils.UiAnimation.Animations.OnShow.SlideOnShow>(ui.buildingsBar);
             ui.buildingPanel = Ui<UiTweener>(ui.buildingsBar, "BuildingPanel");
-            ui.buildingPanelButtonHolder = Ui<RectTransform>(ui.buildingPanel, "Buttons");
+            var row = Ui<HorizontalLayoutGroup>(ui.buildingPanel, "Buttons");
+            row.childAlignment = TextAnchor.MiddleCenter;
+            ui.buildingPanelButtonHolder = (RectTransform)row.transform;
             var undo = Ui<Button>(ui.buildingPanelButtonHolder, "UndoButton");
             undo.targetGraphic = undo.gameObject.AddComponent<Image>();
             UnityEventTools.AddPersistentListener(undo.onClick, ui.PressUndoButton);
             ui.undoButton = Add<UiTweener>(undo);
-            Set(ui, "hiddenSelectable", Ui<Button>(ui, "HiddenSelectable"));
-            // The climate panel (its meters: MissionParts): the mode shows it and hides it, scaled to nothing.
-            ui.climatePanel = Ui<UiTweener>(ui, "ClimatePanel");
+            Set(ui, "hiddenSelectable", Place(Ui<Button>(ui, "HiddenSelectable"), 0f, 0f, -1000f, -1000f)); // off the screen
+            // The climate panel at the left (its meters, one above the other: MissionParts): the mode shows it and hides it,
+            // scaled to nothing.
+            ui.climatePanel = Place(Ui<UiTweener>(ui, "ClimatePanel"), 0f, 0.5f, 150f, 0f);
             Add<Utils.UiAnimation.Animations.OnShow.GrowOnShow>(ui.climatePanel).toAnimate = ui.climatePanel.transform;
 
-            // The utility bar: options, handbook, return to base, seedbank.
+            // The goal panel along the top: the tier dials at its left; the utility bar (options, handbook, return to base,
+            // seedbank), which the game moves under the panel's shake pivot, down the right edge.
+            ui.goalPanel = Place(Ui<UiTweener>(ui, "GoalPanel"), 0.5f, 1f, 0f, -100f);
+            Set(Add<Utils.UiAnimation.Animations.OnShow.SlideOnShow>(ui.goalPanel), "hiddenOffset", new Vector2(0f, 200f)); // off the top
+            ui.goalPanelShakePivot = Ui<RectTransform>(ui.goalPanel, "ShakePivot");
             var utility = Ui<UtilityPanel>(ui, "UtilityPanel");
+            Set(utility, "standalonePosition", new Vector2(860f, -200f));
+            utility.gameObject.AddComponent<VerticalLayoutGroup>();
             Add<UiTweener>(utility);
             foreach (var (field, press) in new (string, UnityEngine.Events.UnityAction)[] { ("optionsButton", utility.PressOptionsButton),
                          ("handbookButton", utility.PressHandbookButton), ("ejectButton", utility.PressEjectButton), ("seedbankButton", utility.PressSeedbankButton) })
@@ -87,14 +99,19 @@ namespace Host
                 Set(utility, field, Add<UiTweener>(button));
             }
 
-            // The pop-ups: hover, building info (hidden until a button is held), the text above the cursor.
+            // The pop-ups: hover, building info (hidden until a button is held; its handbook button opens the building's page), the
+            // text above the cursor.
             ui.hoverPopup = Popup<HoverPopup>(ui, "HoverPopup");
             ui.hoverPopup.gameObject.AddComponent<CanvasGroup>().blocksRaycasts = false; // shown by the pointer: it takes no click
-            ui.infoPopup = Popup<InfoPopup>(ui, "InfoPopup");
+            ui.infoPopup = Place(Popup<InfoPopup>(ui, "InfoPopup", true), 0.5f, 1f, 0f, -20f); // a thin row along the top; its code moves it along
             ui.infoPopup.uiTweener = ui.infoPopup.GetComponent<UiTweener>();
             Add<Utils.UiAnimation.Animations.OnShow.GrowOnShow>(ui.infoPopup);
             foreach (var text in new[] { "requiresHeading", "providesHeading", "buildingName", "buildingDescription" })
                 Set(ui.infoPopup, text, Label<TextMeshProUGUI>(ui.infoPopup, text).GetComponent<TextMeshProUGUI>());
+            var handbookButton = Ui<Button>(ui.infoPopup, "handbookButton");
+            handbookButton.targetGraphic = handbookButton.gameObject.AddComponent<Image>();
+            UnityEventTools.AddPersistentListener(handbookButton.onClick, ui.infoPopup.PressHandbookButton);
+            Set(ui.infoPopup, "handbookButton", handbookButton);
             var conditions = ui.infoPopup.conditionsPanel = Ui<View.UiHelpers.Climate.ClimateInfoPanel>(ui.infoPopup, "ConditionsPanel");
             foreach (var bar in new[] { "conditionsNone", "conditionsBad", "conditionsOkay", "conditionsIdeal" })
                 Set(conditions, bar, Ui<Image>(conditions, bar).rectTransform);
@@ -103,12 +120,19 @@ namespace Host
             ui.noPathArrow = Ui<AlertArrow>(ui, "NoPathArrow");
             ui.noPathArrow.gameObject.SetActive(false); // the boat shows it when it has no path
 
-            // The tier dials: tier 1's goal icons are laid out in a grid; tier 3's launch button waits for its goal.
-            var dials = Ui<RectTransform>(ui, "ProgressDials");
-            Set(Get(ui, "tier1ProgressUI"), "iconParent", Ui<GridLayoutGroup>(dials, "Tier1Icons").transform);
-            var launch = Ui<Button>(dials, "LaunchButton");
-            launch.gameObject.SetActive(false);
-            Set(Get(ui, "tier3ProgressUI"), "launchButton", launch);
+            // The tier dials at the goal panel's left, a dial a tier (the progression shows the current tier's): tier 1's goal
+            // icons in a grid, tier 2's and the city's rings; tier 3's launch button, and the city's, wait for their goals.
+            var dials = Place(Ui<RectTransform>(ui.goalPanelShakePivot, "ProgressDials"), 0.5f, 0.5f, -700f, 0f);
+            var dial = new[] { "tier1ProgressDial", "tier2ProgressDial", "tier3ProgressDial", "tier3CityProgressDial" }.ToDictionary(d => d, d => Ui<RectTransform>(dials, d));
+            Set(Get(ui, "tier1ProgressUI"), "iconParent", Ui<GridLayoutGroup>(dial["tier1ProgressDial"], "Tier1Icons").transform);
+            Set(Get(ui, "tier2ProgressUI"), "uiParent", dial["tier2ProgressDial"].transform);
+            Set(Get(ui, "tier3ProgressUICity"), "uiParent", dial["tier3CityProgressDial"].transform);
+            foreach (var (tier, progress) in new[] { ("tier3ProgressDial", "tier3ProgressUI"), ("tier3CityProgressDial", "tier3ProgressUICity") })
+            {
+                var launch = Place(Ui<Button>(dial[tier], "LaunchButton"), 0.5f, 0.5f, 0f, -150f);
+                launch.gameObject.SetActive(false);
+                Set(Get(ui, progress), "launchButton", launch);
+            }
 
             var handbook = Handbooks.Book();
             var spawner = Root<PrefabSpawner>("HandbookSpawner");
@@ -117,11 +141,13 @@ namespace Host
             ui.perspectiveCameraHolder = ChildObject(ui, "PerspectiveCamera");
             Child<Camera>(ui.perspectiveCameraHolder.transform, "Camera");
 
-            // The tutorial: its panel (the mode shows the holder, a step shows the message), the skip button, the pointer.
-            var tutorialPanel = Ui<TutorialPanel>(ui, "TutorialPanel");
+            // The tutorial: its panel at the right (the mode shows the holder, a step shows the message), the skip button at
+            // the bottom right, the pointer.
+            var tutorialPanel = Place(Ui<TutorialPanel>(ui, "TutorialPanel"), 1f, 0.5f, -200f, 0f);
             ui.tutorialPanel = Add<UiTweener>(tutorialPanel);
             tutorialPanel.panel = Ui<UiTweener>(tutorialPanel, "Panel");
             tutorialPanel.panel.startsHidden = true;
+            tutorialPanel.panel.gameObject.AddComponent<HorizontalLayoutGroup>();
             var close = Ui<Button>(tutorialPanel.panel, "CloseButton");
             UnityEventTools.AddPersistentListener(close.onClick, tutorialPanel.Hide);
             var ok = Ui<Button>(tutorialPanel.panel, "OkButton");
@@ -131,7 +157,7 @@ namespace Host
             Set(tutorialPanel, "panelTitle", Label<TextMeshProUGUI>(tutorialPanel.panel, "Title").GetComponent<TextMeshProUGUI>());
             Set(tutorialPanel, "panelText", Label<TextMeshProUGUI>(tutorialPanel.panel, "Text").GetComponent<TextMeshProUGUI>());
             Set(tutorialPanel, "okayButtonText", Label<TextMeshProUGUI>(ok, "Label").GetComponent<TextMeshProUGUI>());
-            var skip = Ui<Button>(ui, "SkipTutorialButton");
+            var skip = Place(Ui<Button>(ui, "SkipTutorialButton"), 1f, 0f, -80f, 60f);
             UnityEventTools.AddPersistentListener(skip.onClick, tutorialPanel.SkipTutorial);
             ui.skipTutorialButton = Add<UiTweener>(skip);
             var tutorial = Root<TutorialController>("TutorialController");
@@ -141,13 +167,17 @@ namespace Host
             recorder.gameObject.SetActive(false);
             Set(game, "tutorialVideoRecorder", recorder);
 
-            // The difficulty choice: a button per preset (the settings' presets, so the indices match), confirm.
-            var safeArea = Ui<RectTransform>(ui, "SafeArea");
+            // The difficulty choice mid-screen: a row of buttons, one a preset (the settings' presets, so the indices match),
+            // confirm below.
+            var safeArea = Stretch(Ui<RectTransform>(ui, "SafeArea"));
             var difficulty = Ui<DifficultySelectPanel>(safeArea, "DifficultySelectPanel");
             ui.difficultySelectPanel = Add<UiTweener>(difficulty);
             foreach (var text in new[] { "titleText", "approachText", "detailsTitleText", "detailsText", "settingsCanBeChangedText", "confirmButtonText" })
                 Set(difficulty, text, Label<TextMeshProUGUI>(difficulty, text));
-            var confirm = Ui<Button>(difficulty, "ConfirmButton");
+            var choices = Ui<HorizontalLayoutGroup>(difficulty, "difficultyButtonsParent");
+            choices.childAlignment = TextAnchor.MiddleCenter;
+            Set(difficulty, "difficultyButtonsParent", choices.transform);
+            var confirm = Place(Ui<Button>(difficulty, "ConfirmButton"), 0.5f, 0.5f, 0f, -150f);
             confirm.targetGraphic = confirm.gameObject.AddComponent<Image>();
             UnityEventTools.AddPersistentListener(confirm.onClick, difficulty.PressConfirmButton);
             Set(difficulty, "confirmButton", confirm);
@@ -161,15 +191,19 @@ namespace Host
             // The intro's end: the film's handler, and the blocker the handbook waits behind.
             var cutscene = Root<CutsceneHandler>("CutsceneHandler");
             Set(cutscene.introCutscene, "scenePath", Get(game.introCinematic, "scenePath"));
-            var blocker = Ui<IntroCutsceneBlocker>(ui, "IntroCutsceneBlocker");
+            var blocker = Stretch(Ui<IntroCutsceneBlocker>(ui, "IntroCutsceneBlocker"));
             blocker.gameObject.AddComponent<Image>();
             blocker.gameObject.SetActive(false);
             Set(cutscene, "introCutsceneBlocker", blocker);
 
-            // Dialogs: the game's layer and the menu layer above it, one dialog prefab.
+            // Dialogs over the whole screen: the game's layer and the menu layer above it, one dialog prefab.
             var messages = Root<MessageHandler>("MessageHandler");
-            Set(messages, "dialogParent", Ui<RectTransform>(ui, "Dialogs"));
-            Set(messages, "menuDialogParent", Ui<RectTransform>(ui, "MenuDialogs"));
+            Set(messages, "dialogParent", Stretch(Ui<RectTransform>(ui, "Dialogs")));
+            var menuDialogs = Stretch(Ui<Canvas>(ui, "MenuDialogs")); // a canvas of its own, over the menus
+            menuDialogs.overrideSorting = true;
+            menuDialogs.sortingOrder = 4;
+            menuDialogs.gameObject.AddComponent<GraphicRaycaster>();
+            Set(messages, "menuDialogParent", menuDialogs.transform);
             Set(messages, "dialogPrefab", DialogPrefab());
 
             // Placement: the preview, the allowed-tile outlines, the tile under the cursor.
@@ -177,6 +211,7 @@ namespace Host
             Highlights();
             Set(SelectionHandler.Instance, "tileHighlight", ChildObject(SelectionHandler.Instance, "TileHighlight"));
             var progression = Root<ProgressionInterfaceHandler>("ProgressionInterfaceHandler");
+            foreach (var tier in dial) Set(progression, tier.Key, tier.Value.gameObject);
             Set(progression, "canvasGroup", ui.gameObject.AddComponent<CanvasGroup>());
             Root<InterfaceController>("InterfaceController");
             Root<HintHandler>("HintHandler");
@@ -184,10 +219,11 @@ namespace Host
             foreach (var f in typeof(ParticleEffectsHandler).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
                 if (f.FieldType == typeof(ParticleSystem)) f.SetValue(effects, Prefab<ParticleSystem>(f.Name));
             Root<AchievementsHandler>("AchievementsHandler").achievementPlatform = new SteamAchievements();
-            Add<UiTweener>(Ui<AnimalNotification>(ui, "AnimalNotification"));
+            Add<UiTweener>(Place(Ui<AnimalNotification>(ui, "AnimalNotification"), 0.5f, 1f, 0f, -100f)).gameObject.AddComponent<HorizontalLayoutGroup>();
 
             foreach (var root in new Component[] { ui, tutorial, cutscene, messages, progression })
                 Fill(root);
+            foreach (RectTransform part in ui.infoPopup.transform) Size(part, 60f, 40f);
         }
 
         /// <summary>The game camera: orthographic, above the map looking down at 45 degrees towards +x +z (screen up), with
@@ -218,14 +254,16 @@ namespace Host
         {
             var dialog = Ui<FlexibleTextDialog>(Prefabs(), "Dialog");
             Add<UiTweener>(dialog);
-            Set(dialog, "buttonsParent", Ui<RectTransform>(dialog, "Buttons"));
+            var buttons = Place(Ui<HorizontalLayoutGroup>(dialog, "Buttons"), 0.5f, 0.5f, 0f, -100f);
+            buttons.childAlignment = TextAnchor.MiddleCenter;
+            Set(dialog, "buttonsParent", buttons.transform);
             Set(dialog, "titleText", Label<TextMeshProUGUI>(dialog, "Title").GetComponent<TextMeshProUGUI>());
             Set(dialog, "messageText", Label<TextMeshProUGUI>(dialog, "Message").GetComponent<TextMeshProUGUI>());
             var button = Prefab<Button>("TextButton");
             button.targetGraphic = button.gameObject.AddComponent<Image>();
             Label<TextMeshProUGUI>(button, "Label");
             Set(dialog, "textButtonPrefab", button);
-            var blocker = Prefab<Image>("Blocker");
+            var blocker = Stretch(Ui<Image>(Prefabs(), "Blocker"));
             blocker.gameObject.AddComponent<CanvasGroup>();
             Set(dialog, "fullscreenRaycastBlockerPrefab", blocker);
             Fill(dialog);
@@ -265,12 +303,13 @@ namespace Host
                 Set(highlights, f, ChildObject(highlights, f).transform);
         }
 
-        /// <summary>A pop-up: the script with its tweener and layout on one UI object.</summary>
-        static T Popup<T>(Component parent, string name) where T : Component
+        /// <summary>A pop-up: the script with its tweener and layout (a column, or a row) on one UI object.</summary>
+        public static T Popup<T>(Component parent, string name, bool row = false) where T : Component
         {
             var popup = Ui<T>(parent, name);
             Add<UiTweener>(popup).startsHidden = true;
-            popup.gameObject.AddComponent<VerticalLayoutGroup>();
+            if (row) popup.gameObject.AddComponent<HorizontalLayoutGroup>().childAlignment = TextAnchor.MiddleCenter;
+            else popup.gameObject.AddComponent<VerticalLayoutGroup>();
             return popup;
         }
 

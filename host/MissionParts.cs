@@ -42,7 +42,9 @@ namespace Host
             BlankMaterials(Root<MapCapture>("MapCapture"));
             Root<Timelapser>("Timelapser");
             var timelapse = Ui<TimelapseInterface>(canvas, "Timelapse");
-            Set(timelapse, "uiTweener", timelapse.gameObject.AddComponent<UiTweener>());
+            var replay = timelapse.gameObject.AddComponent<UiTweener>();
+            replay.startsHidden = true; // shown by the ending's recap
+            Set(timelapse, "uiTweener", replay);
             Fill(timelapse);
             Ending();
             Ambience();
@@ -52,9 +54,9 @@ namespace Host
             // The airship's view (the tier-3 building that ends the mission): its cable draws a line.
             var airship = Framework.ScriptableObjectSingleton<Data.PrefabHolder>.Instance.GetBuildingPrefabFromType(Model.Type.Airship).GetComponentInChildren<View.Buildings.Tier3.Airship>(true);
             ((Component)Get(airship, "cableClaw")).gameObject.AddComponent<LineRenderer>();
-            // The launch button the tier-3 dial shows once the mission's goals are met.
-            var launch = (Button)Get(Get(UIHandler.Instance, "tier3ProgressUI"), "launchButton");
-            UnityEventTools.AddPersistentListener(launch.onClick, ProgressionInterfaceHandler.Instance.PressLaunchButton);
+            // The launch button the tier-3 dial (or the city's) shows once the mission's goals are met.
+            foreach (var dial in new[] { "tier3ProgressUI", "tier3ProgressUICity" })
+                UnityEventTools.AddPersistentListener(((Button)Get(Get(UIHandler.Instance, dial), "launchButton")).onClick, ProgressionInterfaceHandler.Instance.PressLaunchButton);
             DebugMenu(UIHandler.Instance.debugMenuPanel.transform);
             Root<DebugUtils>("DebugUtils");
             var drones = Root<DroneController>("DroneController"); // the flock a rocket stage sends out
@@ -91,16 +93,17 @@ namespace Host
             var line = panel.thresholdLinePrefab = Ui<ClimateThresholdLine>(Prefabs(), "ClimateThresholdLine");
             line.gameObject.AddComponent<Image>();
             line.PipIcon = Ui<Image>(line.transform, "Pip");
-            var debug = panel.debug = Rect(panel.transform, "Debug"); // the arrows the climate-debug cheat shows
+            var debug = panel.debug = Rect(panel.transform, "Debug"); // the arrows the climate-debug cheat shows, side by side
+            debug.gameObject.AddComponent<HorizontalLayoutGroup>();
             UnityEventTools.AddPersistentListener(Ui<Button>(debug, "Up").onClick, panel.PressDebugUpArrow);
             UnityEventTools.AddPersistentListener(Ui<Button>(debug, "Down").onClick, panel.PressDebugDownArrow);
             Fill(panel);
-            var climate = Ui<ClimateInterfaceHandler>(canvas, "ClimateInterface");
+            var climate = Place(Ui<ClimateInterfaceHandler>(canvas, "ClimateInterface"), 0f, 0.5f, 150f, 0f); // at the left, the meters one above the other
             Set(climate, "climateTypePanel", panel);
             Set(climate, "climateConditionItem", item);
             Set(climate, "impactIndicatorIcon", Fill(Ui<ClimateImpactIndicatorIcon>(Prefabs(), "ClimateImpactIndicatorIcon")));
             Set(climate, "effectivenessIndicatorText", Fill(Ui<ClimateEffectivenessIndicatorText>(Prefabs(), "ClimateEffectivenessIndicatorText")));
-            climate.climatePanelParent = Rect(UIHandler.Instance.climatePanel.transform, "Meters");
+            climate.climatePanelParent = Ui<VerticalLayoutGroup>(UIHandler.Instance.climatePanel, "Meters").transform;
             climate.thresholdPanelParent = items;
             climate.thresholdPanelParentMobile = content;
             var growing = Rect(climate.transform, "GrowingConditions");
@@ -133,9 +136,10 @@ namespace Host
         {
             var ending = Root<EndingScreenHandler>("EndingScreen");
             var group = Child<CanvasGroup>(ending, "EndingCanvas");
-            group.gameObject.AddComponent<Canvas>();
+            ScreenCanvas(group, 5); // over the HUD and the menus
             ending.fullCanvasGroup = group;
-            var buttons = Child<CanvasGroup>(group, "Buttons");
+            var buttons = Place(Child<CanvasGroup>(group, "Buttons"), 0.5f, 0f, 0f, 150f);
+            buttons.gameObject.AddComponent<HorizontalLayoutGroup>().childAlignment = TextAnchor.MiddleCenter;
             var next = Child<Button>(buttons, "continueButton");
             UnityEventTools.AddPersistentListener(next.onClick, ending.PressContinueButton);
             UnityEventTools.AddPersistentListener(Child<Button>(buttons, "recapButton").onClick, ending.PressRecapButton);
@@ -150,6 +154,7 @@ namespace Host
         /// <summary>The debug menu (the settings' debug button opens it): the console and recycling ticks and its actions.</summary>
         static void DebugMenu(Transform panel)
         {
+            panel.gameObject.AddComponent<VerticalLayoutGroup>().childAlignment = TextAnchor.MiddleCenter; // its buttons in a column
             var menu = Deserialized(panel.gameObject.AddComponent<AccessibilityMenuHandler>());
             foreach (var (name, press) in new (string, UnityEngine.Events.UnityAction)[] { ("ConsoleToggle", menu.ToggleDevConsole),
                          ("SiloChainingToggle", menu.ToggleSiloChaining), ("MonorailSiloToggle", menu.ToggleSiloMonorailRecycling),

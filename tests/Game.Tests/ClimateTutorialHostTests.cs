@@ -17,19 +17,18 @@ namespace Game.Tests
         [Fact]
         public void TheResearchCentreShowsTheMetersAndStartsTheClimateTutorialWhoseDialogsEndIt()
         {
-            // A new game, the main tutorial skipped; cheats on (right Shift, T and N held), tier 2 opened (its handbook page
-            // closed, its tab opened).
+            // A new game with tutorials off (the main tutorial doesn't run), then tutorials turned on in the pause menu's
+            // options; cheats on (right Shift, T and N held), tier 2 opened (its handbook page closed, its tab opened).
             var file = Path.Combine(DataPath, "input.txt");
-            File.WriteAllText(file, NewGameToTheTutorial + @"+5 button SkipTutorialButton
-+10 hold RightShift 6
+            File.WriteAllText(file, NewGameWithoutTutorials + GameplayToggle(2) + @"+20 hold RightShift 6
 +0 hold T 3
 +0 hold N 3
-+10 hold RightShift 2
++20 hold RightShift 2
 +1 key Digit2
-+20 key Escape
-+40 key Digit2
++40 key Escape
++80 key Digit2
 ");
-            var summary = Host.Program.Run("--input", file, "--frames", "375", "--dt", "0.1", "--data", DataPath);
+            var summary = Host.Program.Run("--input", file, "--frames", "660", "--dt", "0.05", "--data", DataPath);
 
             // The meters sit in the climate panel, which the first mission hides (scaled to nothing) until the research
             // centre stands.
@@ -42,20 +41,20 @@ namespace Game.Tests
 
             // A research centre; OK on each of the climate tutorial's dialogs.
             var script = Host.InputScript.Parse(@"0 button ResearchCenterButton
-+3 tile 12 12
-+3 click
-+3 pointer 960 540
-+15 button UI/TutorialPanel/Panel/OkButton
-+15 button UI/TutorialPanel/Panel/OkButton
-+15 button UI/TutorialPanel/Panel/OkButton
-+15 button UI/TutorialPanel/Panel/OkButton
-+15 button UI/TutorialPanel/Panel/OkButton
-+15 button UI/TutorialPanel/Panel/OkButton
++6 tile 20 20
++6 click
++6 pointer 960 540
++30 button UI/TutorialPanel/Panel/OkButton
++30 button UI/TutorialPanel/Panel/OkButton
++30 button UI/TutorialPanel/Panel/OkButton
++30 button UI/TutorialPanel/Panel/OkButton
++30 button UI/TutorialPanel/Panel/OkButton
++30 button UI/TutorialPanel/Panel/OkButton
 ");
-            for (int frame = 0; frame < 170; frame++)
+            for (int frame = 0; frame < 240; frame++)
             {
                 script.Apply(frame);
-                EngineLoop.Step(0.1f);
+                EngineLoop.Step(0.05f);
             }
 
             Assert.Equal(1, GameController.Instance.GameState.mapState.Buildings.Count(b => b.Type == Model.Type.ResearchCenter));

@@ -52,13 +52,15 @@ namespace Game.Tests
 +1 button ProfileSelect/Slots/0
 +1 button MainMenu/newGameButton
 wait Main
-+180 button IntroCutsceneBlocker
++180 pointer 100 540
++0 click
 +15 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]
 +1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
 ";
 
-        /// <summary>The host's input for a new profile with tutorials off at twenty frames a second: the intro film runs out,
-        /// its handbook is closed and a difficulty chosen.</summary>
+        /// <summary>The host's input for a new profile with tutorials off at twenty frames a second: the intro film skipped
+        /// (the game takes keys 2 s after the scene starts), its handbook closed through the blocker (a press counts 3 s after
+        /// the book opens), and a difficulty chosen.</summary>
         protected const string NewGameWithoutTutorials = @"wait MainMenu
 +1 button ProfileSelect/Slots/0
 +1 button ProfileSelect/Slots/0
@@ -68,10 +70,17 @@ wait Main
 +1 button Settings/acceptButton
 +1 button MainMenu/newGameButton
 wait Main
-+300 key Escape
-+40 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[0]
++50 key Escape
++110 pointer 100 540
++0 click
++30 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[0]
 +1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
 ";
+
+        /// <summary>In play at twenty frames a second, the pause menu's options: on the gameplay tab the Nth toggle (from 0;
+        /// 2 is tutorials, 4 hints) pressed, accepted, the menu closed.</summary>
+        protected static string GameplayToggle(int n) => "+20 key Escape\n+10 button PauseMenu/optionsButton\n+10 button Settings/tabsPanel/Tab(Clone)[1]\n" +
+            $"+10 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[{n}]/Toggle\n+10 button Settings/acceptButton\n+10 key Escape\n";
 
         /// <summary>The host run with this input at twenty frames a second; once <paramref name="scene"/> has been up for
         /// <paramref name="after"/> frames, what the world map does for a player who has unlocked every mission (here by the

@@ -15,7 +15,7 @@ namespace Game.Tests
         {
             var input = Path.Combine(Repository(), "host", "play", "first-mission-won.txt");
             Assert.DoesNotContain("RightShift", File.ReadAllText(input)); // the cheats' key is never pressed
-            var summary = Host.Program.Run("--input", input, "--frames", "11700", "--dt", "0.05", "--data", DataPath);
+            var summary = Host.Program.Run("--input", input, "--frames", "11900", "--dt", "0.05", "--data", DataPath);
 
             Assert.Contains("scene=WorldMap", summary);
             Assert.Contains("unlocked=TemperateRiver,TemperateQuarry completed=TemperateRiver", summary);

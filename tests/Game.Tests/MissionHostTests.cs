@@ -19,11 +19,9 @@ namespace Game.Tests
     {
         const string Meters = "UI/ClimatePanel/Meters/ClimateParameterPanel(Clone)";
 
-        /// <summary>A new game to default play (intro skipped, Normal chosen, tutorial skipped), then the cheats: Right
-        /// Shift+T+N opens them. Frames at 20 a second.</summary>
-        const string NewGameAndCheats = Host.InputScript.NewGame + "wait Main\n+70 key Escape\n" +
-            "+70 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]\n" +
-            "+1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton\n+20 button UI/SkipTutorialButton\n+20 hold RightShift 10\n+0 hold T 2\n+0 hold N 2\n";
+        /// <summary>A new game to default play (tutorials off), then the cheats: Right Shift+T+N opens them. Frames at 20 a
+        /// second.</summary>
+        const string NewGameAndCheats = NewGameWithoutTutorials + "+20 hold RightShift 10\n+0 hold T 2\n+0 hold N 2\n";
 
         string Run(int frames, string input)
         {
@@ -39,11 +37,11 @@ namespace Game.Tests
         public void CheatsOpenTheClimatePanelPaysItsGoalsAndTheWeatherAndItsMusicStart()
         {
             // Right Shift+2: tier 2 (its page closed, its tab opened), whose research centre (100) shows the meters; Right
-            // Shift+M: +1000; backquote: the console; 36 s on (tier 2's second track starts 20 s after the tier, and can be
-            // interrupted once it has played 20 s), Right Shift+C: the meters' debug arrows, which raise humidity to 60% (over
-            // 40%: the birds, 100) and lower the temperature to 20°C (with over 50%: the weather, 200).
-            var summary = Run(1480, "+5 hold RightShift 2\n+1 key Digit2\n+40 key Escape\n+80 key Digit2\n+5 button ResearchCenterButton\n" +
-                "+3 tile 12 12\n+3 click\n+3 pointer 960 540\n+5 hold RightShift 3\n+1 key M\n+5 key Backquote\n+720 hold RightShift 3\n+1 key C\n" +
+            // Shift+M: +1000; backquote: the console; 67 s on (tier 2's first track plays clip by clip, its second, some 47 s
+            // after the tier, can be interrupted once it has played 20 s), Right Shift+C: the meters' debug arrows, which raise
+            // humidity to 60% (over 40%: the birds, 100) and lower the temperature to 20°C (with over 50%: the weather, 200).
+            var summary = Run(2130, "+5 hold RightShift 2\n+1 key Digit2\n+40 key Escape\n+80 key Digit2\n+5 button ResearchCenterButton\n" +
+                "+3 tile 20 20\n+3 click\n+3 pointer 960 540\n+5 hold RightShift 3\n+1 key M\n+5 key Backquote\n+1330 hold RightShift 3\n+1 key C\n" +
                 string.Concat(Enumerable.Repeat($"+2 button {Meters}[1]/Debug/Up\n", 4)) + $"+2 button {Meters}[0]/Debug/Down\n+2 button {Meters}[0]/Debug/Down\n");
 
             Assert.True(DebugUtils.CanUseCheats);

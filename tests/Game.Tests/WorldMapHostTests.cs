@@ -17,7 +17,8 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>The world map from the host's start with the campaign's data: the first mission won (by its cheat) leads
-    /// to the map, whose win sequence unlocks the mission that required it; that mission, picked on the planet, shows its
+    /// to the map, whose win sequence unlocks the mission that required it; a locked mission clicked shows its trail to
+    /// the one it needs; that mission, picked on the planet, shows its
     /// pop-up, and Play with a typed seed loads its map; a second run opens the map from the menu's World Map button, and
     /// the same seed gives the same map, with no error in either run.</summary>
     public class WorldMapHostTests : EngineTest
@@ -27,9 +28,7 @@ namespace Game.Tests
             "+1 type MainCanvas/CustomSeedInput/xInput 12.5\n+1 type MainCanvas/CustomSeedInput/yInput 100.25\n+1 button MainCanvas/CustomSeedInput/confirmButton\n" +
             "+2 button MainCanvas/MissionInfoPopup/mainButton\nwait Main\n+10 key Escape\n";
 
-        const string WinFirstMission = "+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n+1 button MainMenu/newGameButton\nwait Main\n" +
-                                       "+300 button IntroCutsceneBlocker\n+40 button DifficultySelectButton(Clone)\n+4 button ConfirmButton\n+20 button SkipTutorialButton\n" +
-                                       "+20 hold RightShift 14\n+0 hold T 7\n+0 hold N 7\n+10 key E\n" + // cheats on, then the level won
+        const string WinFirstMission = NewGameWithoutTutorials + "+20 hold RightShift 14\n+0 hold T 7\n+0 hold N 7\n+10 key E\n" + // cheats on, then the level won
                                        "+240 button EndingScreen/EndingCanvas/Buttons/continueButton\nwait WorldMap\n";
 
         string _title;
@@ -61,7 +60,8 @@ namespace Game.Tests
         [Fact]
         public void AWonMissionUnlocksTheNextWhichThePlanetPicksAndPlaysWithItsSeedTheSameInASecondRun()
         {
-            var first = Run(1500, WinFirstMission + PickQuarryAndPlay(370));
+            // First a click on TemperateBay, still locked: its trail to the quarry is drawn, then fades.
+            var first = Run(1600, WinFirstMission + "+370 pointer 1208 691\n+1 click\n" + PickQuarryAndPlay(80));
 
             Assert.True(_sequencePlayed);
             Assert.Equal(Controller.StringsController.Instance.GetStringOrDefault("Mission.TemperateQuarry.Name"), _title);
