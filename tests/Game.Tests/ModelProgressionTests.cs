@@ -43,7 +43,7 @@ namespace Game.Tests
         [InlineData(Type.Bamboo, 390, 2)] // bamboo is never rounded up
         public void ABiomeCloseToItsTargetCompletesTier2(Type biome, int tiles, int tier)
         {
-            var state = Game(Mission.TemperateRiver, biome, tiles);
+            var state = Game(Mission.TemperateBay, biome, tiles);
             var progression = state.progressionState;
             progression.InitTier2Types(biome);
             progression.ChangeProgressionTier(2);

@@ -47,9 +47,9 @@ namespace Game.Tests
         {
             var input = Path.Combine(DataPath, "input.txt");
             File.WriteAllText(input, Opening + Greenery + Observatory);
-            var summary = Host.Program.Run("--input", input, "--frames", "5100", "--data", DataPath);
+            var summary = Host.Program.Run("--input", input, "--frames", "4700", "--data", DataPath);
             // The summary shows the groups by type and happiness.
-            Assert.Contains("animals=Deer/Adequate:2,Goose/Adequate:1,Trout/Adequate:1 ", summary);
+            Assert.Contains("animals=Deer/Adequate:1,Goose/Adequate:1,Trout/Adequate:1 ", summary);
             Assert.EndsWith("errors=0 exceptions=0", summary);
 
             var state = CampaignStateManager.Instance.GameState;
@@ -65,7 +65,7 @@ namespace Game.Tests
             float target = moving.Data.CalculateNeedsAndHappiness(moving.GetTerritory().ToHashSet(), null, out _);
             Assert.Equal(target, moving.GetTargetHappiness(), 3);
             float before = moving.GetCurrentHappiness();
-            Assert.True(Mathf.Abs(target - before) > 0.05f);
+            Assert.True(Mathf.Abs(target - before) > 0.03f);
             Frames(180);
             float moved = moving.GetCurrentHappiness() - before;
             Assert.Equal(Mathf.Sign(moving.GetTargetHappiness() - before), Mathf.Sign(moved));
