@@ -53,7 +53,7 @@ namespace Host
             [Type.SolarAmplifier] = new[] { typeof(ViewSolarAmplifier) },
             [Type.Beehive] = new[] { typeof(ViewBeehive) },
             [Type.Heliocage] = new[] { typeof(ViewHeliocage) },
-            [Type.BambooNursery] = new[] { typeof(ViewBambooNursery) },
+            [Type.BambooNursery] = new[] { typeof(ViewSkyscraper), typeof(ViewBambooNursery) }, // a skyscraper the pointer sees through too
             [Type.PowerPylon] = new[] { typeof(ViewPowerPylon) },
             [Type.RadiationCleanser] = new[] { typeof(ViewRadiationCleanser) },
             [Type.Littarium] = new[] { typeof(ViewLittarium) },
@@ -142,6 +142,12 @@ namespace Host
             if (type.IsRocketStage()) // its seed store's fill, and the region its satellite looks at
             {
                 var stage = Deserialized(view.gameObject.AddComponent<ViewRocketStage>());
+                if (type == Type.RocketStage9) // the built rocket, hidden until the full seedbank is loaded into it
+                {
+                    var rocket = Child<View.Buildings.Tier3.Rocket>(view, "Rocket");
+                    rocket.gameObject.SetActive(false);
+                    Set(stage, "rocket", Fill(rocket));
+                }
                 FillFields(stage, view, 2);
                 ((ViewSeedStore)Get(stage, "seedStore")).gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
                 if (type - Type.RocketStage1 < Satellites.Length) Set(stage, "missionSatelliteToEnable", Satellites[type - Type.RocketStage1]);

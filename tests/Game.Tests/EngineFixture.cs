@@ -107,6 +107,14 @@ wait Main
             finally { EngineLoop.OnUpdate -= play; }
         }
 
+        /// <summary>The repository's folder (the one holding host/play), found up from the tests' build.</summary>
+        protected static string Repository()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "host", "play"))) dir = dir.Parent;
+            return dir.FullName;
+        }
+
         /// <summary>Runs <paramref name="frames"/> frames of <paramref name="dt"/> seconds each.</summary>
         protected static void Frames(int frames, float dt = 1f / 60f)
         {

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Xunit;
 
@@ -20,13 +19,6 @@ namespace Game.Tests
             Assert.Contains("scene=WorldMap", summary);
             Assert.Contains("unlocked=TemperateRiver,TemperateQuarry completed=TemperateRiver", summary);
             Assert.EndsWith("errors=0 exceptions=0", summary);
-        }
-
-        static string Repository()
-        {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(dir.FullName, "host", "play"))) dir = dir.Parent;
-            return dir.FullName;
         }
     }
 }

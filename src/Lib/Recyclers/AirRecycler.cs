@@ -341,12 +341,14 @@ namespace Lib.Recyclers
 
     void RecycleAtTargetPoint(ViewBuilding endingPylon)
     {
-      // Uses the standalone beacon's range; infrastructure types are not recyclable, so they stay.
+      // Uses the standalone beacon's range; as the monorail's beacon, it takes the heliocages and radiation cleansers
+      // too. Infrastructure types are not recyclable, so they stay.
       var t = MapController.Instance.MapState.GetTile(endingPylon.X, endingPylon.Z);
 
       var deltas = RecyclingHelper
         .GetRecyclingDeltasInCircle(
-          radius: BuildingFactory.CreateBuilding(Model.Type.StandaloneRecyclingBeacon).Range, t, out var _);
+          radius: BuildingFactory.CreateBuilding(Model.Type.StandaloneRecyclingBeacon).Range, t, out var _,
+          Model.Type.Heliocage, Model.Type.RadiationCleanser);
 
       var command = new Command(deltas);
 

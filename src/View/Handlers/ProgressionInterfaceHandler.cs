@@ -424,7 +424,7 @@ namespace View.Handlers
             yield return new WaitForSeconds(_rotationTime);
             tier1ProgressDial.SetActive(false);
             tier2ProgressDial.SetActive(false);
-            if (GameController.Instance.Mission == Mission.CoastalCity)
+            if (GameController.Instance.Mission is Mission.CoastalCity or Mission.IslandCity)
             {
                 tier3CityProgressDial.SetActive(true);
                 tier3ProgressDial.SetActive(false);

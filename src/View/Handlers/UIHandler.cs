@@ -79,7 +79,7 @@ namespace View.Handlers {
 
 		public ITier3ProgressionUI Tier3ProgressUI {
 			get {
-				if (GameController.Instance.Mission == Mission.CoastalCity) {
+				if (GameController.Instance.Mission is Mission.CoastalCity or Mission.IslandCity) {
 					return tier3ProgressUICity;
 				}
 				return tier3ProgressUI;
@@ -261,7 +261,7 @@ namespace View.Handlers {
 				EnableCorrectBuildingButtonsForTier(0);
 				tier1ProgressUI.Create(GameController.Instance.GameState.progressionState);
                 tier2ProgressUI.Create(GameController.Instance.GameState.progressionState);
-				if (GameController.Instance.Mission == Mission.CoastalCity) {
+				if (GameController.Instance.Mission is Mission.CoastalCity or Mission.IslandCity) {
 					tier3ProgressUICity.Create(GameController.Instance.GameState.progressionState);
 				} else {
 					tier3ProgressUI.Create(GameController.Instance.GameState.progressionState);
