@@ -341,8 +341,8 @@ namespace Lib.Recyclers
 
     void RecycleAtTargetPoint(ViewBuilding endingPylon)
     {
-      // Uses the standalone beacon's range; as the monorail's beacon, it takes the heliocages and radiation cleansers
-      // too. Infrastructure types are not recyclable, so they stay.
+      // Uses the standalone beacon's range, and takes the heliocages and radiation cleansers its preview marks too.
+      // Infrastructure types are not recyclable, so they stay.
       var t = MapController.Instance.MapState.GetTile(endingPylon.X, endingPylon.Z);
 
       var deltas = RecyclingHelper
