@@ -358,7 +358,10 @@ namespace Host
             var rect = (RectTransform)root.transform;
             rect.sizeDelta = new Vector2(Screen.width, Screen.height);
             rect.localPosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
-            root.AddComponent<Canvas>().sortingOrder = 3; // over the HUD
+            // Over the HUD, under its photos: a photo sorts its own canvas at 1 (PhotoItemDisplay), the pages take the book's
+            // order, so the book is at 0 and the HUD below it.
+            root.AddComponent<Canvas>();
+            ui.uiCanvas.sortingOrder = -1;
             root.AddComponent<GraphicRaycaster>();
             var photos = Add<PhotoContentManager>(rect);
             photos.stampImagePrefab = Prefabs().Find("Stamp").gameObject;
@@ -368,13 +371,16 @@ namespace Host
             display.GetComponent<RectTransform>().sizeDelta = new Vector2(1600f, 1600f);
             Set(display, "rawImage", Ui<RawImage>(display, "Photo"));
             Set(display, "descriptionText", Text(display, "Description"));
+            // Enlarged (at 0.75, on its page's centre) the delete button stands at the photo's foot, each dialog over its middle
+            // with its buttons in a row.
             var delete = display.GetComponent<Photography.FileIO.DeletePhotoHandbookComponent>();
-            Set(delete, "deleteButton", Button(display, "DeleteButton"));
+            Set(delete, "deleteButton", Size(Place(Button(display, "DeleteButton"), 0.5f, 0f, 0f, 200f), 400f, 160f));
             foreach (var (dialog, buttons) in new[] { ("confirmDialog", new[] { "yesButton", "noButton" }), ("postDeleteDialog", new[] { "okayButton" }) })
             {
-                var holder = Ui<Image>(display, dialog);
+                var holder = Size(Ui<Image>(display, dialog), 1000f, 500f);
                 Set(delete, dialog, holder.gameObject);
-                foreach (var button in buttons) Set(delete, button, Button(holder, button));
+                for (int i = 0; i < buttons.Length; i++)
+                    Set(delete, buttons[i], Size(Place(Button(holder, buttons[i]), 0.5f, 0.5f, 250f * (2 * i + 1 - buttons.Length), 0f), 300f, 200f));
             }
             photos.photoItemDisplay = display;
             var book = Add<HandbookStateManager>(rect);
@@ -431,9 +437,9 @@ namespace Host
                 for (int i = 0; i < animals.Count; i += 2)
                 {
                     var page = BookPage<AnimalPageComponent>(rect, pages, "Animals" + (i / 2 + 1), PageType.AnimalContent, chapter, pages.Count);
-                    page.Animals = animals.Skip(i).Take(2).Select(a =>
+                    page.Animals = animals.Skip(i).Take(2).Select((a, k) =>
                     {
-                        var animal = Ui<AnimalContent>(page, a.Identifier);
+                        var animal = Place(Ui<AnimalContent>(page, a.Identifier), 0.5f, k == 0 ? 0.75f : 0.25f); // one above the other
                         animal.AnimalData = a;
                         animal.Title = Text(animal, "Title");
                         animal.Content = Text(animal, "Content");
@@ -457,7 +463,7 @@ namespace Host
             perspective.SetActive(false);
             Child<Camera>(perspective.transform, "Camera");
             book.perspectiveCameraParent = perspective;
-            UnityEventTools.AddPersistentListener(Place(Button(ui, "PhotoAlbumButton"), 1f, 1f, -200f, -60f).onClick, book.ToggleHandbookState); // at the top right
+            UnityEventTools.AddPersistentListener(Place(Button(ui, "PhotoAlbumButton"), 1f, 1f, -80f, -60f).onClick, book.ToggleHandbookState); // at the top right, beside the open book
         }
 
         /// <summary>A text whose string lookup shows the string of the key it holds, as a scene's localized text does.</summary>

@@ -9,7 +9,14 @@ namespace UnityEngine.UI
     {
         Canvas canvas => GetComponent<Canvas>();
 
-        public override int sortOrderPriority => canvas != null ? canvas.sortingOrder : 0;
+        public override int sortOrderPriority => SortingOrder(canvas);
+
+        /// <summary>A nested canvas without override sorting is drawn and hit in its parent canvas's order.</summary>
+        static int SortingOrder(Canvas c)
+        {
+            var parent = c == null || c.overrideSorting || c.transform.parent == null ? null : c.transform.parent.GetComponentInParent<Canvas>();
+            return parent != null ? SortingOrder(parent) : c != null ? c.sortingOrder : 0;
+        }
 
         protected override void OnEnable()
         {

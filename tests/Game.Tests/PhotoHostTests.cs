@@ -67,5 +67,39 @@ namespace Game.Tests
             Assert.All(shown, d => Assert.NotNull(d.RawImage.texture));
             Assert.Equal(new[] { 1, 0 }, shown.Select(d => d.GetComponentsInChildren<Photography.PhotoStamp>().Length));
         }
+
+        [Fact]
+        public void TwoPhotosDeletedWithYesInOneSessionLeaveTheThirdAndTheNextSessionsAlbumOpens()
+        {
+            // host/play/photo-album.txt: three photos; the album deletes the first photo page's first and the second page's.
+            var play = Path.Combine(Repository(), "host", "play");
+            var summary = Host.Program.Run("--input", Path.Combine(play, "photo-album.txt"), "--frames", "1240", "--dt", "0.05", "--data", DataPath);
+
+            Assert.EndsWith("errors=0 exceptions=0", summary);
+            Assert.Equal(new[] { "Terra-nil_Photo_1.png" }, Directory.GetFiles(Path.Combine(DataPath, "Photos", "Images")).Select(Path.GetFileName));
+            var photos = JObject.Parse(File.ReadAllText(Path.Combine(DataPath, "Photos", "Data", "Photos.save")))["Photos"];
+            Assert.Equal(new[] { "An empty valley" }, photos.Select(p => (string)p["Description"]));
+            // Each deleted photo is cleared on its page (picture, note, stamps), its dialogs gone; the one left keeps its own.
+            var displays = Object.FindObjectsOfType<Photography.Display.PhotoItemDisplay>(true);
+            var deleted = displays.Where(d => d.RawImage.texture == null).ToArray();
+            Assert.Equal(new[] { "Photos1", "Photos2" }, deleted.Select(d => d.transform.parent.name).OrderBy(n => n));
+            foreach (var display in deleted)
+            {
+                Assert.Equal("", display.transform.Find("Description").GetComponent<TMP_Text>().text);
+                Assert.Empty(display.GetComponentsInChildren<Photography.PhotoStamp>());
+                Assert.False(display.transform.Find("postDeleteDialog").gameObject.activeSelf);
+            }
+            Assert.Equal("An empty valley", displays.Except(deleted).Single().transform.Find("Description").GetComponent<TMP_Text>().text);
+
+            // The next session (photo-album-2.txt): the album, built from the saved photos, shows the one left.
+            EngineLoop.Reset();
+            summary = Host.Program.Run("--input", Path.Combine(play, "photo-album-2.txt"), "--frames", "420", "--dt", "0.05", "--data", DataPath);
+
+            Assert.EndsWith("errors=0 exceptions=0", summary);
+            var shown = Assert.Single(Object.FindObjectsOfType<Photography.Display.PhotoItemDisplay>(true));
+            Assert.Equal("Photos1", shown.transform.parent.name);
+            Assert.Equal("An empty valley", shown.transform.Find("Description").GetComponent<TMP_Text>().text);
+            Assert.NotNull(shown.RawImage.texture);
+        }
     }
 }

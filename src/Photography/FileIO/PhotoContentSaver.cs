@@ -31,8 +31,8 @@ namespace Photography.FileIO
             photoMetaDataSavePathRoot = Path.Combine(Application.persistentDataPath, PhotoSaveDirectory);
             photoMetaDataSavePath = Path.Combine(photoMetaDataSavePathRoot, PhotosSaveName);
             
-            // The constructor creates both folders and reads or creates the index, so every
-            // instance holds its own in-memory copy from the time it was built.
+            // The constructor creates both folders and reads or creates the index; a save or a
+            // delete reads it again, since every instance holds its own in-memory copy.
             ValidateAndInitialize();
         }
         
@@ -59,6 +59,8 @@ namespace Photography.FileIO
         public void DeletePhotoItem(PhotoItem photoItem, Action<bool> callback)
         {
             var photoMeta = new PhotoMetaData();
+            // The index is read again: another saver may have written it since this one was built.
+            photoMetaDataSave = GetPhotoMetaSave();
             // List.Find returns default(PhotoMetaData) when nothing matches, and its UID is null,
             // not empty, so this empty-string test does not catch a missing photo.
             photoMeta = photoMetaDataSave.Photos.Find(p => p.UID == photoItem.UID);
@@ -149,6 +151,8 @@ namespace Photography.FileIO
         private void SavePhotoAndMetaData(PhotoItem photoItem)
         {
             var metaData = GenerateMetaData(photoItem, photoImageSavePathRoot);
+            // The index is read again, as in DeletePhotoItem.
+            photoMetaDataSave = GetPhotoMetaSave();
             // A photo whose UID is already in the index is skipped, so saving the same item twice
             // writes neither file again.
             if (CheckPhotoExisted(metaData))
