@@ -148,6 +148,13 @@ namespace View.Buildings
                 }
             }
 
+            // A building with a show condition only unlocks once revealed; Reveal's Unlock waits while
+            // another blocker is mid-animation, so it is retried here.
+            if (unlockState == UnlockState.WorkingOnUnlock && _unlockCondition == null)
+            {
+                Unlock();
+            }
+
             if (unlockState == UnlockState.WorkingOnUnlock && _unlockCondition != null)
             {
                 var progress = _unlockCondition.GetProgress();
@@ -409,10 +416,10 @@ namespace View.Buildings
                 MonoSingleton<UIHandler>.Instance.hoverPopup.ShowAtPosition(position,
                     MonoSingleton<StringsController>.Instance.GetStringOrDefault("Ui.MenuContent.UndiscoveredBuilding", false));
             }
-            else
+            else if (_unlockCondition != null)
             {
-                // Reached in the WorkingOnUnlock and Unlocked states as well as None, and assumes
-                // an unlock condition exists.
+                // Reached in the WorkingOnUnlock and Unlocked states as well as None; a building
+                // with a show condition only has no unlock condition to tell of.
                 string hoverText = _unlockCondition.GetUnlockHoverText();
                 Sprite icon = null;
                 if (_unlockCondition.type != Type.None)
