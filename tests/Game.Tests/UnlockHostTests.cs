@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>From the host's start: a build-bar button behind its unlock blocker, then unlocked by play.</summary>
+    /// <summary>From the host's start: build-bar buttons behind their unlock blockers, then unlocked by play.</summary>
     public class UnlockHostTests : EngineTest
     {
         string Run(string input, int frames, float dt)
@@ -54,6 +54,32 @@ namespace Game.Tests
             Play(Place("FlashFreezer", 30, 22), 20);
             var freezer = MapController.Instance.Buildings.Single(b => b.type == Model.Type.FlashFreezer).UnderlyingBuilding;
             Assert.Equal((30, 22), (freezer.x, freezer.z));
+        }
+
+        [Fact]
+        public void TheCombustionPlantUnlocksAfterTheCloudSeedersUnlockAndTheDehumidifierAfterTheDroneRecyclesAnEmptiedDredger()
+        {
+            // host/play/unlocks-later.txt: the campaign shortened with the game's cheats, the unlocks by play. On the tropical
+            // island the combustion plant (a show condition only) is hovered while its blocker waits for the cloud seeder's
+            // unlock to play out, then placed; on the polar volcano the air recycler's drone recycles an emptied dredger by
+            // a standalone beacon, and the dehumidifier is placed.
+            var input = Path.Combine(Repository(), "host", "play", "unlocks-later.txt");
+            bool combustionPlant = false;
+            System.Action watch = () => combustionPlant |= UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Main" &&
+                Utils.MonoSingleton<MapController>.InstanceExists() && MapController.Instance.Buildings.Any(b => b.type == Model.Type.CombustionPlant);
+            EngineLoop.OnUpdate += watch;
+            string summary;
+            try { summary = Host.Program.Run("--input", input, "--frames", "11500", "--dt", "0.05", "--data", DataPath); }
+            finally { EngineLoop.OnUpdate -= watch; }
+
+            Assert.True(combustionPlant);
+            Assert.Contains("mission=PolarVolcano tier=3 ", summary);
+            Assert.Contains("Dehumidifier:1", summary);
+            Assert.EndsWith("errors=0 exceptions=0", summary);
+            Assert.True(Controller.GameController.Instance.GameState.buildingUnlocksAuxState.hasRemovedOneFullyEmptyDredger);
+            var unlocked = CampaignStateManager.Instance.PlayerProfileState.metaProgressState.unlockedBuildings;
+            Assert.Contains(Model.Type.CombustionPlant, unlocked);
+            Assert.Contains(Model.Type.Dehumidifier, unlocked);
         }
     }
 }
