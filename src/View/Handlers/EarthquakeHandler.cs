@@ -197,6 +197,7 @@ namespace View.Handlers
                 MonoSingleton<GameController>.Instance.GameState.climateState.hasRadioactivitySpawned = true;
                 MonoSingleton<ClimateInterfaceHandler>.Instance.ShowClimateParameter(ClimateParameter
                     .Radioactivity);
+                MonoSingleton<CampaignStateManager>.Instance.AutosaveCurrentGameState();
             });
             _s.Play();
         }
