@@ -145,6 +145,9 @@ namespace Host
             var growers = new VineGrower[2];
             for (int i = 0; i < growers.Length; i++) Set(growers[i] = Child<VineGrower>(bar, "VineGrower" + i), "_rootVinePrefab", vine);
             Set(bar, "_vineGrowers", growers);
+            // The seed panel lies over the rest of the main canvas: while it shows, its blocker takes the clicks round it.
+            seed.transform.parent.Find("SeedInputBlocker").SetAsLastSibling();
+            seed.transform.SetAsLastSibling();
 
             // The leaves that fly from the region to its label and on to the bar.
             var tornado = Root<ResourceTornadoHandler>("ResourceTornado");

@@ -19,13 +19,14 @@ namespace Game.Tests
     /// <summary>The world map from the host's start with the campaign's data: the first mission won (by its cheat) leads
     /// to the map, whose win sequence unlocks the mission that required it; a locked mission clicked shows its trail to
     /// the one it needs; that mission, picked on the planet, shows its
-    /// pop-up, and Play with a typed seed loads its map; a second run opens the map from the menu's World Map button, and
+    /// pop-up, Play is refused while the seed panel shows, and Play with a typed seed loads its map; a second run opens the map from the menu's World Map button, and
     /// the same seed gives the same map, with no error in either run.</summary>
     public class WorldMapHostTests : EngineTest
     {
         // TemperateQuarry's place on screen, the planet turned as the map opens (its mission 25 degrees east of the river's).
+        // While the seed panel shows, Play lies under its blocker: a press there would load the mission without the seed.
         static string PickQuarryAndPlay(int after) => $"+{after} pointer 1109 712\n+1 click\n+4 button MainCanvas/MissionInfoPopup/seedButton\n" +
-            "+1 type MainCanvas/CustomSeedInput/xInput 12.5\n+1 type MainCanvas/CustomSeedInput/yInput 100.25\n+1 button MainCanvas/CustomSeedInput/confirmButton\n" +
+            "+2 button MainCanvas/MissionInfoPopup/mainButton\n+150 type MainCanvas/CustomSeedInput/xInput 12.5\n+1 type MainCanvas/CustomSeedInput/yInput 100.25\n+1 button MainCanvas/CustomSeedInput/confirmButton\n" +
             "+2 button MainCanvas/MissionInfoPopup/mainButton\nwait Main\n+10 key Escape\n";
 
         const string WinFirstMission = NewGameWithoutTutorials + "+20 hold RightShift 14\n+0 hold T 7\n+0 hold N 7\n+10 key E\n" + // cheats on, then the level won
@@ -61,7 +62,7 @@ namespace Game.Tests
         public void AWonMissionUnlocksTheNextWhichThePlanetPicksAndPlaysWithItsSeedTheSameInASecondRun()
         {
             // First a click on TemperateBay, still locked: its trail to the quarry is drawn, then fades.
-            var first = Run(1600, WinFirstMission + "+370 pointer 1208 691\n+1 click\n" + PickQuarryAndPlay(80));
+            var first = Run(1750, WinFirstMission + "+370 pointer 1208 691\n+1 click\n" + PickQuarryAndPlay(80));
 
             Assert.True(_sequencePlayed);
             Assert.Equal(Controller.StringsController.Instance.GetStringOrDefault("Mission.TemperateQuarry.Name"), _title);
@@ -77,7 +78,7 @@ namespace Game.Tests
 
             EngineLoop.Reset();
             _title = null;
-            var second = Run(380, "+1 button ProfileSelect/Slots/0\n+1 button MainMenu/worldMapButton\nwait WorldMap\n" + PickQuarryAndPlay(40));
+            var second = Run(530, "+1 button ProfileSelect/Slots/0\n+1 button MainMenu/worldMapButton\nwait WorldMap\n" + PickQuarryAndPlay(40));
 
             Assert.Contains("scene=Main", second);
             Assert.Contains("mission=TemperateQuarry", second);
