@@ -7,8 +7,9 @@
 // button <path> and toggle <path> (the pointer moves to the object's place and clicks there: the event system's hit test
 // decides what the click reaches; an object hidden, off the screen or covered is not reached, and the host says so),
 // choose <path> <N> (the dropdown clicked open, then its Nth option from 0 clicked in the list), type <path> <text> (into
-// an input field), slide <path> <value> (a slider's handle dragged to the value). A name in a path may end in [N]: the
-// Nth (from 0) active child of that name, e.g. a list entry.
+// an input field), slide <path> <value> (the slider's handle pressed at its place, through the hit test as a button, and
+// dragged to the value; a slider not reached, or one the drag leaves off the value, e.g. not interactable, the host names).
+// A name in a path may end in [N]: the Nth (from 0) active child of that name, e.g. a list entry.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -145,7 +146,7 @@ namespace Host
                     Find(line, w[1]).GetComponent<TMPro.TMP_InputField>().text = string.Join(" ", w[2..]);
                     break;
                 case "slide":
-                    Find(line, w[1]).GetComponent<UnityEngine.UI.Slider>().value = Number(w[2]);
+                    Slide(line, w[1], Number(w[2]));
                     break;
                 default:
                     throw new FormatException($"input line {line.Number}: unknown verb {w[0]}");
@@ -165,6 +166,47 @@ namespace Host
 
         static bool Press(Line line, GameObject target)
         {
+            var hit = Reach(line, target, 0.5f, "click");
+            if (hit) Click(hit);
+            return hit;
+        }
+
+        /// <summary>A player's drag of a slider's handle: the pointer goes to the handle's place (the slider's value along its
+        /// rect, from left to right), and where the hit test there reaches the slider, presses it, drags to the value's place
+        /// and lets go. A slider not reached, or one the drag leaves off the value (not interactable, or the value beyond its
+        /// range), is refused: the host says so.</summary>
+        static void Slide(Line line, string path, float value)
+        {
+            var slider = Lookup(path) is { } found && found ? found.GetComponent<UnityEngine.UI.Slider>() : null;
+            if (!slider) { Console.WriteLine($"[host] input line {line.Number}: no shown slider {path} to drag"); return; }
+            var hit = Reach(line, slider.gameObject, Mathf.InverseLerp(slider.minValue, slider.maxValue, slider.value), "drag");
+            if (!hit) return;
+            Send<IPointerDownHandler>(hit, (h, e) => h.OnPointerDown(e));
+            var from = Mouse.current.position.ReadValue();
+            var to = PlaceOf(line, slider.gameObject, Mathf.InverseLerp(slider.minValue, slider.maxValue, value));
+            Mouse.current.SetPosition(to);
+            Send<IDragHandler>(hit, (h, e) => h.OnDrag(e));
+            Send<IPointerUpHandler>(hit, (h, e) => h.OnPointerUp(e));
+            float pixel = (slider.maxValue - slider.minValue) / Mathf.Max(1f, (PlaceOf(line, slider.gameObject, 1f) - PlaceOf(line, slider.gameObject, 0f)).magnitude);
+            if (Mathf.Abs(slider.value - value) > Mathf.Abs(pixel) + (slider.wholeNumbers ? 0.5f : 0f))
+                Console.WriteLine($"[host] input line {line.Number}: the drag from {from} to {to} leaves {slider.name} at {slider.value}" + (slider.interactable ? "" : ": it is not interactable"));
+        }
+
+        /// <summary>The pointer moved to a point of the object's rect on the screen (<paramref name="along"/> its width from the
+        /// left, mid-height): the frontmost UI there, if it is the object or a part of it (the same pointer handler takes it).
+        /// Otherwise the host says what was there, and gives nothing.</summary>
+        static GameObject Reach(Line line, GameObject target, float along, string act)
+        {
+            var point = PlaceOf(line, target, along);
+            Mouse.current.SetPosition(point);
+            var hit = point.x >= 0f && point.y >= 0f && point.x < Screen.width && point.y < Screen.height ? UiUnderPointer(point) : null;
+            if (hit && PointerHandler(hit) == PointerHandler(target)) return hit;
+            Console.WriteLine($"[host] input line {line.Number}: the {act} at {target.name}'s place {point} reaches " + (hit ? PathOf(hit.transform) : "nothing"));
+            return null;
+        }
+
+        static Vector2 PlaceOf(Line line, GameObject target, float along)
+        {
             var rect = target.transform as RectTransform;
             var canvas = target.GetComponentInParent<Canvas>();
             if (!rect || !canvas) throw new ArgumentException($"input line {line.Number}: {target.name} is no UI object");
@@ -172,16 +214,7 @@ namespace Host
             var corners = new Vector3[4];
             rect.GetWorldCorners(corners);
             var camera = canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera;
-            var point = RectTransformUtility.WorldToScreenPoint(camera, (corners[0] + corners[2]) / 2f);
-            Mouse.current.SetPosition(point);
-            var hit = point.x >= 0f && point.y >= 0f && point.x < Screen.width && point.y < Screen.height ? UiUnderPointer(point) : null;
-            if (hit && PointerHandler(hit) == PointerHandler(target))
-            {
-                Click(hit);
-                return true;
-            }
-            Console.WriteLine($"[host] input line {line.Number}: the click at {target.name}'s place {point} reaches " + (hit ? PathOf(hit.transform) : "nothing"));
-            return false;
+            return RectTransformUtility.WorldToScreenPoint(camera, Vector3.Lerp(corners[0] + corners[1], corners[3] + corners[2], along) / 2f);
         }
 
         static string PathOf(Transform t) => t.parent ? PathOf(t.parent) + "/" + t.name : t.name;

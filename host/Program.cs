@@ -57,7 +57,7 @@ namespace Host
                 SceneManager.LoadScene(Scenes.Boot);
                 InputScript.Rest();
                 int frame = 0;
-                string popup = null;
+                string popup = null, hover = null;
                 while (frame < frames && !EngineLoop.QuitRequested)
                 {
                     input?.Apply(frame);
@@ -65,6 +65,8 @@ namespace Host
                     frame++;
                     if (BuildingPopup() is var shown && shown != popup && (popup = shown) != null)
                         Console.WriteLine($"[host] frame {frame}: the building pop-up shows {shown}");
+                    if (HoverPopup() is var hovered && hovered != hover && (hover = hovered) != null)
+                        Console.WriteLine($"[host] frame {frame}: the hover pop-up shows {hovered}");
                 }
                 return Summary(frame, errors, exceptions);
             }
@@ -116,6 +118,14 @@ namespace Host
             if (!popup || popup.uiTweener.IsHidden) return null;
             string Text(string name) => popup.transform.Find(name).GetComponent<TMPro.TMP_Text>().text;
             return $"\"{Text("buildingName")}\": \"{Text("buildingDescription")}\"";
+        }
+
+        /// <summary>The HUD's hover pop-up as a player reads it while it shows: its text (e.g. a locked build-bar button's
+        /// unlock hint).</summary>
+        static string HoverPopup()
+        {
+            var popup = View.Handlers.UIHandler.InstanceExists() ? View.Handlers.UIHandler.Instance.hoverPopup : null;
+            return popup && !popup.IsHidden ? $"\"{popup.text.text}\"" : null;
         }
 
         static string F(float value) => value.ToString("0.###", CultureInfo.InvariantCulture);

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.EventSystems handler interfaces: what a component implements to receive pointer and selection events.
+// Stand-in for UnityEngine.EventSystems handler interfaces: what a component implements to receive pointer, drag and selection events.
 namespace UnityEngine.EventSystems
 {
     public interface IEventSystemHandler { }
@@ -7,6 +7,7 @@ namespace UnityEngine.EventSystems
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
 }

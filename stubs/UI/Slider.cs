@@ -1,9 +1,11 @@
-// Stand-in for UnityEngine.UI.Slider: value kept within min/max (rounded when wholeNumbers); a change through value fires onValueChanged.
+// Stand-in for UnityEngine.UI.Slider: value kept within min/max (rounded when wholeNumbers); a change through value fires onValueChanged;
+// a pointer pressed or dragged on an active, interactable slider sets the value at the pointer, along its rect from left (min) to right (max).
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Slider : Selectable
+    public class Slider : Selectable, IDragHandler
     {
         [System.Serializable]
         public class SliderEvent : UnityEvent<float> { }
@@ -23,6 +25,21 @@ namespace UnityEngine.UI
         public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
 
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+
+        public override void OnPointerDown(PointerEventData eventData) => UpdateDrag(eventData);
+
+        public virtual void OnDrag(PointerEventData eventData) => UpdateDrag(eventData);
+
+        void UpdateDrag(PointerEventData eventData)
+        {
+            if (!IsActive() || !interactable) return;
+            Camera cam = null; // the outermost canvas's: none for an overlay
+            for (var t = transform; t != null; t = t.parent)
+                if (t.GetComponent<Canvas>() is Canvas c) cam = c.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.worldCamera;
+            var rect = (RectTransform)transform;
+            if (rect.rect.width <= 0f || !RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, eventData.position, cam, out var local)) return;
+            value = Mathf.Lerp(m_MinValue, m_MaxValue, Mathf.Clamp01((local.x - rect.rect.x) / rect.rect.width));
+        }
 
         protected virtual void Set(float input, bool sendCallback)
         {

@@ -11,7 +11,8 @@ namespace Game.Tests
 {
     /// <summary>The host's input file from its start: menu buttons and keys lead into the first mission, then the
     /// pointer over a map tile makes it the selected tile through the camera's ray, before and after a pan; a button press
-    /// reaches only a shown button; the pointer over a build-bar button shows its pop-up.</summary>
+    /// reaches only a shown button, a drag only an unlocked slider; the pointer over a build-bar button shows its pop-up, over
+    /// a locked one its unlock hint.</summary>
     public class HostInputTests : EngineTest
     {
         public override void Dispose()
@@ -70,6 +71,35 @@ namespace Game.Tests
 
             Assert.Contains("currency=950 buildings=Turbine:1 ", summary);
             Assert.EndsWith("errors=0 exceptions=0", summary);
+        }
+
+        [Fact]
+        public void ALockedSliderTakesNoDragAndALockedBuildBarButtonsHintIsLogged()
+        {
+            // Normal, chosen in the settings, sets the starting currency to 1000 and locks its slider: the drag to 300 is
+            // refused. Custom, chosen again, unlocks it and keeps Normal's 1000, with which the game starts. On the weather tab
+            // the pointer over the flash freezer's button, locked, shows its unlock hint in the hover pop-up; the log prints it.
+            const string difficulty = "Settings/gameplaySettingsPanel/Difficulty/Dropdown";
+            var log = new StringWriter();
+            var console = System.Console.Out;
+            System.Console.SetOut(log);
+            string summary;
+            try
+            {
+                summary = Run("wait MainMenu\n+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n+1 button MainMenu/settingsButton\n" +
+                              $"+1 button Settings/tabsPanel/Tab(Clone)[1]\n+1 choose {difficulty} 0\n+1 choose {difficulty} 1\n" +
+                              $"+1 slide Settings/gameplaySettingsPanel/SliderSetting(Clone)/Slider 300\n+1 choose {difficulty} 0\n" +
+                              "+1 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[2]/Toggle\n+1 button Settings/acceptButton\n" +
+                              "+1 button MainMenu/newGameButton\nwait Main\n+50 key Escape\n+110 pointer 100 540\n+0 click\n" +
+                              "+30 button WeatherTab\n+10 pointer 960 60\n", 400);
+            }
+            finally { System.Console.SetOut(console); }
+
+            Assert.Contains(" currency=1000 ", summary);
+            Assert.Contains("input line 8: the drag", log.ToString());
+            var hint = Object.FindObjectsOfType<View.Buildings.BuildingButtonUnlockConditionBlocker>(true)
+                .Single(b => b.transform.parent.name == "FlashFreezerButton").UnlockCondition.GetUnlockHoverText();
+            Assert.Contains($"the hover pop-up shows \"{hint}\"", log.ToString());
         }
 
         [Fact]
