@@ -10,7 +10,7 @@ namespace Game.Tests
     /// city with the game's cheats, growing on the river, the island and the volcano the biomes their captured maps keep;
     /// on the island city it builds the nine rocket stages and fills the seedbank with the probe through the seedbank
     /// panel's pan and region buttons; with two happy groups and every building recycled, the rocket launches to the
-    /// ending, whose Continue opens the world map with the island city completed.</summary>
+    /// ending, whose film loads the world map with the island city completed.</summary>
     public class CitiesEndingHostTests : EngineTest
     {
         [Fact]
