@@ -154,7 +154,13 @@ namespace Host
             }
             // The animator or animation the view's script finds among the model's parts.
             if (type is Type.RecyclingSilo or Type.LoadingPort) Child<Animator>(view, "Animator");
-            if (type is Type.Sandbank or Type.MonorailRecyclerStation) Child<Animation>(view, "Animation");
+            if (type is Type.Sandbank or Type.MonorailRecyclerStation)
+            {
+                var animation = Child<Animation>(view, "Animation");
+                if (type == Type.MonorailRecyclerStation) // the doors its script opens and closes by name
+                    foreach (var clip in new[] { "MonorailRecyclingStationOpen", "MonorailRecyclingStationClose" })
+                        animation.AddClip(new AnimationClip { name = clip }, clip);
+            }
             if (view.TryGetComponent<ViewMonorailRecyclingStation>(out var station)) // its vehicle opens to take a building
                 Art(Child<Animation>((Component)typeof(ViewMonorailRecyclingStation).GetField("recyclingMonorailVehiclePrefab", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(station), "Open"));
             // The model's collider, where a ray looks for it: an ability building's to be pressed, a skyscraper's to be seen through.

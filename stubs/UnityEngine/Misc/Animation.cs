@@ -117,6 +117,7 @@ namespace UnityEngine
         }
 
         public AnimationClip GetClip(string name) => this[name]?.clip;
+        public void AddClip(AnimationClip clip, string newName) => m_States[newName] = new AnimationState { clip = clip, name = newName };
 
         public bool Play() => m_Clip != null && Play(m_Clip.name);
         public bool Play(string animation)
