@@ -57,12 +57,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheCombustionPlantUnlocksAfterTheCloudSeedersUnlockAndTheDehumidifierAfterTheDroneRecyclesAnEmptiedDredger()
+        public void TheCombustionPlantUnlocksAfterTheCloudSeedersUnlockAndTheDehumidifierAfterTheMonorailVehicleRecyclesAnEmptiedDredger()
         {
             // host/play/unlocks-later.txt: the campaign shortened with the game's cheats, the unlocks by play. On the tropical
             // island the combustion plant (a show condition only) is hovered while its blocker waits for the cloud seeder's
-            // unlock to play out, then placed; on the polar volcano the air recycler's drone recycles an emptied dredger by
-            // a standalone beacon, and the dehumidifier is placed.
+            // unlock to play out, then placed; on the polar volcano the monorail recycler's vehicle recycles an emptied
+            // dredger by a beacon on a pylon, and the dehumidifier is placed.
             var input = Path.Combine(Repository(), "host", "play", "unlocks-later.txt");
             bool combustionPlant = false;
             System.Action watch = () => combustionPlant |= UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Main" &&
@@ -75,6 +75,8 @@ namespace Game.Tests
             Assert.True(combustionPlant);
             Assert.Contains("mission=PolarVolcano tier=3 ", summary);
             Assert.Contains("Dehumidifier:1", summary);
+            Assert.Contains("MonorailRecyclerStation:1", summary);
+            Assert.DoesNotContain("UnderseaDredger", summary);
             Assert.EndsWith("errors=0 exceptions=0", summary);
             Assert.True(Controller.GameController.Instance.GameState.buildingUnlocksAuxState.hasRemovedOneFullyEmptyDredger);
             var unlocked = CampaignStateManager.Instance.PlayerProfileState.metaProgressState.unlockedBuildings;
