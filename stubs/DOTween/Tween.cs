@@ -211,6 +211,8 @@ namespace DG.Tweening
                     var c = item.tween;
                     if (c.complete || !c.active) continue;
                     float local = p - item.time;
+                    // At the sequence's end every child reaches its own end: (time + length) - time can fall short in floats.
+                    if (pos >= duration && c.loops >= 0) local = c.FullDuration;
                     if (local < c.delay) continue;
                     c.Begin();
                     c.GotoFull(Math.Min(local - c.delay, c.FullDuration - c.delay), callbacks);
