@@ -41,6 +41,7 @@ namespace Host
             var ui = UiRoot<UIHandler>("UI");
             var canvas = ScreenCanvas(ui);
             ui.canvasScaler = ui.gameObject.AddComponent<CanvasScaler>();
+            ui.canvasScaler.referenceResolution = new Vector2(1920f, 1080f); // the screen's: the HUD is laid out for it
             ui.canvasGroup = ui.uiCanvas = canvas;
             ui.mainCamera = Camera.main.gameObject;
             GameCamera(Camera.main);
@@ -219,7 +220,12 @@ namespace Host
             foreach (var f in typeof(ParticleEffectsHandler).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
                 if (f.FieldType == typeof(ParticleSystem)) f.SetValue(effects, Prefab<ParticleSystem>(f.Name));
             Root<AchievementsHandler>("AchievementsHandler").achievementPlatform = new SteamAchievements();
-            Add<UiTweener>(Place(Ui<AnimalNotification>(ui, "AnimalNotification"), 0.5f, 1f, 0f, -100f)).gameObject.AddComponent<HorizontalLayoutGroup>();
+            // The animal notification in a row along the top: the group's icon, the message, its "go to" and close buttons.
+            var notification = Place(Ui<AnimalNotification>(ui, "AnimalNotification"), 0.5f, 1f, 0f, -100f);
+            Add<UiTweener>(notification).gameObject.AddComponent<HorizontalLayoutGroup>().childAlignment = TextAnchor.MiddleCenter;
+            Set(notification, "icon", Size(Ui<Image>(notification, "icon"), 60f, 60f));
+            Set(notification, "message", Size(Text(notification, "message"), 400f, 60f));
+            foreach (var button in new[] { "gotoButton", "closeButton" }) Set(notification, button, Size(Ui<Button>(notification, button), 100f, 60f));
 
             foreach (var root in new Component[] { ui, tutorial, cutscene, messages, progression })
                 Fill(root);

@@ -66,27 +66,65 @@ namespace Host
                 [AnimalNeed.State.Ideal] = new ColorHandler.HappinessColorBlock { fill = Color.green },
             });
             Set(ui, "animalGroupPanelPrefab", GroupPanel(Prefabs(), "AnimalGroupPanel"));
-            var dock = Ui<AnimalNeedsDock>(ui, "AnimalNeedsDock");
+            // The dock at the screen's left: the list of the groups' buttons, or the chosen group's panel with its buttons below
+            // it; the toggle at its top right. It starts slid off the left edge by the list's width (its collapsed place), the
+            // toggle showing beside it; shown, it slides in and its content grows; hidden in place, its content shrinks.
+            var dock = Place(Size(Ui<AnimalNeedsDock>(ui, "AnimalNeedsDock"), 437f, 540f), 0f, 0.5f);
+            ((RectTransform)dock.transform).pivot = new Vector2(0f, 0.5f);
             dock.gameObject.AddComponent<UiTweener>().startsHidden = true;
+            Set(Add<Utils.UiAnimation.Animations.OnShow.SlideOnShow>(dock), "hiddenOffset", new Vector2(-437f, 0f));
+            var content = Stretch(Ui<RectTransform>(dock, "Content"));
+            Add<Utils.UiAnimation.Animations.OnShow.GrowOnShow>(dock).toAnimate = content;
             ui.animalDock = dock.gameObject;
+            var list = Corner(Ui<RectTransform>(content, "ScrollViewHolder"), 416f, 460f);
+            var scroll = Stretch(Ui<RectTransform>(list, "ScrollView"));
+            Set(dock, "scrollViewHolder", list);
+            Set(dock, "scrollView", scroll.gameObject);
+            Set(dock, "buttonParent", Stretch(Ui<VerticalLayoutGroup>(scroll, "buttonParent")).transform);
             var button = Ui<AnimalGroupButton>(Prefabs(), "AnimalGroupButton");
+            var row = (RectTransform)button.transform; // a row as wide as the list (none while the list is closed to nothing)
+            row.anchorMin = new Vector2(0f, 1f);
+            row.anchorMax = Vector2.one;
+            row.sizeDelta = new Vector2(0f, 60f);
             button.gameObject.AddComponent<Button>();
             FontText(button, "Name");
-            foreach (var field in new[] { "happiness", "flash", "icon" })
+            foreach (var (field, x) in new[] { ("happiness", 1f), ("icon", 0f) }) // the icons at its ends name what they show
             {
-                var image = Ui<Image>(button, field);
-                image.gameObject.AddComponent<IconHover>();
+                var image = Place(Size(Ui<Image>(button, field), 40f, 40f), x, 0.5f, 30f - 60f * x);
+                Add<IconHover>(image);
                 Set(button, field, image);
             }
+            var flash = Stretch(Ui<Image>(button, "flash"));
+            flash.raycastTarget = false; // art over the button
+            Set(button, "flash", flash);
             Set(dock, "groupButtonPrefab", Fill(button));
-            Set(dock, "infoPanel", GroupPanel(dock, "InfoPanel"));
+            var infoHolder = Corner(Ui<RectTransform>(content, "InfoPanelHolder"), 0f, 460f);
+            Set(dock, "infoPanelHolder", infoHolder);
+            var info = GroupPanel(infoHolder, "InfoPanel");
+            Set(dock, "infoPanel", info);
+            // The chosen group's dismiss, relocate and next buttons in a row under its panel; dismiss and relocate act through
+            // the panel.
+            var extra = Place(Size(Ui<HorizontalLayoutGroup>(infoHolder, "InfoPanelButtons"), 400f, 60f), 0f, 0f, 200f, 40f);
+            Set(dock, "infoPanelButtons", extra.gameObject);
+            dock.dismissButton = Size(Ui<Button>(extra, "dismissButton"), 120f, 50f);
+            UnityEventTools.AddPersistentListener(dock.dismissButton.onClick, info.DismissAnimalHerd);
+            dock.dismissFill = Stretch(Ui<Image>(dock.dismissButton, "Fill"));
+            dock.dismissFill.raycastTarget = false;
+            dock.relocateButton = Size(Ui<Button>(extra, "relocateButton"), 120f, 50f);
+            UnityEventTools.AddPersistentListener(dock.relocateButton.onClick, info.MoveAnimalHerd);
+            dock.relocateButton.targetGraphic = dock.relocateButton.gameObject.AddComponent<Image>(); // its hover tints it
+            dock.relocateHover = Add<IconHover>(dock.relocateButton);
+            dock.relocateCost = Text(dock.relocateButton, "Cost");
+            var next = Size(Ui<Button>(extra, "nextAnimalButton"), 120f, 50f);
+            UnityEventTools.AddPersistentListener(next.onClick, dock.SelectNextAnimal);
+            Set(dock, "nextAnimalButton", next);
+            var toggle = Place(Size(Ui<RectTransform>(dock, "CloseButtonHolder"), 60f, 60f), 1f, 1f);
+            toggle.pivot = Vector2.one;
+            UnityEventTools.AddPersistentListener(Stretch(Ui<Button>(toggle, "ToggleButton")).onClick, dock.ToggleVisibility);
+            Set(dock, "closeButtonHolder", toggle);
             Set(dock, "sortSprites", new Sprite[(int)AnimalNeedsDock.SortBy.Count]);
             Set(dock, "animalGroupCount", Text(Ui<RectTransform>(dock, "GroupCount"), "Count")); // its holder hides as the dock expands
             Fill(dock);
-            // The chosen group's dismiss and relocate buttons act through its panel.
-            var info = (AnimalGroupPanel)Get(dock, "infoPanel");
-            UnityEventTools.AddPersistentListener(dock.dismissButton.onClick, info.DismissAnimalHerd);
-            UnityEventTools.AddPersistentListener(dock.relocateButton.onClick, info.MoveAnimalHerd);
 
             // The animal goal pop-up (the lure's choice of animal, its scans' results) on the tier-3 dial, and on the city's
             // dial (shown at tier 3) the panel whose click opens it.
@@ -158,6 +196,14 @@ namespace Host
             Set(need, "typesIconPrefab", icon.gameObject);
             Set(panel, "needsTilePrefab", Fill(need));
             return Fill(panel);
+        }
+
+        /// <summary>A part of the dock at its top left, under the title, of that size.</summary>
+        static RectTransform Corner(RectTransform part, float width, float height)
+        {
+            Place(Size(part, width, height), 0f, 1f, 10f, -70f);
+            part.pivot = new Vector2(0f, 1f);
+            return part;
         }
 
         /// <summary>An animal's blank model: a renderer with a blank material.</summary>
