@@ -1,8 +1,10 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Controller;
 using Global;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.LowLevel;
 using UnityEngine.UI;
@@ -14,7 +16,7 @@ namespace Game.Tests
 {
     /// <summary>Wildlife from the host's start: on the first mission, once the cheat restores the greenery and the rivers,
     /// groups of the mission's animals spawn, show on the map and in the HUD's dock, their happiness moves to what their
-    /// territory's needs give, and a click on one of the animals opens the group's panel; with the observatory placed at tier
+    /// territory's needs give, the dock's toggle opens and closes it, and a click on one of the animals opens the group's panel; with the observatory placed at tier
     /// 3, the panel's relocate button and a click on a tile move the group there.</summary>
     public class WildlifeHostTests : EngineTest
     {
@@ -40,6 +42,20 @@ namespace Game.Tests
             Frames(1);
             Mouse.current.SetButton(button, false);
             Frames(2);
+        }
+
+        /// <summary>A player's click on a button: the pointer at its place, where the event system's hit test finds it in front.</summary>
+        static void Press(Button button)
+        {
+            var corners = new Vector3[4];
+            ((RectTransform)button.transform).GetWorldCorners(corners);
+            var point = (Vector2)(corners[0] + corners[2]) / 2f;
+            var hits = new List<RaycastResult>();
+            EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = point }, hits);
+            Assert.True(hits.Count > 0 && hits[0].gameObject.GetComponentInParent<Button>() == button, $"{button.name} is not in front at {point}");
+            Mouse.current.SetPosition(point);
+            Frames(1);
+            button.OnPointerClick(new PointerEventData(EventSystem.current) { position = point });
         }
 
         [Fact]
@@ -71,15 +87,22 @@ namespace Game.Tests
             Assert.Equal(Mathf.Sign(moving.GetTargetHappiness() - before), Mathf.Sign(moved));
             Assert.InRange(Mathf.Abs(moved), 0.001f, moving.Data.happinessUpdateSpeed * 3.5f);
 
-            // Its button in the dock shows its panel and brings the view to it; a right click lets it go.
+            // The dock's toggle opens it; its button shows its panel and brings the view to it; a right click lets it go, and
+            // the toggle closes the dock.
             var dock = AnimalNeedsDock.Instance;
             var panel = dock.GetComponentInChildren<AnimalGroupPanel>(true);
-            dock.GetComponentsInChildren<AnimalGroupButton>().First(b => b.TargetAnimalGroup == view).GetComponent<Button>().OnPointerClick(null);
+            var toggle = dock.transform.Find("CloseButtonHolder/ToggleButton").GetComponent<Button>();
+            Press(toggle);
+            Frames(30);
+            Press(dock.GetComponentsInChildren<AnimalGroupButton>().First(b => b.TargetAnimalGroup == view).GetComponent<Button>());
             Frames(60);
             Assert.Same(view, SelectionHandler.Instance.CurrentlySelectedAnimalGroup);
             Assert.Same(view, panel.TargetGroup);
             Click(MouseButton.Right);
             Assert.Null(SelectionHandler.Instance.CurrentlySelectedAnimalGroup);
+            Press(toggle);
+            Frames(30);
+            Assert.True(dock.Collapsed);
 
             // The pointer over one of its animals on the map (one no pop-up covers), then a click: the group is chosen again.
             Mouse.current.SetPosition(view.Animals.Select(a => (Vector2)Camera.main.WorldToScreenPoint(a.animalModel.position)).First(p => !SelectionHandler.Instance.IsOverUI(p)));
@@ -90,7 +113,8 @@ namespace Game.Tests
             Assert.Same(view, panel.TargetGroup);
 
             // Relocate, then the pointer over a tile the group may move to (its line shows green) and a click.
-            dock.relocateButton.OnPointerClick(null);
+            Frames(30);
+            Press(dock.relocateButton);
             Frames(2);
             var move = (Model.Abilities.MoveAnimalGroup)SelectionHandler.Instance.CurrentlySelectedAbility;
             var home = group.TerritoryCenterInt;
