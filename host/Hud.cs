@@ -220,12 +220,13 @@ namespace Host
             foreach (var f in typeof(ParticleEffectsHandler).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
                 if (f.FieldType == typeof(ParticleSystem)) f.SetValue(effects, Prefab<ParticleSystem>(f.Name));
             Root<AchievementsHandler>("AchievementsHandler").achievementPlatform = new SteamAchievements();
-            // The animal notification in a row along the top: the group's icon, the message, its "go to" and close buttons.
-            var notification = Place(Ui<AnimalNotification>(ui, "AnimalNotification"), 0.5f, 1f, 0f, -100f);
-            Add<UiTweener>(notification).gameObject.AddComponent<HorizontalLayoutGroup>().childAlignment = TextAnchor.MiddleCenter;
+            // The animal notification in a column at the top right, above the tutorial panel: the group's icon, the message, its
+            // "go to" and close buttons.
+            var notification = Place(Size(Ui<AnimalNotification>(ui, "AnimalNotification"), 200f, 240f), 1f, 1f, -110f, -250f);
+            Add<UiTweener>(notification).gameObject.AddComponent<VerticalLayoutGroup>().childAlignment = TextAnchor.MiddleCenter;
             Set(notification, "icon", Size(Ui<Image>(notification, "icon"), 60f, 60f));
-            Set(notification, "message", Size(Text(notification, "message"), 400f, 60f));
-            foreach (var button in new[] { "gotoButton", "closeButton" }) Set(notification, button, Size(Ui<Button>(notification, button), 100f, 60f));
+            Set(notification, "message", Size(Text(notification, "message"), 200f, 60f));
+            foreach (var button in new[] { "gotoButton", "closeButton" }) Set(notification, button, Size(Ui<Button>(notification, button), 160f, 50f));
 
             foreach (var root in new Component[] { ui, tutorial, cutscene, messages, progression })
                 Fill(root);
