@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using Controller;
@@ -18,13 +17,8 @@ namespace Game.Tests
         public void APlayerEndsTheAnimalTutorialAnswersTheNotificationsAndRelocatesAndDismissesGroupsFromTheDock()
         {
             var input = Path.Combine(Repository(), "host", "play", "animals.txt");
-            var log = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(log);
-            string summary;
-            try { summary = Host.Program.Run("--input", input, "--frames", "2600", "--dt", "0.05", "--data", DataPath); }
-            finally { Console.SetOut(console); }
-            var lines = log.ToString().Split('\n');
+            var summary = Logged(() => Host.Program.Run("--input", input, "--frames", "2600", "--dt", "0.05", "--data", DataPath), out var log);
+            var lines = log.Split('\n');
             Assert.EndsWith("errors=0 exceptions=0", summary);
             Assert.DoesNotContain(lines, l => l.Contains(" reaches ") || l.Contains("no shown"));
 

@@ -115,6 +115,16 @@ wait Main
             return dir.FullName;
         }
 
+        /// <summary>What <paramref name="run"/> returns, with what the host printed meanwhile in <paramref name="log"/>.</summary>
+        protected static string Logged(Func<string> run, out string log)
+        {
+            var writer = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(writer);
+            try { return run(); }
+            finally { Console.SetOut(console); log = writer.ToString(); }
+        }
+
         /// <summary>Runs <paramref name="frames"/> frames of <paramref name="dt"/> seconds each.</summary>
         protected static void Frames(int frames, float dt = 1f / 60f)
         {

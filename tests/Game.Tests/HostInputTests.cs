@@ -80,26 +80,18 @@ namespace Game.Tests
             // refused. Custom, chosen again, unlocks it and keeps Normal's 1000, with which the game starts. On the weather tab
             // the pointer over the flash freezer's button, locked, shows its unlock hint in the hover pop-up; the log prints it.
             const string difficulty = "Settings/gameplaySettingsPanel/Difficulty/Dropdown";
-            var log = new StringWriter();
-            var console = System.Console.Out;
-            System.Console.SetOut(log);
-            string summary;
-            try
-            {
-                summary = Run("wait MainMenu\n+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n+1 button MainMenu/settingsButton\n" +
-                              $"+1 button Settings/tabsPanel/Tab(Clone)[1]\n+1 choose {difficulty} 0\n+1 choose {difficulty} 1\n" +
-                              $"+1 slide Settings/gameplaySettingsPanel/SliderSetting(Clone)/Slider 300\n+1 choose {difficulty} 0\n" +
-                              "+1 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[2]/Toggle\n+1 button Settings/acceptButton\n" +
-                              "+1 button MainMenu/newGameButton\nwait Main\n+50 key Escape\n+110 pointer 100 540\n+0 click\n" +
-                              "+30 button WeatherTab\n+10 pointer 960 60\n", 400);
-            }
-            finally { System.Console.SetOut(console); }
+            var summary = Logged(() => Run("wait MainMenu\n+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n+1 button MainMenu/settingsButton\n" +
+                          $"+1 button Settings/tabsPanel/Tab(Clone)[1]\n+1 choose {difficulty} 0\n+1 choose {difficulty} 1\n" +
+                          $"+1 slide Settings/gameplaySettingsPanel/SliderSetting(Clone)/Slider 300\n+1 choose {difficulty} 0\n" +
+                          "+1 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[2]/Toggle\n+1 button Settings/acceptButton\n" +
+                          "+1 button MainMenu/newGameButton\nwait Main\n+50 key Escape\n+110 pointer 100 540\n+0 click\n" +
+                          "+30 button WeatherTab\n+10 pointer 960 60\n", 400), out var log);
 
             Assert.Contains(" currency=1000 ", summary);
-            Assert.Contains("input line 8: the drag", log.ToString());
+            Assert.Contains("input line 8: the drag", log);
             var hint = Object.FindObjectsOfType<View.Buildings.BuildingButtonUnlockConditionBlocker>(true)
                 .Single(b => b.transform.parent.name == "FlashFreezerButton").UnlockCondition.GetUnlockHoverText();
-            Assert.Contains($"the hover pop-up shows \"{hint}\"", log.ToString());
+            Assert.Contains($"the hover pop-up shows \"{hint}\"", log);
         }
 
         [Fact]

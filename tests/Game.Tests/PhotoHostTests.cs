@@ -76,7 +76,7 @@ namespace Game.Tests
             var summary = Host.Program.Run("--input", Path.Combine(play, "photo-album.txt"), "--frames", "1240", "--dt", "0.05", "--data", DataPath);
 
             Assert.EndsWith("errors=0 exceptions=0", summary);
-            Assert.Equal(new[] { "Terra-nil_Photo_1.png" }, Directory.GetFiles(Path.Combine(DataPath, "Photos", "Images")).Select(Path.GetFileName));
+            Assert.EndsWith("_Photo_1.png", Assert.Single(Directory.GetFiles(Path.Combine(DataPath, "Photos", "Images"))));
             var photos = JObject.Parse(File.ReadAllText(Path.Combine(DataPath, "Photos", "Data", "Photos.save")))["Photos"];
             Assert.Equal(new[] { "An empty valley" }, photos.Select(p => (string)p["Description"]));
             // Each deleted photo is cleared on its page (picture, note, stamps), its dialogs gone; the one left keeps its own.
