@@ -3,7 +3,8 @@
 // A line: "<frame> <verb> args" (frame absolute from the start, or "+N" after the previous line fired), or
 // "wait <Scene>" (the following lines wait until that scene has loaded and the loading screen is done). "#" starts a
 // comment. Verbs: key <Key>, hold <Key> <frames>, pointer <x> <y>, tile <x> <z>, click [left|right] [frames] (the
-// button held that many frames, 1 by default), scroll <delta>,
+// button held that many frames, 1 by default; with the pointer off the screen, e.g. over a tile beyond its edge, the click
+// reaches nothing and the host says so), scroll <delta>,
 // button <path> and toggle <path> (the pointer moves to the object's place and clicks there: the event system's hit test
 // decides what the click reaches; an object hidden, off the screen or covered is not reached, and the host says so),
 // choose <path> <N> (the dropdown clicked open, then its Nth option from 0 clicked in the list), type <path> <text> (into
@@ -116,10 +117,16 @@ namespace Host
                 case "tile":
                     mouse.SetPosition(TileOnScreen(int.Parse(w[1], CultureInfo.InvariantCulture), int.Parse(w[2], CultureInfo.InvariantCulture)));
                     var point = mouse.position.ReadValue();
-                    if (point.x < 0f || point.y < 0f || point.x >= Screen.width || point.y >= Screen.height)
-                        Console.WriteLine($"[host] input line {line.Number}: tile {w[1]} {w[2]} is off the screen, at {point}");
+                    if (!OnScreen(point))
+                        Console.WriteLine($"[host] input line {line.Number}: tile {w[1]} {w[2]} is off the screen, at {point}: no click reaches it");
                     break;
                 case "click":
+                    var at = mouse.position.ReadValue();
+                    if (!OnScreen(at))
+                    {
+                        Console.WriteLine($"[host] input line {line.Number}: the click at {at} is off the screen: it reaches nothing");
+                        break;
+                    }
                     var button = w.Length > 1 && w[1] == "right" ? MouseButton.Right : MouseButton.Left;
                     mouse.SetButton(button, true);
                     Later(frame + (w.Length > 2 ? int.Parse(w[2], CultureInfo.InvariantCulture) : 1), () =>
@@ -199,11 +206,13 @@ namespace Host
         {
             var point = PlaceOf(line, target, along);
             Mouse.current.SetPosition(point);
-            var hit = point.x >= 0f && point.y >= 0f && point.x < Screen.width && point.y < Screen.height ? UiUnderPointer(point) : null;
+            var hit = OnScreen(point) ? UiUnderPointer(point) : null;
             if (hit && PointerHandler(hit) == PointerHandler(target)) return hit;
             Console.WriteLine($"[host] input line {line.Number}: the {act} at {target.name}'s place {point} reaches " + (hit ? PathOf(hit.transform) : "nothing"));
             return null;
         }
+
+        static bool OnScreen(Vector2 point) => point.x >= 0f && point.y >= 0f && point.x < Screen.width && point.y < Screen.height;
 
         static Vector2 PlaceOf(Line line, GameObject target, float along)
         {

@@ -89,13 +89,13 @@ namespace Settings {
             // unlocks every widget and changes no values.
             if (dso.localizedNameKey.ToLower().Contains("custom")) {
                 foreach (var widget in transform.parent
-                             .GetComponentsInChildren<SettingsUIWidget>()) {
+                             .GetComponentsInChildren<SettingsUIWidget>(true)) {
                     widget.SetInteractable(true);
                 }
             }
             else {
                 foreach (var widget in transform.parent
-                             .GetComponentsInChildren<SettingsUIWidget>()) {
+                             .GetComponentsInChildren<SettingsUIWidget>(true)) {
                     // Only widgets whose key matches an entry in the preset are set and locked;
                     // unmatched widgets keep their value and interactable state.
                     foreach (var n in dso.difficultySettings) {

@@ -17,7 +17,8 @@ namespace Game.Tests
     {
         // A new profile with tutorials off (the lower-left quarter of the first map is flat wasteland before the tutorial
         // is played).
-        const string FirstMission = NewGameWithoutTutorials + @"# tier 1: power, soil, greenery
+        const string FirstMission = NewGameWithoutTutorials + @"# the view panned down to the map's corner; tier 1: power, soil, greenery
++1 hold S 8
 +10 button TurbineButton
 +3 tile 8 8
 +3 click

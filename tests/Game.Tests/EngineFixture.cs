@@ -58,23 +58,24 @@ wait Main
 +1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
 ";
 
-        /// <summary>The host's input for a new profile with tutorials off at twenty frames a second: the intro film skipped
-        /// (the game takes keys 2 s after the scene starts), its handbook closed through the blocker (a press counts 3 s after
-        /// the book opens), and a difficulty chosen.</summary>
+        /// <summary>The host's input for a new profile with tutorials off at twenty frames a second: in the settings Custom
+        /// chosen (Normal keeps the tutorials on), which is the game's difficulty, so no intro film plays; the handbook the game
+        /// opens closed with the back key (taken 2 s after the scene starts), the view panned from the map's middle to its near
+        /// corner.</summary>
         protected const string NewGameWithoutTutorials = @"wait MainMenu
 +1 button ProfileSelect/Slots/0
 +1 button ProfileSelect/Slots/0
 +1 button MainMenu/settingsButton
 +1 button Settings/tabsPanel/Tab(Clone)[1]
++1 choose Settings/gameplaySettingsPanel/Difficulty/Dropdown 0
 +1 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[2]/Toggle
 +1 button Settings/acceptButton
 +1 button MainMenu/newGameButton
 wait Main
 +50 key Escape
-+110 pointer 100 540
-+0 click
-+30 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[0]
-+1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
++1 hold S 36
++19 hold D 11
++121 pointer 960 540
 ";
 
         /// <summary>In play at twenty frames a second, the pause menu's options: on the gameplay tab the Nth toggle (from 0;

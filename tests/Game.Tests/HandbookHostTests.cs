@@ -127,7 +127,7 @@ namespace Game.Tests
             Assert.Equal("errors=0", Play("+30 pointer 960 540\n" + Cluster(24, 20) + Cluster(20, 5) + Cluster(6, 20)
                 + Irrigator(26, 16) + Irrigator(22, 8) + Irrigator(8, 16) + Cluster(14, 29) + Irrigator(12, 24)
                 + "+5 button IrrigatorButton\n+1 key R\n+3 key R\n+3 tile 19 23\n+1 click\n" + Drop
-                + "+5 hold S 12\n+5 hold A 8\n" + Cluster(6, 5) + Irrigator(1, 1) + Irrigator(12, 2), 600));
+                + "+5 hold S 12\n+5 hold A 8\n" + Cluster(6, 5) + Irrigator(1, 1) + Irrigator(12, 3), 600));
             Assert.True(GameController.Instance.GameState.progressionState.Tier1Progress >= 0.299f);
             Assert.False(tutorial.TutorialInProgress);
             Assert.IsType<DefaultInteractionMode>(GameController.Instance.CurrentInteractionMode);

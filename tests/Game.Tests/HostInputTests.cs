@@ -74,21 +74,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AClickWithThePointerOverATileOffTheScreenPlacesNothing()
+        {
+            // The turbine held, the pointer over the map's far corner, beyond the screen's edge: the click reaches nothing.
+            var summary = Logged(() => Run(NewGameWithoutTutorials + "+20 button TurbineButton\n+3 tile 60 60\n+3 click\n", 420), out var log);
+
+            Assert.Contains("currency=1000 buildings= ", summary);
+            Assert.Contains("input line 16: tile 60 60 is off the screen", log);
+            Assert.Contains("input line 17: the click at", log);
+        }
+
+        [Fact]
         public void ALockedSliderTakesNoDragAndALockedBuildBarButtonsHintIsLogged()
         {
-            // Normal, chosen in the settings, sets the starting currency to 1000 and locks its slider: the drag to 300 is
-            // refused. Custom, chosen again, unlocks it and keeps Normal's 1000, with which the game starts. On the weather tab
+            // A new profile's settings open with Normal, which sets the starting currency to 1000 and locks its slider
+            // though its tab was hidden: the drag to 300 is refused; so it is with Normal chosen from the dropdown. Custom,
+            // chosen again, unlocks it and keeps Normal's 1000, with which the game starts. On the weather tab
             // the pointer over the flash freezer's button, locked, shows its unlock hint in the hover pop-up; the log prints it.
             const string difficulty = "Settings/gameplaySettingsPanel/Difficulty/Dropdown";
+            const string currency = "Settings/gameplaySettingsPanel/SliderSetting(Clone)/Slider";
             var summary = Logged(() => Run("wait MainMenu\n+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n+1 button MainMenu/settingsButton\n" +
-                          $"+1 button Settings/tabsPanel/Tab(Clone)[1]\n+1 choose {difficulty} 0\n+1 choose {difficulty} 1\n" +
-                          $"+1 slide Settings/gameplaySettingsPanel/SliderSetting(Clone)/Slider 300\n+1 choose {difficulty} 0\n" +
+                          $"+1 button Settings/tabsPanel/Tab(Clone)[1]\n+1 slide {currency} 300\n+1 choose {difficulty} 0\n" +
+                          $"+1 choose {difficulty} 1\n+1 slide {currency} 300\n+1 choose {difficulty} 0\n" +
                           "+1 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[2]/Toggle\n+1 button Settings/acceptButton\n" +
                           "+1 button MainMenu/newGameButton\nwait Main\n+50 key Escape\n+110 pointer 100 540\n+0 click\n" +
                           "+30 button WeatherTab\n+10 pointer 960 60\n", 400), out var log);
 
             Assert.Contains(" currency=1000 ", summary);
-            Assert.Contains("input line 8: the drag", log);
+            Assert.Contains("input line 6: the drag", log);
+            Assert.Contains("input line 9: the drag", log);
             var hint = Object.FindObjectsOfType<View.Buildings.BuildingButtonUnlockConditionBlocker>(true)
                 .Single(b => b.transform.parent.name == "FlashFreezerButton").UnlockCondition.GetUnlockHoverText();
             Assert.Contains($"the hover pop-up shows \"{hint}\"", log);

@@ -15,8 +15,8 @@ namespace Game.Tests
     /// the settings and continues the autosave.</summary>
     public class MenuHostTests : EngineTest
     {
-        // Three profiles; slot 0 deleted; slot 1 chosen, its starting currency set and tutorials off; a new game (intro
-        // skipped, its handbook's blocker pressed, Normal chosen); paused: saved without a name and as "My game", which is then loaded; paused again: the
+        // Three profiles; slot 0 deleted; slot 1 chosen, Custom, its starting currency set and tutorials off; a new game (its
+        // handbook closed); paused: saved without a name and as "My game", which is then loaded; paused again: the
         // options' master volume and first key binding changed and accepted.
         const string FirstRun = @"
 wait MainMenu
@@ -28,17 +28,14 @@ wait MainMenu
 +25 button ProfileSelect/Slots/1
 +1 button MainMenu/settingsButton
 +1 button Settings/tabsPanel/Tab(Clone)[1]
++1 choose Settings/gameplaySettingsPanel/Difficulty/Dropdown 0
 +1 slide Settings/gameplaySettingsPanel/SliderSetting(Clone)/Slider 1500
 +1 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[2]/Toggle
 +1 button Settings/acceptButton
 +1 button MainMenu/newGameButton
 wait Main
 +50 key Escape
-+110 pointer 100 540
-+0 click
-+30 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[1]
-+1 button UI/SafeArea/DifficultySelectPanel/ConfirmButton
-+25 key Escape
++166 key Escape
 +5 button PauseMenu/saveButton
 +5 type SaveMenu/SaveName
 +1 button SaveMenu/saveButton

@@ -47,6 +47,9 @@ namespace Game.Tests
 +20 button HandbookStateManager/Title
 +20 button HandbookStateManager/Tabs/PhotosTab
 ");
+            // As in a new process: the cheats the other test opened start closed (T, held to open them, would end the intro
+            // that the settings' difficulty skipped).
+            typeof(Lib.Debug.DebugUtils).GetField("_canUseCheats", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
             var summary = Host.Program.Run("--input", file, "--frames", "970", "--dt", "0.05", "--data", DataPath);
 
             Assert.Contains("buildings=Turbine:2", summary);

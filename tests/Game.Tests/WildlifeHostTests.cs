@@ -20,11 +20,12 @@ namespace Game.Tests
     /// 3, the panel's relocate button and a click on a tile move the group there.</summary>
     public class WildlifeHostTests : EngineTest
     {
-        // A new profile with tutorials off, at 60 frames a second: the intro skipped, its handbook's blocker pressed.
+        // A new profile with Custom and tutorials off, at 60 frames a second: the handbook the game opens closed, the view
+        // panned to the map's near corner.
         const string Opening = "wait MainMenu\n+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n+1 button MainMenu/settingsButton\n" +
-                               "+10 button Settings/tabsPanel/Tab(Clone)[1]\n+10 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[2]/Toggle\n" +
-                               "+10 button Settings/acceptButton\n+10 button MainMenu/newGameButton\nwait Main\n+150 key Escape\n+310 pointer 100 540\n+0 click\n" +
-                               "+90 button UI/SafeArea/DifficultySelectPanel/difficultyButtonsParent/DifficultySelectButton(Clone)[0]\n+10 button ConfirmButton\n";
+                               "+10 button Settings/tabsPanel/Tab(Clone)[1]\n+10 choose Settings/gameplaySettingsPanel/Difficulty/Dropdown 0\n" +
+                               "+10 toggle Settings/gameplaySettingsPanel/ToggleSetting(Clone)[2]/Toggle\n" +
+                               "+10 button Settings/acceptButton\n+10 button MainMenu/newGameButton\nwait Main\n+150 key Escape\n+1 hold S 118\n+107 hold D 11\n+302 pointer 960 540\n";
         const string Greenery = "+30 hold RightShift 10\n+0 hold T 5\n+0 hold N 5\n+30 hold RightShift 5\n+1 key G\n" + // cheats on, then right Shift+G
                                 "+900 key Escape\n"; // closes the handbook that tier 2 opens
         const string Observatory = "+1500 hold RightShift 5\n+1 key Digit3\n+900 key Escape\n+60 key Digit3\n" + // tier 3 by its cheat, its tab

@@ -14,8 +14,8 @@ namespace Game.Tests
     public class WildlifeLureHostTests : EngineTest
     {
         // A new profile; on the city, cheats on, tiers 2 and 3 (each opens the handbook, Escape closes it), the greenery
-        // restored (right Shift+G), the tier-3 tab; the view panned (A, W) over the greenery in the north-west.
-        const string Script = @"wait MainMenu
+        // restored (right Shift+G), the tier-3 tab.
+        internal const string CityAtTier3 = @"wait MainMenu
 +1 button ProfileSelect/Slots/0
 +1 button ProfileSelect/Slots/0
 wait Main
@@ -31,7 +31,10 @@ wait Main
 +100 hold RightShift 2
 +1 key G
 +100 key Digit3
-+10 hold A 40
+";
+
+        // The view panned (A, W) over the greenery in the north-west.
+        const string Script = CityAtTier3 + @"+10 hold A 40
 +0 hold W 20
 +50 button AnimalObservatoryButton
 +3 tile 16 60

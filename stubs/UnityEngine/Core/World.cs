@@ -173,9 +173,17 @@ namespace UnityEngine
             foreach (var mb in Behaviours.ToArray())
             {
                 var m = pick(mb.m_Messages);
-                if (m == null || !mb.m_Started || mb.m_Destroyed || !mb.isActiveAndEnabled || mb.m_DestroyQueued || mb.m_GameObject.m_DestroyQueued) continue; // destroyed this frame: no more messages
+                if (m == null || !mb.m_Started || mb.m_Destroyed || !mb.isActiveAndEnabled || mb.m_DestroyQueued || Going(mb.m_GameObject)) continue; // destroyed this frame: no more messages
                 Call(mb, m);
             }
+        }
+
+        // The object or one above it is to be destroyed at the end of this frame, which takes the object with it.
+        static bool Going(GameObject go)
+        {
+            for (var t = go.m_Transform; t != null; t = t.m_Parent)
+                if (t.m_GameObject.m_DestroyQueued) return true;
+            return go.m_DestroyQueued;
         }
 
         internal static void SendApplicationQuit()

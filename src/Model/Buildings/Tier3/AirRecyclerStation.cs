@@ -41,7 +41,12 @@ namespace Model.Buildings.Tier3
             var thisTile = MapController.Instance.MapState.GetTile(x, z);
             // Must be recorded here, before the deltas are applied and the tile changes.
             originalType = thisTile.oldType;
-            var deltaClear = new Delta(thisTile, thisTile.oldType);
+            // The clear is built on the tile the station will stand on: on CoastalCity that is the
+            // tile RunPreCommandPlacementLogic moves it to, so the tile clicked keeps its ground.
+            var clearedTile = GameController.Instance.Mission == Mission.CoastalCity
+                ? MapController.Instance.MapState.GetTile(GameConstants.MapSize / 2, 3)
+                : thisTile;
+            var deltaClear = new Delta(clearedTile, clearedTile.oldType);
             // On the two city missions the station delta targets the fixed tile (MapSize/2, 3)
             // instead of the placed tile; RunPreCommandPlacementLogic moves x and z to that tile
             // only on CoastalCity.
