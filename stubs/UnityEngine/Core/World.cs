@@ -183,7 +183,7 @@ namespace UnityEngine
         {
             for (var t = go.m_Transform; t != null; t = t.m_Parent)
                 if (t.m_GameObject.m_DestroyQueued) return true;
-            return go.m_DestroyQueued;
+            return false;
         }
 
         internal static void SendApplicationQuit()
