@@ -40,8 +40,8 @@ namespace Game.Tests
 wait WorldMap
 ";
 
-        // Tiers 2 and 3 (each page closed), the tier-3 tab; the air recycler's station, the rocket silo in the centre and its
-        // first two stages on it, the uplink; its button once the balloon is up. In the seedbank (the physical buttons are
+        // Tiers 2 and 3 (each page closed), the tier-3 tab; the air recycler's station, the rocket's first two stages in the
+        // centre, the uplink; its button once the balloon is up. In the seedbank (the physical buttons are
         // clicked on the screen), the next region, the map panned up for 1.75 s, then the probe.
         const string IslandCity = @"wait Main
 +1 pointer 960 540
@@ -52,8 +52,8 @@ wait WorldMap
 +1 key Digit3
 +40 key Escape
 +300 key Digit3
-" + "+5 button AirRecyclerStationButton\n+3 tile 30 36\n" + Place + "+100 button RocketSiloButton\n+3 tile 31 31\n" + Place +
-            "+100 button RocketStage1Button\n+3 tile 31 31\n" + Place + "+100 button RocketStage2Button\n+3 tile 31 31\n" + Place +
+" + "+5 button AirRecyclerStationButton\n+3 tile 30 36\n" + Place +
+            "+210 button RocketStage1Button\n+3 tile 31 31\n" + Place + "+100 button RocketStage2Button\n+3 tile 31 31\n" + Place +
             "+100 button SeedbankUplinkButton\n+3 tile 25 30\n" + Place + "+400 button seedbankButton\n+20 pointer 1700 220\n+1 click\n" +
             "+20 pointer 300 300\n+1 click left 35\n+40 pointer 960 540\n+1 button Seedbank/LaunchProbeButton\n";
 
