@@ -152,6 +152,12 @@ namespace Host
                 ((ViewSeedStore)Get(stage, "seedStore")).gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
                 if (type - Type.RocketStage1 < Satellites.Length) Set(stage, "missionSatelliteToEnable", Satellites[type - Type.RocketStage1]);
             }
+            if (view.GetComponent<ViewExcavator>() is { } excavator) // its placement clip's event starts the sweep, through the trigger on the clip's object
+            {
+                var placement = (Animation)Get(excavator, "PlacementAnimation");
+                placement.clip = new AnimationClip { name = "ExcavatorPlacement", length = 1.5f, events = new[] { new AnimationEvent { functionName = "FireProjectile", time = 1f } } };
+                placement.gameObject.AddComponent<View.Effects.ExcavatorEffectTrigger>().Excavator = excavator;
+            }
             // The animator or animation the view's script finds among the model's parts.
             if (type is Type.RecyclingSilo or Type.LoadingPort) Child<Animator>(view, "Animator");
             if (type is Type.Sandbank or Type.MonorailRecyclerStation)

@@ -146,15 +146,15 @@ namespace View
             Vector2Int origin = new Vector2Int(_viewBuilding.UnderlyingBuilding.x + 1, _viewBuilding.UnderlyingBuilding.z + 1);
             if (isLaserTurret) origin = new Vector2Int(_viewBuilding.UnderlyingBuilding.x, _viewBuilding.UnderlyingBuilding.z);
             // Tiles are sorted by distance so the last one gives the sweep length. An empty
-            // riverbedTiles list makes this index throw.
+            // riverbedTiles list (the bed blocked at its start) gives no sweep.
             affectedTiles.Sort((a, b) => Vector2Int.Distance(a, origin).CompareTo(Vector2Int.Distance(b, origin)));
-            float maxDist = Vector2Int.Distance(affectedTiles[affectedTiles.Count - 1], origin);
+            float maxDist = affectedTiles.Count > 0 ? Vector2Int.Distance(affectedTiles[affectedTiles.Count - 1], origin) : 0f;
 
             // Move drill bit!
             if (!isLaserTurret) DrillBit.SetActive(true);
             Vector3 prevPos = DrillBit.transform.position;
 
-            int dist = 2; // We're cheating a little here, we start at 2 to cover the edge of the excavator
+            int dist = isLaserTurret ? 1 : 2; // We're cheating a little here, we start past the edge of the excavator (the laser's 1x1 has its edge at 1)
             float tick = 0;
             yield return null; // Delay a little for dramatic flair
 

@@ -1,4 +1,5 @@
-// Stand-in for the engine's animation: Animator keeps parameters and the state played, Animation keeps clips and play state; nothing moves.
+// Stand-in for the engine's animation: Animator keeps parameters and the state played, Animation keeps clips and play state
+// and sends its clips' events as their times pass; nothing moves.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -71,6 +72,7 @@ namespace UnityEngine
     {
         internal float m_StartClock;
         internal bool m_Playing;
+        internal float m_EventTime; // the clip's time up to which its events have been sent
 
         public AnimationClip clip { get; internal set; }
         public string name { get; internal set; }
@@ -90,8 +92,11 @@ namespace UnityEngine
 
     public sealed class Animation : Behaviour
     {
+        static readonly List<Animation> s_Playing = new List<Animation>();
         readonly Dictionary<string, AnimationState> m_States = new Dictionary<string, AnimationState>();
         AnimationClip m_Clip;
+
+        static Animation() => EngineLoop.OnUpdate += SendEvents;
 
         // The default clip, also playable by its name.
         public AnimationClip clip
@@ -127,6 +132,7 @@ namespace UnityEngine
             foreach (AnimationState s in m_States.Values) s.m_Playing = false;
             state.m_Playing = true;
             state.m_StartClock = Time.time;
+            Playing(state);
             return true;
         }
 
@@ -140,12 +146,53 @@ namespace UnityEngine
                 if (s != state && s.Running) start = Mathf.Max(start, s.EndClock);
             state.m_Playing = true;
             state.m_StartClock = start;
+            Playing(state);
             return state;
         }
 
         public void Stop()
         {
             foreach (AnimationState s in m_States.Values) s.m_Playing = false;
+        }
+
+        void Playing(AnimationState state)
+        {
+            state.m_EventTime = float.NegativeInfinity;
+            if (!s_Playing.Contains(this)) s_Playing.Add(this);
+        }
+
+        // Each frame, as a playing state's time passes an event's time, the event calls the method of that name on the
+        // scripts of the animated object, as the engine's SendMessage does.
+        static void SendEvents()
+        {
+            foreach (Animation animation in s_Playing.ToArray())
+            {
+                if (!animation) { s_Playing.Remove(animation); continue; }
+                if (!animation.isActiveAndEnabled) continue;
+                bool playing = false;
+                foreach (AnimationState state in new List<AnimationState>(animation.m_States.Values))
+                {
+                    if (!state.m_Playing || Time.time < state.m_StartClock) { playing |= state.m_Playing; continue; }
+                    float from = state.m_EventTime, to = state.time;
+                    state.m_EventTime = to;
+                    foreach (AnimationEvent e in state.clip.events)
+                        if (e.time > from && e.time <= to) animation.Send(e, state);
+                    playing |= state.Running;
+                }
+                if (!playing) s_Playing.Remove(animation);
+            }
+        }
+
+        void Send(AnimationEvent e, AnimationState state)
+        {
+            bool received = false;
+            foreach (Component c in gameObject.m_Components.ToArray())
+                if (c is MonoBehaviour script && !script.m_Destroyed && World.FindMethod(script.GetType(), e.functionName, 0) is { } method)
+                {
+                    received = true;
+                    World.Call(script, method);
+                }
+            if (!received) Debug.LogError($"AnimationEvent '{e.functionName}' on animation '{state.name}' has no receiver! Are you missing a component?");
         }
     }
 }
