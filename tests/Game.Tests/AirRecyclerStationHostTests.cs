@@ -9,8 +9,9 @@ namespace Game.Tests
     /// map's south edge, (32, 3), and the tile clicked keeps its ground.</summary>
     public class AirRecyclerStationHostTests : EngineTest
     {
-        // On the city at tier 3 (as the lure's test reaches it), the station clicked on the sea at 27,29.
-        const string Script = WildlifeLureHostTests.CityAtTier3 + "+10 button AirRecyclerStationButton\n+3 tile 27 29\n+3 click\n+3 click right\n";
+        // On the city at tier 3 (as the lure's test reaches it), the tier-2 tab (the city's bar offers its recyclers from
+        // tier 2), the station clicked on the sea at 27,29.
+        const string Script = WildlifeLureHostTests.CityAtTier3 + "+10 key Digit2\n+10 button AirRecyclerStationButton\n+3 tile 27 29\n+3 click\n+3 click right\n";
 
         [Fact]
         public void OnTheCoastalCityTheStationStandsAtTheSouthEdgeAndTheTileClickedKeepsItsGround()
