@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using Global;
 using Model;
 using Model.State;
