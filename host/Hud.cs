@@ -109,6 +109,8 @@ namespace Host
             Add<Utils.UiAnimation.Animations.OnShow.GrowOnShow>(ui.infoPopup);
             foreach (var text in new[] { "requiresHeading", "providesHeading", "buildingName", "buildingDescription" })
                 Set(ui.infoPopup, text, Label<TextMeshProUGUI>(ui.infoPopup, text).GetComponent<TextMeshProUGUI>());
+            Set(ui.infoPopup, "requiresHeadingKey", "Ui.PopupPanels.Requires");
+            Set(ui.infoPopup, "providesHeadingKey", "Ui.PopupPanels.Provides");
             var handbookButton = Ui<Button>(ui.infoPopup, "handbookButton");
             handbookButton.targetGraphic = handbookButton.gameObject.AddComponent<Image>();
             UnityEventTools.AddPersistentListener(handbookButton.onClick, ui.infoPopup.PressHandbookButton);

@@ -111,13 +111,14 @@ namespace Host
             return line + $" errors={errors} exceptions={exceptions}" + (EngineLoop.QuitRequested ? " quit" : "");
         }
 
-        /// <summary>The HUD's building pop-up as a player reads it while it shows: the building's name and description.</summary>
+        /// <summary>The HUD's building pop-up as a player reads it while it shows: the building's name and description,
+        /// and the headings over its required and provided icons.</summary>
         static string BuildingPopup()
         {
             var popup = View.Handlers.UIHandler.InstanceExists() ? View.Handlers.UIHandler.Instance.infoPopup : null;
             if (!popup || popup.uiTweener.IsHidden) return null;
             string Text(string name) => popup.transform.Find(name).GetComponent<TMPro.TMP_Text>().text;
-            return $"\"{Text("buildingName")}\": \"{Text("buildingDescription")}\"";
+            return $"\"{Text("buildingName")}\": \"{Text("buildingDescription")}\" (\"{Text("requiresHeading")}\", \"{Text("providesHeading")}\")";
         }
 
         /// <summary>The HUD's hover pop-up as a player reads it while it shows: its text (e.g. a locked build-bar button's

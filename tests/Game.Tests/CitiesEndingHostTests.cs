@@ -25,7 +25,7 @@ namespace Game.Tests
             var seedbank = CampaignStateManager.Instance.LoadPlayerProfile("0").seedbankState;
             Assert.Equal(new[] { Mission.TemperateRiver, Mission.TropicalIsland, Mission.PolarVolcano, Mission.CoastalCity }, seedbank.MissionsWithSatellites);
             Assert.True(seedbank.IsSeedbankFull());
-            Assert.Equal(100, new[] { Type.Fynbos, Type.Mangroves, Type.Lichen, Type.Lagoon }.Min(seedbank.GetCountForBiome));
+            Assert.Equal(100, new[] { Type.Fynbos, Type.Mangroves, Type.Lichen, Type.Bamboo }.Min(seedbank.GetCountForBiome));
         }
     }
 }

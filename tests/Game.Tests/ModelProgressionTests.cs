@@ -38,12 +38,14 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(Type.Fynbos, 365, 2)] // 89% of its target (10% of the map)
-        [InlineData(Type.Fynbos, 373, 3)] // past 90% counts as reached
-        [InlineData(Type.Bamboo, 390, 2)] // bamboo is never rounded up
-        public void ABiomeCloseToItsTargetCompletesTier2(Type biome, int tiles, int tier)
+        [InlineData(Mission.TemperateBay, Type.Fynbos, 365, 2)] // 89% of its target (10% of the map)
+        [InlineData(Mission.TemperateBay, Type.Fynbos, 373, 3)] // past 90% counts as reached
+        [InlineData(Mission.TemperateBay, Type.Bamboo, 390, 2)] // bamboo is never rounded up
+        [InlineData(Mission.IslandCity, Type.Bamboo, 314, 2)]   // a city's target is 8.5% of the map
+        [InlineData(Mission.CoastalCity, Type.Bamboo, 314, 3)]  // the coastal city's data takes 0.9 of it
+        public void ABiomeCloseToItsTargetCompletesTier2(Mission mission, Type biome, int tiles, int tier)
         {
-            var state = Game(Mission.TemperateBay, biome, tiles);
+            var state = Game(mission, biome, tiles);
             var progression = state.progressionState;
             progression.InitTier2Types(biome);
             progression.ChangeProgressionTier(2);

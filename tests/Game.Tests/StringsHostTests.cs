@@ -103,6 +103,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void InFrenchTheTier2DialsHoverAndTheBuildingPopUpsHeadingsShowTheirTexts()
+        {
+            // host/play/tier2-french.txt: French chosen in the settings, the first mission's tier 2 by the cheat, the pointer
+            // over its dial's three segments, then a tier-2 building's button pressed.
+            typeof(ProfileSelectionHandler).GetField("_hasProfileBeenSelectedOnce", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            var input = Path.Combine(Repository(), "host", "play", "tier2-french.txt");
+            var summary = Logged(() => Host.Program.Run("--input", input, "--frames", "400", "--dt", "0.1", "--data", DataPath), out var log);
+
+            Assert.Contains("mission=TemperateRiver tier=2 ", summary);
+            Assert.Contains("the hover pop-up shows \"Forêt tropicale : 0<size=75%>%</size>\"", log);
+            Assert.Contains("the building pop-up shows \"Hydroponium\": \"Fait pousser des plantes dans l’eau et répand la verdure alentour.\" (\"Nécessite\", \"Fournit\")", log);
+            Assert.DoesNotContain("Ui.PopupPanels", log);
+            Assert.EndsWith("errors=0 exceptions=0", summary);
+        }
+
+        [Fact]
         public void TheGameScenesHudShowsTheChosenLanguage()
         {
             var summary = Run(700, "+1 button ProfileSelect/rightButton\n+1 button ProfileSelect/Slots/0\n+1 button ProfileSelect/Slots/0\n+1 button MainMenu/newGameButton\n");
