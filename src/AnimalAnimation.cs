@@ -79,7 +79,7 @@ public class AnimalAnimation : MonoBehaviour
 		{
 			_currentTurn -= dt * 1f;
 		}
-		_currentTurn = Mathf.Clamp(_currentTurn, 0f, 1f);
+		_currentTurn = Mathf.Clamp(_currentTurn, -1f, 1f);
 		animator.SetFloat(TurnHash, _currentTurn);
         
         // Fidgets start only when nearly stopped; any movement resets the timers so the next stop
