@@ -508,7 +508,11 @@ public class CameraController : MonoSingleton<CameraController>
             case PlayerInputType.Touch:
                 ReadOnlyArray<Touch> activeTouches = Touch.activeTouches;
 
-                if (activeTouches.Count == 0) break;
+                if (activeTouches.Count == 0)
+                {
+                    isPanningWithTouch = false;
+                    break;
+                }
 
                 HandleTouches(activeTouches);
 
