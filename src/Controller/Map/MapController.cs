@@ -374,6 +374,7 @@ namespace Controller.Map
             viewBuilding.Remove();
             MapState.RemoveBuilding(viewBuilding.UnderlyingBuilding);
             Destroy(viewBuilding.gameObject);
+            _skyscrapers = null;
         }
         /// <summary>
         /// This nulls only the entry at the given tile. Other tiles covered by the same building
@@ -388,6 +389,7 @@ namespace Controller.Map
                 _viewBuildings[newGameplayTile].Remove();
                 Destroy(_viewBuildings[newGameplayTile].gameObject);
                 _viewBuildings[newGameplayTile] = null;
+                _skyscrapers = null;
             }
         }
 
