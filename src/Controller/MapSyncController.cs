@@ -141,7 +141,7 @@ namespace Controller
                 // SyncTile zeroes this whenever a tile changes. Otherwise it counts batches in a
                 // row with no change.
                 _sameCount += 1;
-                if (_currentIdx > numberOfDivisions)
+                if (!_indices.ContainsKey(_currentIdx))
                 {
                     _currentIdx = 1;
                 }
