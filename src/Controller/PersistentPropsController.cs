@@ -87,8 +87,8 @@ namespace Controller
         }
 
         /// <summary>
-        /// Destroys every prop listed on this tile. A multi-tile prop stays listed on its other
-        /// tiles, while only this tile's entry is cleared.
+        /// Destroys every prop listed on this tile. A multi-tile prop is also cleared from its
+        /// other tiles.
         /// </summary>
         public void RemovePropAt(int x, int z)
         {
@@ -100,9 +100,10 @@ namespace Controller
 
             if (_persistentProps[x, z] != null)
             {
-                foreach (var prop in _persistentProps[x, z])
+                foreach (var prop in _persistentProps[x, z].ToArray())
                 {
                     Destroy(prop.gameObject);
+                    RemoveFromAllTiles(prop);
                 }
 
                 _persistentProps[x, z] = null;
@@ -167,6 +168,21 @@ namespace Controller
             foreach (var prop in propsAtLocation)
             {
                 prop.SetGreeneryToZero();
+            }
+        }
+
+        private void RemoveFromAllTiles(PersistentProp prop)
+        {
+            for (var i = 0; i < GameConstants.MapSize; i++)
+            {
+                for (var j = 0; j < GameConstants.MapSize; j++)
+                {
+                    var props = _persistentProps[i, j];
+                    if (props != null && props.Remove(prop) && props.Count == 0)
+                    {
+                        _persistentProps[i, j] = null;
+                    }
+                }
             }
         }
 
