@@ -175,6 +175,7 @@ namespace Controller
             CameraController.Instance.ONKeyboardPan -= DecreaseKeyboardPanTime;
             CameraController.Instance.ONZoom -= DecreaseZoomTime;
             GameController.Instance.ONPlaceBuilding -= PlaceBuildingListener;
+            ControlsHandler.Instance.ONRotateKeyPressed -= DetectRotatePress;
 
             // Keeping track of the tutorial state
             CampaignStateManager.Instance.PlayerProfileState.hasPlayedTutorial = true;
