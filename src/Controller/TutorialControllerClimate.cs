@@ -75,8 +75,13 @@ namespace Controller
             ClimateTutorialInProgress = false;
             MonoSingleton<Global.CampaignStateManager>.Instance.PlayerProfileState.hasPlayedClimateTutorial = true;
             MonoSingleton<Global.CampaignStateManager>.Instance.SaveCurrentPlayerProfile();
-            // Brings back the tier 1 buttons that step 4 hid, then returns to the first tab.
+            // Brings back the tier 1 buttons that step 4 hid and the tier 2 buttons that step 5 hid,
+            // then returns to the first tab.
             foreach (var button in MonoSingleton<UIHandler>.Instance.tierBuildings.tier1Buttons)
+            {
+                button.GetComponent<UiTweener>().Show();
+            }
+            foreach (var button in MonoSingleton<UIHandler>.Instance.tierBuildings.tier2Buttons)
             {
                 button.GetComponent<UiTweener>().Show();
             }

@@ -60,6 +60,9 @@ namespace Game.Tests
             Assert.Equal(1, GameController.Instance.GameState.mapState.Buildings.Count(b => b.Type == Model.Type.ResearchCenter));
             Assert.Equal(7, TutorialControllerClimate.Instance.Step); // past its sixth and last
             Assert.False(TutorialControllerClimate.ClimateTutorialInProgress);
+            // Its fifth step hid the tier 2 buttons (the cloud seeder it keeps is a weather building); its end shows them again.
+            Assert.NotEmpty(UIHandler.Instance.tierBuildings.tier2Buttons);
+            Assert.All(UIHandler.Instance.tierBuildings.tier2Buttons, b => Assert.False(b.GetComponent<Utils.UiAnimation.UiTweener>().IsHidden, b.name));
             Assert.IsType<DefaultInteractionMode>(GameController.Instance.CurrentInteractionMode);
             Assert.True(CampaignStateManager.Instance.LoadPlayerProfile("0").hasPlayedClimateTutorial);
             // The meters show, each with its parameter's value.
