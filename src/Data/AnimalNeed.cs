@@ -393,7 +393,7 @@ namespace Data
                         {
                             granularFactor = 1f - fraction;
                         }
-                        else if (beforeQuality == -afterQuality)
+                        else if (afterQuality != 0 && beforeQuality == -afterQuality)
                         {
                             // Neighbours on both sides are better or worse than this state: the
                             // factor grows towards either edge and takes the sign of afterQuality,
