@@ -22,9 +22,8 @@ namespace Data.BuildingButtonUnlockConditions
 
 		public override float GetProgress()
 		{
-			// Integer division: progress stays 0 until the counter drops to zero, and the float
-			// result is only 0 or 1 unless more than one footprint is left.
-			return 1 - GameController.Instance.GameState.buildingUnlocksAuxState.recyclingCountLeft / buildingFootprintSize;
+			// Fraction of the tile target recycled so far.
+			return 1 - (float)GameController.Instance.GameState.buildingUnlocksAuxState.recyclingCountLeft / (amount * buildingFootprintSize);
 		}
 
 		public override Sprite GetIconForCondition()
@@ -34,7 +33,7 @@ namespace Data.BuildingButtonUnlockConditions
 
 		public override float GetProgress(GameState gameState)
 		{
-			return 1 - gameState.buildingUnlocksAuxState.recyclingCountLeft / buildingFootprintSize;
+			return 1 - (float)gameState.buildingUnlocksAuxState.recyclingCountLeft / (amount * buildingFootprintSize);
 		}
 
 		public override string GetUnlockHoverText()
@@ -53,7 +52,7 @@ namespace Data.BuildingButtonUnlockConditions
 
 		public override int GetProgressRequired()
 		{
-			return amount / buildingFootprintSize;
+			return amount;
 		}
 
 		public override void StartTracking() 
