@@ -76,6 +76,7 @@ namespace Data
                 {
                     TextureFloor = waterElement.WaterData.TextureFloor,
                     WaterLayer = waterElement.WaterData.WaterLayer,
+                    FloorTint = waterElement.WaterData.FloorTint,
                 };
                 foreach (var type in waterElement.TileTypes)
                 {
