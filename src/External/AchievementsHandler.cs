@@ -33,8 +33,9 @@ namespace External
         void Start()
         {
             // Set in Start, which runs after OnEnable, so the first OnEnable sees false and skips
-            // Init. Init only runs on a later re-enable.
+            // Init. Init runs here for the first enable and in OnEnable on later re-enables.
             _platformHasAchievements = true;
+            achievementPlatform.Init();
         }
 
         void OnEnable()
