@@ -12,7 +12,7 @@ namespace Global
     {
         [SerializeField] private RenmeVia.Profiles.StateProviders.DefaultStateProvider stateProvider;
 
-        private GameManager instance;
+        private static GameManager instance;
 
         public Model.State.ProfileState State
         {
@@ -22,8 +22,8 @@ namespace Global
 
         protected override async void Awake()
         {
-            // This field is per instance, so it is always null here, and each new copy takes the
-            // first branch.
+            // This field is shared by all copies, so only the first copy takes the first branch,
+            // and later copies are destroyed.
             if (instance == null)
             {
                 instance = this;
