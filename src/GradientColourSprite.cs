@@ -9,8 +9,8 @@ public class GradientColourSprite : MonoBehaviour
 
     private void Awake()
     {
-        // -1 marks "not set"; an Initialize before Awake, as when set right after AddComponent,
-        // keeps the given value.
+        // -1 marks "not set"; an Initialize before Awake (an inactive object wakes only when
+        // activated) keeps the given value, and one after Awake applies its own colour.
         if(_t == -1f)
             _t = Random.value;
         GetComponent<SpriteRenderer>().color = _gradient.Evaluate(_t);
@@ -19,5 +19,6 @@ public class GradientColourSprite : MonoBehaviour
     public void Initialize(float t)
     {
         _t = t;
+        GetComponent<SpriteRenderer>().color = _gradient.Evaluate(_t);
     }
 }
