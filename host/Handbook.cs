@@ -397,7 +397,6 @@ namespace Host
             Set(title, "handbookPageTemplate", new HandbookPageComponents { Title = Key(title, "Title", "Ui.Handbook.Front") });
             var index = BookPage<IndexPageComponent>(rect, pages, "Index", PageType.PrimaryIndexPage, null, 1);
             var chapterIndex = BookPage<IndexPageComponent>(rect, pages, "ChapterIndex", PageType.SecondaryIndexPage, null, 2);
-            pages.Reverse(1, 2); // the state manager takes the last index page of its list as the primary one
             Set(index, "handbookPageTemplate", new HandbookPageComponents { Content = Text(index, "Content") });
             Set(chapterIndex, "handbookPageTemplate", new HandbookPageComponents { Content = Text(chapterIndex, "Content") });
             var tabs = Ui<RectTransform>(rect, "Tabs");

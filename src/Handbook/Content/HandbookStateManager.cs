@@ -135,8 +135,8 @@ namespace Handbook.Content
                 }
             }
 
-            // A full rebuild re-registers event handlers on every page, so each unlock adds
-            // another subscription.
+            // A full rebuild re-registers event handlers on every page, replacing the earlier
+            // subscriptions.
             BuildHandbookContent(false);
         }
 
@@ -297,9 +297,8 @@ namespace Handbook.Content
                         break;
                     case PageType.SecondaryIndexPage:
                         secondaryIndexPage = pageContainer.Component;
-                        // The secondary index also replaces primaryIndex, so whichever of the two
-                        // comes last in AllPages receives the index text.
-                        primaryIndex = pageContainer.Component;
+                        // The secondary index receives chapter page links when an index link is
+                        // clicked.
                         pageReferenceIdentifier = pageContainer.PageIdentifier;
                         if (pageReferenceIndex > 0)
                         {
@@ -408,6 +407,13 @@ namespace Handbook.Content
         private void AddPage(PageComponent page, ref List<PageComponent> pageList)
         {
             pageList.Add(page);
+            page.PagingStarted -= DisplayPageForeground;
+            page.PagingNext -= PagingToNext;
+            page.PagingPrevious -= PagingToPrevious;
+            page.PagingSpecific -= PagingToSpecific;
+            page.PagingComplete -= HidePageForeground;
+            page.PageHoverEnter -= FoldPageUp;
+            page.PageHoverExit -= FoldPageDown;
             page.PagingStarted += DisplayPageForeground;
             page.PagingNext += PagingToNext;
             page.PagingPrevious += PagingToPrevious;
@@ -424,6 +430,7 @@ namespace Handbook.Content
             if (page is IndexPageComponent pageComponent)
             {
                 // Only primary index pages get chapter link clicks that fill the secondary index.
+                pageComponent.GeneratingNavigationLinks -= GeneratingNavigationLinksPagesInIndex;
                 pageComponent.GeneratingNavigationLinks += GeneratingNavigationLinksPagesInIndex;
             }
         }
@@ -723,7 +730,7 @@ namespace Handbook.Content
             gameObject.SetActive(true);
             currentlyOpen = true;
 
-            var i = activePage.PageNumber;
+            GoToPage(activePage.PageNumber);
         }
 
         private void EnterHandbookFocus()
