@@ -21,6 +21,7 @@ namespace Handbook.Content
         private StampParams stampParams;
         private Queue<PhotoPageComponent> photoPagesQueue = new Queue<PhotoPageComponent>();
         private List<PhotoItem> loadedPhotos = new List<PhotoItem>();
+        private List<PhotoItemDisplay> spawnedPhotoDisplays = new List<PhotoItemDisplay>();
 
         private void Awake()
         {
@@ -98,6 +99,7 @@ namespace Handbook.Content
             }
 
             PhotoItemDisplay newPhotoItemDisplay = Instantiate(photoItemDisplay);
+            spawnedPhotoDisplays.Add(newPhotoItemDisplay);
             newPhotoItemDisplay = SetPhotoItemOnPageDetails(newPhotoItemDisplay, photoItem);
 
             return newPhotoItemDisplay;
@@ -109,6 +111,15 @@ namespace Handbook.Content
         private void BuildQueue(List<PhotoPageComponent> pages)
         {
             photoPagesQueue.Clear();
+
+            foreach (PhotoItemDisplay spawnedDisplay in spawnedPhotoDisplays)
+            {
+                if (spawnedDisplay != null)
+                {
+                    Destroy(spawnedDisplay.gameObject);
+                }
+            }
+            spawnedPhotoDisplays.Clear();
 
             foreach(var page in pages)
             {
