@@ -7,7 +7,7 @@ public static class Layer
     /// </summary>
     public const int Default = 0;
     public const int TransparentFX = 1;
-    public const int IgnoreRaycast = -1;
+    public const int IgnoreRaycast = 2;
     public const int Water = 4;
     public const int UI = 5;
     public const int PostProcess = 8;
