@@ -14,7 +14,7 @@ public static class LayerMasks
 
     public static readonly LayerMask Default = 1 << 0;
     public static readonly LayerMask TransparentFX = 1 << 1;
-    public static readonly LayerMask IgnoreRaycast = 1 << 31;
+    public static readonly LayerMask IgnoreRaycast = 1 << 2;
     public static readonly LayerMask Water = 1 << 4;
     public static readonly LayerMask UI = 1 << 5;
     public static readonly LayerMask PostProcess = 1 << 8;
