@@ -251,9 +251,12 @@ namespace Lib.Powers
                 {
                     if (prevPylon == null || pylon != prevPylon)
                     {
-                        // Assumes every pylon on the path still has a view building; a removed one
-                        // would throw here.
-                        MonoSingleton<MapController>.Instance.GetViewBuilding(pylon).GetComponent<ViewMonorailPylon>().OnRemove -= RemoveVehicle;
+                        // A pylon whose view building was already removed is skipped.
+                        var pylonView = MonoSingleton<MapController>.Instance.GetViewBuilding(pylon);
+                        if (pylonView != null)
+                        {
+                            pylonView.GetComponent<ViewMonorailPylon>().OnRemove -= RemoveVehicle;
+                        }
                     }
                 }
             }
@@ -447,9 +450,8 @@ namespace Lib.Powers
                 }
             }
 
-            // If the destination is never reached, the parent walk below ends on null or on a
-            // stale parent from an earlier search.
-            if (destination == null)
+            // If the destination is never reached, no route is returned.
+            if (destination == null || !_closedList.Contains(destination))
             {
                 return null;
             }
