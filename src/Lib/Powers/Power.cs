@@ -261,9 +261,8 @@ namespace Lib.Powers
         }
       }
       
-      // This check uses the serialized cost, not GetCost, so a power that overrides GetCost can
-      // show one price and be gated on another.
-      _button.interactable = MonoSingleton<GameController>.Instance.GameState.currency >= cost;
+      // This check uses GetCost, so the gate matches the label and the charge.
+      _button.interactable = MonoSingleton<GameController>.Instance.GameState.currency >= GetCost();
 
       if (_isHovering && !MonoSingleton<PauseMenu>.Instance.IsShown)
       {
