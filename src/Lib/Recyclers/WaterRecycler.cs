@@ -149,7 +149,7 @@ namespace Lib.Recyclers
                 {
                     ResetPath();
                 }
-                if (_currentTile == currentTarget)
+                else if (_currentTile == currentTarget)
                 {
                     RecycleAtTargetPoint(currentTarget);
                 }
