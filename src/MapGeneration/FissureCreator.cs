@@ -27,9 +27,11 @@ namespace MapGeneration
                 for (var j = 0; j < fissureBuilding.Footprint.y; j++)
                 {
                     mapGenData.SetTile(x + i, z + j, Type.Fissure, height);
-                    // Unlike SetTile, this index has no bounds check, so the footprint must fit
-                    // inside the map.
-                    mapGenData.obstacles[x + i, z + j].isObstacle = true;
+                    // Like SetTile, cells that run off the map are skipped.
+                    if (x + i < mapGenData.obstacles.GetLength(0) && z + j < mapGenData.obstacles.GetLength(1))
+                    {
+                        mapGenData.obstacles[x + i, z + j].isObstacle = true;
+                    }
                 }
             }
 
