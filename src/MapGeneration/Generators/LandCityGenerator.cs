@@ -311,7 +311,7 @@ namespace MapGeneration.Generators
         private void CreateRadiationStore(ref MapGenData mapGenData, ref List<MapState.BuildingInstantiationData> buildingsToInstantiate, Vector2Int location)
         {
             // Only the first building closer than 3 tiles triggers a move: a single diagonal jump
-            // of 5 tiles in a random direction. The new spot is not checked again.
+            // of 5 tiles in a random direction. The footprint is checked again after clamping.
             foreach (MapState.BuildingInstantiationData b in buildingsToInstantiate)
             {
                 // If there is just too much around already, then look into a new area
@@ -326,6 +326,12 @@ namespace MapGeneration.Generators
             // the map. For example, with Size 64, x is clamped to 2..61, so the footprint covers
             // columns 1..63.
             location = new Vector2Int(UnityEngine.Mathf.Clamp(location.x, 2, mapGenData.Size - 3), UnityEngine.Mathf.Clamp(location.y, 2, mapGenData.Size - 3));
+
+            while (FootprintOverlaps(location))
+            {
+                location += new Vector2Int(mapGenData.random.Value() > 0.5f ? -5 : 5, mapGenData.random.Value() > 0.5f ? -5 : 5);
+                location = new Vector2Int(UnityEngine.Mathf.Clamp(location.x, 2, mapGenData.Size - 3), UnityEngine.Mathf.Clamp(location.y, 2, mapGenData.Size - 3));
+            }
             
             for (int x = -1; x < 3; x++)
             {
@@ -338,6 +344,22 @@ namespace MapGeneration.Generators
 
             
             buildingsToInstantiate.Add(new MapState.BuildingInstantiationData(Type.RadioactiveDepotBroken, location.x, location.y));
+        }
+
+        private bool FootprintOverlaps(Vector2Int location)
+        {
+            for (int x = -1; x < 3; x++)
+            {
+                for (int z = -1; z < 3; z++)
+                {
+                    if (_buildingCoords.Contains(new Vector2Int(location.x + x, location.y + z)))
+                    {
+                        return true;
+                    }
+                }
+            }
+
+            return false;
         }
         
         /// <summary>
