@@ -574,9 +574,9 @@ namespace MapGeneration.Generators {
                 Vector2Int startCoord = new Vector2Int(riverStart.x + dir.x, riverStart.z + dir.y);
                 Tile nextTile = mapGenData.GetTile(startCoord.x, startCoord.y);
 
-                // The type is checked before the bounds, so GetTile must tolerate off-map
-                // coordinates here.
-                while (nextTile.type != Type.DirtyOcean && mapGenData.IsWithinBounds(startCoord)) {
+                // The bounds are checked before the type, since GetTile returns null for off-map
+                // coordinates.
+                while (mapGenData.IsWithinBounds(startCoord) && nextTile.type != Type.DirtyOcean) {
                     mapGenData.SetTile(startCoord.x, startCoord.y, Type.DryRiverbed, height);
                     startCoord = new Vector2Int(startCoord.x + dir.x, startCoord.y + dir.y); 
                     nextTile = mapGenData.GetTile(startCoord.x, startCoord.y);
