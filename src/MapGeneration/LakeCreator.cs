@@ -17,6 +17,7 @@ namespace MapGeneration
             var points = CartesianUtils.GetClusterAt(pointsFromOrigin, 1.05f, 1, radius, mapGenData.random);
 
             var avgPoint = Vector2.zero;
+            var inBoundsCount = 0;
 
             foreach (var point in points)
             {
@@ -27,14 +28,15 @@ namespace MapGeneration
 
                 mapGenData.tiles[point.x, point.y].type = Model.Type.DryRiverbed;
                 avgPoint += point;
+                inBoundsCount++;
             }
 
-            // Points that were clipped still count in the divisor, as in CliffCreator.
+            // Only points within bounds count in the divisor.
             var avgPointInt =
-                new Vector2Int(Mathf.RoundToInt(avgPoint.x / points.Length),
-                    Mathf.RoundToInt(avgPoint.y / points.Length));
+                new Vector2Int(Mathf.RoundToInt(avgPoint.x / inBoundsCount),
+                    Mathf.RoundToInt(avgPoint.y / inBoundsCount));
 
-            if (mapGenData.IsWithinBounds(avgPointInt.x, avgPointInt.y))
+            if (inBoundsCount > 0 && mapGenData.IsWithinBounds(avgPointInt.x, avgPointInt.y))
             {
                 mapGenData.lakeCentres.Add(mapGenData.tiles[avgPointInt.x, avgPointInt.y]);
             }
