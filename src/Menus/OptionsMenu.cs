@@ -184,8 +184,17 @@ namespace Menus
         /// </summary>
         public void PressApplyButton()
         {
+            var settings = CreateSettingsFromUi();
+            // The screen changes only here, when the resolution arrows or the fullscreen toggle
+            // were used; start-up and Cancel leave the screen as it is.
+            if (_resolutionIsDirty || settings.fullscreen != _startingSettings.fullscreen)
+            {
+                var selectedResolution = GetResolution(settings.resolution);
+                Screen.SetResolution(selectedResolution.width, selectedResolution.height, settings.fullscreen);
+            }
+
             // Saves and applies the widget values, then closes.
-            ApplySettings(CreateSettingsFromUi());
+            ApplySettings(settings);
             Hide();
             //Ensure that this is actually getting into the output log
             Debug.Log(("Cursor lock state is now set to: " + Cursor.lockState).Magenta());
@@ -311,10 +320,9 @@ namespace Menus
             
             PlayerPrefs.SetFloat("MaxZoom", optionsSettings.maxZoom);
 
-            // Store screen resolution
+            // Store screen resolution; PressApplyButton changes the screen itself.
             PlayerPrefs.SetInt("Resolution", optionsSettings.resolution);
             PlayerPrefs.SetInt("Fullscreen", BoolToInt(optionsSettings.fullscreen));
-            GetResolution(optionsSettings.resolution);
 
             // Toggle VSYNC
             PlayerPrefs.SetInt("Vsync", BoolToInt(optionsSettings.vsync));
@@ -408,7 +416,7 @@ namespace Menus
             currentResolutionText.text = GetResolution().ToString();
         }
 
-        public bool EdgePanningEnabled => edgePanningToggle;
+        public bool EdgePanningEnabled => edgePanningToggle.isOn;
 
         /// <summary>
         /// The mixer's current levels serve as defaults for volumes never saved, so a first run
