@@ -328,6 +328,7 @@ namespace Menus
         public void ConfirmWorldMap()
         {
             MonoSingleton<ProgressionInterfaceHandler>.Instance.HideCanvas();
+            _openDialog = null;
             Hide();
             Time.timeScale = 1f;
             MonoSingleton<LoadingScreenManager>.Instance.LoadCampaignState(new LoadingScreenManager.LoadOperationData()
