@@ -73,7 +73,7 @@ namespace Menus
 			// check if there's a save name match
 			foreach (SaveButton saveButton in _saves)
 			{
-				if (savePath.FileName.Equals(Path.GetFileNameWithoutExtension(saveButton.FileInfo.Name)))
+				if (fileName.Equals(Path.GetFileNameWithoutExtension(saveButton.FileInfo.Name)))
 				{
 					showOverwriteConfirmation = true;
 					break;

@@ -113,6 +113,28 @@ wait Main
         }
 
         [Fact]
+        public void SavingTwiceWithoutANameAsksBeforeOverwritingTheSaveUnderTheMissionsName()
+        {
+            // Paused in a new game: saved without a name (under the mission's name), Ok; then again without a name.
+            var summary = Run(NewGameWithoutTutorials + @"+20 key Escape
++5 button PauseMenu/saveButton
++5 type SaveMenu/SaveName
++1 button SaveMenu/saveButton
++5 button UI/MenuDialogs/Dialog(Clone)[0]/Buttons/TextButton(Clone)
++5 type SaveMenu/SaveName
++1 button SaveMenu/saveButton
+", 420);
+
+            Assert.Contains("errors=0 exceptions=0", summary);
+            var mission = Controller.StringsController.Instance.GetStringOrDefault("Mission.TemperateRiver.Name");
+            Assert.True(File.Exists(Path.Combine(GameManager.Instance.Platform.SavesDirectory, mission + ".save")));
+            // The second save waits for the player's Ok to overwrite the first, as a typed name that is already listed does.
+            var shown = Object.FindObjectsOfType<View.UiHelpers.Panels.FlexibleTextDialog>()
+                .SelectMany(d => d.GetComponentsInChildren<TMP_Text>()).Select(t => t.text);
+            Assert.Contains(shown, t => t.StartsWith("Overwrite") && t.Contains(mission));
+        }
+
+        [Fact]
         public void DeletingAProfileDropsTheCurrentOneOnlyWhenItIsTheOneDeleted()
         {
             Host.Program.Run("--frames", "2", "--data", DataPath);
