@@ -1588,6 +1588,8 @@ namespace Model
 		public void Relocate(Tile newStartTile)
 		{
 			Debug.Log($"AnimalGroup of {type} relocating to {newStartTile}");
+			_migrationTarget = null;
+			_migrationDroppedTiles.Clear();
 			ClearTerritory();
 			AddTerritory(newStartTile);
 			// Relocation resets happiness like a new group and runs a full update on the single
