@@ -1,6 +1,7 @@
 using System.IO;
 using Global;
 using Model;
+using Model.Buildings;
 using Model.State;
 using Utils;
 using Xunit;
@@ -34,6 +35,25 @@ namespace Game.Tests
             Assert.Contains("\"mapState\"", StringCompressor.DecompressFromBase64(text));
             Assert.Equal(1000, GameManager.Instance.Platform.LoadFile<GameState>(path + ".bak").currency);
             Assert.Equal(7, GameManager.Instance.Platform.LoadFile<GameState>(path).currency);
+        }
+
+        [Fact]
+        public void ABuildingReadBackFromASaveStillKnowsTheTilesItIsAllowedOnAndAffects()
+        {
+            var campaign = Campaign();
+            campaign.StartMission(Mission.TemperateRiver);
+            var irrigator = Type.Irrigator.CreateBuilding(10, 10);
+            campaign.GameState.mapState.AddBuilding(irrigator); // as a placement's command adds it
+            Assert.True(campaign.SaveCurrentGameState("slot"));
+
+            var saved = GameManager.Instance.Platform.LoadFile<GameState>(Path.Combine(DataPath, "0", "Saves", "slot.save"));
+            saved.Deserialize(); // as LoadGameState reads it back
+            var loaded = saved.mapState.GetBuildingAt(saved.mapState.GetTile(10, 10));
+
+            Assert.Equal(Type.Irrigator, loaded.Type);
+            Assert.Equal(irrigator.AllowedTypes, loaded.AllowedTypes);
+            Assert.Equal(irrigator.AffectedTypes, loaded.AffectedTypes);
+            Assert.True(loaded.AllowedOnTile(new Tile(Type.Soil, 20, 20)));
         }
 
         [Fact]

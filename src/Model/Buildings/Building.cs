@@ -33,8 +33,8 @@ namespace Model.Buildings
         [SerializeField] private Type type;
         
         /// <summary>
-        /// Filled only by the constructor, so a building restored by deserialization has these sets
-        /// null until something recreates them.
+        /// Filled by the constructor; a building restored by deserialization has these sets null
+        /// until the AffectedTypes/AllowedTypes properties recreate them from the building data.
         /// </summary>
         [NonSerialized] private HashSet<Type> _affectedTypes;
         [NonSerialized] private HashSet<Type> _allowedTypes;
@@ -165,9 +165,9 @@ namespace Model.Buildings
         }
 
 
-        public HashSet<Type> AffectedTypes => _affectedTypes;
+        public HashSet<Type> AffectedTypes => _affectedTypes ??= new HashSet<Type>(BuildingData.affectedTypes);
         
-        public HashSet<Type> AllowedTypes => _allowedTypes;
+        public HashSet<Type> AllowedTypes => _allowedTypes ??= new HashSet<Type>(BuildingData.allowedTypes);
 
         public IntRange AllowedHeights => BuildingData.allowedHeights;
 
