@@ -124,8 +124,8 @@ namespace Model.Buildings.Tier2
 				for (var xx = 0; xx < Footprint.x; xx++) {
 					for (var zz = 0; zz < Footprint.y; zz++) {
 						var checkTile = Utils.MonoSingleton<Controller.Map.MapController>.Instance.MapState.GetTile(x + xx, z + zz);
-						// An off-map tile here is not checked for null before its type is read.
-						if (!checkTile.type.IsBuildableLand() && checkTile.type != Type.PipeHub) {
+						// An off-map tile here rejects placement.
+						if (checkTile == null || (!checkTile.type.IsBuildableLand() && checkTile.type != Type.PipeHub)) {
 							return false;
 						}
 					}
