@@ -237,11 +237,11 @@ namespace Model.Buildings.Tier2
 		}
 		
 		/// <summary>
-		/// Each pylon is visited once, so cycles in the link graph end the walk.
+		/// A pylon is visited again only when reached by a shorter path, so cycles in the link graph end the walk.
 		/// </summary>
 		private void GetPathablePylonsRecursive(MonorailPylon pylon, int distSoFar)
 		{
-			if (pylon == null || _pathablePylons.Contains(pylon))
+			if (pylon == null || (_pathablePylonDistances.TryGetValue(pylon, out int knownDist) && knownDist <= distSoFar))
 			{
 				return;
 			}
@@ -251,7 +251,7 @@ namespace Model.Buildings.Tier2
 
 			foreach (MonorailPylon connectedPylon in pylon.connectedPylons)
 			{
-				if (connectedPylon != null && !_pathablePylons.Contains(connectedPylon))
+				if (connectedPylon != null)
 				{
 					GetPathablePylonsRecursive(connectedPylon, distSoFar + 1);
 				}
