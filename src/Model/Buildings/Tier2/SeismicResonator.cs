@@ -358,10 +358,20 @@ namespace Model.Buildings.Tier2
         }
 
         /// <summary>
-        /// Recursive 4-way fill; a large open region recurses deeply, which bounds how big a fill
-        /// can get before the stack does.
+        /// 4-way fill driven by an explicit stack, so a large open region does not deepen the call
+        /// stack.
         /// </summary>
         private static void FloodFill(Tile t)
+        {
+            var pending = new Stack<Tile>();
+            pending.Push(t);
+            while (pending.Count > 0)
+            {
+                FloodFillTile(pending.Pop(), pending);
+            }
+        }
+
+        private static void FloodFillTile(Tile t, Stack<Tile> pending)
         {
             // Ignore excluded tile types.
             if (!PassesTileChecks(t))
@@ -393,25 +403,25 @@ namespace Model.Buildings.Tier2
             var tile_zplus1 = MapController.Instance.MapState.GetTile(t.x, t.z + 1);
             if (tile_zplus1 != null)
             {
-                FloodFill(tile_zplus1);
+                pending.Push(tile_zplus1);
             }
 
             var tile_zminus1 = MapController.Instance.MapState.GetTile(t.x, t.z - 1);
             if (tile_zminus1 != null)
             {
-                FloodFill(tile_zminus1);
+                pending.Push(tile_zminus1);
             }
 
             var tile_xminus1 = MapController.Instance.MapState.GetTile(t.x - 1, t.z);
             if (tile_xminus1 != null)
             {
-                FloodFill(tile_xminus1);
+                pending.Push(tile_xminus1);
             }
 
             var tile_xplus1 = MapController.Instance.MapState.GetTile(t.x + 1, t.z);
             if (tile_xplus1 != null)
             {
-                FloodFill(tile_xplus1);
+                pending.Push(tile_xplus1);
             }
         }
     }
