@@ -330,7 +330,7 @@ namespace Model.Buildings.Tier2
 
             foreach (var sp in GetOtherShadePillarsInRange())
             {
-                if (sp != this)
+                if (sp != this && (ignoreShade || !IsShadyFromPillarTo(sp)))
                 {
                     shadePillarsInRange.Add(sp);
                 }
