@@ -28,5 +28,22 @@ namespace Game.Tests
             Assert.Equal((32, 3), (station.x, station.z));
             Assert.DoesNotContain(Enumerable.Range(0, 64).SelectMany(x => Enumerable.Range(0, 64).Select(z => map.GetTile(x, z))), t => t.type == Type.None);
         }
+
+        [Fact]
+        public void OnTheIslandCityTheStationStandsAtTheSouthEdgeTooAndTheTileClickedKeepsItsGround()
+        {
+            // The island city's bar offers the station on its tier-3 tab; 30,36 is greenery after the cheat's G.
+            var script = WildlifeLureHostTests.CityAtTier3 + "+10 key Digit3\n+10 button AirRecyclerStationButton\n+3 tile 30 36\n+3 click\n+3 click right\n";
+            var summary = RunAndPlay(script, 700, "MainMenu", 30, Mission.IslandCity);
+
+            Assert.Contains("mission=IslandCity tier=3", summary);
+            Assert.Contains("AirRecyclerStation:1", summary);
+            Assert.EndsWith("errors=0 exceptions=0", summary);
+            var map = CampaignStateManager.Instance.GameState.mapState;
+            var station = CampaignStateManager.Instance.GameState.AirRecyclerStation;
+            Assert.Equal((32, 3), (station.x, station.z));
+            Assert.Same(station, map.GetBuildingAt(map.GetTile(32, 3)));
+            Assert.Equal(Type.Greenery, map.GetTile(30, 36).type);
+        }
     }
 }

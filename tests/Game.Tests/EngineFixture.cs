@@ -104,6 +104,8 @@ wait Main
                 });
             };
             EngineLoop.OnUpdate += play;
+            // As in a new process: the cheats another test opened start closed.
+            typeof(Lib.Debug.DebugUtils).GetField("_canUseCheats", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
             try { return Host.Program.Run("--input", file, "--frames", frames.ToString(), "--dt", "0.05", "--data", DataPath); }
             finally { EngineLoop.OnUpdate -= play; }
         }

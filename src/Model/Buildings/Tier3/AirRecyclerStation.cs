@@ -41,15 +41,16 @@ namespace Model.Buildings.Tier3
             var thisTile = MapController.Instance.MapState.GetTile(x, z);
             // Must be recorded here, before the deltas are applied and the tile changes.
             originalType = thisTile.oldType;
-            // The clear is built on the tile the station will stand on: on CoastalCity that is the
-            // tile RunPreCommandPlacementLogic moves it to, so the tile clicked keeps its ground.
-            var clearedTile = GameController.Instance.Mission == Mission.CoastalCity
+            // The clear is built on the tile the station will stand on: on the two city missions
+            // that is the tile RunPreCommandPlacementLogic moves it to, so the tile clicked keeps
+            // its ground.
+            var clearedTile = GameController.Instance.Mission == Mission.CoastalCity || GameController.Instance.Mission == Mission.IslandCity
                 ? MapController.Instance.MapState.GetTile(GameConstants.MapSize / 2, 3)
                 : thisTile;
             var deltaClear = new Delta(clearedTile, clearedTile.oldType);
             // On the two city missions the station delta targets the fixed tile (MapSize/2, 3)
             // instead of the placed tile; RunPreCommandPlacementLogic moves x and z to that tile
-            // only on CoastalCity.
+            // on both of them.
             var deltaSetAllTiles = new Delta(GameController.Instance.Mission == Mission.CoastalCity || GameController.Instance.Mission == Mission.IslandCity
                 ? MapController.Instance.MapState.GetTile(GameConstants.MapSize / 2, 3)
                 : thisTile, Type.AirRecyclerStation);
@@ -77,7 +78,7 @@ namespace Model.Buildings.Tier3
                 return;
             }
             
-            if (GameController.Instance.Mission != Mission.CoastalCity)
+            if (GameController.Instance.Mission != Mission.CoastalCity && GameController.Instance.Mission != Mission.IslandCity)
             {
                 return;
             }
