@@ -40,5 +40,13 @@ namespace Game.Tests
             climate.ChangeClimateParameter(humidity, -5000);
             Assert.Equal(0f, climate.ClimateParameters[humidity]);
         }
+
+        [Fact]
+        public void ClimateMapDataFromASaveWithoutIdealCoordsStillCopies()
+        {
+            var data = UnityEngine.JsonUtility.FromJson<ClimateMapDataState>("{\"treeTilesSeed\":3,\"size\":64}");
+
+            Assert.False(data.GetCopy().IsIdealVegetationCoord(new UnityEngine.Vector2Int(1, 1)));
+        }
     }
 }

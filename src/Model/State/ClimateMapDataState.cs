@@ -50,7 +50,7 @@ namespace Model.State {
                 kelpTilesSeed = kelpTilesSeed,
                 oceanCurrentsSeed = oceanCurrentsSeed,
                 size = size,
-                idealVegetationCoords = new List<Vector2Int>(idealVegetationCoords)
+                idealVegetationCoords = idealVegetationCoords == null ? new List<Vector2Int>() : new List<Vector2Int>(idealVegetationCoords)
             };
         }
 
