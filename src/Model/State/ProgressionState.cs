@@ -444,7 +444,7 @@ namespace Model.State
             // Base target scaled by difficulty, e.g. 10 * 0.8 = 8, then capped below by the number
             // of animals that can exist.
             _tier3HappyAnimalGroupsTarget =
-                Mathf.RoundToInt(_missionData.animalHappinessTarget * animalHappinessMultiplier);
+                Mathf.Max(1, Mathf.RoundToInt(_missionData.animalHappinessTarget * animalHappinessMultiplier));
             _tier3HappyAnimalGroupsTargetMultiplier = animalHappinessMultiplier;
             
             int animalCounter = 0;
