@@ -31,7 +31,12 @@ public class OpaqueRenderToTexture : MonoBehaviour
 
     private void RebuildRenderTexture()
     {
-        // On rebuild the old texture is replaced but never released.
+        // On rebuild the old texture is released and destroyed before being replaced.
+        if (_opaqueRenderTexture)
+        {
+            _opaqueRenderTexture.Release();
+            Destroy(_opaqueRenderTexture);
+        }
         _opaqueRenderTexture = new RenderTexture(Screen.width / downscaling, Screen.height / downscaling, 0,
             RenderTextureFormat.Default);
     }
