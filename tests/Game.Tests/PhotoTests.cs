@@ -104,6 +104,20 @@ namespace Game.Tests
             Assert.Empty(new PhotoContentSaver().RebuildPhotoItems());
         }
 
+        [Fact]
+        public void APhotoSavedWithoutAPictureIsLeftOutAndTheOthersAreReadBack()
+        {
+            var album = new PhotoContentSaver();
+            album.SavePhotoItem(Photo("a"));
+            var blank = Photo("b");
+            blank.Data.RenderTex = null;
+            album.SavePhotoItem(blank);
+
+            var photos = new PhotoContentSaver().RebuildPhotoItems();
+
+            Assert.Equal(new[] { "a" }, photos.Select(p => p.UID));
+        }
+
         /// <summary>The game's stamps and descriptions (src/Resources): the turbine's stamp needs a turbine in the shot, its
         /// description a turbine on the first mission.</summary>
         [Fact]

@@ -45,11 +45,15 @@ namespace Photography.FileIO
         {
             var photoMetaSave = GetPhotoMetaSave();
             var photoItems = new List<PhotoItem>();
-            // Each entry loads its PNG from disk; a missing image file makes ReadAllBytes throw
-            // and stops the whole rebuild.
+            // Each entry loads its PNG from disk; an entry whose image file is missing is skipped.
             foreach (var photo in photoMetaSave.Photos)
             {
-                var photoItem = new PhotoItem(LoadPngAsTexture(Path.Combine(photoImageSavePathRoot , photo.PngFileName)), photo.DateTime, photo.Description, photo.StampMetaData, photo.UID);
+                var pngPath = Path.Combine(photoImageSavePathRoot , photo.PngFileName);
+                if (!File.Exists(pngPath))
+                {
+                    continue;
+                }
+                var photoItem = new PhotoItem(LoadPngAsTexture(pngPath), photo.DateTime, photo.Description, photo.StampMetaData, photo.UID);
                 photoItems.Add(photoItem);
             }
 
