@@ -32,8 +32,8 @@ namespace Photography
 
         public Action RetakePhoto;
 
-        private const float EaseFrom = 1.0f;
-        private const float EaseTo = 0.01f;
+        private const float EaseFrom = 0.01f;
+        private const float EaseTo = 1.0f;
 
         private Vector3 punchScaleTarget = Vector3.one * 0.05f;
         private float punchScaleDuration = 0.35f;

@@ -72,6 +72,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AShotDevelopsOnThePolaroidUntilItIsFullyShown()
+        {
+            // A new game with tutorials off, a turbine, the camera as above; a shot, then several seconds for it to develop (2 s)
+            // and its stamp to land.
+            var file = Path.Combine(DataPath, "input.txt");
+            File.WriteAllText(file, NewGameWithoutTutorials + @"+20 button TurbineButton
++2 tile 17 14
++2 click
++6 pointer 960 540
++20 hold RightShift 6
++0 hold T 6
++0 hold N 6
++10 hold RightShift 4
++2 key O
++4 button PhotographySystem/PowerButton
++4 button PhotographySystem/CameraButtons/ShutterButton
+");
+            typeof(Lib.Debug.DebugUtils).GetField("_canUseCheats", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            var summary = Host.Program.Run("--input", file, "--frames", "600", "--dt", "0.05", "--data", DataPath);
+
+            Assert.Contains("errors=0 exceptions=0", summary);
+            var preview = GameObject.Find("PhotographySystem/PhotoDisplay/Preview").GetComponent<UnityEngine.UI.RawImage>();
+            Assert.True(preview.gameObject.activeInHierarchy);
+            Assert.Equal(1f, preview.color.a, 3);
+        }
+
+        [Fact]
         public void TwoPhotosDeletedWithYesInOneSessionLeaveTheThirdAndTheNextSessionsAlbumOpens()
         {
             // host/play/photo-album.txt: three photos; the album deletes the first photo page's first and the second page's.
