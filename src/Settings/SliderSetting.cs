@@ -143,7 +143,7 @@ namespace Settings
             // Percentage mode shows the slider's position within its range, not the value itself.
             if (SettingsInstance.showPercentage)
             {
-                settingsValue.text = string.Format("{0}{1:0}{2}", percentageAddonPre, (_value - settingsSlider.minValue) / (settingsSlider.maxValue - settingsSlider.minValue) * 100f, percentageAddon);
+                settingsValue.text = string.Format("{0}{1:0}{2}", percentageAddonPre, (_value - SettingsInstance.min) / (SettingsInstance.max - SettingsInstance.min) * 100f, percentageAddon);
             }
             else
             {
