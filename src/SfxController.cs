@@ -31,20 +31,21 @@ public class SfxController : MonoBehaviour
             yield return null;
         }
 
+        float unscaledVolume = windSource.volume;
         while (windSource.isPlaying)
         {
             float targetVolume = windVolume.ChooseRandom();
             float duration = windChangeInterval.ChooseRandom();
-            float currentVolume = windSource.volume;
+            float currentVolume = unscaledVolume;
 
             float t = 0f;
             while (t < duration)
             {
                 t += Time.deltaTime;
-                // The first frame of each change multiplies the already scaled current volume
-                // again, so a multiplier other than 1 compounds at every interval boundary.
-                windSource.volume = Easing.Ease(currentVolume, targetVolume, t / duration, EasingType.SineInOut) *
-                                    WindVolumeMultiplier;
+                // Each change eases from the unscaled volume, and the multiplier is applied once
+                // when the result is written to the source.
+                unscaledVolume = Easing.Ease(currentVolume, targetVolume, t / duration, EasingType.SineInOut);
+                windSource.volume = unscaledVolume * WindVolumeMultiplier;
                 yield return null;
             }
         }
