@@ -39,12 +39,16 @@ public static class TextureUtil
     public static Texture2D ResizeTexture(Texture2D toResize, int width, int height, FilterMode mode)
     {
         RenderTexture rt = new RenderTexture(width, height, 24);
+        RenderTexture previous = RenderTexture.active;
         RenderTexture.active = rt;
         rt.filterMode = FilterMode.Point;
         Graphics.Blit(toResize, rt);
 
         Texture2D texture2D = new Texture2D(width, height, TextureFormat.RGBA32, false);
         texture2D.ReadPixels(new Rect(0, 0, width, height), 0, 0);
+        RenderTexture.active = previous;
+        rt.Release();
+        Object.Destroy(rt);
         texture2D.filterMode = mode;
         texture2D.Apply();
 
