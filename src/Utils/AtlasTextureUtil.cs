@@ -62,7 +62,7 @@ namespace Utils {
 			FilterMode filterMode = original.filterMode;
 
 			resizedTexture = ResizeTexture(original, newWidth, newHeight, filterMode);
-			resizedTexture.wrapMode = TextureWrapMode.Repeat;
+			resizedTexture.wrapMode = TextureWrapMode.Clamp;
 
 			// Starts fully magenta, so any border pixel the loops below miss stays magenta.
 			resizedTextureWithPadding = CreateTexture(width, height, Color.magenta, filterMode);
@@ -83,8 +83,8 @@ namespace Utils {
 				for (int x = curPadding; x < range; x++) {
 					// Normalise position
 					int ny = Mathf.RoundToInt(((x - curPadding) / (float)(width - curPadding * 2)) * resizedTexture.width);
-					// Reads one past the top row; with Repeat wrap mode this index wraps around.
-					Color colour = resizedTexture.GetPixel(ny, resizedTexture.height);
+					// Reads the top row.
+					Color colour = resizedTexture.GetPixel(ny, resizedTexture.height - 1);
 					resizedTextureWithPadding.SetPixel(x, y, colour);
 				}
 				curPadding--;
@@ -127,8 +127,8 @@ namespace Utils {
 				for (int y = curPadding; y < range; y++) {
 					// Normalise position
 					int ny = Mathf.RoundToInt((y - curPadding) / (float)(height - curPadding * 2) * resizedTexture.height);
-					// Reads one past the rightmost column, which wraps under the Repeat wrap mode.
-					Color colour = resizedTexture.GetPixel(resizedTexture.width, ny);
+					// Reads the rightmost column.
+					Color colour = resizedTexture.GetPixel(resizedTexture.width - 1, ny);
 					resizedTextureWithPadding.SetPixel(x, y, colour);
 				}
 				curPadding--;
