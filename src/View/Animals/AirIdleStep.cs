@@ -9,14 +9,15 @@ namespace View.Animals
         public float duration; // 0 uses the standard minimum Idle time calculation
 
         /// <summary>
-        /// A zero duration is replaced here, so the duration == 0 branch in EvaluateCompletion only
-        /// applies if completion is checked before planning.
+        /// A zero duration is kept, so the duration == 0 branch in EvaluateCompletion applies;
+        /// planning only uses a short stand-in length for the air path.
         /// </summary>
         public override bool PlanningStep(BehaviourController bc)
         {
-            if (duration == 0)
+            float pathDuration = duration;
+            if (pathDuration == 0)
             {
-                duration = 0.01f;
+                pathDuration = 0.01f;
             }
             
             AnimalBehaviourDebug.StartNewBehaviourPlanningStepMessage(bc, this);
@@ -24,7 +25,7 @@ namespace View.Animals
             // Asks for an air path straight ahead, with length = speed × flightMoveFactor ×
             // duration, e.g. 2 × 1.5 × 0.01 = 0.03 units. The returned spline is not checked or
             // queued here.
-            bc.Animal.CurrentHerd.GetAirPath(bc.Animal, bc.AnimalTransform.position, bc.AnimalTransform.position + (bc.AnimalTransform.forward * (bc.MoveSpeed * bc.AnimalConfig.behaviourSettings.flightMoveFactor * duration)));
+            bc.Animal.CurrentHerd.GetAirPath(bc.Animal, bc.AnimalTransform.position, bc.AnimalTransform.position + (bc.AnimalTransform.forward * (bc.MoveSpeed * bc.AnimalConfig.behaviourSettings.flightMoveFactor * pathDuration)));
             return true;
         }
         
