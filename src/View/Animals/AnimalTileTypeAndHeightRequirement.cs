@@ -225,11 +225,10 @@ namespace View.Animals
                             }
                         }
                         
-                        // The comparison uses the filtered count but stores the size of the whole
-                        // connected set.
+                        // The comparison uses the filtered count and stores that filtered count.
                         if (validTilesCount.Count > highestTileCount)
                         {
-                            highestTileCount = connectedTiles.Count;
+                            highestTileCount = validTilesCount.Count;
                         }
 
                         neighbourTiles.AddRange(neighbours);
