@@ -343,11 +343,12 @@ namespace View.Animals
                 if (_attemptedBehavioursIterator > _maxIterationsBeforeDestructionFallback)
                 {
                     _animal.RemoveAnimal();
+                    return;
                 }
 
                 ClearBehaviourQueue();
                 // FinishBehaviour falls back to idle here, or picks again in Air mode. Removal
-                // does not return early, so this call still runs after RemoveAnimal.
+                // returns early, so this call does not run after RemoveAnimal.
                 FinishBehaviour();
             }
         }
@@ -814,11 +815,13 @@ namespace View.Animals
                     {
                         if (CurrentBehaviourStepTimer != 0)
                         {
-                            // The end curve uses the step timer divided by the curve duration, not
-                            // the time left in the step, so the curve is sampled starting from the
-                            // step's start.
+                            // The end curve uses the time elapsed since the end window began,
+                            // divided by the curve duration, so it is sampled from 0 to 1 across
+                            // the window.
                             var currentCurveTime =
-                                CurrentBehaviourStepTimer / movementCurve.duration;
+                                (CurrentBehaviourStepTimer -
+                                 (executionQueue.GetCurrentBehaviourStepDuration() - movementCurve.duration)) /
+                                movementCurve.duration;
                             var curveevaluation =
                                 movementCurve.curve.Evaluate(currentCurveTime);
 
