@@ -95,8 +95,9 @@ namespace View.Animals
             // choose a direction for the animal to head in towards when entering the water
             Vert[] transitionTargetVerts = validTransitionLines[0].transitionTarget.cornerVerts.Values.ToArray();
             // The tile centre is the average of its four corners plus up to 0.3 of jitter. The
-            // Vector2 cast takes x and y, so the z of this aim point is 0.
-            bc.tempTargetPosition = Random.insideUnitCircle * 0.3f + (Vector2)(transitionTargetVerts[0].position + transitionTargetVerts[1].position + transitionTargetVerts[2].position + transitionTargetVerts[3].position) / 4;
+            // jitter is applied on the horizontal x/z plane.
+            Vector2 jitter = Random.insideUnitCircle * 0.3f;
+            bc.tempTargetPosition = new Vector3(jitter.x, 0f, jitter.y) + (transitionTargetVerts[0].position + transitionTargetVerts[1].position + transitionTargetVerts[2].position + transitionTargetVerts[3].position) / 4;
             // push the animal further into water/land
             Vector3 pos = Vector3.LerpUnclamped(bc.tempTargetPosition, bc.targetPosition, -1f);
             bc.targetPosition = new Vector3(pos.x, bc.targetPosition.y, pos.z);
