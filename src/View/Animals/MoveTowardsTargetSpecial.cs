@@ -47,7 +47,8 @@ namespace View.Animals
         public override void StartBehaviourStep(BehaviourController bc)
         {
             // No clamp here; a zero-length path gives a zero step speed.
-            bc.executionQueue.GetCurrentExecution().movementStep = bc.executionQueue.GetCurrentExecution().curveMovement.spline.CalculateLength() / bc.executionQueue.GetCurrentBehaviourStepDuration();
+            var stepDuration = bc.executionQueue.GetCurrentBehaviourStepDuration();
+            bc.executionQueue.GetCurrentExecution().movementStep = stepDuration == 0 ? 0 : bc.executionQueue.GetCurrentExecution().curveMovement.spline.CalculateLength() / stepDuration;
         }
 
         public override void RunBehaviourStepUpdate(BehaviourController bc)
