@@ -37,7 +37,7 @@ namespace View.Animals {
             Transform objTransform = bc.AnimalTransform;
 
             //Get the runway end point
-            Vector3 endPoint = objTransform.position + objTransform.forward * runwayLength;
+            Vector3 endPoint = startPos + objTransform.forward * runwayLength;
 
             //Ensure the runway end point is walkable
             if (!bc.AnimalConfig.walkableTypes.Contains(MapController.Instance.GetGameplayTile(endPoint.x,endPoint.z).type)) {
