@@ -54,8 +54,8 @@ namespace View
         static readonly int AtlasWidth = Shader.PropertyToID("_AtlasWidth");
 
         /// <summary>
-        /// Releases any earlier index texture before allocating, so a rebake through BakeAtlas or
-        /// InitializeAtlasMaterial does not stack GPU allocations on the index texture.
+        /// Releases the earlier index, tint and shadow tint textures before allocating, so a rebake
+        /// through BakeAtlas or InitializeAtlasMaterial does not stack GPU allocations.
         /// </summary>
         private void InitializeBuffers()
         {
@@ -158,6 +158,16 @@ namespace View
             if (_indexTexture != null)
             {
                 _indexTexture.Release();
+            }
+
+            if (_tintTexture != null)
+            {
+                _tintTexture.Release();
+            }
+
+            if (_shadowTintTexture != null)
+            {
+                _shadowTintTexture.Release();
             }
         }
 
