@@ -78,9 +78,13 @@ namespace View.Audio
                 if (fadeDelay > 0)
                 {
                     // With a delay, the fade runs later, but base.Stop still runs straight away.
+                    // If Reset or another Stop has replaced the layers by then, the delayed fade
+                    // is skipped, so layers started again meanwhile keep playing.
+                    var instances = _layerInstances;
                     CoroutineUtils.StartCoroutine(CoroutineUtils.AfterSeconds(fadeDelay, () =>
                     {
-                        FadeOutInstances(fadeDuration);
+                        if (_layerInstances == instances)
+                            FadeOutInstances(fadeDuration);
                     }));
                 }
                 else
@@ -98,10 +102,15 @@ namespace View.Audio
 
         /// <summary>
         /// Leaves _layerInstances null, so IsPlaying reports false afterwards. Calling this while
-        /// the array is already null throws.
+        /// the array is already null does nothing.
         /// </summary>
         private void FadeOutInstances(float fadeDuration)
         {
+            if (_layerInstances == null)
+            {
+                return;
+            }
+
             for (int i = 0; i < _layerInstances.Length; i++)
             {
                 var instance = _layerInstances[i];
