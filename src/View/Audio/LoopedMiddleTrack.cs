@@ -48,6 +48,7 @@ namespace View.Audio
             if (playMode == PlayMode.Start)
             {
                 var instance = start.Play();
+                _startInstance = instance;
                 instance.AudioSource.priority = 0;
                 
                 // The timer is set to the start clip's length. The loop begins when 15 s remain.
@@ -56,8 +57,7 @@ namespace View.Audio
 
             if (playMode == PlayMode.End)
             {
-                // _startInstance is never assigned in the shown code, so the start clip is not
-                // faded here.
+                // If the start clip is still playing, it is faded here.
                 if (_startInstance != null)
                 {
                     if (_startInstance.IsPlaying)
