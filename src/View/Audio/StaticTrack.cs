@@ -23,6 +23,8 @@ namespace View.Audio
         private float _playTimeStamp;
 
         private bool _playedFirstTime = false;
+
+        private int _stopRequest;
         
         public override bool IsPlaying()
         {
@@ -38,6 +40,7 @@ namespace View.Audio
         public override void PlayNext()
         {
             base.PlayNext();
+            _stopRequest++;
             // Playing again while already playing neither restarts the sound nor resets the play
             // timestamp.
             if (!IsPlaying())
@@ -62,10 +65,13 @@ namespace View.Audio
                 if (fadeDelay > 0f)
                 {
                     // The instance reference is cleared only once the delay has elapsed. If
-                    // PlayNext runs before then, it creates a new instance, and the delayed
-                    // callback then fades that one out instead.
+                    // PlayNext runs before then, the delayed callback does nothing.
+                    int request = ++_stopRequest;
                     CoroutineUtils.StartCoroutine(CoroutineUtils.AfterSeconds(fadeDelay, () =>
                     {
+                        if (request != _stopRequest)
+                            return;
+
                         if (IsPlaying())
                         {
                             _staticTrackInstance.FadeOutAndDestroy(fadeDuration, false);
