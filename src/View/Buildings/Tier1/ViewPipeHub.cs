@@ -86,6 +86,9 @@ namespace View.Buildings.Tier1
             PipeHub pipeHub = (PipeHub)_viewBuilding.UnderlyingBuilding;
 		
             var riverNeighbour = HasRiverNeighbour(_viewBuilding.GetRootTile);
+            straight.SetActive(false);
+            corner.SetActive(false);
+            pump.SetActive(false);
 
             // Two or more links beside a river fall through to the later checks, so two links show
             // a connector with no pump.
