@@ -28,10 +28,10 @@ namespace View.Buildings.Tier2
 
         public void PlaceBuilding(bool isLoadingFromSave)
         {
-            // Only the looped animation runs on placement; RadialSpraySequence is never started
-            // here.
+            // Both the radial spray and the looped animation start on placement.
             Vector2Int coords = new Vector2Int(_standaloneBamboo.x, _standaloneBamboo.z);
 
+            StartCoroutine(RadialSpraySequence(coords, sprayStartAngle, sprayDuration, sprayStartDelay));
             StartCoroutine(PlayLoopedAnimation());
         }
 
