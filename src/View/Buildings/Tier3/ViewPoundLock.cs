@@ -203,7 +203,7 @@ namespace View.Buildings.Tier3
 
             // The opposite of the move-up case: the water is raised to the high level, one unit
             // above the start, before the boat enters from the top.
-            if (Mathf.Approximately(water.transform.position.y, _waterStartY - 1))
+            if (Mathf.Approximately(water.transform.localPosition.y, _waterStartY))
             {
                 MoveWaterUp(false);
             }
