@@ -400,7 +400,7 @@ namespace View.Decor {
 
         private void RemoveBatchFromParent(Transform parent) {
             foreach(Transform child in parent.GetChildren()) {
-                Destroy(child.gameObject);
+                child.gameObject.SmartDestroy();
             }
         }
     }
