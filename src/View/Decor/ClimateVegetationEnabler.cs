@@ -95,8 +95,8 @@ namespace View.Decor {
                 }
                 
             } else {
-                // In this branch mustBeAbove is compared with the Y rotation, not the height.
-                if (!mustBeAboveNum || transform.rotation.eulerAngles.y < mustBeAbove) {
+                // In this branch mustBeAbove is compared with the Y position, as in the rotation branch.
+                if (!mustBeAboveNum || !(transform.position.y < mustBeAbove)) {
                     foreach (GameObject go in toEnable) {
                         go.SetActive(true);
                     }
