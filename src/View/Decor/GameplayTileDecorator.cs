@@ -132,7 +132,7 @@ namespace View.Decor
                                     // Ideal decor that adds to the prop appears after a 4–5.5 s
                                     // delay; the coroutine is stored so a later rebuild can stop
                                     // it.
-                                    _enableIdealCoroutine =SpawnIdealDecor(tileType, propIdealObject,1.0f*Random.Range(4.0f, 5.5f));
+                                    _enableIdealCoroutine =SpawnIdealDecor(tile.type, propIdealObject,1.0f*Random.Range(4.0f, 5.5f));
                                     StartCoroutine(_enableIdealCoroutine);   
                                 
                                 }   
@@ -147,7 +147,7 @@ namespace View.Decor
                         replaceOriginalVegetation = false;
                         if (!startingVisuals)
                         {
-                            _enableIdealCoroutine =SpawnIdealDecor(tileType, specificRegionVegetation,1.0f*Random.Range(4.0f, 5.5f));
+                            _enableIdealCoroutine =SpawnIdealDecor(tile.type, specificRegionVegetation,1.0f*Random.Range(4.0f, 5.5f));
                             StartCoroutine(_enableIdealCoroutine);   
                             
                         }
