@@ -55,7 +55,7 @@ namespace View.Decor
             // The enum index gives the power of two, for example Square4096 (index 2) gives 2^12 =
             // 4096.
             int textureDimension = Mathf.RoundToInt(Mathf.Pow(2, 10+(int) textureWidth));
-            _spriteAtlas = new RenderTexture(textureDimension, textureDimension, 0, RenderTextureFormat.Default);
+            _spriteAtlas = new RenderTexture(textureDimension, textureDimension, 24, RenderTextureFormat.Default);
             _isInitialized = true;
             GameObject camObject = new GameObject("LodCamera");
             _lodCamera = camObject.AddComponent<Camera>();
