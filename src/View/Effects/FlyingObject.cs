@@ -14,7 +14,7 @@ namespace View.Effects
         {
             transformCache = transform;
             // Falls back to a ParticleSystem on the same object when none is assigned.
-            particles = particles ?? GetComponent<ParticleSystem>();
+            if (particles == null) particles = GetComponent<ParticleSystem>();
         }
     }
 }
