@@ -574,9 +574,11 @@ namespace View.Effects {
 
         /// <summary>
         /// Works like DrawToTerrainMask, but with water layer colours. DirtyAndDry writes clear,
-        /// which matches the initial state.
+        /// which matches the initial state. When _startingWaterMask is used, _waterMaskTexture is
+        /// null, so nothing is drawn.
         /// </summary>
         public void DrawToWaterMask(int tileX, int tileY, WaterLayer layer) {
+            if (_waterMaskTexture == null) return;
             var maskW = GameConstants.MapSize * WaterMaskResolution;
 
             var oldRt = RenderTexture.active;
