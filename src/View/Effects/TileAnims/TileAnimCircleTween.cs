@@ -114,13 +114,13 @@ namespace View.Effects.TileAnims
 			yield return new WaitForSeconds(delay);
 
 			// Works from the outside in: each pass syncs the affected tiles that lie outside the
-			// current radius.
+			// current radius, and a last pass at zero syncs the rest, including the origin.
 			int radius = maxSize;
-			while (radius > 0)
+			while (radius >= 0)
 			{
 				foreach (var pos in affectedPositions)
 				{
-					if (!CartesianUtils.IsPointInsideCircle(origin, pos, radius) && 
+					if ((radius == 0 || !CartesianUtils.IsPointInsideCircle(origin, pos, radius)) && 
 					    MapSyncController.Instance && 
 					    MapSyncController.Instance.IsTileLocked(pos) &&
 					    affectedPositions.Contains(pos))
