@@ -152,7 +152,7 @@ namespace View.HandbookPrototype
                     }
                     else
                     {                       
-                        if (_targetPage < _pages.Count)
+                        if (_targetPage <= _pages.Count)
                         {
                             // Chained turns never run faster than 70% of PageTurnDuration, e.g.
                             // 0.2 gives at least 0.14 s.
