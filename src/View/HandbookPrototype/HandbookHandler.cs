@@ -76,7 +76,7 @@ namespace View.HandbookPrototype
 
         /// <summary>
         /// _canToggle blocks re-entry until the open or close animation finishes. With immediate
-        /// close it is not reset here.
+        /// close it is reset at once.
         /// </summary>
         public void ToggleState(bool immediate = false)
         {
@@ -92,6 +92,7 @@ namespace View.HandbookPrototype
                 if (immediate)
                 {
                     HideHandbook();
+                    _canToggle = true;
                 }
                 else
                 {
