@@ -472,9 +472,9 @@ namespace View.Handlers
             int mapCenter = GameConstants.MapSize / 2;
             float targetX = Random.Range(mapCenter - lowerSpread, mapCenter + upperSpread);
             float targetZ = Random.Range(mapCenter - lowerSpread, mapCenter + upperSpread);
-            // Returns twice the vector from start to target, used as the flight end, so the flock
-            // passes over the target near the map centre.
-            return (new Vector3(targetX, overheadHeight, targetZ) - startPos) * 2f;
+            // Returns the point twice as far from start as the target, used as the flight end, so
+            // the flock passes over the target near the map centre.
+            return startPos + (new Vector3(targetX, overheadHeight, targetZ) - startPos) * 2f;
         }
 
         private Vector3 GetOverheadBirdsStartPos()
