@@ -69,6 +69,7 @@ namespace Game.Tests
             Assert.DoesNotContain(crater, t => t is Type.Wasteland or Type.Soil or Type.Greenery or Type.DryRiverbed or Type.River or Type.Ash or Type.Rock or Type.Lava);
             Assert.True(crater.Count(t => t == Type.LakeFloor) > crater.Count / 2);
             Assert.True(saved.climateState.hasPlayedRisingLake);
+            Assert.True(saved.climateState.hasReplacedLakeFloor); // the lake's last autosave: a reload does not replay the floor
             Assert.Equal(Type.LakeFloor, floorSaved);
             Assert.Equal(0, errors);
         }

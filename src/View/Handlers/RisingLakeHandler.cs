@@ -158,8 +158,7 @@ namespace View.Handlers
 
             _s.AppendCallback(StopRisingLake);
             _s.AppendInterval(2f);
-            // Set two seconds after StopRisingLake's autosave, so that save still reads
-            // hasReplacedLakeFloor false.
+            // Also set by StopRisingLake before its autosave.
             _s.AppendCallback(()=>
             {
                 GameController.Instance.GameState.climateState.hasReplacedLakeFloor = true;
@@ -272,6 +271,8 @@ namespace View.Handlers
                             newDeltas.Add(delta);
                             continue;
                         }
+                        case Model.Type.OceanRock:
+                            continue;
                         case Model.Type.Rock:
                         case Model.Type.Lava:
                         case Model.Type.LavaSource:
@@ -319,6 +320,7 @@ namespace View.Handlers
             GameController.Instance.CurrentInteractionMode.SetBuildingPlacementState(true, true);
                 
             _isSequencePlaying = false;
+            GameController.Instance.GameState.climateState.hasReplacedLakeFloor = true;
             CampaignStateManager.Instance.AutosaveCurrentGameState();
         }
 
