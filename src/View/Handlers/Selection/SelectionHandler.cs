@@ -780,6 +780,7 @@ namespace View.Handlers.Selection
             if (initialTile)
             {
                 UpdateBuildingPosition(initialTile);
+                _buildingAllowedOnTile = IsBuildingAllowedAtCurrentTile();
                 UpdateBuildingColoursAndHighlights();
                 UpdateOtherBuildingIndicators();
             }
