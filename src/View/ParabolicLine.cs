@@ -23,9 +23,9 @@ namespace View
         {
             _lineRenderer.useWorldSpace = true;
 
-            // Peak sits 1.5 units above the height gap and then gains one unit per 10 units of
+            // Peak sits 1.5 units above the higher endpoint and then gains one unit per 10 units of
             // distance, e.g. from y=0 to y=2 over 25 units gives 3.5 + 2 = 5.5.
-            float height = Mathf.Abs(from.y - to.y) + 1.5f;
+            float height = Mathf.Max(from.y, to.y) + 1.5f;
             int distHeight = Mathf.RoundToInt(Vector3.Distance(from, to) / 10f);
             
             var points = GenerateParabolaPoints(from, to, height + distHeight);
