@@ -233,6 +233,7 @@ namespace View.UiHelpers.AnimalInterface
             // clear _cachedGroup, so returning to Ideal just shows the tiles again.
             if (_cachedGroup == animalGroup)
             {
+                bonusGameObject.SetActive(true);
                 return;
             }
             
