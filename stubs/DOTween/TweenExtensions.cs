@@ -40,6 +40,12 @@ namespace DG.Tweening
             return t;
         }
 
+        public static T SetTarget<T>(this T t, object target) where T : Tween
+        {
+            if (t != null) t.target = target;
+            return t;
+        }
+
         public static T SetRelative<T>(this T t, bool isRelative = true) where T : Tween
         {
             if (t != null) t.relative = isRelative;

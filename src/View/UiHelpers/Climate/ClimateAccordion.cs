@@ -418,12 +418,15 @@ namespace View.UiHelpers.Climate
                 // Each notice shrinks after 4.5 s and is destroyed at 4.75 s, when the panel
                 // height is recalculated.
                 item.rectTransform.DOSizeDelta(item.rectTransform.sizeDelta.WithY(0), 0.25f).SetDelay(4.5f);
-                Destroy(item.gameObject, 4.75f);
+                DOVirtual.DelayedCall(4.75f, () =>
+                {
+                    item.transform.SetParent(null);
+                    Destroy(item.gameObject);
 
-                notificationPanel.DOFlexibleSize(
-                        new Vector2(0, panelTransform.childCount == 0 ? 0f : (itemPrefab.rectTransform.GetLocalHeight() + 8f) * panelTransform.childCount),
-                        0.25f)
-                    .SetDelay(4.75f);
+                    notificationPanel.DOFlexibleSize(
+                            new Vector2(0, panelTransform.childCount == 0 ? 0f : (itemPrefab.rectTransform.GetLocalHeight() + 8f) * panelTransform.childCount),
+                            0.25f);
+                }, false).SetTarget(notificationPanel);
             });
         }
 
