@@ -2,6 +2,7 @@ using Data;
 using Framework;
 using Model;
 using UnityEngine.EventSystems;
+using Utils.UiAnimation;
 using View.Handlers;
 
 namespace View.UiHelpers
@@ -41,14 +42,14 @@ namespace View.UiHelpers
         }
 
         /// <summary>
-        /// Hide is called only when the panel already reports hidden; a visible panel is left to
-        /// close through its own pointer-exit delay.
+        /// When the pointer leaves the button while the panel is visible, the panel gets the same
+        /// 0.1 second delayed hide as when the pointer leaves it, so the info popup can still keep it.
         /// </summary>
         public void OnPointerExit(PointerEventData eventData)
         {
-            if (extraBuildingsPanel.IsHidden())
+            if (!extraBuildingsPanel.IsHidden())
             {
-                extraBuildingsPanel.Hide();
+                extraBuildingsPanel.GetComponent<UiTweener>().HideDelayed(0.1f);
             }
         }
     }
