@@ -164,10 +164,14 @@ namespace View.UiHelpers
 
             _videoIndex = 0;
             _videos = recordingData.GetVideosForTypeAndRegion(buildingData.buildingType, GameController.Instance.Region);
-            // With no videos the early return leaves the player and phase text as they were.
+            // With no videos the player is stopped and the phase text is left as it was.
             if (_videos == null || _videos.Count == 0)
             {
                 Debug.LogWarning($"No tutorial video configured for {buildingType}");
+                if (buildingVideoPlayer.isPlaying)
+                {
+                    buildingVideoPlayer.Stop();
+                }
                 return;
             }
 
