@@ -129,6 +129,7 @@ namespace View.UiHelpers.Panels
                         {
                             bool isMet = threshold.Evaluate(GameController.Instance.GameState.climateState);
                             pair.Value.SetColor(isMet);
+                            break;
                         }
                     }
                 }
@@ -144,8 +145,8 @@ namespace View.UiHelpers.Panels
             {
                 if (threshold.parameter == climateParameter && !GetComponent<Utils.UiAnimation.UiTweener>().IsHidden)
                 {
-                    // A condition with two thresholds on this parameter would call Add twice and
-                    // throw on the duplicate key.
+                    // A condition with two thresholds on this parameter gets one marker, from the
+                    // first matching threshold.
                     ClimateThresholdLine spawnedLine = Instantiate(thresholdLinePrefab, barFill.transform.parent);
                     spawnedLine.PipIcon.sprite = pipIcon;
                     
@@ -159,6 +160,7 @@ namespace View.UiHelpers.Panels
                     spawnedLine.rectTransform.SetAsLastSibling();
                     
                     _lines.Add(climateCondition, spawnedLine);
+                    break;
                 }
             }
         }
