@@ -117,7 +117,7 @@ namespace View.UiHelpers.Panels
             var handbookKey = CampaignStateManager.Instance.PlayerProfileState.settingsState.GetKeySetting("KeyHandbook");
         
             // Key.None means the handbook key is unbound.
-            if (handbookKey == Key.None)
+            if (handbookKey == Key.None || Keyboard.current == null)
                 return;
             
             var control = Keyboard.current[handbookKey];
