@@ -43,7 +43,7 @@ namespace View.UiHelpers.SeedbankSatellitePanel
 
         private void Update()
         {
-            var targetValue = TargetFillValue();
+            var targetValue = Mathf.Min(TargetFillValue(), 1f);
             if (fillImage.fillAmount < targetValue)
             {
                 // Fills at half the ring per second, so a full ring takes two seconds. It can
