@@ -584,7 +584,7 @@ namespace View
                 GameplayTile tileA = path[i-1];
                 GameplayTile tileB = path[i];
                 int nextTilesId = 0;
-                while (i+nextTilesId+1 < path.Count && !AreAnyTilesUnwalkableAlongLine(tileA, tileB))
+                while (i+nextTilesId+1 < path.Count && !AreAnyTilesUnwalkableAlongLine(tileA, path[i+nextTilesId+1]))
                 {
                     newPath.Remove(tileB);
                     nextTilesId++;
