@@ -236,7 +236,7 @@ namespace WorldMap
             {
                 //High speed: decelerate linearly
                 float change = Mathf.Sign(_rotationSpeed) * deacceleration * Time.deltaTime;
-                if (Mathf.Abs(_rotationSpeed) > Mathf.Abs(change)) _rotationSpeed += change;
+                if (Mathf.Abs(_rotationSpeed) > Mathf.Abs(change)) _rotationSpeed -= change;
                 else _rotationSpeed = 0;
             }
 

@@ -51,6 +51,8 @@ namespace Game.Tests
         {
             var file = Path.Combine(DataPath, "input.txt");
             File.WriteAllText(file, "wait MainMenu\n" + input);
+            // As in a new process: the cheats another test opened start closed (T, held to open them, would end the intro).
+            typeof(Lib.Debug.DebugUtils).GetField("_canUseCheats", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
             EngineLoop.OnUpdate += Watch;
             try { return Host.Program.Run("--frames", frames.ToString(), "--dt", "0.05", "--data", DataPath, "--input", file); }
             finally { EngineLoop.OnUpdate -= Watch; }
@@ -85,6 +87,31 @@ namespace Game.Tests
             Assert.Equal(map, Map());
             Assert.NotNull(_title);
             Assert.Contains("errors=0 exceptions=0", second);
+        }
+
+        [Fact]
+        public void ThePlanetTurnedWithAKeyComesToRestOnceTheKeyIsLetGo()
+        {
+            // Held for half a second the left key brings the planet to its top speed; let go, it slows to a stop. The
+            // right key then turns it back as far, so the quarry is where the map opened it and the run leaves for it.
+            int frame = 0;
+            float atRest = float.NaN, stillAtRest = float.NaN;
+            void Sample()
+            {
+                if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "WorldMap" || LoadingScreenManager.IsLoading) return;
+                frame++;
+                if (frame == 440) atRest = PlanetController.Instance.transform.eulerAngles.y;
+                if (frame == 460) stillAtRest = PlanetController.Instance.transform.eulerAngles.y;
+            }
+            EngineLoop.OnUpdate += Sample;
+            string output;
+            try { output = Run(1800, WinFirstMission + "+370 hold LeftArrow 10\n+100 hold RightArrow 10\n" + PickQuarryAndPlay(100)); }
+            finally { EngineLoop.OnUpdate -= Sample; }
+
+            Assert.False(float.IsNaN(stillAtRest));
+            Assert.Equal(atRest, stillAtRest);
+            Assert.Contains("mission=TemperateQuarry", output);
+            Assert.Contains("errors=0 exceptions=0", output);
         }
     }
 }
