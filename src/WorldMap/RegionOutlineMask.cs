@@ -47,6 +47,9 @@ namespace WorldMap
 
         private void OnScreenChange()
         {
+            _camera.targetTexture = null;
+            _renderTexture.Release();
+            Destroy(_renderTexture);
             Init();
         }
 
