@@ -59,7 +59,7 @@ namespace WorldMap.UiHelpers
                 image.transform.DOPunchScale(Vector3.one * 0.25f, 0.3f, 10, 1);
             }
 
-            _previousColour = image.color;
+            _previousColour = selected ? selectedPillColour : unselectedPillColour;
             _isSelected = selected;
         }
     }
