@@ -57,6 +57,14 @@ namespace WorldMap.UiHelpers
             if (_loadedBuildings.Contains(buildingData))
                 return false;
 
+            // A tier row is full when the slot the next add would hide already holds a placed copy.
+            if (tierInt > 0)
+            {
+                var row = tierParents[tierInt - 1];
+                if (row.GetChild(row.childCount - _occupiedIndex[tierInt - 1] - 2).GetComponent<BuildingPoolItem>() != null)
+                    return false;
+            }
+
             // A category blocks only when its circles act as a limit and are already full. A
             // building with several tags needs room in each of them.
             if (buildingData.tags.HasFlag(BuildingData.Tags.Biodiversity))
