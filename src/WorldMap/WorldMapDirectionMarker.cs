@@ -40,7 +40,7 @@ namespace WorldMap
                 
             // Arc length = r * angle; e.g. r 5 and a 90-degree separation gives about 7.85, or
             // 7.85 s at speed 1.
-            var arc = r * Mathf.Acos(Vector3.Dot(startPosition, _localTarget) / Mathf.Pow(r, 2f));
+            var arc = r * Mathf.Acos(Mathf.Clamp(Vector3.Dot(startPosition, _localTarget) / Mathf.Pow(r, 2f), -1f, 1f));
             var flightTime = arc / flyingSpeed;
             // A dot is dropped each time the remaining distance crosses a step of 0.5, starting
             // from the rounded whole distance.
