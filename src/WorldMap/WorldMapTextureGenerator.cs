@@ -158,7 +158,7 @@ namespace WorldMap
                 {
                     Debug.LogError("A marker missed a ray!", _missions[m]);
                     // A mission that misses gets no entry and uses up no index, so from here on
-                    // list positions no longer line up with the _missions positions used below.
+                    // list positions no longer line up with the _missions positions.
                     continue;
                 }
 
@@ -173,9 +173,9 @@ namespace WorldMap
             var transformPositions = new List<Vector4>();
             var regionPositions = new List<uint>();
 
-            for (var i = 0; i < _missions.Length; i++)
+            for (var i = 0; i < missionRenderDataList.Count; i++)
             {
-                var worldMapMission = _missions[i];
+                var worldMapMission = missionRenderDataList[i].MapMission;
 
                 if (!worldMapMission.HasValidMapMarkers())
                 {
@@ -342,16 +342,22 @@ namespace WorldMap
                 validIndexList.Add(GetIndexFromMission(mission.MissionData.mission));
             }
 
+            if (selectableOutlineTexture != null)
+            {
+                selectableOutlineTexture.Release();
+            }
+
             selectableOutlineTexture = new RenderTexture(width, height, 0, GraphicsFormat.R8_UNorm)
             {
                 enableRandomWrite = true
             };
 
-            // With no selectable mission the texture is cleared and returned early, which skips
-            // binding the textures further down.
+            // With no selectable mission the texture is cleared, bound and returned early.
             if (validIndexList.Count == 0)
             {
                 ClearColour(selectableOutlineTexture, new Color(0, 0, 0, 0));
+                worldMaterial.SetTexture("_Outlines", outlineTexture);
+                worldMaterial.SetTexture("_SelectableOutlines", selectableOutlineTexture);
                 return;
             }
 
@@ -615,9 +621,8 @@ namespace WorldMap
 
         private void CreateSplatsFromRegion(Model.Region region, WorldMapMission worldMapMission)
         {
-            // Looks up render data by the mission's position in _missions, which only holds when
-            // every mission before it hit the ray.
-            var renderData = missionRenderDataList[Array.IndexOf(_missions, worldMapMission)];
+            // Looks up the render data entry that belongs to this mission.
+            var renderData = missionRenderDataList.Find(d => d.MapMission == worldMapMission);
             // One random direction per mission moves all five splats off centre together.
             var offset = Random.insideUnitCircle.normalized * renderData.MaxRadius / 64;
             var normal = worldMapMission.transform.position.normalized;
