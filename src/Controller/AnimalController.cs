@@ -327,9 +327,9 @@ namespace Controller
         }
 
         /// <summary>
-        /// Returns twice the offset from start to a random point near the centre; the range is
-        /// skewed, from -10 to +5 around the midpoint. The result is a displacement, not a world
-        /// position. Example: start (0,14,0) and point (60,14,60) give (120,0,120).
+        /// Returns the point twice as far from start as a random point near the centre; the range
+        /// is skewed, from -10 to +5 around the midpoint. Example: start (0,14,0) and point
+        /// (60,14,60) give (120,14,120).
         /// </summary>
         Vector3 GetOverheadBirdsEndPos(Vector3 startPos)
         {
@@ -341,7 +341,7 @@ namespace Controller
             var end = new Vector3(endX, 14f, endZ);
             var diff = end - startPos;
             var over = diff * 2;
-            return over;
+            return startPos + over;
         }
 
         /// <summary>
