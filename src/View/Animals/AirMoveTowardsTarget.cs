@@ -53,9 +53,10 @@ namespace View.Animals
             
                 // Speed along the curve per second, worked out again from the spline length and
                 // the step duration.
-                bc.executionQueue.GetCurrentExecution().movementStep =
+                var stepDuration = bc.executionQueue.GetCurrentBehaviourStepDuration();
+                bc.executionQueue.GetCurrentExecution().movementStep = stepDuration == 0 ? 0 :
                     (float)bc.executionQueue.GetCurrentExecution().curveMovement.spline.CalculateLength()
-                    / bc.executionQueue.GetCurrentBehaviourStepDuration();
+                    / stepDuration;
             }
         }
         
