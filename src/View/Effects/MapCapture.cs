@@ -27,7 +27,7 @@ namespace View.Effects
             if (Airship.Instance)
                 Airship.Instance.gameObject.SetActive(false);
             
-            var renderTexture = new RenderTexture(RenderTextureWidth, RenderTextureWidth, 0, RenderTextureFormat.Default);
+            var renderTexture = new RenderTexture(RenderTextureWidth, RenderTextureWidth, 24, RenderTextureFormat.Default);
             var camera = Camera.main;
             // Renders with a copy so the main camera's settings stay untouched.
             var tempCamera = Instantiate(camera, camera.transform.parent, true);
