@@ -80,6 +80,8 @@ namespace WorldMap.UiHelpers
             if (_videos == null)
             {
                 Debug.LogWarning($"No tutorial video configured for {data.buildingType}");
+                if (buildingVideoPlayer.isPlaying)
+                    buildingVideoPlayer.Stop();
                 return;
             }
             else
