@@ -484,7 +484,7 @@ public class CameraController : MonoSingleton<CameraController>
                         ZoomCamera(1);
                     }
 
-                    if (!ControlsHandler.IsRemappingControl)
+                    if (!ControlsHandler.IsRemappingControl && Keyboard.current != null)
                     {
                         Key keyZoomIn = CampaignStateManager.Instance.PlayerProfileState.settingsState.GetKeySetting("KeyZoomIn");
                         Key keyZoomOut = CampaignStateManager.Instance.PlayerProfileState.settingsState.GetKeySetting("KeyZoomOut");
