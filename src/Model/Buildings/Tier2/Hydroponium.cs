@@ -105,7 +105,7 @@ namespace Model.Buildings.Tier2
 					for (var zz = 0; zz < Footprint.y; zz++)
 					{
 						var checkTile = Utils.MonoSingleton<Controller.Map.MapController>.Instance.MapState.GetTile(x + xx, z + zz);
-						if (Utils.MonoSingleton<Controller.Map.MapController>.Instance.MapState.GetBuildingAt(checkTile) != building)
+						if (checkTile == null || Utils.MonoSingleton<Controller.Map.MapController>.Instance.MapState.GetBuildingAt(checkTile) != building)
 						{
 							return false;
 						}
