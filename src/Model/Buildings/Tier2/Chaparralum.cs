@@ -78,7 +78,7 @@ namespace Model.Buildings.Tier2
 				for (var j = 0; j < Footprint.x; j++) {
 					for (var k = 0; k < Footprint.y; k++) {
 						var checkTile = Utils.MonoSingleton<Controller.Map.MapController>.Instance.MapState.GetTile(x+j, z+k);
-						if (Utils.MonoSingleton<Controller.Map.MapController>.Instance.MapState.GetBuildingAt(checkTile) != building)
+						if (checkTile == null || Utils.MonoSingleton<Controller.Map.MapController>.Instance.MapState.GetBuildingAt(checkTile) != building)
 						{
 							return false;
 						}
