@@ -87,7 +87,7 @@ namespace Model.Buildings.Tier2
                     {
                         Tile aTile = MapController.Instance.MapState.GetTile(this.x + x, this.z + z);
 
-                        if (MapController.Instance.MapState.GetBuildingAt(aTile) != irrigator)
+                        if (aTile == null || MapController.Instance.MapState.GetBuildingAt(aTile) != irrigator)
                         {
                             return false;
                         }
