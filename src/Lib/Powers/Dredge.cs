@@ -86,7 +86,7 @@ public class Dredge : Power, IHasAffectedHighlight, IHasNegativeHighlight
 		{
 		case InteractionMode.SelectingBuilding:
 		{
-			if ((bool)_hitBuilding)
+			if (_hitBuilding)
 			{
 				MonoSingleton<PreviewHandler>.Instance.ChangeBuildingRendererColors(Color.white, _hitBuilding);
 				_hitBuilding = null;
@@ -101,14 +101,14 @@ public class Dredge : Power, IHasAffectedHighlight, IHasNegativeHighlight
 				// buildings lets the player click the dredger model itself.
 				if (Physics.Raycast(Camera.main.ScreenPointToRay(MonoSingleton<ControlsHandler>.Instance.GetMousePosition()), out var hitInfo, 1000f, LayerMasks.ActivatableBuilidng))
 				{
-					ViewUnderseaDredger componentInParent = hitInfo.collider.GetComponentInParent<ViewUnderseaDredger>();
-					if ((bool)componentInParent)
+					ViewUnderseaDredger dredgerView = hitInfo.collider.GetComponentInParent<ViewUnderseaDredger>();
+					if (dredgerView)
 					{
-						_hitBuilding = componentInParent.GetComponent<ViewBuilding>();
+						_hitBuilding = dredgerView.GetComponent<ViewBuilding>();
 					}
 				}
 			}
-			if ((bool)_hitBuilding)
+			if (_hitBuilding)
 			{
 				MonoSingleton<UIHandler>.Instance.HideTextAboveCursor();
 				Building underlyingBuilding = _hitBuilding.UnderlyingBuilding;
@@ -121,16 +121,16 @@ public class Dredge : Power, IHasAffectedHighlight, IHasNegativeHighlight
 				MonoSingleton<PreviewHandler>.Instance.ChangeBuildingRendererColors(Color.green, _hitBuilding);
 				if (MonoSingleton<ControlsHandler>.Instance.PlaceBuildingButtonClick())
 				{
-					_startingPylon = (MonorailPylon)(object)underlyingBuilding;
-					_selectedDredger = (UnderseaDredger)(object)underlyingBuilding;
+					_startingPylon = (MonorailPylon)underlyingBuilding;
+					_selectedDredger = (UnderseaDredger)underlyingBuilding;
 					_possibleTiles = new HashSet<Tile>();
 					// The targets are shallow-water tiles covered by pylons reachable from this
 					// dredger, fixed at the moment of selection.
-					foreach (Tile item in _startingPylon.GetTilesCoveredByPylons(_startingPylon.GetPathablePylons()))
+					foreach (Tile coveredTile in _startingPylon.GetTilesCoveredByPylons(_startingPylon.GetPathablePylons()))
 					{
-						if (TileTypeCheck(item) && TileHeightCheck(item))
+						if (TileTypeCheck(coveredTile) && TileHeightCheck(coveredTile))
 						{
-							_possibleTiles.Add(item);
+							_possibleTiles.Add(coveredTile);
 						}
 					}
 					MonoSingleton<PreviewHandler>.Instance.ChangeBuildingRendererColors(Color.white, _hitBuilding);
@@ -161,10 +161,10 @@ public class Dredge : Power, IHasAffectedHighlight, IHasNegativeHighlight
 					// negative.
 					if (MonoSingleton<GameController>.Instance.GameState.climateState.HasClimateParameter(ClimateParameter.GeologicalStability) && !MonoSingleton<GameController>.Instance.GameState.climateState.hasPlayedEarthquake)
 					{
-						float num = MonoSingleton<GameController>.Instance.GameState.climateState.ClimateParameters[ClimateParameter.GeologicalStability];
-						float amplitude = (1f - num * 0.001f) * 10f;
-						float num2 = 1f - num * 0.001f;
-						MonoSingleton<CameraShake>.Instance.PlayOneShot(num2, amplitude);
+						float geologicalStability = MonoSingleton<GameController>.Instance.GameState.climateState.ClimateParameters[ClimateParameter.GeologicalStability];
+						float amplitude = (1f - geologicalStability * 0.001f) * 10f;
+						float shakeDuration = 1f - geologicalStability * 0.001f;
+						MonoSingleton<CameraShake>.Instance.PlayOneShot(shakeDuration, amplitude);
 					}
 				}
 				MonoSingleton<SelectionHandler>.Instance.DeselectCurrentPower();
@@ -180,11 +180,11 @@ public class Dredge : Power, IHasAffectedHighlight, IHasNegativeHighlight
 	/// </summary>
 	private void CreateMonorailVehicle()
 	{
-		GameplayTile gameplayTile = MonoSingleton<MapController>.Instance.GetGameplayTile(_startingPylon.x, _startingPylon.z);
-		GameplayTile gameplayTile2 = MonoSingleton<MapController>.Instance.GetGameplayTile(_targetPlaceCoords.x, _targetPlaceCoords.y);
-		List<MonorailPylon> path = MonorailVehicle.GetPath(gameplayTile, gameplayTile2, _startingPylon.GetPathablePylons());
-		ViewBuilding viewBuildingAt = MonoSingleton<MapController>.Instance.GetViewBuildingAt(gameplayTile);
-		MonorailVehicle monorailVehicle = Instantiate(monorailVehiclePrefab, viewBuildingAt.powerCablePoint.position, Quaternion.identity);
+		GameplayTile startTile = MonoSingleton<MapController>.Instance.GetGameplayTile(_startingPylon.x, _startingPylon.z);
+		GameplayTile targetTile = MonoSingleton<MapController>.Instance.GetGameplayTile(_targetPlaceCoords.x, _targetPlaceCoords.y);
+		List<MonorailPylon> path = MonorailVehicle.GetPath(startTile, targetTile, _startingPylon.GetPathablePylons());
+		ViewBuilding startPylonView = MonoSingleton<MapController>.Instance.GetViewBuildingAt(startTile);
+		MonorailVehicle monorailVehicle = Instantiate(monorailVehiclePrefab, startPylonView.powerCablePoint.position, Quaternion.identity);
 		Command command = new Command(_dredgeDeltas)
 		{
 			isPlayerCommand = true,
@@ -206,14 +206,14 @@ public class Dredge : Power, IHasAffectedHighlight, IHasNegativeHighlight
 		MonoSingleton<UIHandler>.Instance.undoButton.Show();
 		// Each changed tile is locked while the vehicle travels. The coordinates go with the
 		// vehicle so its arrival callback can animate exactly those tiles.
-		HashSet<Vector2Int> hashSet = new HashSet<Vector2Int>();
-		foreach (Delta item in _dredgeDeltas)
+		HashSet<Vector2Int> lockCoords = new HashSet<Vector2Int>();
+		foreach (Delta delta in _dredgeDeltas)
 		{
-			MonoSingleton<MapSyncController>.Instance.LockTile(item.x, item.z);
-			hashSet.Add(new Vector2Int(item.x, item.z));
+			MonoSingleton<MapSyncController>.Instance.LockTile(delta.x, delta.z);
+			lockCoords.Add(new Vector2Int(delta.x, delta.z));
 		}
 		DredgeCommand infoObject = default(DredgeCommand);
-		infoObject.LockCoords = hashSet;
+		infoObject.LockCoords = lockCoords;
 		infoObject.TargetPosition = _targetPlaceCoords;
 		infoObject.SourceDredger = _selectedDredger;
 		monorailVehicle.MoveAlongPath(path, infoObject, CreateDredgedEarth);
@@ -258,12 +258,11 @@ public class Dredge : Power, IHasAffectedHighlight, IHasNegativeHighlight
 		{
 		case InteractionMode.SelectingBuilding:
 		{
-			IEnumerable<GameplayTile> gameplayTilesOfType2 = MonoSingleton<MapController>.Instance.GetGameplayTilesOfType(Type.UnderseaDredger);
-			foreach (GameplayTile item in gameplayTilesOfType2)
+			foreach (GameplayTile dredgerTile in MonoSingleton<MapController>.Instance.GetGameplayTilesOfType(Type.UnderseaDredger))
 			{
-				if (((UnderseaDredger)(object)item.Building.UnderlyingBuilding).GetRemainingDredgeCount() > 0)
+				if (((UnderseaDredger)dredgerTile.Building.UnderlyingBuilding).GetRemainingDredgeCount() > 0)
 				{
-					_cachedHighlight.Add(item);
+					_cachedHighlight.Add(dredgerTile);
 				}
 			}
 			break;
@@ -286,18 +285,18 @@ public class Dredge : Power, IHasAffectedHighlight, IHasNegativeHighlight
 		{
 			// Affected tiles are the fill tiles only. The lowered circle is reported separately by
 			// GetNegativeHighlightTiles.
-			HashSet<GameplayTile> hashSet = CalculateDredgeCircle();
+			HashSet<GameplayTile> dredgeCircle = CalculateDredgeCircle();
 			if (_hitTile != null && _possibleTiles.Contains(_hitTile.UnderlyingTile))
 			{
-				HashSet<GameplayTile> hashSet2 = new HashSet<GameplayTile>();
+				HashSet<GameplayTile> fillTiles = new HashSet<GameplayTile>();
 				foreach (Delta dredgeDelta in GetDredgeDeltas())
 				{
-					if (!hashSet.Contains(MonoSingleton<MapController>.Instance.GetGameplayTile(dredgeDelta.x, dredgeDelta.z)))
+					if (!dredgeCircle.Contains(MonoSingleton<MapController>.Instance.GetGameplayTile(dredgeDelta.x, dredgeDelta.z)))
 					{
-						hashSet2.Add(MonoSingleton<MapController>.Instance.GetGameplayTile(dredgeDelta.x, dredgeDelta.z));
+						fillTiles.Add(MonoSingleton<MapController>.Instance.GetGameplayTile(dredgeDelta.x, dredgeDelta.z));
 					}
 				}
-				return hashSet2;
+				return fillTiles;
 			}
 			MonoSingleton<UIHandler>.Instance.HideTextAboveCursor();
 		}
@@ -315,18 +314,18 @@ public class Dredge : Power, IHasAffectedHighlight, IHasNegativeHighlight
 
 	private HashSet<GameplayTile> CalculateDredgeCircle()
 	{
-		HashSet<GameplayTile> hashSet = new HashSet<GameplayTile>();
+		HashSet<GameplayTile> circleTiles = new HashSet<GameplayTile>();
 		// The circle radius is the dredger's remaining dredge count, centred one tile diagonally
 		// from the dredger's x and z.
 		List<GameplayTile> tilesInCircle = GetTilesInCircle(_selectedDredger.GetRemainingDredgeCount(), MonoSingleton<MapController>.Instance.GetGameplayTile(_selectedDredger.x + 1, _selectedDredger.z + 1));
-		foreach (GameplayTile item in tilesInCircle)
+		foreach (GameplayTile tile in tilesInCircle)
 		{
-			if (item.type == Type.DirtyOcean || item.type == Type.Ocean || item.type == Type.UnderseaDredger)
+			if (tile.type == Type.DirtyOcean || tile.type == Type.Ocean || tile.type == Type.UnderseaDredger)
 			{
-				hashSet.Add(item);
+				circleTiles.Add(tile);
 			}
 		}
-		return hashSet;
+		return circleTiles;
 	}
 
 	/// <summary>
@@ -336,58 +335,58 @@ public class Dredge : Power, IHasAffectedHighlight, IHasNegativeHighlight
 	/// </summary>
 	private List<Delta> GetDredgeDeltas()
 	{
-		List<Delta> list = new List<Delta>();
+		List<Delta> deltas = new List<Delta>();
 		if (_hitTile == null)
 		{
 			MonoSingleton<UIHandler>.Instance.HideTextAboveCursor();
-			return list;
+			return deltas;
 		}
 		if (!_possibleTiles.Contains(_hitTile.UnderlyingTile))
 		{
 			MonoSingleton<UIHandler>.Instance.HideTextAboveCursor();
-			return list;
+			return deltas;
 		}
-		HashSet<GameplayTile> hashSet = CalculateDredgeCircle();
+		HashSet<GameplayTile> dredgeCircle = CalculateDredgeCircle();
 		Queue<Tile> queue = new Queue<Tile>();
 		queue.Enqueue(_hitTile.UnderlyingTile);
 		// Caps the loop at 1000 dequeues. Tiles that fail the checks still use up this cap.
-		int num = 1000;
-		int num2 = _targetFill;
-		HashSet<Tile> hashSet2 = new HashSet<Tile>();
+		int dequeuesLeft = 1000;
+		int targetFill = _targetFill;
+		HashSet<Tile> handledTiles = new HashSet<Tile>();
 		// The seed depends only on the target tile. The per-frame preview and the final click
 		// therefore produce the same shape.
 		System.Random random = new System.Random(GetSeedForTile(_hitTile.UnderlyingTile));
-		while (num2 > 0 && queue.Count > 0)
+		while (targetFill > 0 && queue.Count > 0)
 		{
 			Tile tile = queue.Dequeue();
-			bool flag = TileTypeCheck(tile);
-			bool flag2 = TileHeightCheck(tile);
-			bool flag3 = hashSet2.Contains(tile);
-			bool flag4 = CartesianUtils.IsPointInsideCircle(_hitTile.X, _hitTile.Z, tile.x, tile.z, _maxRad);
-			bool flag5 = hashSet.Contains(MonoSingleton<MapController>.Instance.GetGameplayTile(tile.x, tile.z));
+			bool isFillableType = TileTypeCheck(tile);
+			bool isShallow = TileHeightCheck(tile);
+			bool wasHandled = handledTiles.Contains(tile);
+			bool isInRange = CartesianUtils.IsPointInsideCircle(_hitTile.X, _hitTile.Z, tile.x, tile.z, _maxRad);
+			bool isInDredgeCircle = dredgeCircle.Contains(MonoSingleton<MapController>.Instance.GetGameplayTile(tile.x, tile.z));
 			// A tile is filled only if it is shallow water of an allowed type, not yet filled,
 			// within _maxRad of the target, and outside the dredge circle. This keeps the fill
 			// deltas and the lowering deltas from touching the same tile.
-			if (flag && flag2 && !flag3 && flag4 && !flag5)
+			if (isFillableType && isShallow && !wasHandled && isInRange && !isInDredgeCircle)
 			{
-				int num3 = 0 - tile.height;
-				list.Add(new Delta(tile, Type.Wasteland, null, null, 0, null, null, shouldUpdateTile: true, -98));
-				hashSet2.Add(tile);
-				// num3 is the tile's depth, so deeper tiles use more of the budget. With
+				int depth = -tile.height;
+				deltas.Add(new Delta(tile, Type.Wasteland, null, null, 0, null, null, shouldUpdateTile: true, -98));
+				handledTiles.Add(tile);
+				// depth is minus the tile's height, so deeper tiles use more of the budget. With
 				// _targetFill 145, filling 70 tiles of height -2 leaves 5.
-				num2 -= num3;
-				foreach (Tile item in tile.Get4Neighbours())
+				targetFill -= depth;
+				foreach (Tile neighbour in tile.Get4Neighbours())
 				{
 					// Each neighbour is queued with a 0.9 chance, which gives the fill a ragged
 					// edge. Queue.Contains is a linear scan over the queue.
-					if (!queue.Contains(item) && random.NextDouble() < 0.9)
+					if (!queue.Contains(neighbour) && random.NextDouble() < 0.9)
 					{
-						queue.Enqueue(item);
+						queue.Enqueue(neighbour);
 					}
 				}
 			}
-			num--;
-			if (num < 0)
+			dequeuesLeft--;
+			if (dequeuesLeft < 0)
 			{
 				UnityEngine.Debug.LogError("Infinite loop in dredge logic");
 				break;
@@ -395,14 +394,14 @@ public class Dredge : Power, IHasAffectedHighlight, IHasNegativeHighlight
 		}
 		// The count shown counts only the filled tiles. The lowered tiles are added after this
 		// line.
-		MonoSingleton<UIHandler>.Instance.ShowTextAboveCursor(placeEarthStringKey, " " + list.Count);
-		foreach (GameplayTile item2 in hashSet)
+		MonoSingleton<UIHandler>.Instance.ShowTextAboveCursor(placeEarthStringKey, " " + deltas.Count);
+		foreach (GameplayTile circleTile in dredgeCircle)
 		{
-			Tile underlyingTile = item2.UnderlyingTile;
+			Tile underlyingTile = circleTile.UnderlyingTile;
 			// Circle tiles keep their type and drop by one height step.
-			list.Add(new Delta(underlyingTile, underlyingTile.type, null, null, underlyingTile.height - 1, null, null, shouldUpdateTile: true, -98));
+			deltas.Add(new Delta(underlyingTile, underlyingTile.type, null, null, underlyingTile.height - 1, null, null, shouldUpdateTile: true, -98));
 		}
-		return list;
+		return deltas;
 	}
 
 	private bool TileTypeCheck(Tile tile)
@@ -428,7 +427,7 @@ public class Dredge : Power, IHasAffectedHighlight, IHasNegativeHighlight
 
 	private int GetRoundedRadiusFromArea(int area)
 	{
-		return Mathf.RoundToInt(Mathf.Sqrt((float)area / (float)Math.PI));
+		return Mathf.RoundToInt(Mathf.Sqrt(area / (float)Math.PI));
 	}
 
 	private int GetAreaFromRadius(int rad)
