@@ -21,7 +21,7 @@ public class HillAndDale : IGenerator
 		ObstacleCreator.SetUpMapAndCreateObstacles(mapGenData, clearEdges: false, gameState);
 		// Random.Next upper bounds are exclusive, so the first point has x 12 to 15 and z 47 to
 		// 50; the last three are fixed near corners.
-		List<Tile> list = new List<Tile>
+		List<Tile> cliffPoints = new List<Tile>
 		{
 			mapGenData.GetTile(mapGenData.random.Next(12, 16), mapGenData.random.Next(47, 51)),
 			mapGenData.GetTile(mapGenData.random.Next(11, 15), mapGenData.random.Next(25, 29)),
@@ -33,19 +33,19 @@ public class HillAndDale : IGenerator
 			mapGenData.GetTile(62, 62),
 			mapGenData.GetTile(62, 1)
 		};
-		foreach (Tile item in list)
+		foreach (Tile cliffPoint in cliffPoints)
 		{
-			int num = mapGenData.random.Next(8, 18);
-			CliffCreator.CreateCliffAt(mapGenData, item, num, 1, false, false);
+			int cliffRadius = mapGenData.random.Next(8, 18);
+			CliffCreator.CreateCliffAt(mapGenData, cliffPoint, cliffRadius, 1, false, false);
 			if (mapGenData.random.Value() > 0.5f)
 			{
-				// Optional second tier at height 2 sized up to 30% of the first; for num = 10 that
+				// Optional second tier at height 2 sized up to 30% of the first; for cliffRadius = 10 that
 				// gives 0 to 3.
-				CliffCreator.CreateCliffAt(mapGenData, item, Mathf.RoundToInt((float)num * 0.3f * mapGenData.random.Value()), 2, false, false);
+				CliffCreator.CreateCliffAt(mapGenData, cliffPoint, Mathf.RoundToInt(cliffRadius * 0.3f * mapGenData.random.Value()), 2, false, false);
 			}
 		}
 		CliffCreator.SmoothCliffs(mapGenData, 1, Model.Type.None);
-		List<Tile> list2 = new List<Tile>
+		List<Tile> lakePoints = new List<Tile>
 		{
 			mapGenData.GetTile(mapGenData.random.Next(22, 26), mapGenData.random.Next(21, 25)),
 			mapGenData.GetTile(mapGenData.random.Next(28, 32), mapGenData.random.Next(48, 52)),
@@ -54,40 +54,40 @@ public class HillAndDale : IGenerator
 			mapGenData.GetTile(mapGenData.random.Next(47, 51), mapGenData.random.Next(8, 12)),
 			mapGenData.GetTile(mapGenData.random.Next(7, 11), mapGenData.random.Next(6, 10))
 		};
-		foreach (Tile item2 in list2)
+		foreach (Tile lakePoint in lakePoints)
 		{
-			LakeCreator.CreateLakeAt(mapGenData, item2, mapGenData.random.Next(5, 10));
+			LakeCreator.CreateLakeAt(mapGenData, lakePoint, mapGenData.random.Next(5, 10));
 		}
 		// Copy so each river picks a lake as its source without changing the lake list itself.
-		List<Tile> list3 = new List<Tile>(list2);
-		Tile nonObstacleNear;
-		// Shuffle reorders list in place; with 9 cliff points and 6 lakes every cliff gets a
-		// river, as list3 is never emptied.
-		foreach (Tile item3 in Shuffle(list, mapGenData.random))
+		List<Tile> riverSources = new List<Tile>(lakePoints);
+		Tile rockTile;
+		// Shuffle reorders cliffPoints in place; with 9 cliff points and 6 lakes every cliff gets a
+		// river, as riverSources is never emptied.
+		foreach (Tile cliffPoint in Shuffle(cliffPoints, mapGenData.random))
 		{
-			if (list3.Count == 0)
+			if (riverSources.Count == 0)
 			{
 				break;
 			}
-			Tile source = list3[mapGenData.random.Next(0, list3.Count)];
-			RiverCreator.CreateRiver(mapGenData, source, item3, 1);
-			nonObstacleNear = mapGenData.GetNonObstacleNear(item3, null, 1, 100);
-			if (nonObstacleNear != null)
+			Tile source = riverSources[mapGenData.random.Next(0, riverSources.Count)];
+			RiverCreator.CreateRiver(mapGenData, source, cliffPoint, 1);
+			rockTile = mapGenData.GetNonObstacleNear(cliffPoint, null, 1, 100);
+			if (rockTile != null)
 			{
-				RockCreator.CreateRockCluster(mapGenData, nonObstacleNear, 3, 1);
+				RockCreator.CreateRockCluster(mapGenData, rockTile, 3, 1);
 			}
 			// Tree count scales with map size, from Size/10 up to just under Size/6.
-			TreeCreator.CreateTreeNear(mapGenData, new Vector2Int(item3.x, item3.z), mapGenData.random.Next(mapGenData.Size / 10, mapGenData.Size / 6));
+			TreeCreator.CreateTreeNear(mapGenData, new Vector2Int(cliffPoint.x, cliffPoint.z), mapGenData.random.Next(mapGenData.Size / 10, mapGenData.Size / 6));
 		}
-		UnityEngine.Vector2Int[] array;
-		foreach (Tile item4 in list2)
+		UnityEngine.Vector2Int[] clusterPoints;
+		foreach (Tile lakePoint in lakePoints)
 		{
 			if (!(mapGenData.random.Value() <= 0.5f))
 			{
-				array = CartesianUtils.GetClusterAt(new Vector2Int(item4.x, item4.z), 2f, 1, 3, mapGenData.random);
-				for (int j = 0; j < array.Length; j++)
+				clusterPoints = CartesianUtils.GetClusterAt(new Vector2Int(lakePoint.x, lakePoint.z), 2f, 1, 3, mapGenData.random);
+				for (int j = 0; j < clusterPoints.Length; j++)
 				{
-					Vector2Int v = array[j];
+					Vector2Int v = clusterPoints[j];
 					if (mapGenData.IsWithinBounds(v.x, v.y))
 					{
 						mapGenData.tiles[v.x, v.y].type = Model.Type.Wasteland;
@@ -102,27 +102,27 @@ public class HillAndDale : IGenerator
 		{
 			if (tile != null && tile.height > 1)
 			{
-				foreach (Tile tile2 in tile.Get4Neighbours(mapGenData.tiles))
+				foreach (Tile neighbour in tile.Get4Neighbours(mapGenData.tiles))
 				{
-					if (tile2 != null && tile2.height < 1)
+					if (neighbour != null && neighbour.height < 1)
 					{
-						tile2.height = 1;
+						neighbour.height = 1;
 					}
 				}
 			}
 		}
 		// Four equal chances: one clockwise turn, one anticlockwise, two clockwise turns, or no
 		// change.
-		float num2 = mapGenData.random.Value();
-		if (num2 < 0.25f)
+		float rotationRoll = mapGenData.random.Value();
+		if (rotationRoll < 0.25f)
 		{
 			mapGenData.tiles = MapRotator.RotateMatrix(mapGenData, mapGenData.tiles, clockwise: true);
 		}
-		else if (num2 < 0.5f)
+		else if (rotationRoll < 0.5f)
 		{
 			mapGenData.tiles = MapRotator.RotateMatrix(mapGenData, mapGenData.tiles, clockwise: false);
 		}
-		else if (num2 < 0.75f)
+		else if (rotationRoll < 0.75f)
 		{
 			mapGenData.tiles = MapRotator.RotateMatrix(mapGenData, mapGenData.tiles, clockwise: true);
 			mapGenData.tiles = MapRotator.RotateMatrix(mapGenData, mapGenData.tiles, clockwise: true);
@@ -149,19 +149,19 @@ public class HillAndDale : IGenerator
 	}
 
 	/// <summary>
-	/// Fisher-Yates shuffle; Range(0, num + 1) lets an element stay where it is, and the list is
+	/// Fisher-Yates shuffle; Range(0, n + 1) lets an element stay where it is, and the list is
 	/// changed in place.
 	/// </summary>
 	private static IList<T> Shuffle<T>(IList<T> list, System.Random random)
 	{
-		int num = list.Count;
-		while (num > 1)
+		int n = list.Count;
+		while (n > 1)
 		{
-			num--;
-			int index = random.Range(0, num + 1);
+			n--;
+			int index = random.Range(0, n + 1);
 			T value = list[index];
-			list[index] = list[num];
-			list[num] = value;
+			list[index] = list[n];
+			list[n] = value;
 		}
 		return list;
 	}
