@@ -29,19 +29,19 @@ public class FjordGenerator : IGenerator
 			{
 				for (int j = -1; j <= 1; j++)
 				{
-					Tile tile2 = mapData.GetTile(tile.x + i, tile.z + j);
-					if (!(tile2 == null) && tile2.type == Model.Type.DirtyOcean && tile2.height == -2)
+					Tile blockTile = mapData.GetTile(tile.x + i, tile.z + j);
+					if (!(blockTile == null) && blockTile.type == Model.Type.DirtyOcean && blockTile.height == -2)
 					{
-						mapData.SetTileHeight(tile2.x, tile2.z, -3);
+						mapData.SetTileHeight(blockTile.x, blockTile.z, -3);
 					}
 				}
 			}
 		}
 		// Runs first because later steps read and overwrite the obstacle grid it sets up.
 		ObstacleCreator.SetUpMapAndCreateObstacles(mapData, clearEdges: true, gameState);
-		foreach (Vector2Int item in CartesianUtils.GetFilledImperfectCircle(22, new Vector2Int(32, 20), 1.5f, 2, mapData.random))
+		foreach (Vector2Int inletPoint in CartesianUtils.GetFilledImperfectCircle(22, new Vector2Int(32, 20), 1.5f, 2, mapData.random))
 		{
-			mapData.SetTile(item.x, item.y, Model.Type.DirtyOcean, -2);
+			mapData.SetTile(inletPoint.x, inletPoint.y, Model.Type.DirtyOcean, -2);
 		}
 		// Channel columns 24 to 45 and rows 0 to 17 join the circle at (32, 20) to the map edge;
 		// only the two outer columns get random bumps.
@@ -49,29 +49,29 @@ public class FjordGenerator : IGenerator
 		{
 			for (int j = 0; j < 18; j++)
 			{
-				Vector2Int vector2Int = new Vector2Int(i + 32 - 8, j);
-				mapData.SetTile(vector2Int.x, vector2Int.y, Model.Type.DirtyOcean, -2);
+				Vector2Int channelPoint = new Vector2Int(i + 32 - 8, j);
+				mapData.SetTile(channelPoint.x, channelPoint.y, Model.Type.DirtyOcean, -2);
 				if (i == 0 || i == 21)
 				{
 					if (mapData.random.Value() > 0.75f)
 					{
 						if (mapData.random.Value() > 0.5f)
 						{
-							foreach (Vector2Int item2 in CartesianUtils.GetClusterAt(vector2Int, 1.4f, 1, 2, mapData.random))
+							foreach (Vector2Int bumpPoint in CartesianUtils.GetClusterAt(channelPoint, 1.4f, 1, 2, mapData.random))
 							{
-								mapData.SetTile(item2.x, item2.y, Model.Type.DirtyOcean, -2);
+								mapData.SetTile(bumpPoint.x, bumpPoint.y, Model.Type.DirtyOcean, -2);
 							}
 						}
 						else
 						{
-							foreach (Vector2Int item3 in CartesianUtils.GetClusterAt(vector2Int, 1.4f, 1, 2, mapData.random))
+							foreach (Vector2Int bumpPoint in CartesianUtils.GetClusterAt(channelPoint, 1.4f, 1, 2, mapData.random))
 							{
 								// Wasteland bumps clear their obstacle flag, but only where the
 								// cluster point is inside the map.
-								mapData.SetTile(item3.x, item3.y, Model.Type.Wasteland, 0);
-								if (mapData.IsWithinBounds(item3))
+								mapData.SetTile(bumpPoint.x, bumpPoint.y, Model.Type.Wasteland, 0);
+								if (mapData.IsWithinBounds(bumpPoint))
 								{
-									mapData.obstacles[item3.x, item3.y].isObstacle = false;
+									mapData.obstacles[bumpPoint.x, bumpPoint.y].isObstacle = false;
 								}
 							}
 						}
@@ -93,27 +93,27 @@ public class FjordGenerator : IGenerator
 		}
 		// Circles centred on the top corners plus the three bands below raise a height-1 Wasteland
 		// rim along the left, right and top edges.
-		foreach (Vector2Int item4 in CartesianUtils.GetFilledImperfectCircle(32, new Vector2Int(64, 64), 1.5f, 2, mapData.random))
+		foreach (Vector2Int rimPoint in CartesianUtils.GetFilledImperfectCircle(32, new Vector2Int(64, 64), 1.5f, 2, mapData.random))
 		{
-			mapData.SetTile(item4.x, item4.y, Model.Type.Wasteland, 1);
+			mapData.SetTile(rimPoint.x, rimPoint.y, Model.Type.Wasteland, 1);
 		}
-		foreach (Vector2Int item5 in CartesianUtils.GetFilledImperfectCircle(32, new Vector2Int(0, 64), 1.5f, 2, mapData.random))
+		foreach (Vector2Int rimPoint in CartesianUtils.GetFilledImperfectCircle(32, new Vector2Int(0, 64), 1.5f, 2, mapData.random))
 		{
-			mapData.SetTile(item5.x, item5.y, Model.Type.Wasteland, 1);
+			mapData.SetTile(rimPoint.x, rimPoint.y, Model.Type.Wasteland, 1);
 		}
 		for (int l = 60; l < 64; l++)
 		{
 			for (int k = 0; k < 64; k++)
 			{
-				Vector2Int vector2Int2 = new Vector2Int(l, k);
-				mapData.SetTile(vector2Int2.x, vector2Int2.y, Model.Type.Wasteland, 1);
+				Vector2Int bandPoint = new Vector2Int(l, k);
+				mapData.SetTile(bandPoint.x, bandPoint.y, Model.Type.Wasteland, 1);
 				// Only the inner column or row of each band gets clusters, giving the rim a ragged
 				// inner edge.
 				if (l == 60 && mapData.random.Value() > 0.8f)
 				{
-					foreach (Vector2Int item6 in CartesianUtils.GetClusterAt(vector2Int2, 1.2f, 1, 3, mapData.random))
+					foreach (Vector2Int clusterPoint in CartesianUtils.GetClusterAt(bandPoint, 1.2f, 1, 3, mapData.random))
 					{
-						mapData.SetTile(item6.x, item6.y, Model.Type.Wasteland, 1);
+						mapData.SetTile(clusterPoint.x, clusterPoint.y, Model.Type.Wasteland, 1);
 					}
 				}
 			}
@@ -122,33 +122,33 @@ public class FjordGenerator : IGenerator
 		{
 			for (int n = 0; n < 64; n++)
 			{
-				Vector2Int vector2Int3 = new Vector2Int(m, n);
-				mapData.SetTile(vector2Int3.x, vector2Int3.y, Model.Type.Wasteland, 1);
+				Vector2Int bandPoint = new Vector2Int(m, n);
+				mapData.SetTile(bandPoint.x, bandPoint.y, Model.Type.Wasteland, 1);
 				if (m == 3 && mapData.random.Value() > 0.8f)
 				{
-					foreach (Vector2Int item7 in CartesianUtils.GetClusterAt(vector2Int3, 1.2f, 1, 3, mapData.random))
+					foreach (Vector2Int clusterPoint in CartesianUtils.GetClusterAt(bandPoint, 1.2f, 1, 3, mapData.random))
 					{
-						mapData.SetTile(item7.x, item7.y, Model.Type.Wasteland, 1);
+						mapData.SetTile(clusterPoint.x, clusterPoint.y, Model.Type.Wasteland, 1);
 					}
 				}
 			}
 		}
-		int num = 0;
-		while (num < 64)
+		int x = 0;
+		while (x < 64)
 		{
 			for (int l = 60; l < 64; l++)
 			{
-				Vector2Int vector2Int4 = new Vector2Int(num, l);
-				mapData.SetTile(vector2Int4.x, vector2Int4.y, Model.Type.Wasteland, 1);
+				Vector2Int bandPoint = new Vector2Int(x, l);
+				mapData.SetTile(bandPoint.x, bandPoint.y, Model.Type.Wasteland, 1);
 				if (l == 60 && mapData.random.Value() > 0.8f)
 				{
-					foreach (Vector2Int item8 in CartesianUtils.GetClusterAt(vector2Int4, 1.2f, 1, 3, mapData.random))
+					foreach (Vector2Int clusterPoint in CartesianUtils.GetClusterAt(bandPoint, 1.2f, 1, 3, mapData.random))
 					{
-						mapData.SetTile(item8.x, item8.y, Model.Type.Wasteland, 1);
+						mapData.SetTile(clusterPoint.x, clusterPoint.y, Model.Type.Wasteland, 1);
 					}
 				}
 			}
-			num++;
+			x++;
 		}
 		// Fixed points at quarter fractions of the map size, so their positions scale with
 		// MapSize.
@@ -156,51 +156,49 @@ public class FjordGenerator : IGenerator
 		RockCreator.CreateRockCluster(mapData, RockCreator.GetPointAsFunctionOfMapSize(mapData, 0.25f, 0.25f), 1, 0);
 		RockCreator.CreateRockCluster(mapData, RockCreator.GetPointAsFunctionOfMapSize(mapData, 0.75f, 0.25f), 1, 0);
 		RockCreator.CreateRockCluster(mapData, RockCreator.GetPointAsFunctionOfMapSize(mapData, 0.75f, 0.75f), 1, 0);
-		for (int num2 = 0; num2 < 12; num2++)
+		for (int i = 0; i < 12; i++)
 		{
 			// Range keeps the random start one tile in from each edge before searching for a free
 			// tile.
-			Tile nonObstacleNear = mapData.GetNonObstacleNear(new Vector2Int(mapData.random.Range(1, mapData.Size - 1), mapData.random.Range(1, mapData.Size - 1)), 1);
-			RockCreator.CreateRockCluster(mapData, nonObstacleNear, mapData.random.Range(4, 8), 2);
+			Tile rockTile = mapData.GetNonObstacleNear(new Vector2Int(mapData.random.Range(1, mapData.Size - 1), mapData.random.Range(1, mapData.Size - 1)), 1);
+			RockCreator.CreateRockCluster(mapData, rockTile, mapData.random.Range(4, 8), 2);
 		}
 		// Runs after rocks and the Wasteland rim, so only inlet tiles still at -2 get deepened.
 		CreateDeepArea(mapData.GetTile(38, 22));
 		CreateDeepArea(mapData.GetTile(27, 21));
 		CreateDeepArea(mapData.GetTile(38, 10));
 		CreateDeepArea(mapData.GetTile(27, 8));
-		Tile nonObstacleNear2 = mapData.GetNonObstacleNear(new Vector2Int(32, 64), 1);
-		Tile nonObstacleNear3 = mapData.GetNonObstacleNear(new Vector2Int(32, 38), 1);
-		RiverCreator.CreateRiver(mapData, nonObstacleNear3, nonObstacleNear2, 3);
-		int num3;
+		Tile middleRiverEnd = mapData.GetNonObstacleNear(new Vector2Int(32, 64), 1);
+		Tile middleRiverStart = mapData.GetNonObstacleNear(new Vector2Int(32, 38), 1);
+		RiverCreator.CreateRiver(mapData, middleRiverStart, middleRiverEnd, 3);
 		// Rivers start at x = 32 and end at x = 64 or 0, on rows 4, 16, 28, 40, 52.
-		for (num3 = 4; num3 < 64; num3 += 12)
+		for (int row = 4; row < 64; row += 12)
 		{
-			Tile nonObstacleNear4 = mapData.GetNonObstacleNear(new Vector2Int(64, num3), 1);
-			Tile nonObstacleNear5 = mapData.GetNonObstacleNear(new Vector2Int(32, num3), 1);
-			RiverCreator.CreateRiver(mapData, nonObstacleNear5, nonObstacleNear4, 1);
+			Tile riverEnd = mapData.GetNonObstacleNear(new Vector2Int(64, row), 1);
+			Tile riverStart = mapData.GetNonObstacleNear(new Vector2Int(32, row), 1);
+			RiverCreator.CreateRiver(mapData, riverStart, riverEnd, 1);
 		}
 		for (int l = 4; l < 64; l += 12)
 		{
-			Tile nonObstacleNear6 = mapData.GetNonObstacleNear(new Vector2Int(0, l), 1);
-			Tile nonObstacleNear7 = mapData.GetNonObstacleNear(new Vector2Int(32, l), 1);
-			RiverCreator.CreateRiver(mapData, nonObstacleNear7, nonObstacleNear6, 1);
+			Tile riverEnd = mapData.GetNonObstacleNear(new Vector2Int(0, l), 1);
+			Tile riverStart = mapData.GetNonObstacleNear(new Vector2Int(32, l), 1);
+			RiverCreator.CreateRiver(mapData, riverStart, riverEnd, 1);
 		}
-		Tile nonObstacleNear8 = mapData.GetNonObstacleNear(new Vector2Int(48, 0), 1);
-		Tile nonObstacleNear9 = mapData.GetNonObstacleNear(new Vector2Int(48, 64), 1);
-		RiverCreator.CreateRiver(mapData, nonObstacleNear8, nonObstacleNear9, 1);
-		Tile nonObstacleNear10 = mapData.GetNonObstacleNear(new Vector2Int(16, 0), 1);
-		Tile nonObstacleNear11 = mapData.GetNonObstacleNear(new Vector2Int(16, 64), 1);
-		RiverCreator.CreateRiver(mapData, nonObstacleNear10, nonObstacleNear11, 1);
-		// num3 is reused as a random Perlin offset so each seed samples a different patch of
-		// noise.
-		num3 = mapData.random.Next(1000, 10000);
+		Tile rightRiverStart = mapData.GetNonObstacleNear(new Vector2Int(48, 0), 1);
+		Tile rightRiverEnd = mapData.GetNonObstacleNear(new Vector2Int(48, 64), 1);
+		RiverCreator.CreateRiver(mapData, rightRiverStart, rightRiverEnd, 1);
+		Tile leftRiverStart = mapData.GetNonObstacleNear(new Vector2Int(16, 0), 1);
+		Tile leftRiverEnd = mapData.GetNonObstacleNear(new Vector2Int(16, 64), 1);
+		RiverCreator.CreateRiver(mapData, leftRiverStart, leftRiverEnd, 1);
+		// A random Perlin offset, so each seed samples a different patch of noise.
+		int noiseOffset = mapData.random.Next(1000, 10000);
 		for (int l = 0; l < mapData.Size; l++)
 		{
 			for (int n = 0; n < mapData.Size; n++)
 			{
 				// A tile turns to Ash only when noise exceeds 0.325 and it is still Wasteland;
 				// 0.15 scales tile steps to noise space.
-				if (!(Mathf.PerlinNoise((float)l * 0.15f + (float)num3, (float)n * 0.15f + (float)num3) <= 0.325 || mapData.tiles[l, n].type != Model.Type.Wasteland))
+				if (!(Mathf.PerlinNoise(l * 0.15f + noiseOffset, n * 0.15f + noiseOffset) <= 0.325 || mapData.tiles[l, n].type != Model.Type.Wasteland))
 				{
 					mapData.SetTileType(l, n, Model.Type.Ash);
 				}
@@ -233,7 +231,7 @@ public class FjordGenerator : IGenerator
 	{
 		int x = tile.x;
 		int z = tile.z;
-		List<Tile> list = new List<Tile>();
+		List<Tile> neighbours = new List<Tile>();
 		for (int i = -1; i <= 1; i++)
 		{
 			for (int j = -1; j <= 1; j++)
@@ -242,15 +240,15 @@ public class FjordGenerator : IGenerator
 				{
 					if (x + i >= 0 && x + i < mapGenData.Size && z + j >= 0 && z + j < mapGenData.Size && mapGenData.IsWithinBounds(x + i, z + j))
 					{
-						Tile tile2 = mapGenData.tiles[x + i, z + j];
-						if (tile2)
+						Tile neighbour = mapGenData.tiles[x + i, z + j];
+						if (neighbour)
 						{
-							list.Add(tile2);
+							neighbours.Add(neighbour);
 						}
 					}
 				}
 			}
 		}
-		return list.ToArray();
+		return neighbours.ToArray();
 	}
 }
