@@ -447,14 +447,14 @@ namespace MapGeneration.Generators
             area = new Rect();
             if (r2.Overlaps(r1))
             {
-                float num1 = Mathf.Min(r1.xMax, r2.xMax);
-                float num2 = Mathf.Max(r1.xMin, r2.xMin);
-                float num3 = Mathf.Min(r1.yMax, r2.yMax);
-                float num4 = Mathf.Max(r1.yMin, r2.yMin);
-                area.x = Mathf.Min(num1, num2);
-                area.y = Mathf.Min(num3, num4);
-                area.width = Mathf.Max(0.0f, num1 - num2);
-                area.height = Mathf.Max(0.0f, num3 - num4);
+                float xMax = Mathf.Min(r1.xMax, r2.xMax);
+                float xMin = Mathf.Max(r1.xMin, r2.xMin);
+                float yMax = Mathf.Min(r1.yMax, r2.yMax);
+                float yMin = Mathf.Max(r1.yMin, r2.yMin);
+                area.x = Mathf.Min(xMax, xMin);
+                area.y = Mathf.Min(yMax, yMin);
+                area.width = Mathf.Max(0.0f, xMax - xMin);
+                area.height = Mathf.Max(0.0f, yMax - yMin);
                 return true;
             }
 
