@@ -475,8 +475,7 @@ namespace Lib.Powers
         static int EuclideanDistance(MonorailPylon a, MonorailPylon b)
         {
             // Rounded to an int to match the integer g and f fields, e.g. a 3 by 4 offset gives 5.
-            int val = Mathf.RoundToInt(Vector2.Distance(new Vector2(a.x, a.z), new Vector2(b.x, b.z)));
-            return val;
+            return Mathf.RoundToInt(Vector2.Distance(new Vector2(a.x, a.z), new Vector2(b.x, b.z)));
         }
     }
 }
