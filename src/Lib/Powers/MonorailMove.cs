@@ -451,8 +451,8 @@ namespace Lib.Powers
     {
       // Halves the value and rounds to the nearest multiple of 5, so 37 becomes 18.5, then 3.7
       // rounds to 4, giving 20.
-      var doubledVal = val * .5f;
-      return 5 * Mathf.RoundToInt(doubledVal / 5f);
+      var halvedVal = val * .5f;
+      return 5 * Mathf.RoundToInt(halvedVal / 5f);
     }
     
     public override void SelectPower()
