@@ -57,10 +57,10 @@ namespace Model.State {
                 return;
             }
             ClimateParameters = new Dictionary<ClimateParameter, float>();
-            foreach (ClimateParameterStartingState val in _mission.climateData.parametersPresent) {
+            foreach (ClimateParameterStartingState startingState in _mission.climateData.parametersPresent) {
                 // Starting values are given in display units and converted to the 0 to 1000 scale.
                 // For display min -50 and max 50, a start of 10 stores 600.
-                ClimateParameters.Add(val.parameter, ConvertValue1To1000Range(val.startingVal, val.parameter));
+                ClimateParameters.Add(startingState.parameter, ConvertValue1To1000Range(startingState.startingVal, startingState.parameter));
             }
         }
 
