@@ -1806,12 +1806,12 @@ namespace Model
 			Debug.Log(sb.ToString());
 		}
 
-		public void SetTerritoryCenter(Vector2Int vector2)
+		public void SetTerritoryCenter(Vector2Int center)
 		{
-			_territoryCenter = vector2;
+			_territoryCenter = center;
 			// Replaces the territory with a single tile without updating any tile's group
 			// registration. The recomputed center overwrites the assignment above.
-			_territory = new HashSet<Tile>{ MapController.Instance.MapState.GetTile(vector2)};
+			_territory = new HashSet<Tile>{ MapController.Instance.MapState.GetTile(center)};
 			RecalculateTerritoryCenter();
 		}
 
