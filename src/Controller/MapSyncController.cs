@@ -145,7 +145,7 @@ namespace Controller
                 {
                     _currentIdx = 1;
                 }
-                //C325: if a full round has been run with no changes: system is stable, update locks
+                // if a full round has been run with no changes: system is stable, update locks
                 if (_sameCount > numberOfDivisions)
                 {
                     SystemStable();
@@ -177,8 +177,8 @@ namespace Controller
                 Debug.Log("System stable".Green());
             }
 
-            // C376: If the system is stable, and there are locked tiles, and the number of locked
-            //      tiles has not changed, run the lock clear logic
+            // If the system is stable, and there are locked tiles, and the number of locked
+            // tiles has not changed, run the lock clear logic
             if (_lockedTiles.Count > 0 && _prevLockCount == _lockedTiles.Count)
             {
                 // While monorail vehicles exist, neither the delay timer nor the clear timer
@@ -385,7 +385,7 @@ namespace Controller
         private List<Delta> _tileRuleDeltas;
         private Dictionary<Delta, System.Action> _tileRuleDeltaCallbacks;
         private int _tileRuleCurrencyDelta;
-        private int _sameCount; // C339: Count the number of subsequent driver loops where no sync/state changes occurred
+        private int _sameCount; // Count the number of subsequent driver loops where no sync/state changes occurred
         private bool _hasRunThisRound;
 
         public void AddToTileDeltas(Delta delta, int currencyAdjustment = 0, System.Action callback = null)
