@@ -345,7 +345,7 @@ namespace Controller
                 var recyclingSilo = (Model.Buildings.Tier3.RecyclingSilo)(tile.Building.UnderlyingBuilding);
                 str = $"{str} " + string.Format(GetStringOrDefault("Building.RecyclingSilo.StoredResourcesTooltip"), recyclingSilo.storedResources);
             }
-            // C325: If tile is iso-state: make it visually clear in hover tool tip, since state ideal is so important!
+            // If tile is iso-state: make it visually clear in hover tool tip, since state ideal is so important!
             if (tile && tile.UnderlyingTile.isIdeal)
             {
                 // The ideal label goes after the noun or before it, depending on the language's
