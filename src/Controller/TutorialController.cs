@@ -432,7 +432,7 @@ namespace Controller
 
         public void Step1()
         {
-            if (!(bool)TutorialPanel.Instance)
+            if (!TutorialPanel.Instance)
                 return;
 
             TutorialPanel.Instance.ShowWithKey("Panning1", false, true);
@@ -451,7 +451,7 @@ namespace Controller
 
         public void Step2()
         {
-            if (!(bool)TutorialPanel.Instance)
+            if (!TutorialPanel.Instance)
                 return;
             
             TutorialPanel.Instance.ShowWithKey("Panning2", false, true);
@@ -469,7 +469,7 @@ namespace Controller
 
         public void Step3()
         {
-            if (!(bool)TutorialPanel.Instance)
+            if (!TutorialPanel.Instance)
                 return;
             
             if (SelectionHandler.Instance.IsInTouchMode)
@@ -495,7 +495,7 @@ namespace Controller
 
         public void Step4()
         {
-            if (!(bool)TutorialPanel.Instance)
+            if (!TutorialPanel.Instance)
                 return;
             
             if (SelectionHandler.Instance.IsInTouchMode)
@@ -520,7 +520,7 @@ namespace Controller
 
         public void Step5()
         {
-            if (!(bool)TutorialPanel.Instance)
+            if (!TutorialPanel.Instance)
                 return;
             
             if (SelectionHandler.Instance.IsInTouchMode)
@@ -580,7 +580,7 @@ namespace Controller
 
         public void Step6()
         {
-            if (!(bool)TutorialPanel.Instance)
+            if (!TutorialPanel.Instance)
                 return;
             
             GameController.Instance.CurrentInteractionMode.restrictPlacementToCenter = false;
@@ -602,7 +602,7 @@ namespace Controller
 
         public void Step7()
         {
-            if (!(bool)TutorialPanel.Instance)
+            if (!TutorialPanel.Instance)
                 return;
             
             if (SelectionHandler.Instance.IsInTouchMode)
@@ -636,7 +636,7 @@ namespace Controller
         }
         public void Step8()
         {
-            if (!(bool)TutorialPanel.Instance)
+            if (!TutorialPanel.Instance)
                 return;
             
             GameController.Instance.CurrentInteractionMode.SetBuildingPlacementState(true);
@@ -652,7 +652,7 @@ namespace Controller
 
         public void Step9()
         {
-            if (!(bool)TutorialPanel.Instance)
+            if (!TutorialPanel.Instance)
                 return;
 
             // Momentarily allow to open the handbook for the players
@@ -668,7 +668,7 @@ namespace Controller
 
         public void Step10()
         {
-            if (!(bool)TutorialPanel.Instance)
+            if (!TutorialPanel.Instance)
                 return;
             
             TutorialPanel.Instance.ShowWithKey("AchieveGreenery", false, true);
@@ -782,7 +782,7 @@ namespace Controller
 
         private void HideTutorial()
         {
-            if (!(bool)TutorialPanel.Instance)
+            if (!TutorialPanel.Instance)
                 return;
             
             TutorialPanel.Instance.HideAndIncrement();
