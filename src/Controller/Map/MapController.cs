@@ -748,8 +748,8 @@ namespace Controller.Map
                         if (t.lastModifiedBy?.building != null)
                         {
                             Building lastModifiedByBuilding = t.lastModifiedBy.building;
-                            var gT2 = GetGameplayTile(lastModifiedByBuilding.x, lastModifiedByBuilding.z);
-                            var viewBuilding = GetViewBuildingAt(gT2);
+                            var buildingTile = GetGameplayTile(lastModifiedByBuilding.x, lastModifiedByBuilding.z);
+                            var viewBuilding = GetViewBuildingAt(buildingTile);
                             if (viewBuilding)
                                 origin = viewBuilding.GetCentre();
                         }
