@@ -771,7 +771,7 @@ namespace View.Handlers {
 						// currentRocketStage + 1, which relies on the stage types being numbered
 						// in order.
 						if (b.TryGetComponent(out TypeComponent typeComponent) && typeComponent.type.IsRocketStage()) {
-							if ((int) GameController.Instance.GameState.currentRocketStage == 0 && typeComponent.type == Type.RocketStage1) {
+							if (GameController.Instance.GameState.currentRocketStage == Type.None && typeComponent.type == Type.RocketStage1) {
 								b.gameObject.SetActive(true);
 								b.GetComponent<UiTweener>().Show();
 							}
@@ -820,45 +820,45 @@ namespace View.Handlers {
 		}
 
 		/// <summary>
-		/// num counts from 1, so it is one more than the tab index that PressTabButton uses.
+		/// tabNumber counts from 1, so it is one more than the tab index that PressTabButton uses.
 		/// </summary>
-		public void EnableTabButton(int num) {
-			tierButtons[num - 1].gameObject.SetActive(true);
+		public void EnableTabButton(int tabNumber) {
+			tierButtons[tabNumber - 1].gameObject.SetActive(true);
 		}
 
-		public void DisableTabButton(int num) {
-			tierButtons[num - 1].gameObject.SetActive(false);
+		public void DisableTabButton(int tabNumber) {
+			tierButtons[tabNumber - 1].gameObject.SetActive(false);
 		}
 
 		/// <summary>
-		/// num is a tab index from 0. Presses on a hidden tab are ignored.
+		/// tabIndex is a tab index from 0. Presses on a hidden tab are ignored.
 		/// </summary>
-		public void PressTabButton(int num) {
-			if (!tierButtons[num].gameObject.activeInHierarchy) {
+		public void PressTabButton(int tabIndex) {
+			if (!tierButtons[tabIndex].gameObject.activeInHierarchy) {
 				return;
 			}
 
 			for (int i = 0; i < tierButtons.Count; i++) {
 				var colors = tierButtons[i].colors;
-				colors.normalColor = i == num
+				colors.normalColor = i == tabIndex
 					? ColorHandler.Instance.tabSelectedBorderColor
 					: ColorHandler.Instance.tabDefaultBorderColor;
 				tierButtons[i].colors = colors;
 
-				((Image) tierButtons[i].targetGraphic).sprite = i == num ? activeTabBorder : inactiveTabBorder;
+				((Image) tierButtons[i].targetGraphic).sprite = i == tabIndex ? activeTabBorder : inactiveTabBorder;
 
-				tierButtons[i].GetComponent<Image>().color = i == num
+				tierButtons[i].GetComponent<Image>().color = i == tabIndex
 					? ColorHandler.Instance.tabSelectedColor
 					: ColorHandler.Instance.tabDefaultColor;
 			}
 			
-			EnableCorrectBuildingButtonsForTier(num);
+			EnableCorrectBuildingButtonsForTier(tabIndex);
 
 			if (!infoPopup.uiTweener.IsHidden) {
 				infoPopup.Hide(Vector2.zero, true);
 			}
 
-			_currentlyActiveTab = num;
+			_currentlyActiveTab = tabIndex;
 		}
 
 		public void PressBuildingButton(GameObject button) {
