@@ -331,16 +331,16 @@ namespace View.Animals
             }
 
             _checked[t] = distance;
-            var list = animalConfig.spawnRequirements.requirements.OfType<AnimalOtherSpeciesInRangeRequirement>().ToList();
-            List<AnimalType> ans = new List<AnimalType>();
-            foreach (AnimalOtherSpeciesInRangeRequirement r in list)
+            var otherSpeciesRequirements = animalConfig.spawnRequirements.requirements.OfType<AnimalOtherSpeciesInRangeRequirement>().ToList();
+            List<AnimalType> otherSpeciesTypes = new List<AnimalType>();
+            foreach (AnimalOtherSpeciesInRangeRequirement r in otherSpeciesRequirements)
             {
-                ans.Add(r.AnimalTypeType);
+                otherSpeciesTypes.Add(r.AnimalTypeType);
             }
             var GT = new Vector2Int(t.X, t.Z);
             // A tile too close to another herd stops the search there, so its neighbours are not
             // explored through it.
-            if (!AnimalsHandler.Instance.SufficientDistanceFromAllHerds(GT, AnimalsHandler.Instance.IsFlyer(_animalTypeType), ans)) {
+            if (!AnimalsHandler.Instance.SufficientDistanceFromAllHerds(GT, AnimalsHandler.Instance.IsFlyer(_animalTypeType), otherSpeciesTypes)) {
                 return null;
             }
             if (Framework.CollectionExtensions.Contains(animalConfig.spawnableTypes, t.type) && AnimalsHandler.Instance.CheckTileForAnimalValidity(_animalTypeType, animalConfig, t))
@@ -888,12 +888,12 @@ namespace View.Animals
             var spline = new Spline(Spline.Type.Cubic);
             if (turnRef != null)
             {
-                var vector3 = turnRef.Value;
+                var turnPos = turnRef.Value;
                 spline.points = new SplinePoint[5];
                 spline.points[0] = new SplinePoint(startPos);
                 spline.points[1] = new SplinePoint(startRef);
-                spline.points[2] = new SplinePoint(vector3);
-                spline.points[3] = new SplinePoint(Vector3.Lerp(vector3, endPos, 0.5f));
+                spline.points[2] = new SplinePoint(turnPos);
+                spline.points[3] = new SplinePoint(Vector3.Lerp(turnPos, endPos, 0.5f));
                 spline.points[4] = new SplinePoint(endPos);
             }
             else
@@ -1228,7 +1228,7 @@ namespace View.Animals
             float fNodeX = position.x * nodesPerTile;
             float fNodeY = position.z * nodesPerTile;
 
-            fNodeX -= (float)pathXOffset;
+            fNodeX -= pathXOffset;
             float fNodeZ = fNodeY - pathYOffset;
             int xPos = Mathf.RoundToInt(fNodeX);
             int yPos = Mathf.RoundToInt(fNodeZ);
