@@ -184,16 +184,14 @@ namespace View.Animals
             if (_currentTile)
             {
                 dist = Vector2Int.Distance(_currentTile.Cell.position, tile.Cell.position);
-                var range = (dist >= distance.Min && dist <= distance.Max);
-                return range;
+                return dist >= distance.Min && dist <= distance.Max;
             }
             else
             {                
                 // Without a tile, the position is projected onto XZ and rounded to a cell, so it
                 // still compares in grid units.
                 dist = Vector2Int.Distance(this.transform.position.ToVector2XZ().Rounded(), tile.Cell.position);
-                var range = (dist >= distance.Min && dist <= distance.Max);
-                return range;
+                return dist >= distance.Min && dist <= distance.Max;
             }
         }
 
