@@ -92,7 +92,7 @@ namespace View.Animals {
                              (bc.MoveSpeed * bc.AnimalConfig.behaviourSettings.flightMoveFactor);
             
             //Rescale the path based on the time it takes to travel it and the animation duration, to sync movement and take off
-            double scale = (double) (animationLength / combinedMoveTime);
+            double scale = animationLength / combinedMoveTime;
 
             Spline animSpline = new Spline(Spline.Type.BSpline);
             pointsList = new List<SplinePoint>();
