@@ -46,7 +46,7 @@ namespace View.Animals {
                              (bc.MoveSpeed * bc.AnimalConfig.behaviourSettings.flightMoveFactor);
 
             //Rescale the path based on the time it takes to travel it and the animation duration
-            double scale = (double) (animationLength / moveTime);
+            double scale = animationLength / moveTime;
 
             Spline animSpline = new Spline(Spline.Type.BSpline);
             var pointsList = new System.Collections.Generic.List<SplinePoint>();
