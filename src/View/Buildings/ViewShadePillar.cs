@@ -166,24 +166,24 @@ namespace View.Buildings
                 foreach (var triangle in our.shadeTriangles)
                 {
                     var sc = Instantiate(shadeClothPrefab);
-                    var v2 = MonoSingleton<MapController>.Instance.GetViewBuildingAt(MonoSingleton<MapController>.Instance.GetGameplayTile(triangle.points[0].x, triangle.points[0].y));
-                    var v3 = MonoSingleton<MapController>.Instance.GetViewBuildingAt(MonoSingleton<MapController>.Instance.GetGameplayTile(triangle.points[1].x, triangle.points[1].y));
-                    var v4 = MonoSingleton<MapController>.Instance.GetViewBuildingAt(MonoSingleton<MapController>.Instance.GetGameplayTile(triangle.points[2].x, triangle.points[2].y));
+                    var firstCorner = MonoSingleton<MapController>.Instance.GetViewBuildingAt(MonoSingleton<MapController>.Instance.GetGameplayTile(triangle.points[0].x, triangle.points[0].y));
+                    var secondCorner = MonoSingleton<MapController>.Instance.GetViewBuildingAt(MonoSingleton<MapController>.Instance.GetGameplayTile(triangle.points[1].x, triangle.points[1].y));
+                    var thirdCorner = MonoSingleton<MapController>.Instance.GetViewBuildingAt(MonoSingleton<MapController>.Instance.GetGameplayTile(triangle.points[2].x, triangle.points[2].y));
                     
                     // The first corner is raised to a fixed 4.7 above that pillar's base, while
                     // the other two use their cable points as they are.
-                    sc.BuildShadeMesh(v2.powerCablePoint.position.WithY(4.7f + v2.transform.position.y), v3.powerCablePoint.position, v4.powerCablePoint.position, sc.Segments);
+                    sc.BuildShadeMesh(firstCorner.powerCablePoint.position.WithY(4.7f + firstCorner.transform.position.y), secondCorner.powerCablePoint.position, thirdCorner.powerCablePoint.position, sc.Segments);
                     sc.AnimateShadeMeshConstruction();
                     
                     // Each cloth is registered with all three pillars so that destroying any one
                     // of them removes the cloth.
-                    v2.GetComponent<ViewShadePillar>().shadeCloths.Add(sc);
-                    v3.GetComponent<ViewShadePillar>().shadeCloths.Add(sc);
-                    v4.GetComponent<ViewShadePillar>().shadeCloths.Add(sc);
+                    firstCorner.GetComponent<ViewShadePillar>().shadeCloths.Add(sc);
+                    secondCorner.GetComponent<ViewShadePillar>().shadeCloths.Add(sc);
+                    thirdCorner.GetComponent<ViewShadePillar>().shadeCloths.Add(sc);
 
-                    addedPillars.Add((ShadePillar)v2.UnderlyingBuilding);
-                    addedPillars.Add((ShadePillar)v3.UnderlyingBuilding);
-                    addedPillars.Add((ShadePillar)v4.UnderlyingBuilding);
+                    addedPillars.Add((ShadePillar)firstCorner.UnderlyingBuilding);
+                    addedPillars.Add((ShadePillar)secondCorner.UnderlyingBuilding);
+                    addedPillars.Add((ShadePillar)thirdCorner.UnderlyingBuilding);
                 }
                     
                 foreach (var connectedPillar in our.ConnectedPillars(MonoSingleton<MapController>.Instance.MapState))
@@ -191,15 +191,15 @@ namespace View.Buildings
                     if (connectedPillar == null) continue;
                     // Pillars already joined by a cloth get no extra cord.
                     if (addedPillars.Contains(connectedPillar)) continue;
-                    var v2 = MonoSingleton<MapController>.Instance.GetViewBuildingAt(MonoSingleton<MapController>.Instance.GetGameplayTile(our.x, our.z));
-                    var v3 = MonoSingleton<MapController>.Instance.GetViewBuildingAt(MonoSingleton<MapController>.Instance.GetGameplayTile(connectedPillar.x, connectedPillar.z));
+                    var ourView = MonoSingleton<MapController>.Instance.GetViewBuildingAt(MonoSingleton<MapController>.Instance.GetGameplayTile(our.x, our.z));
+                    var connectedView = MonoSingleton<MapController>.Instance.GetViewBuildingAt(MonoSingleton<MapController>.Instance.GetGameplayTile(connectedPillar.x, connectedPillar.z));
                     
                     // Cords are parented to this pillar, so they are destroyed with it.
                     var shadeCord = Instantiate(shadeCordPrefab, transform);
                     shadeCord.useWorldSpace = true;
                     // The catenary is computed through the prefab, so it must not rely on instance
                     // state.
-                    var positions = shadeClothPrefab.CalcCaternary(v2.powerCablePoint.position.WithY(4.7f + v2.transform.position.y), v3.powerCablePoint.position, shadeClothPrefab.Segments);
+                    var positions = shadeClothPrefab.CalcCaternary(ourView.powerCablePoint.position.WithY(4.7f + ourView.transform.position.y), connectedView.powerCablePoint.position, shadeClothPrefab.Segments);
                     shadeCord.positionCount = positions.Length;
                     shadeCord.SetPositions(positions);
                 }
