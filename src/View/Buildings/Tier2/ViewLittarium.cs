@@ -120,9 +120,9 @@ namespace View.Buildings.Tier2
             foreach (var net in _nets)
             {
                 // Distances are measured on the ground plane, ignoring height.
-                var netPosY1 = net.transform.position.WithY(0);
-                var yPosY1 = pos.WithY(0);
-                if (Vector3.Distance(netPosY1, yPosY1) < distance && !net.gameObject.activeInHierarchy)
+                var netGroundPos = net.transform.position.WithY(0);
+                var groundPos = pos.WithY(0);
+                if (Vector3.Distance(netGroundPos, groundPos) < distance && !net.gameObject.activeInHierarchy)
                     net.gameObject.SetActive(true);
             }
         }
@@ -131,24 +131,24 @@ namespace View.Buildings.Tier2
         {
             foreach (var net in _nets)
             {
-                var netPosY2 = net.transform.position.WithY(0);
-                var yPosY2 = pos.WithY(0);
-                if (Vector3.Distance(netPosY2, yPosY2) < distance && net.gameObject.activeInHierarchy)
+                var netGroundPos = net.transform.position.WithY(0);
+                var groundPos = pos.WithY(0);
+                if (Vector3.Distance(netGroundPos, groundPos) < distance && net.gameObject.activeInHierarchy)
                     return true;
             }
 
             return false;
         }
 
-        private void InstantiateNetting(Tile sandT, Tile b)
+        private void InstantiateNetting(Tile sandT, Tile landT)
         {
-            var container1 = MonoSingleton<MapController>.Instance.GetGameplayTile(sandT.x, sandT.z);
-            var container2 = MonoSingleton<MapController>.Instance.GetGameplayTile(b.x, b.z);
-            var pos = container1.transform.position + container2.transform.position;
+            var sandTile = MonoSingleton<MapController>.Instance.GetGameplayTile(sandT.x, sandT.z);
+            var landTile = MonoSingleton<MapController>.Instance.GetGameplayTile(landT.x, landT.z);
+            var pos = sandTile.transform.position + landTile.transform.position;
             pos /= 2f;
 
             // Dot with forward is zero only for an east-west neighbour, so those nets turn 90°.
-            Vector3 dir = (container1.transform.position - container2.transform.position).normalized;
+            Vector3 dir = (sandTile.transform.position - landTile.transform.position).normalized;
             var rotation = 0f;
 
             if (Vector3.Dot(Vector3.forward, dir) == 0)
