@@ -54,11 +54,11 @@ namespace View.Buildings.Tier3
                 MapController.Instance.SyncBuildings(_viewBuilding.UnderlyingBuilding.RootTile, viewTile, false);
             }
 
-            foreach (var coordToUnlock2 in _viewBuilding.UnderlyingBuilding.CoordsToLock)
+            foreach (var lockedCoord in _viewBuilding.UnderlyingBuilding.CoordsToLock)
             {
-                if (MapSyncController.Instance.IsTileLocked(coordToUnlock2))
+                if (MapSyncController.Instance.IsTileLocked(lockedCoord))
                 {
-                    MapSyncController.Instance.UnlockTile(coordToUnlock2);
+                    MapSyncController.Instance.UnlockTile(lockedCoord);
                 }
             }
         }
