@@ -82,7 +82,7 @@ namespace View.Decor
                 // Yaw-restricted prefabs are only eligible when this object's Y rotation
                 // approximately matches; if none qualify the loop never starts.
                 if (!obj.isRestrictedToYRotation ||
-                    Mathf.Approximately(transform.rotation.eulerAngles.y, (float)obj.applicableYRotation))
+                    Mathf.Approximately(transform.rotation.eulerAngles.y, obj.applicableYRotation))
                 {
                     bagElements.Add(new ChooseBag<PrefabInfo>.BagElement(obj.weighting, obj));
                 }
