@@ -52,8 +52,8 @@ namespace View.Decor
                     spawnedRocks = true;
                 }
                 
-                var mapi = MapController.Instance.MapState.GetTile(_tile.X, _tile.Z);
-                var isBesideWater = MapController.Instance.IsTileOnWatersEdge(mapi);
+                var mapTile = MapController.Instance.MapState.GetTile(_tile.X, _tile.Z);
+                var isBesideWater = MapController.Instance.IsTileOnWatersEdge(mapTile);
 
                 bool reedSpawned = false;
                 // Beside water or next to a rock, reeds always appear and are denser, with 3 to 7
