@@ -228,7 +228,7 @@ namespace View.HandbookPrototype
                     tabRect.anchorMin = tabRect.anchorMax = new Vector2(0.5f, 1f);
                     tabRect.pivot = new Vector2(1.0f, 0.5f);
                     tabRect.position = tab.transform.position;
-                    tabRect.anchoredPosition = new Vector2(-tabRect.anchoredPosition.x, (float) tabRect.anchoredPosition.y);
+                    tabRect.anchoredPosition = new Vector2(-tabRect.anchoredPosition.x, tabRect.anchoredPosition.y);
                     _leftTabs.Add(leftTab);
 
                     var rightTab = Instantiate(tab, tab.transform.position, tab.transform.rotation, page.transform);
