@@ -25,8 +25,7 @@ namespace View.Tiles.New.Landscape
             var key = GetKeyForVert(vert, highlightedCells);
             // The lookup uses the dictionary indexer, so a neighbourhood pattern with no stored
             // variant throws KeyNotFoundException rather than returning null.
-            var result = _hashedDictionary[HighlightTileVariant.HashCode(key)];
-            return result;
+            return _hashedDictionary[HighlightTileVariant.HashCode(key)];
         }
 
         /// <summary>
