@@ -220,9 +220,9 @@ namespace View.Tiles.New.Landscape
             }
 
             float minConcreteHeight = float.MaxValue;
-            foreach (int lala in height1D)
+            foreach (int height in height1D)
             {
-                if (lala < minConcreteHeight) minConcreteHeight = lala;
+                if (height < minConcreteHeight) minConcreteHeight = height;
             }
 
             foreach (PieceKey pk in concreteKeys)
