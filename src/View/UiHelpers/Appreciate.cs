@@ -160,9 +160,9 @@ namespace View.UiHelpers
                 var set = new HashSet<Model.Type>();
                 
                 // get all tiles within a radius of the point
-                foreach (var test in CartesianUtils.GetFilledCircle(5, point))
+                foreach (var coord in CartesianUtils.GetFilledCircle(5, point))
                 {
-                    var tile = MonoSingleton<MapController>.Instance.GetGameplayTile(test.x, test.y);
+                    var tile = MonoSingleton<MapController>.Instance.GetGameplayTile(coord.x, coord.y);
                     
                     // count how many different types there are
                     set.Add(tile.type);
