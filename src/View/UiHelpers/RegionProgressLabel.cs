@@ -192,14 +192,12 @@ namespace View.UiHelpers
                 if (lerpValue > Mathf.Abs(heightDiffence))
                 {
                     float tLeft = (lerpValue - Mathf.Abs(heightDiffence)) / Mathf.Abs(widthDifference);
-                    Vector3 position2 = Vector3.Lerp(targetPosition, textWorld, tLeft);
-                    positions.Add(position2);
+                    positions.Add(Vector3.Lerp(targetPosition, textWorld, tLeft));
                 }
             }
             else
             {
-                Vector3 position = Vector3.Lerp(targetDotWorld, textWorld, lerpValue);
-                positions.Add(position);
+                positions.Add(Vector3.Lerp(targetDotWorld, textWorld, lerpValue));
             }
             
             if (lerpValue >= 1f && _mustShowText)
