@@ -46,25 +46,25 @@ namespace View.UiHelpers.SeedbankSatellitePanel
             
             // The limit is half the size difference between map and mask, so the map edge never
             // goes inside the mask; the same width-based limit is applied on both axes.
-            int num = Mathf.RoundToInt(map.GetLocalWidth() / 2f - spriteMask.GetLocalWidth() / 2f);
-            if (position.x < -num)
+            int maxOffset = Mathf.RoundToInt(map.GetLocalWidth() / 2f - spriteMask.GetLocalWidth() / 2f);
+            if (position.x < -maxOffset)
             {
-                position.x = -num;
+                position.x = -maxOffset;
             }
 
             // Vertical travel is 200 units tighter than horizontal on each side.
-            if (position.y < -num + 200)
+            if (position.y < -maxOffset + 200)
             {
-                position.y = -num + 200;
+                position.y = -maxOffset + 200;
             }
-            if (position.x > num)
+            if (position.x > maxOffset)
             {
-                position.x = num;
+                position.x = maxOffset;
             }
 
-            if (position.y > num - 200)
+            if (position.y > maxOffset - 200)
             {
-                position.y = num - 200;
+                position.y = maxOffset - 200;
             }
             
             map.localPosition = position;
