@@ -28,8 +28,8 @@ namespace View.UiHelpers
         {
             // The smaller ratio keeps the whole reference layout on screen; 1920x1080 against
             // 1280x720 gives 1.5.
-            float num = Mathf.Min((float)Screen.width / referenceResolution.x, (float)Screen.height / referenceResolution.y);
-            _canvasScaler.scaleFactor = num * UiScaleFactor;
+            float fitScale = Mathf.Min((float)Screen.width / referenceResolution.x, (float)Screen.height / referenceResolution.y);
+            _canvasScaler.scaleFactor = fitScale * UiScaleFactor;
         }
     }
 }
