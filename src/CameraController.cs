@@ -270,11 +270,11 @@ public class CameraController : MonoSingleton<CameraController>
         InputToArrow.Normalize();
         if (InputToArrow.magnitude > Mathf.Epsilon) ONKeyboardPan?.Invoke();
 
-        // Despite its name, dot is the zoom fraction, 0 at minimumHeight and 1 at the max. Pan
-        // speed grows from _panSensitivityZoomedIn to _panSensitivityZoomedOut, so a zoomed-out
-        // view covers ground faster.
-        float dot = (targetZoom - minimumHeight) / (maximumHeight * maxZoomMultiplier - minimumHeight);
-        float panModifier = Mathf.Lerp(_panSensitivityZoomedIn, _panSensitivityZoomedOut, dot);
+        // zoomFraction is 0 at minimumHeight and 1 at the max. Pan speed grows from
+        // _panSensitivityZoomedIn to _panSensitivityZoomedOut, so a zoomed-out view covers ground
+        // faster.
+        float zoomFraction = (targetZoom - minimumHeight) / (maximumHeight * maxZoomMultiplier - minimumHeight);
+        float panModifier = Mathf.Lerp(_panSensitivityZoomedIn, _panSensitivityZoomedOut, zoomFraction);
         pivot.position = targetPivotPos = pivot.position + InputToArrow.ToVector3XZ() * (Time.deltaTime * panModifier);
     }
 
@@ -288,7 +288,7 @@ public class CameraController : MonoSingleton<CameraController>
         {
             if (rt != null &&
                 rt.ContainsScreenSpacePoint(UIHandler.Instance.uiCanvas,
-                    ((Pointer) Mouse.current).position.ReadValue())) return;
+                    Mouse.current.position.ReadValue())) return;
         }
 
         if (lockCameraZoom) return;
@@ -490,8 +490,8 @@ public class CameraController : MonoSingleton<CameraController>
                         Key keyZoomOut = CampaignStateManager.Instance.PlayerProfileState.settingsState.GetKeySetting("KeyZoomOut");
                         Key keyResetZoom = CampaignStateManager.Instance.PlayerProfileState.settingsState.GetKeySetting("KeyResetZoom");
                         
-                        float dot = (targetZoom - minimumHeight) / (maximumHeight * maxZoomMultiplier - minimumHeight);
-                        float zoomModifier = Mathf.Lerp(_zoomSensitivityZoomedIn, _zoomSensitivityZoomedOut, dot);
+                        float zoomFraction = (targetZoom - minimumHeight) / (maximumHeight * maxZoomMultiplier - minimumHeight);
+                        float zoomModifier = Mathf.Lerp(_zoomSensitivityZoomedIn, _zoomSensitivityZoomedOut, zoomFraction);
 
                         if (keyZoomIn != Key.None && Keyboard.current[keyZoomIn].isPressed) {
                             ZoomCamera(zoomModifier);
@@ -803,8 +803,8 @@ public class CameraController : MonoSingleton<CameraController>
 
         if (InputToArrow.magnitude > Mathf.Epsilon) ONEdgePan?.Invoke();
 
-        float dot = (targetZoom - minimumHeight) / (maximumHeight * maxZoomMultiplier - minimumHeight);
-        float panModifier = Mathf.Lerp(_panSensitivityZoomedIn, _panSensitivityZoomedOut, dot);
+        float zoomFraction = (targetZoom - minimumHeight) / (maximumHeight * maxZoomMultiplier - minimumHeight);
+        float panModifier = Mathf.Lerp(_panSensitivityZoomedIn, _panSensitivityZoomedOut, zoomFraction);
         pivot.position = targetPivotPos = pivot.position + InputToArrow.ToVector3XZ() * (Time.deltaTime * panModifier);
     }
 
