@@ -547,26 +547,26 @@ public class SettingsHandler : Singleton<SettingsHandler>
     /// Tab index i is matched with panel index i, so tabsPanel must hold only the tab buttons, in
     /// the same order as _panels.
     /// </summary>
-    private void PressTabButton(int num)
+    private void PressTabButton(int tabIndex)
     {
         for (int i = 0; i < tabsPanel.childCount; ++i)
         {
             Button tabButton = tabsPanel.GetChild(i).GetComponent<Button>();
             ColorBlock cb = tabButton.colors;
-            cb.normalColor = i == num ? ColorHandler.Instance.tabSelectedBorderColor : ColorHandler.Instance.tabDefaultBorderColor;
+            cb.normalColor = i == tabIndex ? ColorHandler.Instance.tabSelectedBorderColor : ColorHandler.Instance.tabDefaultBorderColor;
             tabButton.colors = cb;
-            ((Image)tabButton.targetGraphic).sprite = i == num ? activeTabBorder : inactiveTabBorder;
-            tabButton.GetComponent<Image>().color = i == num ? ColorHandler.Instance.tabSelectedColor : ColorHandler.Instance.tabDefaultColor;
+            ((Image)tabButton.targetGraphic).sprite = i == tabIndex ? activeTabBorder : inactiveTabBorder;
+            tabButton.GetComponent<Image>().color = i == tabIndex ? ColorHandler.Instance.tabSelectedColor : ColorHandler.Instance.tabDefaultColor;
         }
         
-        EnableCorrectPanelForTab(num);
+        EnableCorrectPanelForTab(tabIndex);
     }
     
-    private void EnableCorrectPanelForTab(int num)
+    private void EnableCorrectPanelForTab(int tabIndex)
     {
         foreach (var panel in _panels)
         {
-            if (num == _panels.IndexOf(panel))
+            if (tabIndex == _panels.IndexOf(panel))
             {
                 panel.SetActive(true);
                 bool hasKeyMapSetting = false;
