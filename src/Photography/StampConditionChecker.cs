@@ -42,26 +42,26 @@ namespace Photography
 
             foreach (var stampCondition in stampParams.StampConditions)
             {
-                var flag = false;
+                var conditionMet = false;
                 
                 switch (stampCondition.GetStampType())
                 {
                     case StampType.Animal:
-                        flag = GetAnimalStamp(stampCondition, animalTypes);
+                        conditionMet = GetAnimalStamp(stampCondition, animalTypes);
                         break;
                     case StampType.AnimalMineral:
                         var validAnimalMineral1 = GetAnimalStamp(stampCondition, animalTypes);
                         var validAnimalMineral2 = GetBuildingStamp(stampCondition, imageData.Buildings);
-                        flag = validAnimalMineral1 && validAnimalMineral2;
+                        conditionMet = validAnimalMineral1 && validAnimalMineral2;
                         break;
                     case StampType.Mineral:
-                        flag = GetBuildingStamp(stampCondition, imageData.Buildings);
+                        conditionMet = GetBuildingStamp(stampCondition, imageData.Buildings);
                         break;
                     default:
                         throw new ArgumentOutOfRangeException();
                 }
 
-                if (flag)
+                if (conditionMet)
                 {
                     newStamps.Add(stampCondition);
                 }
