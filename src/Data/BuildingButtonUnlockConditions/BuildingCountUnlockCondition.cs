@@ -52,10 +52,10 @@ namespace Data.BuildingButtonUnlockConditions
 			// A throwaway building is made only to read its footprint, because map state counts
 			// tiles.
 			Building building = BuildingFactory.CreateBuilding(type);
-			int num = building.Footprint.x * building.Footprint.y;
+			int tilesPerBuilding = building.Footprint.x * building.Footprint.y;
 			// Tiles become buildings with integer division before the float division, e.g. 9 tiles
 			// of a 2x2 footprint give 2 buildings; with countRequired 4 that is 0.5.
-			return (float)(gameState.mapState.CountOfType(type) / num) / (float)countRequired;
+			return (float)(gameState.mapState.CountOfType(type) / tilesPerBuilding) / (float)countRequired;
 		}
 
 		public override string GetUnlockHoverText()
