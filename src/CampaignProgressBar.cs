@@ -103,9 +103,9 @@ public class CampaignProgressBar : MonoSingleton<CampaignProgressBar>
         SetOpacity(1f);
     }
 
-    public void Show(bool flag)
+    public void Show(bool visible)
     {
-        gameObject.SetActive(flag);
+        gameObject.SetActive(visible);
     }
 
     /// <summary>
