@@ -258,9 +258,7 @@ namespace Global {
       float duration) {
       // Reads the passed copy for most cases, but the world-map case reads the static field. These
       // match only because LoadCampaignState stores the request first.
-      var temp = loadOperation;
-
-      Debug.Log(temp.ToString() + "\n" + currentSceneName);
+      Debug.Log(loadOperation.ToString() + "\n" + currentSceneName);
       switch (loadOperation.LoadOperation) {
         case LoadOperation.NewGame:
           GlobalCanvas.Instance.FadeToColor(GameConstants.FadeColour, duration, startFromZero: true, 
