@@ -41,11 +41,11 @@ namespace Data
 
             // Instances are parented under the animal controller and placed at the origin; Init is
             // expected to position them.
-            var obj = Instantiate(prefab, Vector3.zero, Quaternion.identity,
+            var groupView = Instantiate(prefab, Vector3.zero, Quaternion.identity,
                 MonoSingleton<AnimalController>.Instance.transform);
-            obj.Init(animalGroup);
+            groupView.Init(animalGroup);
 
-            return obj;
+            return groupView;
         }
 
         /// <summary>
