@@ -184,11 +184,11 @@ namespace Handbook.Content
 
             enlargedPhotoItemDisplay = photoItemDisplay;
 
-            var transform1 = photoItemDisplay.transform;
+            var photoTransform = photoItemDisplay.transform;
             // Saved before moving so ReturnPhotoToBook can restore the exact tilt and place on the
             // page.
-            cachedPosition = transform1.localPosition;
-            cachedRotation = transform1.localRotation;
+            cachedPosition = photoTransform.localPosition;
+            cachedRotation = photoTransform.localRotation;
 
             // The enlarged photo sits at the page origin, upright, at the enlarged scale.
             SetPhotoPositionScaleRotation(enlargedPhotoItemDisplay.transform, Vector3.zero, Quaternion.identity, enlargedScale);
