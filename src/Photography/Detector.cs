@@ -88,9 +88,9 @@ namespace Photography
                 
             var circle = CartesianUtils.GetFilledCircle(surroundingGameplayTileSearchRange, new Vector2Int(center.X, center.Z));
             
-            foreach (var vector2Int in circle)
+            foreach (var cell in circle)
             {
-                var tile = Controller.Map.MapController.Instance.GetGameplayTile(vector2Int.x, vector2Int.y);
+                var tile = Controller.Map.MapController.Instance.GetGameplayTile(cell.x, cell.y);
                 if (tile != null)
                 {
                     nearbyTiles.Add(tile);
