@@ -144,9 +144,9 @@ namespace External
                 if (gameState != null)
                 {
                     var happyAnimalsCount = 0;
-                    foreach (var alvar in gameState.animalState.GetGroups())
+                    foreach (var animalGroup in gameState.animalState.GetGroups())
                     {
-                        if (alvar.GetCurrentHappinessState() == AnimalNeed.State.Ideal)
+                        if (animalGroup.GetCurrentHappinessState() == AnimalNeed.State.Ideal)
                             happyAnimalsCount++;
                     }
 
@@ -439,9 +439,9 @@ namespace External
                 return;
 
             var idealBearsCount = 0;
-            foreach (AnimalGroup alvar in MonoSingleton<GameController>.Instance.GameState.animalState.GetGroups())
+            foreach (AnimalGroup animalGroup in MonoSingleton<GameController>.Instance.GameState.animalState.GetGroups())
             {
-                if (alvar.type == AnimalType.Bear && alvar.GetCurrentHappinessState() == AnimalNeed.State.Ideal)
+                if (animalGroup.type == AnimalType.Bear && animalGroup.GetCurrentHappinessState() == AnimalNeed.State.Ideal)
                     idealBearsCount += 1;
             }
 
