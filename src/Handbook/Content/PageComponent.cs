@@ -212,7 +212,7 @@ namespace Handbook.Content
             // The handler removes itself when it runs. Starting another forward turn before then
             // subscribes it a second time.
             PagingComplete += DisableCanvasSortOrder;
-            if ((bool)destinationPage)
+            if (destinationPage)
             {
                 rightPage = destinationPage;
                 rightPage.EnableCanvasSortOrder();
@@ -235,21 +235,21 @@ namespace Handbook.Content
 
         public void EnableCanvasSortOrder()
         {
-            var componentInChildren = GetComponent<Canvas>();
-            componentInChildren.overrideSorting = true;
+            var canvas = GetComponent<Canvas>();
+            canvas.overrideSorting = true;
             // Lower page numbers sort on top, e.g. page 2 gets 98 and page 3 gets 97. Page numbers
             // above 100 give negative orders.
-            componentInChildren.sortingOrder = 100 - pageNumber;
+            canvas.sortingOrder = 100 - pageNumber;
         }
         
         public void DisableCanvasSortOrder(object obj, PageEventArgs args)
         {
-            var recommendedFavorites = GetComponent<Canvas>();
-            recommendedFavorites.overrideSorting = false;
-            if ((bool)rightPage)
+            var canvas = GetComponent<Canvas>();
+            canvas.overrideSorting = false;
+            if (rightPage)
             {
-                var componentInChildren2 = rightPage.GetComponent<Canvas>();
-                componentInChildren2.overrideSorting = false;
+                var rightPageCanvas = rightPage.GetComponent<Canvas>();
+                rightPageCanvas.overrideSorting = false;
                 rightPage = null;
             }
 
