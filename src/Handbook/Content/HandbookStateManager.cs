@@ -588,12 +588,12 @@ namespace Handbook.Content
         /// <param name="display"> A boolean used to turn the foreground of pages on and off.</param>
         private void DisplayPageForeground(bool display)
         {
-            var component = activePage.GetComponent<Image>();
-            var color = component.color;
+            var activeForeground = activePage.GetComponent<Image>();
+            var color = activeForeground.color;
             // Alpha 1 shows the page foreground and alpha 0 hides it.
             var alpha = display ? 1 : 0;
             color = new Color(color.r, color.g, color.b, alpha);
-            component.color = color;
+            activeForeground.color = color;
 
             if (!(activePageAdjacent != null))
             {
