@@ -641,15 +641,15 @@ namespace WorldMap
 
         TextMeshPro SpawnProgressTextPrefab(Vector3 pos, string key, Mission mission)
         {
-            var f = Instantiate(progressTextPrefab, pos, Quaternion.identity);
+            var progressText = Instantiate(progressTextPrefab, pos, Quaternion.identity);
 
             var format = MonoSingleton<StringsController>.Instance.GetStringOrDefault(key, false);
             var missionString = MonoSingleton<StringsController>.Instance.GetStringOrDefault($"Mission.{mission}.Name", false);
 
             // The format string takes the localized mission name as {0}.
             string result = string.Format(format, missionString);
-            f.text = result;
-            return f;
+            progressText.text = result;
+            return progressText;
         }
 
         public void MoveAirshipTo(Mission mission)
@@ -660,12 +660,12 @@ namespace WorldMap
 
         TextMeshPro SpawnProgressTextPrefab(string key, int val, int outOf)
         {
-            var f = Instantiate(progressTextPrefab, cam.WorldToScreenPoint(directionMarker.transform.position),
+            var progressText = Instantiate(progressTextPrefab, cam.WorldToScreenPoint(directionMarker.transform.position),
                 Quaternion.identity);
-            var key1 = MonoSingleton<StringsController>.Instance.GetStringOrDefault(key, false);
-            string result = string.Format(key1, $"{val}/{outOf}");
-            f.text = result;
-            return f;
+            var format = MonoSingleton<StringsController>.Instance.GetStringOrDefault(key, false);
+            string result = string.Format(format, $"{val}/{outOf}");
+            progressText.text = result;
+            return progressText;
         }
 
         public void PressPlayButton()
