@@ -29,8 +29,8 @@ namespace Data.Climate
                 // state, whatever the passed state holds.
                 if (threshold.parameter == ClimateParameter.Radioactivity)
                 {
-                    ClimateState radioactivityCheck = MonoSingleton<GameController>.Instance.GameState.climateState;
-                    if (!radioactivityCheck.hasRadioactivitySpawned)
+                    ClimateState liveClimateState = MonoSingleton<GameController>.Instance.GameState.climateState;
+                    if (!liveClimateState.hasRadioactivitySpawned)
                     {
                         return false;
                     }
