@@ -112,8 +112,7 @@ public static class PngReaderTypeConfig
     public static int GetHeightFromByte(int heightByte)
     {
         int anchor = heightByte % 10;
-        int returnValue = heightLookup[heightByte - anchor];
-        return returnValue;
+        return heightLookup[heightByte - anchor];
     }
 
     /// <summary>
@@ -122,7 +121,6 @@ public static class PngReaderTypeConfig
     public static int GetConcreteHeightFromByte(int heightByte)
     {
         int anchor = heightByte % 10;
-        int returnValue = concreteHeightLookup[anchor];
-        return returnValue;
+        return concreteHeightLookup[anchor];
     }
 }
