@@ -103,8 +103,7 @@ namespace Global {
         }
 
         try {
-          var val = LoadFile(attemptedPath);
-          return val;
+          return LoadFile(attemptedPath);
         } catch (Exception ex) {
           Debug.LogError(ex);
           if (lastException == null) {
