@@ -70,7 +70,7 @@ namespace Settings
         /// </summary>
         private int ConvertValueToSnappedValue(float input)
         {
-            return (int) Mathf.RoundToInt(Mathf.Lerp(0,
+            return Mathf.RoundToInt(Mathf.Lerp(0,
                 SettingsInstance.increments,
                 (input - SettingsInstance.min) / (SettingsInstance.max - settingsInstance.min)));
         }
