@@ -22,7 +22,7 @@ public class MagnifyingGlass : MonoBehaviour
 	private void Update()
 	{
 		Vector2 pos = transform.position;
-		pos /= new Vector2((float) Screen.width, (float) Screen.height);
+		pos /= new Vector2(Screen.width, Screen.height);
 		pos.y = 1f - pos.y;
 		
 		_glassMat.SetVector(GlassPos, pos);
