@@ -351,7 +351,7 @@ public class Drone : MonoBehaviour
     private bool IsHeadingForCollision()
     {
         RaycastHit hit;
-        if (Physics.SphereCast(_transform.position, _collisionRadius, _transform.forward, out hit, _collisionDistance, (int)_collisionMask))
+        if (Physics.SphereCast(_transform.position, _collisionRadius, _transform.forward, out hit, _collisionDistance, _collisionMask))
         {
             return true;
         }
@@ -369,7 +369,7 @@ public class Drone : MonoBehaviour
         {
             var dir = _transform.TransformDirection(curDir);
             var ray = new Ray(_transform.position, dir);
-            if (!Physics.SphereCast(ray, _collisionRadius, _collisionDistance, (int)_collisionMask))
+            if (!Physics.SphereCast(ray, _collisionRadius, _collisionDistance, _collisionMask))
             {
                 return dir;
             }
