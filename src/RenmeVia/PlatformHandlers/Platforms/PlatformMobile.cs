@@ -407,10 +407,10 @@ namespace RenmeVia.PlatformHandlers.Platforms
                     Debug.LogException(exception);
                 }
             }
-            catch (Exception exception2)
+            catch (Exception handlingException)
             {
-                Debug.LogWarning(exception2.GetType().Name + " encountered attempting to handle " + exception.GetType().Name + ".");
-                Debug.LogException(exception2);
+                Debug.LogWarning(handlingException.GetType().Name + " encountered attempting to handle " + exception.GetType().Name + ".");
+                Debug.LogException(handlingException);
             }
         }
         
