@@ -74,16 +74,16 @@ public class ShowAllStringsUnique : MonoBehaviour
             if (StringsController.Instance.CurrentLanguage == language.availableLanguages)
             {
                 LanguageTSVReader languageTSVReader = new LanguageTSVReader(language.stringTable.text);
-                string tempStr = string.Empty;
+                string allTranslations = string.Empty;
 
                 foreach (KeyValuePair<string, string> kvPair in languageTSVReader.Translations)
                 {
-                    tempStr += kvPair.Value;
+                    allTranslations += kvPair.Value;
                 }
 
                 // The HashSet keeps one copy of each char, e.g. "abca" gives three characters;
                 // order is not guaranteed.
-                return new HashSet<char>(tempStr).Aggregate(string.Empty, (current, character) => current + character);
+                return new HashSet<char>(allTranslations).Aggregate(string.Empty, (current, character) => current + character);
             }
         }
 
