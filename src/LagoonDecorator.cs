@@ -1,3 +1,4 @@
+using Config;
 using Controller.Map;
 using Framework;
 using Model;
@@ -55,7 +56,7 @@ public class LagoonDecorator : MonoBehaviour
                     var instance = Instantiate(reeds, transform);
                     // Lagoon decorations sit just below -0.5; Wetland ones sit at half the Wetland
                     // ground offset.
-                    instance.transform.position = instance.transform.position.WithY(_tile.type == Model.Type.Lagoon ? -0.5001f : TypeGroundHeightOffsetConfig.GetGroundOffsetFromHeightForType(Model.Type.Wetland, Model.Type.None) / 2f);
+                    instance.transform.position = instance.transform.position.WithY(_tile.type == Model.Type.Lagoon ? GameConstants.OceanHeight : TypeGroundHeightOffsetConfig.GetGroundOffsetFromHeightForType(Model.Type.Wetland, Model.Type.None) / 2f);
 
                     // Edge tiles get reeds only, never lilypads as well.
                     return;
@@ -66,7 +67,7 @@ public class LagoonDecorator : MonoBehaviour
                 if (lilypads)
                 {
                     var instance = Instantiate(lilypads, transform);
-                    instance.transform.position = instance.transform.position.WithY(_tile.type == Model.Type.Lagoon ? -0.5001f : TypeGroundHeightOffsetConfig.GetGroundOffsetFromHeightForType(Model.Type.Wetland, Model.Type.None) / 2f);
+                    instance.transform.position = instance.transform.position.WithY(_tile.type == Model.Type.Lagoon ? GameConstants.OceanHeight : TypeGroundHeightOffsetConfig.GetGroundOffsetFromHeightForType(Model.Type.Wetland, Model.Type.None) / 2f);
 
                 } 
             }

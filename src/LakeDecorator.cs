@@ -1,5 +1,6 @@
 using View.Tiles.New;
 using View.Tiles.New.Landscape;
+using Config;
 using Controller.Map;
 using Framework;
 using Model;
@@ -70,7 +71,7 @@ public class LakeDecorator : MonoBehaviour
                 {
                     // Same surface heights as LagoonDecorator: just below -0.5 for Lagoon, half
                     // the Wetland offset otherwise.
-                    instance.transform.position = instance.transform.position.WithY(_tile.type == Model.Type.Lagoon ? -0.5001f : TypeGroundHeightOffsetConfig.GetGroundOffsetFromHeightForType(Type.Wetland, Type.None) / 2f);
+                    instance.transform.position = instance.transform.position.WithY(_tile.type == Model.Type.Lagoon ? GameConstants.OceanHeight : TypeGroundHeightOffsetConfig.GetGroundOffsetFromHeightForType(Type.Wetland, Type.None) / 2f);
                 }
             }
 

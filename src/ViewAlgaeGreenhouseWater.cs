@@ -1,3 +1,4 @@
+using Config;
 using Framework;
 using UnityEngine;
 using View.Buildings;
@@ -21,7 +22,6 @@ public class ViewAlgaeGreenhouseWater : MonoBehaviour, ICallOnPlace
         buildingModel.SetActive(false);
         // Just below -0.5 so the effect sits under a surface at that height instead of overlapping
         // it.
-        float yOffset = -0.5001f;
-        Instantiate(kelpParticles, transform.position.WithY(yOffset), Quaternion.identity);
+        Instantiate(kelpParticles, transform.position.WithY(GameConstants.OceanHeight), Quaternion.identity);
     }
 }
