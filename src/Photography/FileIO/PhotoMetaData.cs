@@ -5,6 +5,7 @@ using Photography.Stamps;
 namespace Photography.FileIO
 {
     /// <summary>
+    /// Serialized as the metadata file that goes with each photo.
     /// Being a struct, a value returned from Find is a copy, and equality in Contains and Remove
     /// compares all fields.
     /// </summary>
@@ -13,6 +14,9 @@ namespace Photography.FileIO
     {
         public string UID;
         public string PngFileName;
+        /// <summary>
+        /// Kept as a string, so its format is set by whoever writes it.
+        /// </summary>
         public string DateTime;
 
         public List<StampMetaData> StampMetaData;
