@@ -50,10 +50,21 @@ namespace Game.Tests
             // As in a new process: the cheats the other test opened start closed (T, held to open them, would end the intro
             // that the settings' difficulty skipped).
             typeof(Lib.Debug.DebugUtils).GetField("_canUseCheats", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-            var summary = Host.Program.Run("--input", file, "--frames", "970", "--dt", "0.05", "--data", DataPath);
+            // How far each shot has developed on the polaroid, as last seen before it was put away.
+            float developed = 0f;
+            System.Action watch = () =>
+            {
+                var preview = GameObject.Find("PhotographySystem/PhotoDisplay/Preview");
+                if (preview && preview.activeInHierarchy) developed = preview.GetComponent<UnityEngine.UI.RawImage>().color.a;
+            };
+            EngineLoop.OnUpdate += watch;
+            string summary;
+            try { summary = Host.Program.Run("--input", file, "--frames", "970", "--dt", "0.05", "--data", DataPath); }
+            finally { EngineLoop.OnUpdate -= watch; }
 
             Assert.Contains("buildings=Turbine:2", summary);
             Assert.Contains("errors=0 exceptions=0", summary);
+            Assert.Equal(1f, developed, 3); // a shot fades in until it is fully shown
             Assert.True(CampaignStateManager.Instance.LoadPlayerProfile("0").HasShownHintFor(Model.Type.Turbine));
 
             Assert.Equal(2, Directory.GetFiles(Path.Combine(DataPath, "Photos", "Images"), "*.png").Length);
@@ -69,33 +80,6 @@ namespace Game.Tests
             Assert.Equal(new[] { "A turbine by the river", "An empty valley" }, shown.Select(d => d.transform.Find("Description").GetComponent<TMP_Text>().text));
             Assert.All(shown, d => Assert.NotNull(d.RawImage.texture));
             Assert.Equal(new[] { 1, 0 }, shown.Select(d => d.GetComponentsInChildren<Photography.PhotoStamp>().Length));
-        }
-
-        [Fact]
-        public void AShotDevelopsOnThePolaroidUntilItIsFullyShown()
-        {
-            // A new game with tutorials off, a turbine, the camera as above; a shot, then several seconds for it to develop (2 s)
-            // and its stamp to land.
-            var file = Path.Combine(DataPath, "input.txt");
-            File.WriteAllText(file, NewGameWithoutTutorials + @"+20 button TurbineButton
-+2 tile 17 14
-+2 click
-+6 pointer 960 540
-+20 hold RightShift 6
-+0 hold T 6
-+0 hold N 6
-+10 hold RightShift 4
-+2 key O
-+4 button PhotographySystem/PowerButton
-+4 button PhotographySystem/CameraButtons/ShutterButton
-");
-            typeof(Lib.Debug.DebugUtils).GetField("_canUseCheats", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-            var summary = Host.Program.Run("--input", file, "--frames", "600", "--dt", "0.05", "--data", DataPath);
-
-            Assert.Contains("errors=0 exceptions=0", summary);
-            var preview = GameObject.Find("PhotographySystem/PhotoDisplay/Preview").GetComponent<UnityEngine.UI.RawImage>();
-            Assert.True(preview.gameObject.activeInHierarchy);
-            Assert.Equal(1f, preview.color.a, 3);
         }
 
         [Fact]
