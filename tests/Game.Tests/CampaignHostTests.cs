@@ -106,8 +106,7 @@ namespace Game.Tests
                 "+100 hold RightShift 2\n+1 key Digit3\n+40 key Escape\n+200 key Digit3\n" +
                 Place("Airship", 41, 30) + Place("WaterRecyclerStation", 44, 31) + Place("AirRecyclerStation", 30, 25) +
                 Place("LoadingPort", 51, 21) + Place("StandaloneRecyclingBeacon", 23, 16));
-            // As in a new process: the cheats the other test opened start closed.
-            typeof(Lib.Debug.DebugUtils).GetField("_canUseCheats", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            CloseCheats();
             var summary = Host.Program.Run("--input", input, "--frames", "1550", "--dt", "0.05", "--data", DataPath);
 
             // The turbines, the port and the beacon are gone; both recyclers are home, ready to leave.

@@ -104,11 +104,14 @@ wait Main
                 });
             };
             EngineLoop.OnUpdate += play;
-            // As in a new process: the cheats another test opened start closed.
-            typeof(Lib.Debug.DebugUtils).GetField("_canUseCheats", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            CloseCheats();
             try { return Host.Program.Run("--input", file, "--frames", frames.ToString(), "--dt", "0.05", "--data", DataPath); }
             finally { EngineLoop.OnUpdate -= play; }
         }
+
+        /// <summary>As in a new process: the cheats a run before opened start closed.</summary>
+        protected static void CloseCheats() =>
+            typeof(Lib.Debug.DebugUtils).GetField("_canUseCheats", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 
         /// <summary>The repository's folder (the one holding host/play), found up from the tests' build.</summary>
         protected static string Repository()

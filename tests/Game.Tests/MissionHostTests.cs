@@ -26,7 +26,7 @@ namespace Game.Tests
         string Run(int frames, string input)
         {
             // A run as a new process: the statics the cheats and the profile picker keep start over.
-            typeof(DebugUtils).GetField("_canUseCheats", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            CloseCheats();
             typeof(ProfileSelectionHandler).GetField("_hasProfileBeenSelectedOnce", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             var file = Path.Combine(DataPath, "input.txt");
             File.WriteAllText(file, NewGameAndCheats + input);

@@ -47,9 +47,7 @@ namespace Game.Tests
 +20 button HandbookStateManager/Title
 +20 button HandbookStateManager/Tabs/PhotosTab
 ");
-            // As in a new process: the cheats the other test opened start closed (T, held to open them, would end the intro
-            // that the settings' difficulty skipped).
-            typeof(Lib.Debug.DebugUtils).GetField("_canUseCheats", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            CloseCheats(); // T, held to open them, would end the intro that the settings' difficulty skipped
             // How far each shot has developed on the polaroid, as last seen before it was put away.
             float developed = 0f;
             System.Action watch = () =>

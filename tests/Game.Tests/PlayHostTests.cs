@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Controller;
 using Controller.Map;
 using External;
@@ -59,8 +58,7 @@ namespace Game.Tests
 
             public Play()
             {
-                // A run of the host is a new process: the cheats start locked.
-                typeof(Lib.Debug.DebugUtils).GetField("_canUseCheats", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+                CloseCheats();
                 EngineLoop.Reset();
                 Directory.CreateDirectory(_data);
                 var file = Path.Combine(_data, "input.txt");

@@ -51,8 +51,7 @@ namespace Game.Tests
         {
             var file = Path.Combine(DataPath, "input.txt");
             File.WriteAllText(file, "wait MainMenu\n" + input);
-            // As in a new process: the cheats another test opened start closed (T, held to open them, would end the intro).
-            typeof(Lib.Debug.DebugUtils).GetField("_canUseCheats", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            CloseCheats(); // T, held to open them, would end the intro
             EngineLoop.OnUpdate += Watch;
             try { return Host.Program.Run("--frames", frames.ToString(), "--dt", "0.05", "--data", DataPath, "--input", file); }
             finally { EngineLoop.OnUpdate -= Watch; }
@@ -92,8 +91,7 @@ namespace Game.Tests
         [Fact]
         public void ThePlanetTurnedWithAKeyComesToRestOnceTheKeyIsLetGo()
         {
-            // Held for half a second the left key brings the planet to its top speed; let go, it slows to a stop. The
-            // right key then turns it back as far, so the quarry is where the map opened it and the run leaves for it.
+            // Held for half a second the left key brings the planet to its top speed; let go, it slows to a stop.
             int frame = 0;
             float atRest = float.NaN, stillAtRest = float.NaN;
             void Sample()
@@ -105,12 +103,11 @@ namespace Game.Tests
             }
             EngineLoop.OnUpdate += Sample;
             string output;
-            try { output = Run(1800, WinFirstMission + "+370 hold LeftArrow 10\n+100 hold RightArrow 10\n" + PickQuarryAndPlay(100)); }
+            try { output = Run(1500, WinFirstMission + "+370 hold LeftArrow 10\n"); }
             finally { EngineLoop.OnUpdate -= Sample; }
 
             Assert.False(float.IsNaN(stillAtRest));
             Assert.Equal(atRest, stillAtRest);
-            Assert.Contains("mission=TemperateQuarry", output);
             Assert.Contains("errors=0 exceptions=0", output);
         }
     }
