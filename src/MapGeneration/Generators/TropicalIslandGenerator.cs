@@ -143,7 +143,7 @@ namespace MapGeneration.Generators
             //Center rock
             RockCreator.CreateRockCluster(mapGenData, new Vector2Int(32, 32), 1);
             // Adds 3 to 5 islets on ocean tiles at radius about 7/15 of the map. Draws that land
-            // on non-ocean do not count, so the loop runs until enough hit ocean.
+            // on non-ocean do not count; the loop stops once enough hit ocean or after 100 draws.
             int ii = mapGenData.random.Next(3, 6);
             int attempt = 100;
 
@@ -162,10 +162,10 @@ namespace MapGeneration.Generators
                         }
                     }
                     ii--;
-                    attempt--;
-                    if (attempt < 0)
-                        break;
                 }
+                attempt--;
+                if (attempt < 0)
+                    break;
             }
 
             int IIII = 0;
