@@ -56,15 +56,15 @@ namespace Model.Abilities
         public Monorail(AbilityData data, ViewBuilding sourceBuilding) : base(data, sourceBuilding) { }
 
         /// <summary>
-        /// The in-range set is reset before base.Select so GetPossibleTargetTiles, which fills it,
-        /// starts from empty on each selection.
+        /// The in-range set and the mode are reset before base.Select so GetPossibleTargetTiles,
+        /// which fills the set, starts from empty in SelectingBuilding on each selection.
         /// </summary>
         public override void Select()
         {
             _buildingsInRangeOnSource = new HashSet<ViewBuilding>();
+            _mode = Mode.SelectingBuilding;
             base.Select();
             UpdateBuildingRendererColours();
-            _mode = Mode.SelectingBuilding;
         }
         
         
