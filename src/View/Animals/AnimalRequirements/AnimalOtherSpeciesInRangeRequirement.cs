@@ -31,9 +31,8 @@ namespace View.Animals.AnimalRequirements {
                 }
             }
             
-            // Strictly greater: with minAmount 3, three shared tiles give only Partial and four
-            // give Complete.
-            if (count > minAmount) {
+            // With minAmount 3, three shared tiles give Complete and one or two give Partial.
+            if (count >= minAmount) {
                 return RequirementsEvalResult.Complete;
             } else if (count > 0) {
                 return RequirementsEvalResult.Partial;
