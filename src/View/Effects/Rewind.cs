@@ -19,10 +19,14 @@ namespace View.Effects
 
         void OnRenderImage(RenderTexture src, RenderTexture dest)
         {
-            // Until PlayGlitch creates the copy no material is set and nothing is blitted.
+            // Until PlayGlitch creates the copy no material is set and the image passes through.
             if (_rewindCopy)
             {
                 Graphics.Blit(src, dest, _rewindCopy);
+            }
+            else
+            {
+                Graphics.Blit(src, dest);
             }
         }
 
