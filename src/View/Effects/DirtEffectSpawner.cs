@@ -38,6 +38,7 @@ namespace View.Effects
 						_SpawnSingle(source, destination);
 					}
 				}
+				callback?.Invoke();
 			}
 			else
 			{

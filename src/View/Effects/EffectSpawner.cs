@@ -15,7 +15,7 @@ namespace View.Effects
 		[HideInInspector] public Vector3[] sources;
 		[HideInInspector] public Vector3[] destinations;
 		/// <summary>
-		/// Stored for completion; neither shown Play override invokes it.
+		/// Invoked once Play has sent every flight.
 		/// </summary>
 		[HideInInspector] public Action callback;
 

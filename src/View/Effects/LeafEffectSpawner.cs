@@ -27,6 +27,7 @@ namespace View.Effects
 						ResourceTornadoHandler.Instance.SendResourcesFromAtoB(source, destination, 0f);
 					}
 				}
+				callback?.Invoke();
 			}
 			else
 			{
