@@ -424,8 +424,8 @@ namespace Menus
         /// </summary>
         private OptionsSettings CreateSettingsFromPlayerPrefs()
         {
-            // GetFloat returns the mixer parameter in dB, while saved values are slider values.
-            // The defaults are therefore on a different scale from stored entries.
+            // GetFloat returns the mixer parameter in dB, while saved values are slider values, so
+            // the defaults are turned back into slider values (0 dB gives 1).
             mixer.GetFloat(MasterVolume,  out var musterVolume);
             mixer.GetFloat(AmbienceVolume,  out var ambienceVolume);
             mixer.GetFloat(EffectsVolume,  out var effectsVolume);
@@ -443,11 +443,11 @@ namespace Menus
                 IntToBool(PlayerPrefs.GetInt("Vsync", 1)),
                 PlayerPrefs.GetFloat("LodDistance", 2f),
                 IntToBool(PlayerPrefs.GetInt("ForceLinearRenderTextures", 0)), 
-                PlayerPrefs.GetFloat(MasterVolume, musterVolume),
-                PlayerPrefs.GetFloat(AmbienceVolume, ambienceVolume),
-                PlayerPrefs.GetFloat(EffectsVolume, effectsVolume),
-                PlayerPrefs.GetFloat(MusicVolume, musicVolume),
-                PlayerPrefs.GetFloat(ThunderVolume, thunderVolume)
+                PlayerPrefs.GetFloat(MasterVolume, Mathf.Pow(10, musterVolume / 20)),
+                PlayerPrefs.GetFloat(AmbienceVolume, Mathf.Pow(10, ambienceVolume / 20)),
+                PlayerPrefs.GetFloat(EffectsVolume, Mathf.Pow(10, effectsVolume / 20)),
+                PlayerPrefs.GetFloat(MusicVolume, Mathf.Pow(10, musicVolume / 20)),
+                PlayerPrefs.GetFloat(ThunderVolume, Mathf.Pow(10, thunderVolume / 20))
                 );
         }
 
