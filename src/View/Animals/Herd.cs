@@ -114,10 +114,9 @@ namespace View.Animals
                 return activatedTile;
             }
 
-            if (Framework.CollectionExtensions.Contains(animalConfig.spawnableTypes, activatedTile.type))
+            if (Framework.CollectionExtensions.Contains(animalConfig.spawnableTypes, activatedTile.type) && (!restrictHeight || heightTarget.InRange(activatedTile.height)))
             {
-                if (activatedTile.X >= herdRange && activatedTile.Z >= herdRange && mapSize - activatedTile.X >= herdRange && mapSize - activatedTile.Z >= herdRange
-                    && (!restrictHeight || heightTarget.InRange(activatedTile.height)))
+                if (activatedTile.X >= herdRange && activatedTile.Z >= herdRange && mapSize - activatedTile.X >= herdRange && mapSize - activatedTile.Z >= herdRange)
                 {
                     return activatedTile;
                 }
@@ -126,9 +125,9 @@ namespace View.Animals
             {
                 _checked = new Dictionary<GameplayTile, int>();
                 tileIntervals = new Dictionary<int, List<Vector2Int>>();
-                // The flood search runs only when the activated tile's type is not spawnable. A
-                // spawnable tile that fails the edge or height test goes straight to the edge
-                // shifts below.
+                // The flood search runs when the activated tile's type is not spawnable or its
+                // height fails the rule. A spawnable tile that fails only the edge test goes
+                // straight to the edge shifts below.
                 tile = FloodRecursive(activatedTile, herdRange, 0);
                 if (tile == null)
                 {
@@ -512,7 +511,7 @@ namespace View.Animals
         public Vector3 GetValidNewLocationForAnimal(List<GameplayTile> validTiles)
         {
             // validTiles must not be empty. Every Get...Tiles method here falls back to at least
-            // one tile. FindRandomPositionForAnimal does not, and an empty list there throws.
+            // one tile, and FindRandomPositionForAnimal returns zero before calling with none.
             var tile = validTiles[Random.Range(0, validTiles.Count)];
             float height = MapController.Instance.GetAnimalHeightFromTile(tile, animalConfig);
 
@@ -534,6 +533,9 @@ namespace View.Animals
                 if (animal.TileIsCorrectDistanceFromAnimal(tile, distance))
                     tiles.Add(tile);
             }
+            // With no tile at that distance, zero tells the planning step that no spot was found.
+            if (tiles.Count == 0)
+                return Vector3.zero;
             return GetValidNewLocationForAnimal(tiles);
         }
         
